@@ -1,0 +1,4 @@
+namespace DorroVan.FileTransfer
+{
+    public delegate void ServerNotificationHandler(FtpNotification transferData);
+}
