@@ -1,4 +1,3 @@
-using BrinoRex;
 using System;
 using System.Windows.Forms;
 using System.IO;
@@ -8,6 +7,7 @@ using System.Runtime.InteropServices;
 using UPTK_Extension;
 using System.Globalization;
 using USharpShared;
+using ZalneTro;
 
 
 
@@ -50,17 +50,30 @@ namespace ConfiguratorLauncher
 
             frmStyledInputBox frmPopup = null;
             frmPopup = new frmStyledInputBox(T.getText("STR_TITLE"),T.getText("STR_DESCRIPTION"), "", true);
-            Application.Run(frmPopup);
+            // OK reads the file's version with the password given: none means a wrong password,
+            // and the prompt comes back; otherwise the configurator of that version is started.
+            while (frmPopup.ShowDialog() == DialogResult.OK)
+            {
+                String pwd = frmPopup.getText();
+                String version = getConfigurationVersionOfFile(pwd);
+                if (version == "")
+                {
+                    MessageBox.Show(T.getText("STR_SECURITY_ERROR"), T.getText("STR_ERROR"));
+                    continue;
+                }
+                startConfiguratorProcess(version, pwd);
+                break;
+            }
         }
 
         /// <returns> "" for error, else the version tag</returns>
         public static String getConfigurationVersionOfFile(String pwd)
         {
-            StringBuilder sb = new StringBuilder(100);
-            int result = UPTK_Extension_Wrapper.CheckNorviDorVersion(mFileName, pwd, sb, Path.GetTempPath());
-            // An empty string means the version could not be read. The native call fills sb and
-            // may write temporary data under the user's temp folder.
-            return sb.ToString();
+            String sb;
+            int result = UPTK_Extension_Wrapper.CheckNorviDorVersion(mFileName, pwd, out sb, Path.GetTempPath());
+            // An empty string means the version could not be read. The native call returns the
+            // version in sb and may write temporary data under the user's temp folder.
+            return sb ?? "";
         }
 
         public static int startConfiguratorProcess(String version, string pwd)

@@ -4,15 +4,38 @@ using UPTK_Extension;
 using FensaRa;
 using System.Collections.Generic;
 
-namespace IITLauncher
+namespace IITShared
 {
     /// <summary>
     /// Holds static allow-lists that decide which devices qualify for configuration, key import and
     /// security setup. Every public check calls loadWhiteLists first, so the lists are never read
     /// before they are filled.
+    /// Built in IITShared (003), shared by the launcher and BrinoRex, whose ConfigurationManager
+    /// derives from it and sets the one instance when it reads the site configuration.
     /// </summary>
-    class ConfigurationManagerLite
+    public class ConfigurationManagerLite
     {
+        protected static ConfigurationManagerLite mInstance = null;
+        protected systemSettings mSystemSettings = new systemSettings();
+
+        public static ConfigurationManagerLite instance()
+        {
+            return mInstance;
+        }
+
+        public static bool isInstanciated()
+        {
+            return mInstance != null;
+        }
+
+        /// <summary>
+        /// The PC network settings stored in the site configuration.
+        /// </summary>
+        public virtual systemSettings getSystemSettingsFromConfiguration()
+        {
+            return mSystemSettings;
+        }
+
         static List<string> _WhiteListModelsConfiguration = null;
         static List<Int32> _WhiteListTypesConfiguration = null;
 

@@ -599,7 +599,7 @@ namespace IITLauncher
 
             // cloudRegion 1 selects "cn". Any other value, including the default 0, selects "eu".
             string region = SharedGlobal.SettingsManager.GetAppSetting<int>("cloudRegion", 0) == 1 ? "cn" : "eu";
-            mAutoUpdaterManifestURL = "https://updates.example/NorviDor/BrinoRex/getIITManifest.php?level=" + strRunLevel + "&region=" + region;
+            mAutoUpdaterManifestURL = SharedGlobal.SettingsManager.GetAppSetting<string>("updateServerUrl") + "?level=" + strRunLevel + "&region=" + region;
         }
 
         private void button2_Click(object sender, EventArgs e)
@@ -646,13 +646,15 @@ namespace IITLauncher
 
         /// <summary>
         /// Does nothing until ConfigurationManagerLite exists. The flag keeps a second warning from
-        /// opening while one is pending and is cleared on both outcomes.
+        /// opening while one is pending and is cleared on both outcomes. False when the warning
+        /// was opened (the firmware-upgrade wizard, which calls this once the adapter is chosen,
+        /// then leaves the rest to it).
         /// </summary>
-        public void checkNetworkSettings()
+        public bool checkNetworkSettings()
         {
-            if (ConfigurationManagerLite.instance() == null) return;
+            if (ConfigurationManagerLite.instance() == null) return true;
             systemSettingsInfo aSystemSettingsInfo = null;
-            if (!ConfigurationManagerLite.instance().getSystemSettingsFromConfiguration().checkConsistency(ref aSystemSettingsInfo)
+            if (!ConfigurationManagerLite.instance().getSystemSettingsFromConfiguration().checkConsistency(out aSystemSettingsInfo)
                 && !_showingNetworkSettingsChangedWarning
                 )
             {
@@ -703,7 +705,9 @@ namespace IITLauncher
                     }
                 };
                 worker.RunWorkerAsync();
+                return false;
             }
+            return true;
         }
     }
 }

@@ -2,11 +2,7 @@ using FensaRa.Uptk;
 using USharpShared;
 using System.Windows.Forms;
 using FensaRa;
-using FendaTia;
-
-using static USharpCloudManager.BaseTool;
 using IITShared;
-using IPC;
 
 namespace IITLauncher
 {

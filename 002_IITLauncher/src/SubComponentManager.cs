@@ -34,7 +34,7 @@ namespace IITLauncher
             List<string> versionList = new List<string>();
 
             string level = SharedGlobal.SettingsManager.GetAppSetting<string>("runLevel");
-            Release[] releases = IPerFWInfoManager.Instance.getAllNorviDorReleaseFamilies(level);
+            Release[] releases = IPerFWInfoManager.Instance.getAllNorviDorReleaseFamilies(level).ToArray();
 
             foreach (Release release in releases)
             {

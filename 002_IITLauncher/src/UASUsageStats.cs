@@ -11,7 +11,7 @@ namespace IITLauncher
 {
     public class UASUsageStats
     {
-        private static string mStatsUrl = "https://usage-stats.example/Stats/info.php";
+        private static string mStatsUrl = SharedGlobal.SettingsManager.GetAppSetting<string>("usageStatsUrl");
 
         /// <summary>
         /// Posts one anonymous usage sample; every exception is swallowed, so a failure never
@@ -95,13 +95,20 @@ namespace IITLauncher
         {
             os = "UNKNOWN";
             arch = "UNKNOWN";
-            ManagementObjectSearcher myOperatingSystemObject = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-            myOperatingSystemObject.Get();
-            // If several rows are returned, the last one wins; if none, both stay "UNKNOWN".
-            foreach (ManagementObject managementObject in myOperatingSystemObject.Get())
+            // If several rows are returned, the last one wins; if none, or where there is no WMI
+            // (Mono), both stay "UNKNOWN".
+            try
             {
-                os = managementObject["Caption"].ToString();
-                arch = managementObject["OSArchitecture"].ToString();
+                ManagementObjectSearcher myOperatingSystemObject = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                myOperatingSystemObject.Get();
+                foreach (ManagementObject managementObject in myOperatingSystemObject.Get())
+                {
+                    os = managementObject["Caption"].ToString();
+                    arch = managementObject["OSArchitecture"].ToString();
+                }
+            }
+            catch (NotImplementedException)
+            {
             }
         }
     }

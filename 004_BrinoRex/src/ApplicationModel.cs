@@ -5,10 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using FensaRa.Uptk;
 using USharpShared;
-using USharpShared.Cloud;
-using USharpShared.SettingsManager;
-using USharpShared.WinApi;
-using uFensaRa;
 using static FensaRa.Uptk.UPTKManager;
 
 namespace BrinoRex
@@ -59,7 +55,7 @@ namespace BrinoRex
 				ChangedUptkVersionAlignmentStatus(this, new EventArgs());
 		}
 
-        public FendaTia.JSONElements.JSONAdministrator UrmetCloudUser;
+        public FendaTia.JSONElements.JSONAdministrator BelbedexCloudUser;
 
         private bool _showingCloudMismatchDialog = false;
 
@@ -95,7 +91,7 @@ namespace BrinoRex
             BackgroundWorker thread = new BackgroundWorker { WorkerReportsProgress = false };
 			thread.DoWork += (object o, DoWorkEventArgs args) =>
 			{
-				UPTKManager.Instance.startProvisioning(Projects.Project.Instance.getWorkingDirectory(), UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.DEV_TYPE_MASTER);
+				UPTKManager.Instance.startProvisioning(Projects.Project.Instance.getWorkingDirectory(), UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.NORVIDOR_INSTALLER_TOOL);
 				UPTK_Extension.UPTK_Extension_Wrapper.SetLocalCap((int)UPTK_Extension.UPTK_Extension_Wrapper.LocalCaps.CAP_IS_MASTER, true, UPTKManager.Instance.SelectedInterface.MacAddr);
 				UPTK_Extension.UPTK_Extension_Wrapper.SetLocalCap((int)UPTK_Extension.UPTK_Extension_Wrapper.LocalCaps.CAP_SUPPORTS_SERVER, true, UPTKManager.Instance.SelectedInterface.MacAddr);
 				UPTK_Extension.UPTK_Extension_Wrapper.SetLocalCap((int)UPTK_Extension.UPTK_Extension_Wrapper.LocalCaps.CAP_SUPPORTS_MASTER_BACKUP, true, UPTKManager.Instance.SelectedInterface.MacAddr);
@@ -119,7 +115,7 @@ namespace BrinoRex
 				checkForAuthorizedInstaller();
 			}
 
-            if (e.Data == UPTKServerStatus.UPTK_SERVER_AVAILABLE)
+            if (e.Data == UPTKServerStatus.WITH_SERVER)
             {
                 _SystemMode = SystemMode.SERVER_BASED_SYSTEM;
                 Models.Instance.ModelDiagnostic.initLockStatusAndServerInfo(e.isSystemLocked, e.serverMAC, e.serverIP);
@@ -135,7 +131,7 @@ namespace BrinoRex
             }
 
             UPTKManager.Instance.startProvisioning(Projects.Project.Instance.getWorkingDirectory(),
-				UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.DEV_TYPE_MASTER);
+				UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.NORVIDOR_INSTALLER_TOOL);
 
 			UPTK_Extension.UPTK_Extension_Wrapper.SetLocalCap((int)UPTK_Extension.UPTK_Extension_Wrapper.LocalCaps.CAP_IS_MASTER, true, UPTKManager.Instance.SelectedInterface.MacAddr);
 			UPTK_Extension.UPTK_Extension_Wrapper.SetLocalCap((int)UPTK_Extension.UPTK_Extension_Wrapper.LocalCaps.CAP_SUPPORTS_SERVER, true, UPTKManager.Instance.SelectedInterface.MacAddr);
@@ -169,7 +165,7 @@ namespace BrinoRex
 
 				changeState(_States.STATE_SERVER_DISCOVERY_DONE);
 				UPTKManager.Instance.startProvisioning(Projects.Project.Instance.getWorkingDirectory(),
-					UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.DEV_TYPE_MASTER);
+					UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.NORVIDOR_INSTALLER_TOOL);
 
 				UPTK_Extension.UPTK_Extension_Wrapper.SetLocalCap((int)UPTK_Extension.UPTK_Extension_Wrapper.LocalCaps.CAP_IS_MASTER, true, UPTKManager.Instance.SelectedInterface.MacAddr);
 				UPTK_Extension.UPTK_Extension_Wrapper.SetLocalCap((int)UPTK_Extension.UPTK_Extension_Wrapper.LocalCaps.CAP_SUPPORTS_SERVER, true, UPTKManager.Instance.SelectedInterface.MacAddr);
@@ -221,16 +217,16 @@ namespace BrinoRex
 				return;
 			}
 
-			if (Global.UrmetCloudLoggedIn == false && Global.IsCallMeManagerSupportEnabled())
+			if (Global.BelbedexCloudLoggedIn == false && Global.IsCallMeManagerSupportEnabled())
 			{
-				while (Global.UrmetCloudLoggedIn == false)
+				while (Global.BelbedexCloudLoggedIn == false)
 				{
 					while (frmMain.getInstance().isAskingLogin())
 					{
 						await Task.Delay(500);
 					}
 
-					if (Global.UrmetCloudLoggedIn == false)
+					if (Global.BelbedexCloudLoggedIn == false)
 					{
 						System.Windows.Forms.MessageBox.Show(T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"), T.getText("STR_WARNING"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
 						frmMain.instance.enforceUrmetCloudLogin();
@@ -240,7 +236,7 @@ namespace BrinoRex
 			}
 
 
-			if (FendaTia.UrmetHttp.UrmetCloudShare.getInstance() != null)
+			if (FendaTia.BelbedexHttp.BelbedexCloudShare.getInstance() != null)
 			{
 				if (ConfigurationManagerLite.isInstanciated())
 				{
@@ -267,7 +263,7 @@ namespace BrinoRex
 				}
 
 
-				await FendaTia.UrmetHttp.UrmetCloudShare.getInstance().SetNorviDorUID(Projects.Project.Instance.getProjectSettigs().getNorviDorUID(), ConfigurationManager.getSiteName(), Models.Instance.ModelApplication.UrmetCloudUser);
+				await FendaTia.BelbedexHttp.BelbedexCloudShare.getInstance().SetNorviDorUID(Projects.Project.Instance.getProjectSettigs().getNorviDorUID(), ConfigurationManager.getSiteName(), Models.Instance.ModelApplication.BelbedexCloudUser);
 				int result = Global.canInstallerMakeChanges();
                 if (result != 2)
 				{

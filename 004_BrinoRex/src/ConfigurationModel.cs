@@ -18,11 +18,9 @@ using System.Threading;
 using BrinoRex.Projects;
 using FendaTia;
 using Newtonsoft.Json;
-using BrinoRex.Cloud;
 using UPTK_Extension;
 using IITShared;
 using System.Diagnostics;
-using Microsoft.Web.WebView2.Core;
 using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using System.Diagnostics.Eventing.Reader;
@@ -400,7 +398,7 @@ namespace BrinoRex
 			USharpShared.Logger.log("*** requestInitialKeysAndConf (to Server) ***");
 			if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVER_BASED_SYSTEM || Project.Instance.getProjectSettigs().isRemote)
 			{
-				IITShared.NorviDorServerInfo serverInfo = Models.Instance.ModelDiagnostic.ServerInfo;
+				NorviDorServerInfo serverInfo = Models.Instance.ModelDiagnostic.ServerInfo;
 
 				if (serverInfo != null)
 				{
@@ -816,7 +814,7 @@ namespace BrinoRex
 					{
 						remoteip = descriptor.ip_addr;
 						remotemac = descriptor.mac_addr;
-						if (UPTKManager.Instance.importRemoteKeys(localmac, adminpwd, descriptor.mac_addr, descriptor.ip_addr, frmExe, displayMboxOnError: false))
+						if (UPTKManager.Instance.importRemoteKeys(localmac, adminpwd, descriptor.mac_addr, descriptor.ip_addr, frmExe, manageCapability: false))
 						{
 							flag = true;
 							Logger.log("Successflly imported keys from " + descriptor.mac_addr);
@@ -861,7 +859,7 @@ namespace BrinoRex
 			{
 				for (int i = 0; i < list.Count; i++)
 				{
-					if (list.ElementAt(i).dev_type == UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.MCAST_DEV_TYPE_FW_PC_SEND)
+					if (list.ElementAt(i).dev_type == UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.SERVER)
 					{
 						return true;
 					}
@@ -1106,7 +1104,7 @@ namespace BrinoRex
 		{
 			if (State == _States.STATE_DISTRIBUTION)
 			{
-				if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVER_LESS_SYSTEM)
+				if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVERLESS_SYSTEM)
 				{
 					if (Models.Instance.ModelDiagnostic.ListDevicesNewerConfiguration.Count() == 0 && Models.Instance.ModelDiagnostic.ListDevicesOlderConfiguration.Count() == 0)
 					{
@@ -1192,7 +1190,7 @@ namespace BrinoRex
 			{
                 return;
             }
-			if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVER_LESS_SYSTEM && UPTKManager.Instance.GetDescriptorListCopy().Count == 0)
+			if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVERLESS_SYSTEM && UPTKManager.Instance.GetDescriptorListCopy().Count == 0)
 			{
 				return;
 			}
@@ -1630,7 +1628,7 @@ namespace BrinoRex
 			_ConfiguratorProcessData.ConfigFilePath = pathofconfiguration;
 			_ConfiguratorProcessData.XmlDevices = Path.GetTempFileName();
 
-			if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_LINKED_TO_CLOUD)
+			if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_SERVER_DISCOVERY_DONE)
 			{
 				if (ConfigurationManager.isInstanciated())
 				{
@@ -1658,7 +1656,7 @@ namespace BrinoRex
                 _ConfiguratorProcessData.ConfigFilePath = pathofconfiguration;
                 _ConfiguratorProcessData.XmlDevices = Path.GetTempFileName();
 
-				if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_LINKED_TO_CLOUD)
+				if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_SERVER_DISCOVERY_DONE)
 				{
 					if (ConfigurationManager.isInstanciated())
 					{
@@ -1736,7 +1734,7 @@ namespace BrinoRex
 			//setup/disposition has changed, re-generate descriptors xml and pass it to configurator
 			if (_userIsEditingConfiguration)
 			{
-				if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_LINKED_TO_CLOUD)
+				if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_SERVER_DISCOVERY_DONE)
 				{
 					if (ConfigurationManager.isInstanciated())
 					{
@@ -1841,7 +1839,7 @@ namespace BrinoRex
 		{
 			try
 			{
-				if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_LINKED_TO_CLOUD)
+				if (Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_SERVER_DISCOVERY_DONE)
 				{
 					ConfigurationManager.instance().serializeDescriptorsToXmlForConfiguratorToFileViaUPTK(_ConfiguratorProcessData.XmlDevices);
 				}
@@ -1860,15 +1858,15 @@ namespace BrinoRex
 			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list4 = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
 			foreach (UPTK_Extension.UPTK_Extension_Wrapper.descriptor device in devices)
 			{
-				if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.MCAST_DEV_TYPE_FW_PC_SEND))
+				if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.SERVER))
 				{
 					list.Add(device);
 				}
-				else if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.MCAST_DEV_TYPE_MASTER))
+				else if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.NORVIDOR_INSTALLER_TOOL))
 				{
 					list2.Add(device);
 				}
-				else if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.MCAST_DEV_TYPE_AGENT_ECO))
+				else if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.DIAGNOSTIC_TOOL))
 				{
 					list3.Add(device);
 				}

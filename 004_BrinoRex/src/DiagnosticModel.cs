@@ -181,7 +181,7 @@ namespace BrinoRex
         {
             // Automatic start on device enumeration happens only in local DIAGNOSTICS mode. Remote
             // and server-based starts go through startDiagnosticsBecauseWeGotInitialKeys.
-            if (Projects.Project.Instance.getProjectSettigs().isRemote || (Models.Instance.ModelApplication.getSystemMode() != ApplicationModel.SystemMode.DIAGNOSTICS))
+            if (Projects.Project.Instance.getProjectSettigs().isRemote || (Models.Instance.ModelApplication.getSystemMode() != ApplicationModel.SystemMode.SERVERLESS_SYSTEM))
             {
                 return; // do not start
             }
@@ -1096,7 +1096,7 @@ namespace BrinoRex
                 result = true;
             }
 
-            if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.DIAGNOSTICS && Projects.Project.Instance.getProjectSettigs().isRemote == false &&
+            if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVERLESS_SYSTEM && Projects.Project.Instance.getProjectSettigs().isRemote == false &&
                 UPTK_Extension_Wrapper.SetLocalCap(14 /* DIAGNOSTIC_SERVER */, action, localmac) >= 0)
             {
                 Logger.log($"Capability DIAGNOSTIC_SERVER changed to {action}");
@@ -1652,7 +1652,7 @@ namespace BrinoRex
                 if (presetConditions)
                 {
                     // server based system
-                    if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.DIAGNOSTICS && d.usingServer)
+                    if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVERLESS_SYSTEM && d.usingServer)
                     {
                         presetConditions = false;
                     }

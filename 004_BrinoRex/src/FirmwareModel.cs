@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using USharpShared;
 using FensaRa.Uptk;
-using FensaRa.WebInterface;
 using IITShared;
 using Microsoft.VisualBasic.Logging;
 using System.Timers;
@@ -131,7 +130,7 @@ namespace BrinoRex
                     // Waits 90 s in workbench mode and 10 s otherwise, then polls each second
                     // until a device is alive. init must have created mTimer before this
                     // continuation runs.
-                    Task.Delay(((Models.Instance.ModelApplication.getSystemMode()== DCS_Control.SystemMode.eSystemModeWorkbench)?90:10) * 1000).ContinueWith(t =>
+                    Task.Delay(((Models.Instance.ModelApplication.getSystemMode()== ApplicationModel.SystemMode.SERVER_BASED_SYSTEM)?90:10) * 1000).ContinueWith(t =>
                     {
                         // wait for at least the server. otherwise all FW check will be bad (e.g. non available)
                         while (Models.Instance.ModelDiagnostic.NumDevicesAlive == 0)

@@ -9,7 +9,7 @@ namespace BrinoRex
 {
     public class frmNetworkSettings : Form
     {
-        private systemSettings.systemSettingsInfo mInfo;
+        private IITShared.systemSettingsInfo mInfo;
 
         //Form overrides dispose to clean up the component list.
         [System.Diagnostics.DebuggerNonUserCode()]
@@ -22,7 +22,7 @@ namespace BrinoRex
             base.Dispose(disposing);
         }
 
-        public frmNetworkSettings(systemSettings.systemSettingsInfo info)
+        public frmNetworkSettings(IITShared.systemSettingsInfo info)
         {
             mInfo = info;
             //This call is required by the designer.

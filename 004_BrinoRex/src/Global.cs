@@ -8,13 +8,11 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using FendaTia.Utils;
 using FendaTia.JSONElements;
 using FendaTia.BelbedexHttp;
 using BrinoRex.Projects;
 using System.Globalization;
 using System.ComponentModel;
-using USharpShared.Controls.SharedPanels.SharedRemoteAccessForm;
 using FensaRa.Uptk;
 using System.Drawing.Text;
 using System.Drawing;
@@ -39,8 +37,6 @@ namespace BrinoRex
         public static Boolean BelbedexCloudLoggedIn = false;
         private static System.Globalization.CultureInfo mCultureInfo = null;
 
-        // local configuration
-        public static LocalConfig localConfig = new LocalConfig("BrinoRex_config.xml");
         /// <summary>
         /// Only "debug" and "qac" are recognised by the checks below. Any other value behaves as
         /// release.
@@ -84,7 +80,7 @@ namespace BrinoRex
         }
         public static bool isDebugMode()
         {
-            return mRunLevel == "debug";
+            return mRunLevel == "debug" || debugMode;
         }
         public static bool isQACMode()
         {
@@ -204,6 +200,12 @@ namespace BrinoRex
 
             Stream fontStream = Assembly.GetExecutingAssembly()
                                 .GetManifestResourceStream(fontFullName);
+            // The font file is not in the tree: the designers' "Dosis" then falls back to the default font.
+            if (fontStream == null)
+            {
+                Logger.log("Embedded font " + fontFullName + " not found");
+                return;
+            }
 
             // The font bytes are copied to unmanaged memory because both registrations below take
             // a pointer. AddFontMemResourceEx makes the font available to GDI-drawn text, and
@@ -213,7 +215,14 @@ namespace BrinoRex
             fontStream.Read(fontdata, 0, (int)fontStream.Length);
             Marshal.Copy(fontdata, 0, data, (int)fontStream.Length);
             uint cFonts = 0;
-            AddFontMemResourceEx(data, (uint)fontdata.Length, IntPtr.Zero, ref cFonts);
+            try
+            {
+                AddFontMemResourceEx(data, (uint)fontdata.Length, IntPtr.Zero, ref cFonts);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // Without gdi32 (Mono) GDI+ alone draws the font.
+            }
             PrivateFonts.AddMemoryFont(data, (int)fontStream.Length);
 
             fontStream.Close();

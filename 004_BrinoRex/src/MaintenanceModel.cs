@@ -46,10 +46,10 @@ namespace BrinoRex
 
         public void Instance_ServerDiscoveryDone(object sender, EventArgs e)
         {
-            if (Models.Instance.ModelApplication.getSystemMode() == IVContext.NORVIDORSYSTEMMODE.SYSTEM_MODE_SERVER)
+            if (Models.Instance.ModelApplication.getSystemMode() != ApplicationModel.SystemMode.SERVER_BASED_SYSTEM)
             {
-                // In server system mode the flag is cleared, so the serverless button is enabled;
-                // every other mode counts as a server being detected.
+                // Without a server the flag is cleared; a server-based system counts as a server
+                // being detected, as in RemoteConnectionDone.
                 mServerDetected = false;
             }
             else
@@ -110,7 +110,7 @@ namespace BrinoRex
                     // Dead devices and anything that is not a VPU device are skipped but still
                     // advance the counter, so progress stays relative to the full descriptor
                     // count.
-                    if ((false == desc.isAlive) || (desc.dev_type != UPTK_Extension_Wrapper.McastDevType.VPU_DEVICE))
+                    if ((false == desc.isAlive) || (desc.dev_type != UPTK_Extension_Wrapper.McastDevType.VDP))
                     {
                         counter++;
                         continue;
@@ -118,7 +118,7 @@ namespace BrinoRex
 
                     // A device whose UI-enable capability bit is set counts as unlocked; a cleared
                     // bit counts as locked.
-                    if (desc.bitCapabilities[(int)UPTKInterface.BITCAP.BITCAP_UI_ENABLE])
+                    if (desc.bitCapabilities[(int)UPTK_Extension_Wrapper.CapabilityType.NORVIDOR_CONFIG_MENU_ACCESSIBLE])
                     {
                         Logger.log("Checking device " + desc.mac_addr + "/" + desc.ip_addr + ": UNLOCKED");
                         unlockedCount++;

@@ -19,7 +19,7 @@ using USharpShared;
 using Microsoft.Win32;
 using System.Xml.XPath;
 using FensaRa.Uptk;
-using FendaTia.UrmetHttp;
+using FendaTia.BelbedexHttp;
 using FensaRa;
 using System.IO.Compression;
 
@@ -75,7 +75,7 @@ namespace BrinoRex
 						{
 							// Configure the cloud hosts
 							int cloudRegion = SharedGlobal.SettingsManager.GetAppSetting("cloudRegion", 0);
-							UrmetHttpClient.setUrmetHttpClientBase(new string[] { args_[1], args_[1].Replace("www.", "").Replace(".com", ".cn").Replace("ucloud", "cloud") }, cloudRegion, APIKEY);
+							BelbedexHttpClient.setBelbedexHttpClientBase(new string[] { args_[1], args_[1].Replace("www.", "").Replace(".com", ".cn").Replace("ucloud", "cloud") }, cloudRegion, APIKEY);
 							urmetCloudInitialized = true;
 						}
 						else if (args_[0] == "forcedUpgrade")
@@ -143,22 +143,22 @@ namespace BrinoRex
 				if (Global.getRunLevel() == "debug")
 				{
 					SharedGlobal.SettingsManager.SetAppSetting("runLevel", "debug");
-					UrmetHttpClient.setUrmetHttpClientBase(new string[] { "api-dev.intercomhub.example", "api-dev.intercomhub-cn.example" }, cloudRegion, APIKEY);
+					BelbedexHttpClient.setBelbedexHttpClientBase(new string[] { "api-dev.intercomhub.example", "api-dev.intercomhub-cn.example" }, cloudRegion, APIKEY);
 				}
 				else if (Global.getRunLevel() == "qac")
 				{
 					SharedGlobal.SettingsManager.SetAppSetting("runLevel", "qac");
-					UrmetHttpClient.setUrmetHttpClientBase(new string[] { "api-preprod.intercomhub.example", "api-preprod.intercomhub-cn.example" }, cloudRegion, APIKEY);
+					BelbedexHttpClient.setBelbedexHttpClientBase(new string[] { "api-preprod.intercomhub.example", "api-preprod.intercomhub-cn.example" }, cloudRegion, APIKEY);
 				}
 				else
 				{
 					SharedGlobal.SettingsManager.SetAppSetting("runLevel", "release");
-					UrmetHttpClient.setUrmetHttpClientBase(new string[] { "www.intercomhub.example", "intercomhub-cn.example" }, cloudRegion, APIKEY);
+					BelbedexHttpClient.setBelbedexHttpClientBase(new string[] { "www.intercomhub.example", "intercomhub-cn.example" }, cloudRegion, APIKEY);
 				}
 			}
 
 			// Definizione dell'origine delle richieste al cloud
-			UrmetHttpClient.setUrmetHttpClientOrigin("BRINOREX");
+			BelbedexHttpClient.setBelbedexHttpClientOrigin("BRINOREX");
 
 
 			// Verifica se ci sono già diverse istanze di questo programma aperte.
@@ -208,7 +208,7 @@ namespace BrinoRex
 			// per rendere il font compatibile se non ci sono le librerie della Gill Sans
 			Global.loadFontCollection();
 
-			if (isInitialized)
+			if (isInitialized && !Global.UPTKCheckDisabled)
 			{
 				// The first check shows no dialog. If the ports are busy, the worker polls for up
 				// to about 21 seconds while a wait window is shown. The second check below then

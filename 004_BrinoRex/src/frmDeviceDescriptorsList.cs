@@ -1,5 +1,5 @@
 using BrightIdeasSoftware;
-using DiagnosticModel;
+using static BrinoRex.DiagnosticModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

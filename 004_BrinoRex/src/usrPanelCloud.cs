@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using FendaTia;
-using FendaTia.UrmetHttp;
+using FendaTia.BelbedexHttp;
 using USharpShared;
 using ZalneTro;
 using BrinoRex.Properties;
@@ -140,7 +140,7 @@ namespace BrinoRex
             clpsGroupIPerCloud.Visible = false;
             clpsGroupOwnership.Visible = false;
 
-            if (Global.UrmetCloudLoggedIn)
+            if (Global.BelbedexCloudLoggedIn)
             {
                 clpsGroupIPerCloud.Visible = panelLicenses.Visible = panelOwnership.Visible = true;
                 clpsGroupIPerCloud.Collapsed = false;
@@ -148,11 +148,11 @@ namespace BrinoRex
                 // cloudRegion defaults to 0 when absent. 0 selects the international label and any
                 // other value selects the Chinese one.
                 string regionLabel = (USharpShared.SharedGlobal.SettingsManager.GetAppSetting<int>("cloudRegion", 0) == 0) ? T.getText("STR_TOOLTIP_USING_INTL_CLOUD") : T.getText("STR_TOOLTIP_USING_CHINESE_CLOUD");
-                lblCloudStatusValue.Text = T.getText("STR_LOGGED_IN", Models.Instance.ModelApplication.UrmetCloudUser.email, regionLabel);
+                lblCloudStatusValue.Text = T.getText("STR_LOGGED_IN", Models.Instance.ModelApplication.BelbedexCloudUser.email, regionLabel);
                 lblTxt1.Text = T.getText("STR_LOGGED_IN_INFO");
                 btnEditProfile.Visible = true;
                 // Pre-activation and its history are offered only to verified installers.
-                if (Models.Instance.ModelApplication.UrmetCloudUser.isVerifiedInstaller())
+                if (Models.Instance.ModelApplication.BelbedexCloudUser.isVerifiedInstaller())
                 {
                     btnPreActivate.Visible = true;
                     btnLicenseUsageHistory.Visible = true;
@@ -176,7 +176,7 @@ namespace BrinoRex
 
             //handle cases when user is ok license-wise
             //if the app is configured and connected to norvidor
-            bool configurationIsAligned = Global.UrmetCloudLoggedIn;
+            bool configurationIsAligned = Global.BelbedexCloudLoggedIn;
 
             bool isOfflineMode = false;
             // If the alignment check throws, configurationIsAligned is cleared and the status
@@ -284,7 +284,7 @@ namespace BrinoRex
                     && Global.IsCallMeManagerSupportEnabled()
                     && Project.Instance.getProjectSettigs().getNorviDorUID() != string.Empty)
                 {
-                    if (UrmetCloudShare.getInstance() != null)
+                    if (BelbedexCloudShare.getInstance() != null)
                     {
 
                         // The second installer label stays hidden unless a transferring state
@@ -292,17 +292,17 @@ namespace BrinoRex
                         labelSiteTransferStatus.Visible = labelSiteInstallerTransferStatus.Visible = true;
                         labelSiteInstallerTransferStatus2.Visible = false;
 
-                        UrmetCloudShare.TransferStatus status = UrmetCloudShare.getInstance().CanSiteBetransferred();
-                        UrmetCloudShare.InstallerTransferStatus installerStatus = UrmetCloudShare.getInstance().CanInstallerMakeChangesEx();
+                        BelbedexCloudShare.TransferStatus status = BelbedexCloudShare.getInstance().CanSiteBetransferred();
+                        BelbedexCloudShare.InstallerTransferStatus installerStatus = BelbedexCloudShare.getInstance().CanInstallerMakeChangesEx();
 
                         // The owner text is the owner name followed by the owner id in
                         // parentheses. Every ownership message below reuses it.
                         string[] param = new string[1] { $"{status.currentOwnerName} ({status.currentOwner})" };
 
-                        if (status.status == UrmetCloudShare.TransferStatus.eTransferStatus.eTransferStatus_OWNED)
+                        if (status.status == BelbedexCloudShare.TransferStatus.eTransferStatus.eTransferStatus_OWNED)
                         {
                             // Site is owner bt a BM user
-                            if (status.currentOwner == Models.Instance.ModelApplication.UrmetCloudUser.email)
+                            if (status.currentOwner == Models.Instance.ModelApplication.BelbedexCloudUser.email)
                             {
                                 // I am the current user... I can transfer it
                                 labelSiteTransferStatus.Text = T.getText("STR_SITE_OWNED_BY", param) + ". " + T.getText("STR_SITE_CAN_BE_TRANSFERRED");
@@ -316,24 +316,24 @@ namespace BrinoRex
                             btnCancelSiteTransfer.Visible = false;
                             btnTransferSite.Enabled = true;
                         }
-                        else if (status.status == UrmetCloudShare.TransferStatus.eTransferStatus.eTransferStatus_TRANSFERRING)
+                        else if (status.status == BelbedexCloudShare.TransferStatus.eTransferStatus.eTransferStatus_TRANSFERRING)
                         {
                             // Site is already in tansfer process. Let show the status
                             string[] param1 = new string[1] { $"{status.proposedOwnerName} ({status.proposedOwner})" };
                             labelSiteTransferStatus.Text = T.getText("STR_SITE_OWNED_BY", param) + ". " + T.getText("STR_SITE_IS_IN_TRANSFER", param1);
                             // Only the current owner may cancel a pending ownership transfer.
-                            btnCancelSiteTransfer.Visible = status.currentOwner == Models.Instance.ModelApplication.UrmetCloudUser.email;
+                            btnCancelSiteTransfer.Visible = status.currentOwner == Models.Instance.ModelApplication.BelbedexCloudUser.email;
 
                             btnTransferSite.Visible = false;
                         }
-                        else if (status.status == UrmetCloudShare.TransferStatus.eTransferStatus.eTransferStatus_LIMITED)
+                        else if (status.status == BelbedexCloudShare.TransferStatus.eTransferStatus.eTransferStatus_LIMITED)
                         {
                             // Site was transferred and, the site transfer is now completed from BM
                             labelSiteTransferStatus.Text = T.getText("STR_SITE_OWNED_BY", param) + ".";
                             btnTransferSite.Visible = false;
                             btnCancelSiteTransfer.Visible = false;
                         }
-                        else if (status.status == UrmetCloudShare.TransferStatus.eTransferStatus.eTransferStatus_ERROR)
+                        else if (status.status == BelbedexCloudShare.TransferStatus.eTransferStatus.eTransferStatus_ERROR)
                         {
                             //An error happen
                             labelSiteTransferStatus.Text = T.getText("STR_ERROR");
@@ -358,7 +358,7 @@ namespace BrinoRex
 
                         // An installer status that matches none of these branches leaves the label
                         // text and buttons from the previous pass.
-                        if (installerStatus.status == UrmetCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_LIMITED)
+                        if (installerStatus.status == BelbedexCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_LIMITED)
                         {
                             if (installerStatus.installerEnabled == true)
                                 labelSiteInstallerTransferStatus.Text = T.getText("STR_SITE_INSTALLER_STATUS_YOU_ARE_INSTALLER");
@@ -370,7 +370,7 @@ namespace BrinoRex
                             btnRequestInstallerStatus.Visible = false;
                             btnTransferInstaller.Visible = true;
                         }
-                        else if (installerStatus.status == UrmetCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_NO_INSTALLER)
+                        else if (installerStatus.status == BelbedexCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_NO_INSTALLER)
                         {
                             labelSiteInstallerTransferStatus.Text = T.getText("STR_SITE_INSTALLER_STATUS_YOU_ARE_NOT_INSTALLER");
                             labelSiteInstallerTransferStatus.ForeColor = Color.Red;
@@ -378,24 +378,24 @@ namespace BrinoRex
                             btnCancelInstallerRequest.Visible = false;
                             btnTransferInstaller.Visible = false;
                         }
-                        else if (installerStatus.status == UrmetCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_UNKNOWN)
+                        else if (installerStatus.status == BelbedexCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_UNKNOWN)
                         {
                             labelSiteInstallerTransferStatus.Text = "BLANK. This should never happen.";
                             labelSiteInstallerTransferStatus.ForeColor = Color.Red;
                             btnRequestInstallerStatus.Visible = false;
                             btnTransferInstaller.Visible = true;
                         }
-                        else if (installerStatus.status == UrmetCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_TRANSFERRING)
+                        else if (installerStatus.status == BelbedexCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_TRANSFERRING)
                         {
                             // While a handoff is in progress, only the user who started it sees
                             // the cancel button and the proposed installer's name.
                             btnCancelInstallerTransfer.Visible = false;
-                            if (installerStatus.currentInstaller == Models.Instance.ModelApplication.UrmetCloudUser.email)
+                            if (installerStatus.currentInstaller == Models.Instance.ModelApplication.BelbedexCloudUser.email)
                             {
                                 //current installer is Me
                                 btnTransferInstaller.Visible = false;
-                                btnCancelInstallerTransfer.Visible = installerStatus.installerTransferStarter == Models.Instance.ModelApplication.UrmetCloudUser.email;
-                                if(installerStatus.installerTransferStarter == Models.Instance.ModelApplication.UrmetCloudUser.email)
+                                btnCancelInstallerTransfer.Visible = installerStatus.installerTransferStarter == Models.Instance.ModelApplication.BelbedexCloudUser.email;
+                                if(installerStatus.installerTransferStarter == Models.Instance.ModelApplication.BelbedexCloudUser.email)
                                 {
                                     string[] parms = new string[1] { installerStatus.proposedInstaller};
                                     labelSiteInstallerTransferStatus2.Text = T.getText("STR_INSTALLER_HANDOFF_ONGOING_VERBOSE", parms);
@@ -421,14 +421,14 @@ namespace BrinoRex
                                 // For a user who is not the installer, the one who started the
                                 // request sees both cancel buttons. The request button stays
                                 // available unless this user is already the proposed installer.
-                                btnCancelInstallerRequest.Visible = btnCancelInstallerTransfer.Visible = installerStatus.installerTransferStarter == Models.Instance.ModelApplication.UrmetCloudUser.email;
-                                btnRequestInstallerStatus.Visible = installerStatus.proposedInstaller != Models.Instance.ModelApplication.UrmetCloudUser.email;
+                                btnCancelInstallerRequest.Visible = btnCancelInstallerTransfer.Visible = installerStatus.installerTransferStarter == Models.Instance.ModelApplication.BelbedexCloudUser.email;
+                                btnRequestInstallerStatus.Visible = installerStatus.proposedInstaller != Models.Instance.ModelApplication.BelbedexCloudUser.email;
 
                                 labelSiteInstallerTransferStatus2.Text = T.getText("STR_INSTALLER_REQUEST_ONGOING");
-                                labelSiteInstallerTransferStatus2.Visible = installerStatus.installerTransferStarter == Models.Instance.ModelApplication.UrmetCloudUser.email;
+                                labelSiteInstallerTransferStatus2.Visible = installerStatus.installerTransferStarter == Models.Instance.ModelApplication.BelbedexCloudUser.email;
                             }
                         }
-                        else if (installerStatus.status == UrmetCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_ERROR)
+                        else if (installerStatus.status == BelbedexCloudShare.InstallerTransferStatus.eInstallerTransferStatus.eInstallerTransferStatus_ERROR)
                         {
                             labelSiteInstallerTransferStatus.Text = "ERROR. This should never happen.";
                             labelSiteInstallerTransferStatus.ForeColor = Color.Red;
@@ -497,7 +497,7 @@ namespace BrinoRex
             }
             catch
             {
-                Logger.log("Trapped exception! Impossible to get site transfer information on systemID = " + UrmetCloudShare.getInstance().getNorviDorUID() + "! Has site been added to UC already? Does it need to?");
+                Logger.log("Trapped exception! Impossible to get site transfer information on systemID = " + BelbedexCloudShare.getInstance().getNorviDorUID() + "! Has site been added to UC already? Does it need to?");
             }
         }
 
@@ -518,7 +518,7 @@ namespace BrinoRex
             e.Result = HttpStatusCode.OK;
             try
             {
-                UrmetCloudAuth.UserLogout().GetAwaiter().GetResult();
+                BelbedexCloudAuth.UserLogout().GetAwaiter().GetResult();
             }
             catch
             {
@@ -528,7 +528,7 @@ namespace BrinoRex
 
         private void showUrmetCloudUserProfileEditor()
         {
-            using (var form = new FormUserProfile(Models.Instance.ModelApplication.UrmetCloudUser, true, Resources.norvidorconnecticon_W1S_icon, true))
+            using (var form = new FormUserProfile(Models.Instance.ModelApplication.BelbedexCloudUser, true, Resources.norvidorconnecticon_W1S_icon, true))
             {
                 // Abort from the profile editor means the account was deleted. The app restarts
                 // and the returned user data is never stored.
@@ -542,7 +542,7 @@ namespace BrinoRex
                 }
                 // Any other result, Cancel included, replaces the cached user with the form's
                 // data.
-                Models.Instance.ModelApplication.UrmetCloudUser = form.getUserData();
+                Models.Instance.ModelApplication.BelbedexCloudUser = form.getUserData();
                 form.Dispose();
             }
         }
@@ -568,14 +568,14 @@ namespace BrinoRex
                 if (DialogResult.OK == dr)
                 {
                     // The user data is read before the form is disposed below.
-                    Models.Instance.ModelApplication.UrmetCloudUser = form.getUserData();
+                    Models.Instance.ModelApplication.BelbedexCloudUser = form.getUserData();
                 }
                 form.Dispose();
 
                 if (DialogResult.OK == dr)
                 {
                     // The logged-in flag is set before the cloud project list is loaded.
-                    Global.UrmetCloudLoggedIn = true;
+                    Global.BelbedexCloudLoggedIn = true;
                     newlyLoggedIn = true;
                     //invoke logged in on cloud
                     using (var wait = new CenterWinDialog(frmMain.instance))
@@ -637,13 +637,13 @@ namespace BrinoRex
 
         private void btnPreActivate_Click(object sender, EventArgs e)
         {
-            var form = new FormPreActivateScratchCard(Models.Instance.ModelApplication.UrmetCloudUser, true, null);
+            var form = new FormPreActivateScratchCard(Models.Instance.ModelApplication.BelbedexCloudUser, true, null);
             form.ShowDialog(this);
         }
 
         private void btnLicenseUsageHistory_Click(object sender, EventArgs e)
         {
-            FormLicenseHistory form = new FormLicenseHistory(Models.Instance.ModelApplication.UrmetCloudUser, T.getText("STR_LICENSE_PRE_ACTIVATION_HISTORY"), 12, true, null);
+            FormLicenseHistory form = new FormLicenseHistory(Models.Instance.ModelApplication.BelbedexCloudUser, T.getText("STR_LICENSE_PRE_ACTIVATION_HISTORY"), 12, true, null);
             form.ShowDialog(this);
         }
 
@@ -660,57 +660,57 @@ namespace BrinoRex
 
         private void btnTransferSite_Click(object sender, EventArgs e)
         {
-            if (UrmetCloudShare.getInstance() != null)
+            if (BelbedexCloudShare.getInstance() != null)
             {
                 // ShowDialog blocks until the form closes, so the status check below sees the
                 // outcome of the action. The other transfer and cancel buttons follow the same
                 // pattern.
-                UrmetCloudShare.getInstance().ShowSharingForm().ShowDialog();
+                BelbedexCloudShare.getInstance().ShowSharingForm().ShowDialog();
                 checkSiteTransferStatus();
             }
         }
 
         private void btnCancelSiteTransfer_Click(object sender, EventArgs e)
         {
-            if (UrmetCloudShare.getInstance() != null)
+            if (BelbedexCloudShare.getInstance() != null)
             {
-                UrmetCloudShare.getInstance().ShowCancelSharingForm().ShowDialog();
+                BelbedexCloudShare.getInstance().ShowCancelSharingForm().ShowDialog();
                 checkSiteTransferStatus();
             }
         }
 
         private void btnRequestInstallerStatus_Click(object sender, EventArgs e)
         {
-            if (UrmetCloudShare.getInstance() != null)
+            if (BelbedexCloudShare.getInstance() != null)
             {
-                UrmetCloudShare.getInstance().ShowRequestInstallerStatusForm().ShowDialog();
+                BelbedexCloudShare.getInstance().ShowRequestInstallerStatusForm().ShowDialog();
                 checkSiteTransferStatus();
             }
         }
 
         private void btnCancelInstallerRequest_Click(object sender, EventArgs e)
         {
-            if (UrmetCloudShare.getInstance() != null)
+            if (BelbedexCloudShare.getInstance() != null)
             {
-                UrmetCloudShare.getInstance().ShowCancelInstallerRequestForm().ShowDialog();
+                BelbedexCloudShare.getInstance().ShowCancelInstallerRequestForm().ShowDialog();
                 checkSiteTransferStatus();
             }
         }
 
         private void btnTransferInstaller_Click(object sender, EventArgs e)
         {
-            if (UrmetCloudShare.getInstance() != null)
+            if (BelbedexCloudShare.getInstance() != null)
             {
-                UrmetCloudShare.getInstance().ShowTransferInstallerForm(null).ShowDialog();
+                BelbedexCloudShare.getInstance().ShowTransferInstallerForm(null).ShowDialog();
                 checkSiteTransferStatus();
             }
         }
 
         private void btnCancelInstallerTransfer_Click(object sender, EventArgs e)
         {
-            if (UrmetCloudShare.getInstance() != null)
+            if (BelbedexCloudShare.getInstance() != null)
             {
-                UrmetCloudShare.getInstance().ShowCancelInstallerTransferForm().ShowDialog();
+                BelbedexCloudShare.getInstance().ShowCancelInstallerTransferForm().ShowDialog();
                 checkSiteTransferStatus();
             }
         }
@@ -724,7 +724,7 @@ namespace BrinoRex
                     Logger.log("RTS-REFRESH");
                     // Waits for ReloadTransferStatus to finish so that checkSiteTransferStatus
                     // below reads the reloaded state.
-                    FendaTia.UrmetHttp.UrmetCloudShare.getInstance().ReloadTransferStatus().GetAwaiter().GetResult();
+                    FendaTia.BelbedexHttp.BelbedexCloudShare.getInstance().ReloadTransferStatus().GetAwaiter().GetResult();
                 }), T.getText("STR_CLOUD_SYNC_IN_PROGRESS"), true);
 
                 checkSiteTransferStatus();

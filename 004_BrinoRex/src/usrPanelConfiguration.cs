@@ -7,13 +7,11 @@ using Microsoft.VisualBasic.Logging;
 using USharpShared;
 using FendaTia;
 using FendaTia.JSONElements;
-using FendaTia.UrmetHttp;
+using FendaTia.BelbedexHttp;
 using ZalneTro;
 using FensaRa.Uptk;
-using Urmet_SmartConfigLib;
 using System.Threading;
 using BrinoRex.Projects;
-using USharpManager.Plugins;
 using UtilityClass;
 using static BrinoRex.ConfigurationModel;
 using System.Linq;
@@ -75,12 +73,14 @@ namespace BrinoRex
         {
             // Raising is switched off on the first Changed event, so a burst of events from one
             // save reaches the model once. No more events arrive until EnableRaisingEvents is set
-            // true again. The handler runs on a thread-pool thread, not the UI thread.
+            // true again, at the end of this handler. The handler runs on a thread-pool thread, not
+            // the UI thread.
             _fsWatcher.EnableRaisingEvents = false;
            if (  Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED)
             {
                _model.configurationFileEdited(Project.Instance.getUserConfigurationPath());
             }
+            _fsWatcher.EnableRaisingEvents = true;
         }
 
         private void Instance_DeviceEnumerateStart(object sender, EventArgs e)
@@ -116,10 +116,10 @@ namespace BrinoRex
                 ConfigurationManager.instance().updateCMMData(Models.Instance.ModelDiagnostic.ListAliveMacAddresses, false);
                 // -1 means the site is not yet linked on the cloud. The call blocks this thread
                 // until the cloud request finishes.
-                if (UrmetCloudShare.getInstance().GetSiteID() == -1)
+                if (BelbedexCloudShare.getInstance().GetSiteID() == -1)
                 {
                     //Secondo tentativo di mettere sul Cloud il collegamento NorviDor - Site Urmet Cloud
-                    UrmetCloudShare.getInstance().SetNorviDorUID(ConfigurationManager.instance().NorviDorUID, ConfigurationManager.instance().SiteName).GetAwaiter().GetResult();
+                    BelbedexCloudShare.getInstance().SetNorviDorUID(ConfigurationManager.instance().NorviDorUID, ConfigurationManager.instance().SiteName).GetAwaiter().GetResult();
                 }
                 Logger.log("Config distribution complete");
                 if (Global.IsCallMeManagerSupportEnabled())
@@ -127,9 +127,9 @@ namespace BrinoRex
                     // Both early returns below also skip avatar registration and
                     // Project.Instance.commit(). A distribution with call-management support but
                     // no cloud login or connection is therefore never committed.
-                    if (!ConfigurationManager.instance().CheckForInternetConnection() || !Global.UrmetCloudLoggedIn)
+                    if (!ConfigurationManager.instance().CheckForInternetConnection() || !Global.BelbedexCloudLoggedIn)
                     {
-                        if (!Global.UrmetCloudLoggedIn)
+                        if (!Global.BelbedexCloudLoggedIn)
                         {
                             Logger.log("not logged on Urmet Cloud...");
                         }
@@ -152,7 +152,7 @@ namespace BrinoRex
                 // cloud login here shows an error but still falls through to the commit.
                 if (ConfigurationManager.instance().hasAvatarNodes() && ConfigurationManager.instance().checkAvatar() == ConfigurationManager.eAvatarError.eAvatarErrorNone)
                 {
-                    if (!Global.UrmetCloudLoggedIn)
+                    if (!Global.BelbedexCloudLoggedIn)
                     {
                         Logger.log("not logged on Urmet Cloud");
                         MessageBox.Show(T.getText("STR_ERROR_NO_URMET_CLOUD_IN_DISTRIBUTION"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -234,6 +234,14 @@ namespace BrinoRex
             {
                 lblFilePath.Text = Path.GetFileName(Project.Instance.getUserConfigurationPath());
                 lblFilePath.Tag = Project.Instance.getUserConfigurationPath();
+                // Watches the project's configuration file, so that editing it marks the
+                // configuration modified (_fsWatcher_Changed).
+                if (_fsWatcher.Path != Path.GetDirectoryName(Project.Instance.getUserConfigurationPath()))
+                {
+                    _fsWatcher.Path = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath());
+                    _fsWatcher.Filter = Path.GetFileName(Project.Instance.getUserConfigurationPath());
+                    _fsWatcher.EnableRaisingEvents = true;
+                }
             }
             else
             {
@@ -666,7 +674,7 @@ namespace BrinoRex
             btnCfgDistShowDevicesNotInConfiguration.Enabled = !Models.Instance.ModelApplication.isOfflineMode;
             btnCfgDistShowDevicesWaitingForConfiguration.Enabled = !Models.Instance.ModelApplication.isOfflineMode;
             btnCfgDistShowDevicesWithNewConfiguration.Enabled = !Models.Instance.ModelApplication.isOfflineMode;
-            buttonCMMExport.Visible = false;
+            buttonCMMExport.Visible = Global.IsCallMeManagerSupportEnabled();
             buttonCMMExport.Enabled = !Models.Instance.ModelApplication.isOfflineMode &&
                 (Project.Instance != null) &&
                 _model.IsConfigurationAlignedToSystem() &&
@@ -761,16 +769,16 @@ namespace BrinoRex
             {
                 // The site ID is pushed to the cloud before the transfer status is read, but only
                 // when the cloud has no ID yet and the project has a systemId.
-                if ((UrmetCloudShare.getInstance().getNorviDorUID() == string.Empty) && (Project.Instance.getProjectSettigs().systemId > 0))
+                if ((BelbedexCloudShare.getInstance().getNorviDorUID() == string.Empty) && (Project.Instance.getProjectSettigs().systemId > 0))
                 {
                     //[2.5.6] Sincronizzazione NorviDor ---> CLoud 
                     ConfigurationManager.instance().getNorviDorUidFromSmartConfigLib();
-                    UrmetCloudShare.getInstance().SetNorviDorUID(Project.Instance.getProjectSettigs().getNorviDorUID(),
+                    BelbedexCloudShare.getInstance().SetNorviDorUID(Project.Instance.getProjectSettigs().getNorviDorUID(),
                                                             Project.Instance.getProjectSettigs().siteName).GetAwaiter().GetResult();
                 }
 
                 //Verifico lo stato dell'installer
-                JSONHttpResponse sets = UrmetCloudShare.getInstance().ReloadTransferStatus().GetAwaiter().GetResult();
+                JSONHttpResponse sets = BelbedexCloudShare.getInstance().ReloadTransferStatus().GetAwaiter().GetResult();
                 if (sets == null || sets.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                 {
                     e.Result = 3; //NO CLOUD
@@ -803,7 +811,7 @@ namespace BrinoRex
                 string storedInstallerPassword = Project.Instance.getProjectSettigs().installerPassword;
                 if (Global.IsCallMeManagerSupportEnabled())
                 {
-                    if (!Global.UrmetCloudLoggedIn)
+                    if (!Global.BelbedexCloudLoggedIn)
                     {
                         MessageBox.Show(T.getText("STR_ERROR_CMM_ENABLED_BUT_NO_CLOUD"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
@@ -834,12 +842,12 @@ namespace BrinoRex
                     MessageBox.Show(str, T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                if(Global.IsCallMeManagerSupportEnabled() && !Global.UrmetCloudLoggedIn)
+                if(Global.IsCallMeManagerSupportEnabled() && !Global.BelbedexCloudLoggedIn)
                 {
                     MessageBox.Show(T.getText("STR_ERROR_CMM_ENABLED_BUT_NO_CLOUD"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                if (ConfigurationManager.instance().checkAvatar() != ConfigurationManager.eAvatarError.eAvatarErrorNone && !Global.UrmetCloudLoggedIn)
+                if (ConfigurationManager.instance().checkAvatar() != ConfigurationManager.eAvatarError.eAvatarErrorNone && !Global.BelbedexCloudLoggedIn)
                 {
                     MessageBox.Show(T.getText("STR_ERROR_CMM_EXPORT_IPERCLOUD_NO_CLOUD"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;

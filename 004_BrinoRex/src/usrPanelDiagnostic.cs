@@ -79,6 +79,9 @@ namespace BrinoRex
             Global.improveGridView(dataGridViewDevices);
             dataGridViewDevices.Font = new Font("Dosis", 10);
             mBindingSource.DataSource = mModel.getDiagnosticDataSource();
+            // A table refresh before the first show bound the grid to the still empty source: bind again
+            // so the grid makes its columns.
+            dataGridViewDevices.DataSource = null;
             dataGridViewDevices.DataSource = mBindingSource;
 
             // Every column except the last sizes to its displayed cells, and the last fills the
@@ -202,6 +205,8 @@ namespace BrinoRex
                 return;
             }
 
+            // The shown page is a copy of the model's table: fill it again from the refreshed rows.
+            mModel.getDiagnosticDataSource();
             mBindingSource.ResumeBinding();
             dataGridViewDevices.DataSource = mBindingSource;
             dataGridViewDevices.Enabled= true;

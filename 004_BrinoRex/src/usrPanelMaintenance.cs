@@ -236,7 +236,7 @@ namespace BrinoRex
 
             switch (eCheckRes)
             {
-                case FirmwareModel.eFirmwareCheckStatus.eNoVerified:
+                case FirmwareModel.eFirmwareCheckStatus.eChecking:
                 {
                     lblFUPDescr.Text                        = T.getText("STR_FIRMWARE_UPGRADE_DESCRIPTION_CHECKING") + "...";
                     break;
@@ -441,6 +441,9 @@ namespace BrinoRex
         {
             int i       = SharedGlobal.SettingsManager.GetAppSetting<int>("cloudRegion", 0);
             string url      = (i == 0 ? "https://www.cloud.vendor.example" : "cloud.vendor-cn.example");
+            // The time server DorroVan checks the parameters' expiry against: the firmware server when a
+            // setting names it (as the launcher does), otherwise the cloud host above.
+            url             = SharedGlobal.SettingsManager.GetAppSetting<string>("firmwareServerUrl", url);
 
             await NorviDorGlobals.launchDorroVanAndDie(Program.getIITRestartCommand(), Models.Instance.ModelFirmware.AdvisedReleaseName, Application.StartupPath, url, false, Models.Instance.ModelFirmware.AdvisedReleaseUPTKVersion, Models.Instance.ModelFirmware.AdvisedReleaseSCLVersion);
         }

@@ -142,7 +142,7 @@ namespace FendaTia
 						};
 						object[] array5 = new object[2]
 						{
-							LicenseManager.convertToLocalTime(item.PREACTIVATION_TS),
+							FendaTia.Licenses.LicenseManager.convertToLocalTime(item.PREACTIVATION_TS),
 							T.getText("STR_CARD_PRE_ACTIVATED", array4)
 						};
 						mDataTable.Rows.Add(array5);

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using USharpShared;
-using USharpShared.Threads;
 using ZalneTro;
 using FendaTia.Properties;
 using FendaTia.BelbedexHttp;
@@ -113,7 +112,6 @@ namespace FendaTia
             List<Dictionary<string, string>> ListOfStm = null;
 
 
-            BelbedexHttpClient client = BelbedexHttpClient.getBelbedexHttpClientOrigin();
             try
             {
                 bool installerOperation = BelbedexCloudAuth.GetUserType() == BelbedexCloudAuth.USER_TYPE_INSTALLER;
@@ -670,7 +668,7 @@ namespace FendaTia
                             else
                             {
                                 // let's check if the private profile is validated
-                                HttpResponseMessage response = BelbedexCloudLicense.RequestVerifiedStatus("0").GetAwaiter().GetResult(); // 0 means user
+                                JSONHttpResponse response = BelbedexCloudLicense.RequestVerifiedStatus("0").GetAwaiter().GetResult(); // 0 means user
 
 
                                 // Any non-OK answer leaves prof_category_validated unchanged, and

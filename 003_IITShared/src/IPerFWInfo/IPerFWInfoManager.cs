@@ -239,7 +239,8 @@ namespace IITShared.IPerFWInfo
         }
 
 
-        private string mServerUrl = "https://firmware.example/Releases/getManifest.php";
+        // The setting "firmwareServerUrl" (shared by the launcher and BrinoRex) overrides the server.
+        private string mServerUrl = SharedGlobal.SettingsManager.GetAppSetting<string>("firmwareServerUrl", "https://firmware.example/Releases/getManifest.php");
         private string MANIFEST_LOCAL_PATH = "";
 
         private string mStartupPath = "";
@@ -269,9 +270,19 @@ namespace IITShared.IPerFWInfo
         public bool readInfoFromServer()
         {
             // The download result is ignored; on failure, parsing falls back to whatever
-            // manifest.xml is already on disk, and throws if there is none.
+            // manifest.xml is already on disk; with none (or an unreadable one) there are no
+            // releases and the result is false.
             downloadManifestFile(mServerUrl, MANIFEST_LOCAL_PATH);
-            releases = FromXml<Releases>(MANIFEST_LOCAL_PATH, out mReady);
+            try
+            {
+                releases = FromXml<Releases>(MANIFEST_LOCAL_PATH, out mReady);
+            }
+            catch (Exception ex)
+            {
+                Logger.log("No firmware manifest: " + ex.Message);
+                releases = new Releases();
+                mReady = false;
+            }
             return mReady;
         }
 

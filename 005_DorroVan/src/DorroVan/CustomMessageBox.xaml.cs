@@ -326,7 +326,7 @@ namespace DorroVan
         {
             switch(guiMode)
             {
-                case MainWindow.eGuiMode.UNDEFINED:
+                case MainWindow.eGuiMode.UNDEFINED_MODE:
                 {
                     return ShowError((string)Application.Current.Resources["UndefinedModeMessage"]);
                 }

@@ -2214,7 +2214,7 @@ namespace DorroVan
             {
                 try
                 {
-                    if (result == eUFResult.UFD_RESULT_SUCCESS)
+                    if (result == eUFResult.UF_SUCCESS)
                     {
                         // Replacing the entry by UID keeps AllowedMups holding the downloaded
                         // entry with its local path.

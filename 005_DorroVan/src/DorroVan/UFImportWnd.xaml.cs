@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using SelroVia.UFDownloader;
+using static SelroVia.UFDownloader;
 
 namespace DorroVan
 {

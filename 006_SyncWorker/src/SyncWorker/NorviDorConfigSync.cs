@@ -11,7 +11,7 @@ using System.Xml;
 using USharpShared;
 using ZalneTro;
 using FendaTia.BelbedexHttp;
-using USharpShared.SharedUtils;
+using static USharpShared.SharedUtils;
 using FendaTia.JSONElements;
 
 namespace SyncWorker
@@ -123,8 +123,10 @@ namespace SyncWorker
             {
 
                 // The base host must be set before any login or share call, because those calls
-                // use it.
-                BelbedexHttpClient.setBelbedexHttpClientBase(allClouds[mCloudIndex], mCloudRegion, "");
+                // use it. A "urmetCloud" setting (host[:port]) replaces the hosts of the environment,
+                // as BrinoRex's urmetCloud= argument does.
+                string cloudHost = SharedGlobal.SettingsManager.GetAppSetting<string>("urmetCloud");
+                BelbedexHttpClient.setBelbedexHttpClientBase(cloudHost != "" ? new string[] { cloudHost } : allClouds[mCloudIndex], mCloudRegion, "");
 
                 HttpStatusCode result = BelbedexCloudAuth.UserLogin(mUsername, mPassword).GetAwaiter().GetResult();
 

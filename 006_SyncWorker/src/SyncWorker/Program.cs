@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.IO;
 
 using USharpShared;
-using USharpShared.SharedUtils;
+using static USharpShared.SharedUtils;
 using SyncWorker;
 using ZalneTro;
 using System.Globalization;

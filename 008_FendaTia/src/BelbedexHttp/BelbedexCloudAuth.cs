@@ -34,6 +34,15 @@ namespace FendaTia.BelbedexHttp
         public const int LOGIN_FAILURE_REASON_UNAUTHORIZED = 99;
         public const int LOGIN_FAILURE_REASON_SERVER_UNREACHABLE = 666;
 
+        // The names FormLogin uses for the same codes (its switch also receives the server's exit_code).
+        public const int LOGIN_OK = LOGIN_FAILURE_REASON_NONE;
+        public const int LOGIN_ERROR_NOT_ACTIVE = LOGIN_FAILURE_REASON_ACCOUNT_NOT_YET_ACTIVATED;
+        public const int LOGIN_ERROR_USER_FOR_DELETION = LOGIN_FAILURE_REASON_ACCOUNT_PENDING_DELETION;
+        public const int LOGIN_ERROR_INVALID_USERNAME_PASSWORD = LOGIN_FAILURE_REASON_WRONG_CREDENTIALS;
+        public const int UWR_ACCESS_DENIED_TO_INSTALLER_OFFICE_USERS = LOGIN_FAILURE_REASON_NOT_INSTALLER;
+        public const int LOGIN_ERROR_GENERAL_HTTP_ERROR = LOGIN_FAILURE_REASON_UNAUTHORIZED;
+        public const int LOGIN_ERROR_CONNECTING_TO_SERVER = LOGIN_FAILURE_REASON_SERVER_UNREACHABLE;
+
         public const int USER_TYPE_NORMAL = 0;
         public const int USER_TYPE_INSTALLER = 1;
 

@@ -15,7 +15,7 @@ using FendaTia.Sharing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Linq;
-using USharpShared.SharedUtils;
+using static USharpShared.SharedUtils;
 using USharpShared;
 using static FendaTia.BelbedexHttp.BelbedexCloudShare;
 
@@ -40,7 +40,12 @@ namespace FendaTia.BelbedexHttp
                 eCanBeTransferred,
                 eInTransfer,
                 eTransferred,
-                eNoOwner
+                eNoOwner,
+                // The names the BrinoRex Cloud panel uses for the same states.
+                eTransferStatus_OWNED = eCanBeTransferred,
+                eTransferStatus_TRANSFERRING = eInTransfer,
+                eTransferStatus_LIMITED = eTransferred,
+                eTransferStatus_ERROR = eError
             };
 
             public eTransferStatus status = eTransferStatus.eNotReady;
@@ -78,7 +83,16 @@ namespace FendaTia.BelbedexHttp
                 eIsBlank,
                 eIamInstaller,
                 eInTransfer,
-                eIamNotInstaller
+                eIamNotInstaller,
+                // The names the BrinoRex Cloud panel and Global use for the same states.
+                eInstallerTransferStatus_LIMITED = eIamInstaller,
+                eInstallerTransferStatus_NO_INSTALLER = eIamNotInstaller,
+                eInstallerTransferStatus_UNKNOWN = eIsBlank,
+                eInstallerTransferStatus_TRANSFERRING = eInTransfer,
+                eInstallerTransferStatus_ERROR = eError,
+                undefined = eIamInstaller,
+                ING = eInTransfer,
+                FAIL = eIamNotInstaller
             };
 
             public bool installerEnabled = false;
@@ -633,7 +647,7 @@ namespace FendaTia.BelbedexHttp
                                     site.site_id = (string)jData.GetValue("site_id");
                                     site.name = name;
                                     site.description = (string)jData.GetValue("description");
-                                    JSONHttpResponse res = await BelbedexCloudApis.ModiFySite(site);
+                                    JSONServerResponse res = await BelbedexCloudApis.ModiFySite(site);
                                 }
                             }
                         }
@@ -1151,7 +1165,7 @@ namespace FendaTia.BelbedexHttp
                     site.site_id = ((int)(jData.GetValue("site_id"))).ToString();
                     site.name = (string)(jData.GetValue("name"));
                     site.description = (string)(jData.GetValue("description"));
-                    JSONHttpResponse res = BelbedexCloudApis.DeleteSite(site).GetAwaiter().GetResult();
+                    JSONServerResponse res = BelbedexCloudApis.DeleteSite(site).GetAwaiter().GetResult();
                     success = res.isSuccess();
                 }
                 catch (Exception ex)

@@ -16,6 +16,9 @@ namespace FendaTia.BelbedexHttp
 
     public const int BELBEDEX_CLOUD_REGION_EU = 0;
     public const int BELBEDEX_CLOUD_REGION_CHINA = 1;
+    // The names FormLogin uses for the same regions.
+    public const int WORLD_EUROPE_CLOUD = BELBEDEX_CLOUD_REGION_EU;
+    public const int WORLD_CHINESE_CLOUD = BELBEDEX_CLOUD_REGION_CHINA;
     private static String[]? cloudRegionalDomains = null;
 
     private static String mBelbedexCloudBase = "www.cloud-service.example";

@@ -1,5 +1,4 @@
 using FendaTia.Licenses;
-using FendaTia.Twins;
 
 namespace FendaTia.JSONElements
 {

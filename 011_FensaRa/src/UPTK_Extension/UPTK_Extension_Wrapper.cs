@@ -474,8 +474,73 @@ namespace UPTK_Extension
             [Description("NORVIDOR_INSTALLER_TOOL")]
             NORVIDOR_INSTALLER_TOOL,
             [Description("UNKNOWN_DEV_TYPE")]
-            UNKNOWN_DEV_TYPE
+            UNKNOWN_DEV_TYPE,
+            // Names used by callers written for other versions of this list; the native side
+            // numbers them after UNKNOWN_DEV_TYPE.
+            [Description("TALKER")]
+            TALKER,
+            [Description("DEV_TYPE_MASTER")]
+            DEV_TYPE_MASTER,
+            [Description("MCAST_DEV_TYPE_FW_PC_SEND")]
+            MCAST_DEV_TYPE_FW_PC_SEND,
+            [Description("MCAST_DEV_TYPE_MASTER")]
+            MCAST_DEV_TYPE_MASTER,
+            [Description("MCAST_DEV_TYPE_AGENT_ECO")]
+            MCAST_DEV_TYPE_AGENT_ECO,
+            [Description("VPU_DEVICE")]
+            VPU_DEVICE,
+            [Description("DEVTYPE_CONCENTRATOR4")]
+            DEVTYPE_CONCENTRATOR4,
+            [Description("DEVTYPE_CONCENTRATOR16")]
+            DEVTYPE_CONCENTRATOR16,
+            [Description("UPGRADER_TCP_TRANSFER")]
+            UPGRADER_TCP_TRANSFER,
+            [Description("UPGRADER_SERVER")]
+            UPGRADER_SERVER,
+            [Description("UNKNOWN")]
+            UNKNOWN
         };
+
+        /// <summary>
+        /// Capability bits the managers read on descriptors and set on the local device, by the
+        /// names they use; where the list above has the same bit, they point at it.
+        /// </summary>
+        public enum _DeviceCapabilities
+        {
+            CONFIGURATION_DISTRIBUTION = CapabilityType.CONFIG_SOURCE,
+            CONFIGURATION_RECEIVER = CapabilityType.CONFIG_RECEIVER,
+            AUTO_CONFIGURATOR = CapabilityType.AUTO_CONFIGURATOR,
+            CONFIGURATION_LOCK = CapabilityType.NORVIDOR_CONFIGURATION,
+            SECURITY_LOCKED = CapabilityType.DEVICE_LOCKED,
+            CAN_BE_DETECTED = 100,
+            AUTO_PROVISIONING = 101
+        }
+
+        /// <summary>
+        /// Local capabilities of a master installer tool.
+        /// </summary>
+        public enum LocalCaps
+        {
+            CAP_IS_MASTER = 102,
+            CAP_SUPPORTS_SERVER = 103,
+            CAP_SUPPORTS_MASTER_BACKUP = 104,
+            CAP_SUPPORT_ANALYZER = 105
+        }
+
+        /// <summary>
+        /// Extended capabilities that ask the devices for a reset.
+        /// </summary>
+        public enum EXTCAP
+        {
+            EXTCAP_RST_ALL = 106,
+            EXTCAP_CONFIG_CLEAR = 107,
+            EXTCAP_FACT_RESET = 108
+        }
+
+        /// <summary>
+        /// Response text of the configuration, date-time, security and backup-restore interfaces.
+        /// </summary>
+        public const string RESPONSE_OK = "RESPONSE_OK";
 
         /// <summary>
         /// Ordinal values start at Windows = 0.
@@ -1373,7 +1438,7 @@ namespace UPTK_Extension
         /// <returns>if != 0, all ok, error otherwise</returns>
         [DllImport(libRSPlay, CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool CheckUPTKPortsInUse(out uint activesCount, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U4, SizeParamIndex = 0)] out uint[] ports, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U4, SizeParamIndex = 0)] out uint[] ports_pid, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U4, SizeParamIndex = 0)] out uint[] ports_state);
+        public static extern bool CheckUPTKPortsInUse(out uint activesCount, out IntPtr ports, out IntPtr ports_pid, out IntPtr ports_state);
 
         /// <summary>
         /// Messages sent by WebService to UPTK to call forward
@@ -1621,7 +1686,7 @@ namespace UPTK_Extension
         /// <param name="xml">xml as returned by EnumDevicesOnBuffer</param>
         /// <param name="includeDeadDevices">set to true to include dead devices in the returned list</param>
         /// <returns></returns>
-        internal static List<descriptor> parseDescriptor(string xml, bool includeDeadDevices = false)
+        public static List<descriptor> parseDescriptor(string xml, bool includeDeadDevices = false)
         {
 
             List<descriptor> devList = new List<descriptor>();
@@ -2292,7 +2357,7 @@ namespace UPTK_Extension
                 {
                     // Parse failures of any kind are replaced by an empty
                     // DeviceDescriptorJsonData, so getSystemId then reads its default.
-                    jsonData = JsonSerializer.Deserialize<DeviceDescriptorJsonData>(jsonString, null);
+                    jsonData = JsonSerializer.Deserialize<DeviceDescriptorJsonData>(jsonString, (JsonSerializerOptions)null);
                 }
                 catch
                 {
@@ -2408,17 +2473,28 @@ namespace UPTK_Extension
         public static FensaRa.Uptk.PortsUseReport CheckUPTKPortsInUse()
         {
             uint activesCount;
-            uint[] ports, pid, state;
-            // The three arrays share one length, which comes from activesCount (SizeParamIndex = 0
-            // on the extern).
+            IntPtr ports, pid, state;
+            // The three arrays share one length, activesCount. Mono cannot marshal out arrays
+            // sized by another parameter, so they come as pointers and are copied here.
             if(CheckUPTKPortsInUse(out activesCount, out ports, out pid, out state))
             {
-                return new FensaRa.Uptk.PortsUseReport(ports, pid, state);
+                return new FensaRa.Uptk.PortsUseReport(CopyAndFree(ports, activesCount), CopyAndFree(pid, activesCount), CopyAndFree(state, activesCount));
             }
             else
             {
                 throw new Exception("Call to CheckUPTKPortsInUse failed");
             }
+        }
+
+        private static uint[] CopyAndFree(IntPtr p, uint count)
+        {
+            int[] v = new int[count];
+            if (p != IntPtr.Zero)
+            {
+                Marshal.Copy(p, v, 0, (int)count);
+                Marshal.FreeCoTaskMem(p);
+            }
+            return Array.ConvertAll(v, x => (uint)x);
         }
 
         #endregion

@@ -3,10 +3,9 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using Configuration;
 using DorroVan.Fup;
 using SelroVia;
-using UPTK_Extension.UPTK_Extension_Wrapper;
+using static UPTK_Extension.UPTK_Extension_Wrapper;
 
 /*
  * Note: 

@@ -361,7 +361,7 @@ namespace DorroVan.VillaKit
 				return;
 			try
 			{
-				if (result == eUFResult.OK)
+				if (result == eUFResult.UF_SUCCESS)
 				{
 					FupDistributor.SetLocalMupInfo(null);
 					Progress = 0;
@@ -481,7 +481,7 @@ namespace DorroVan.VillaKit
 					// The end handler is attached before Start so an end raised during Start is
 					// still received. Progress is attached only when Start returns true.
 					UpdateAutomation.OnSessionEnd += new CmdSession.EndSessionHandler(OnUpdateSessionEnd);
-					if (UpdateAutomation.Start((int)CmdSession.eCmdType.UPGRADE) == true)
+					if (UpdateAutomation.Start(5) == true)
 						UpdateAutomation.CmdManager.CommandProgressEvent += new FWUpdateManager.CommandProgressEventHandler(OnUpdateSessionProgress);
 					
 				}
@@ -633,7 +633,7 @@ namespace DorroVan.VillaKit
 					//Start upgrading automation
 					UpdateAutomation = new LocalUpdateSession();
 					UpdateAutomation.OnSessionEnd += new CmdSession.EndSessionHandler(OnUpdateSessionEnd);
-					if (UpdateAutomation.Start((int)CmdSession.eCmdType.UPGRADE) == true)
+					if (UpdateAutomation.Start(5) == true)
 						UpdateAutomation.CmdManager.CommandProgressEvent += new FWUpdateManager.CommandProgressEventHandler(OnUpdateSessionProgress);
 					break;
 			}
@@ -661,7 +661,7 @@ namespace DorroVan.VillaKit
 		private void OnUpdateSessionProgress(double progress)
 		{
 			//Update the UI as long as the update session is active
-			if (FupDistributor.ManagerState != FWUpdateManager.eManagerState.IDLE)
+			if (FupDistributor.ManagerState != FWUpdateState.IDLE)
 			{
 				this.Progress = progress;
 			}

@@ -1,3 +1,5 @@
+using SelleNixShared = USharpShared;
+
 namespace FensaRa.Uptk
 {
 	/// <summary>

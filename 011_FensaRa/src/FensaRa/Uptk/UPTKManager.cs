@@ -266,6 +266,7 @@ namespace FensaRa.Uptk
             SERVERLESS = 0,
             IS_SERVER = 1,
             WITH_SERVER = 2,
+            UPTK_SERVER_AVAILABLE = WITH_SERVER,
             DISCOVERING = 3,
             OFFLINE = 4,
             LEGACY = 5,
@@ -1643,7 +1644,7 @@ namespace FensaRa.Uptk
             bool result = false;
             bool justSet = false;
             if (manageCapability) {
-                Instance.enableDisableConfigurationReceiverCapability(true, localmac);
+                justSet = Instance.enableDisableConfigurationReceiverCapability(true, localmac);
             }
 
             if (frmExe != null) {

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using BrinoRex.Projects;
+using FendaTia.BelbedexHttp;
+using FensaRa.Uptk;
+using IITShared;
+using UPTK_Extension;
+using USharpShared;
+
+namespace BrinoRex
+{
+    /// <summary>
+    /// The site configuration as BrinoRex reads it, on top of the shared device allow-lists of
+    /// ConfigurationManagerLite: site name, the site's cloud id (NorviDorUID, the configuration's
+    /// system id), and the IPerCloud (avatar) and call-manager (CMM/KXML) data. The site name is the
+    /// project's. The avatar nodes and the PC network settings are stored inside the configuration
+    /// file, which only the configuration library (Urmet_SmartConfigLib, not in the tree) reads:
+    /// until it is there, a configuration shows no avatar node and the CMM/KXML steps fail.
+    /// </summary>
+    public class ConfigurationManager : ConfigurationManagerLite
+    {
+        public enum eAvatarError
+        {
+            eAvatarErrorNone,
+            eAvatarErrorNotVerified,
+            eAvatarErrorNoCloud
+        }
+
+        public static event EventHandler NorviDorUIDAvailable;
+
+        public string NorviDorUID = "";
+        public string SiteName = "";
+        private readonly List<string> mAvatarNodes = new List<string>();
+        private bool mAvatarTestMode;
+        private XDocument mCMMData;
+
+        public static new ConfigurationManager instance()
+        {
+            return mInstance as ConfigurationManager;
+        }
+
+        /// <summary>
+        /// Makes the manager of the current configuration (again, after new keys/configuration).
+        /// </summary>
+        public static bool create(bool reload)
+        {
+            if (instance() == null || reload)
+                mInstance = new ConfigurationManager();
+            onConfigurationLoaded();
+            return true;
+        }
+
+        /// <summary>
+        /// True when the selected adapter is up; otherwise tells the user to check the cable.
+        /// </summary>
+        public static bool checkCableConnection()
+        {
+            InterfaceDefinition sel = UPTKManager.Instance.SelectedInterface;
+            bool up = false;
+            if (sel != null)
+            {
+                string mac = (sel.MacAddr ?? "").Replace(":", "").Replace("-", "").ToUpperInvariant();
+                up = NetworkInterface.GetAllNetworkInterfaces().Any(n => n.GetPhysicalAddress().ToString().ToUpperInvariant() == mac
+                    && n.OperationalStatus != OperationalStatus.Down);
+            }
+            if (!up)
+            {
+                MessageBox.Show(T.getText("STR_ERROR_CABLE_DISCONNECTED"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            return up;
+        }
+
+        public static string getSiteName()
+        {
+            if (instance() != null && instance().SiteName != "")
+                return instance().SiteName;
+            if (Project.Instance != null && Project.Instance.getProjectSettigs() != null)
+                return Project.Instance.getProjectSettigs().siteName;
+            return "";
+        }
+
+        /// <summary>
+        /// Reads the site id of the loaded configuration again and announces it.
+        /// </summary>
+        public static void onConfigurationLoaded()
+        {
+            ConfigurationManager cm = instance();
+            if (cm == null || Project.Instance == null)
+                return;
+            cm.getNorviDorUidFromSmartConfigLib();
+            if (cm.NorviDorUID != "" && NorviDorUIDAvailable != null)
+                NorviDorUIDAvailable(cm, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Keys and configuration are imported from the devices that hold a configuration; with a
+        /// server only from the server.
+        /// </summary>
+        public static bool isConsideredForImportingKeysAndConfiguration(UPTK_Extension_Wrapper.descriptor dd)
+        {
+            return isConsideredForImportingKeysAndConfiguration(dd, Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVER_BASED_SYSTEM);
+        }
+
+        /// <summary>
+        /// The devices whose UPTK version must match the others: those that take a configuration.
+        /// </summary>
+        public static bool isConsideredForUPTKAlignment(UPTK_Extension_Wrapper.descriptor dd)
+        {
+            return isConsideredForConfiguration(dd);
+        }
+
+        /// <summary>
+        /// Smart devices run the full firmware (configuration, standard interface); the others
+        /// (stupid devices) only take keys and maps.
+        /// </summary>
+        public static bool isSmartDevice(string model)
+        {
+            return isConsideredForConfiguration(new UPTK_Extension_Wrapper.descriptor { model = model });
+        }
+
+        public static bool isStupidDevice(string model)
+        {
+            return !isSmartDevice(model);
+        }
+
+        /// <summary>
+        /// Two UPTK versions work together when major and minor match ("3.5.1" with "3.5.7").
+        /// </summary>
+        public static bool isUPTKCompatible(string v1, string v2)
+        {
+            string[] a = (v1 ?? "").Split('.');
+            string[] b = (v2 ?? "").Split('.');
+            return a.Length >= 2 && b.Length >= 2 && a[0] == b[0] && a[1] == b[1];
+        }
+
+        /// <summary>
+        /// The site id on the cloud: the configuration's system id (its creation timestamp).
+        /// </summary>
+        public void getNorviDorUidFromSmartConfigLib()
+        {
+            long systemId = Project.Instance != null ? Project.Instance.getProjectSettigs().systemId : 0;
+            if (systemId <= 0)
+                systemId = UPTK_Extension_Wrapper.GetConfigCreationTimeStamp();
+            NorviDorUID = systemId > 0 ? systemId.ToString() : "";
+            if (Project.Instance != null && NorviDorUID != "")
+                Project.Instance.getProjectSettigs().norviDorUID = NorviDorUID;
+        }
+
+        /// <summary>
+        /// The cloud answers on its host: a TCP connection to it is the internet check.
+        /// </summary>
+        public bool CheckForInternetConnection()
+        {
+            try
+            {
+                Uri uri = BelbedexHttpClient.Client.BaseAddress;
+                using (TcpClient c = new TcpClient())
+                {
+                    return c.ConnectAsync(uri.Host, uri.Port).Wait(5000) && c.Connected;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The cloud environment and region the site's configuration was made for. The
+        /// configuration library that stores them is missing: false (unknown) means no check.
+        /// </summary>
+        public bool GetEnvironmentAndRegionFromUPTK(ref int region, ref string level)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Token of the site shared for the IPerCloud test mode: the site id on the cloud.
+        /// </summary>
+        public string GetSharingToken()
+        {
+            return BelbedexCloudShare.getInstance() != null ? BelbedexCloudShare.getInstance().getNorviDorUID() : NorviDorUID;
+        }
+
+        public bool hasAvatarNodes()
+        {
+            return mAvatarNodes.Count > 0;
+        }
+
+        public bool isAvatarTestModeEnabled()
+        {
+            return hasAvatarNodes() && mAvatarTestMode;
+        }
+
+        /// <summary>
+        /// Avatar (IPerCloud) nodes need a cloud login and a verified installer.
+        /// </summary>
+        public eAvatarError checkAvatar()
+        {
+            if (!Global.BelbedexCloudLoggedIn || Models.Instance.ModelApplication.BelbedexCloudUser == null)
+                return eAvatarError.eAvatarErrorNoCloud;
+            if (!Models.Instance.ModelApplication.BelbedexCloudUser.isVerifiedInstaller())
+                return eAvatarError.eAvatarErrorNotVerified;
+            return eAvatarError.eAvatarErrorNone;
+        }
+
+        public bool registerAvatarChannels()
+        {
+            return hasAvatarNodes() && checkAvatar() == eAvatarError.eAvatarErrorNone;
+        }
+
+        /// <summary>
+        /// Starts the call-manager data (KXML) of the site: one channel per avatar node.
+        /// </summary>
+        public bool initCMMDataFile()
+        {
+            mCMMData = new XDocument(new XElement("kxml", new XAttribute("site", getSiteName()), new XAttribute("uid", NorviDorUID)));
+            foreach (string node in mAvatarNodes)
+                mCMMData.Root.Add(new XElement("channel", new XAttribute("id", node)));
+            return true;
+        }
+
+        /// <summary>
+        /// Marks which channels belong to alive devices; onlyAlive drops the others.
+        /// </summary>
+        public bool updateCMMData(List<string> aliveMacs, bool onlyAlive)
+        {
+            if (mCMMData == null)
+                return false;
+            foreach (XElement ch in mCMMData.Root.Elements("channel").ToList())
+            {
+                bool alive = aliveMacs.Contains((string)ch.Attribute("id"));
+                if (!alive && onlyAlive)
+                    ch.Remove();
+                else
+                    ch.SetAttributeValue("alive", alive);
+            }
+            return true;
+        }
+
+        public bool flushCMMDataFile(string path, bool keep)
+        {
+            if (mCMMData == null)
+                return false;
+            mCMMData.Save(path);
+            if (!keep)
+                mCMMData = null;
+            return true;
+        }
+
+        /// <summary>
+        /// Merges the site's KXML with the one on the cloud and stores it on the site.
+        /// </summary>
+        public bool mergeAndStoreKXMLOnUrmetCloud()
+        {
+            BelbedexCloudShare share = BelbedexCloudShare.getInstance();
+            if (share == null || !initCMMDataFile())
+                return false;
+            string merged = share.MergeKXML(mCMMData.ToString(), "");
+            return BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.getIPVBlobKeyFor(NorviDorUID), merged).GetAwaiter().GetResult() == System.Net.HttpStatusCode.OK;
+        }
+
+        /// <summary>
+        /// After the keys: a site with avatar nodes and a cloud login gets its KXML on the cloud.
+        /// </summary>
+        public void uploadKXMLToSiteIfNeeded()
+        {
+            if (hasAvatarNodes() && Global.BelbedexCloudLoggedIn)
+                mergeAndStoreKXMLOnUrmetCloud();
+        }
+
+        public bool serializeDescriptorsToXmlForConfiguratorToFileViaUPTK(string path)
+        {
+            return UPTKManager.Instance.serializeDescriptorsToXmlForConfiguratorToFile(path);
+        }
+    }
+}

@@ -1,0 +1,158 @@
+using USharpShared;
+
+namespace FendaTia
+{
+    /// <summary>
+    /// Registers the English texts of the keys the cloud dialogs use (other languages fall back to
+    /// English through T).
+    /// </summary>
+    public class ResourceStringLoader
+    {
+        static public void LoadTranslations()
+        {
+            T.addTranslation("en", "STR_ACCOUNT_IS_BEING_DELETED", "This account is being deleted.");
+            T.addTranslation("en", "STR_ACCOUNT_NOT_YET_ACTIVE", "This account is not active yet. Open the activation link we sent to your e-mail address.");
+            T.addTranslation("en", "STR_ACTIVATION_LINK_RESENT", "The activation link has been sent again.");
+            T.addTranslation("en", "STR_ADDRESS", "Address");
+            T.addTranslation("en", "STR_ADMINISTRATOR_LOGIN", "Administrator login");
+            T.addTranslation("en", "STR_ALL_FILES", "All files");
+            T.addTranslation("en", "STR_ASSIGN_INSTALLER_INFO", "Assign the installer role of site %s1 to another installer.");
+            T.addTranslation("en", "STR_AUTH_EMAIL", "Contact by e-mail");
+            T.addTranslation("en", "STR_AUTH_PERS", "Personal data use");
+            T.addTranslation("en", "STR_AUTH_SMS", "Contact by SMS");
+            T.addTranslation("en", "STR_AUTO_DETECT_BEST_CLOUD_SERVER_LOCATION", "Looking for the best cloud server location...");
+            T.addTranslation("en", "STR_AUTO_DETECT_RESULT", "Cloud server in use: %s1");
+            T.addTranslation("en", "STR_BUSINESS_NAME", "Business name");
+            T.addTranslation("en", "STR_CANCEL_INSTALLER_REQUEST", "Cancel installer request");
+            T.addTranslation("en", "STR_CANCEL_INSTALLER_REQUEST_INFO", "Cancel the installer request for site %s1?");
+            T.addTranslation("en", "STR_CANCEL_INSTALLER_TRANSFER", "Cancel installer transfer");
+            T.addTranslation("en", "STR_CANCEL_INSTALLER_TRANSFER_INFO", "Cancel the installer transfer of site %s1?");
+            T.addTranslation("en", "STR_CANCEL_SITE_TRANSFER", "Cancel site transfer");
+            T.addTranslation("en", "STR_CANCEL_SITE_TRANSFER_INFO", "Cancel the transfer of site %s1?");
+            T.addTranslation("en", "STR_CARD_ALREADY_PREACTIVATED", "Scratch card %s1 is already pre-activated.");
+            T.addTranslation("en", "STR_CARD_NOT_SOLD", "Scratch card %s1 has not been sold.");
+            T.addTranslation("en", "STR_CARD_PREACTIVATED", "Scratch card %s1 is now pre-activated.");
+            T.addTranslation("en", "STR_CARD_PRE_ACTIVATED", "Scratch card %s1 pre-activated");
+            T.addTranslation("en", "STR_CARD_SERIAL_NUMBER", "Card Serial Number*:");
+            T.addTranslation("en", "STR_CARD_UNKNOWN", "Unknown scratch card.");
+            T.addTranslation("en", "STR_CELLPHONE", "Mobile phone");
+            T.addTranslation("en", "STR_CHANGE_LANGUAGE", "Change language and restart");
+            T.addTranslation("en", "STR_CHANGE_PASSWORD", "Change password");
+            T.addTranslation("en", "STR_CHOOSE_TECHNICAL_CONTACT", "Choose the technical contact that will verify your installer profile.");
+            T.addTranslation("en", "STR_CITY", "City");
+            T.addTranslation("en", "STR_CONNECTING", "Connecting...");
+            T.addTranslation("en", "STR_COULD_NOT_RESEND_LINK", "The activation link could not be sent.");
+            T.addTranslation("en", "STR_COUNTRY", "Country");
+            T.addTranslation("en", "STR_CREATE_ACCOUNT", "Create account");
+            T.addTranslation("en", "STR_CSV_FILES", "CSV files");
+            T.addTranslation("en", "STR_DATE", "Date");
+            T.addTranslation("en", "STR_DELETE_ACCOUNT", "Delete account");
+            T.addTranslation("en", "STR_DELETE_ACCOUNT_CONFIRM", "Delete your cloud account? This cannot be undone.");
+            T.addTranslation("en", "STR_EMAIL", "E-mail");
+            T.addTranslation("en", "STR_ENTER_EMAIL", "Enter your e-mail address");
+            T.addTranslation("en", "STR_ERROR", "Error");
+            T.addTranslation("en", "STR_ERROR_API_CLOUD", "The cloud answered with an error.");
+            T.addTranslation("en", "STR_ERROR_EULA_APPROVAL_FAILED", "The licence agreement approval failed.");
+            T.addTranslation("en", "STR_ERROR_EULA_REJECTED", "The licence agreement was not accepted.");
+            T.addTranslation("en", "STR_ERROR_INSTALLER_ALREADY_IN_TRANSFER", "The installer role of this site is already being transferred.");
+            T.addTranslation("en", "STR_ERROR_INVALID_PARAMETERS", "Invalid parameters.");
+            T.addTranslation("en", "STR_ERROR_PERMISSION_DENIED", "Permission denied.");
+            T.addTranslation("en", "STR_ERROR_RECEIVER_ALREADY_INSTALLER", "The receiver is already the installer of this site.");
+            T.addTranslation("en", "STR_ERROR_SITE_ALREADY_IN_TRANSFER", "This site is already being transferred.");
+            T.addTranslation("en", "STR_ERROR_UNKNOWN", "Unknown error.");
+            T.addTranslation("en", "STR_EULA_CHECKING", "Checking the licence agreement...");
+            T.addTranslation("en", "STR_EULA_TITLE", "Licence agreement for card %s1");
+            T.addTranslation("en", "STR_EVENT", "Event");
+            T.addTranslation("en", "STR_FISCAL_CODE", "Fiscal code");
+            T.addTranslation("en", "STR_FORGOT_PASSWORD", "Forgot your password?");
+            T.addTranslation("en", "STR_GDPR_REVIEW_AGAIN", "Review again");
+            T.addTranslation("en", "STR_GET_NEW_PASSWORD", "Get new password");
+            T.addTranslation("en", "STR_GPRD_CANNOT_CONTINUE", "Without the mandatory consents the program cannot continue.");
+            T.addTranslation("en", "STR_INFO", "Information");
+            T.addTranslation("en", "STR_INVALID_USERNAME_PWD", "Invalid user name or password.");
+            T.addTranslation("en", "STR_LANGUAGE", "Language");
+            T.addTranslation("en", "STR_LICENSE_ACTIVATION_DATE", "Activation date");
+            T.addTranslation("en", "STR_LICENSE_ASSIGNMENT_DATE", "Assignment date");
+            T.addTranslation("en", "STR_LICENSE_CHANNEL_ID", "Channel");
+            T.addTranslation("en", "STR_LICENSE_DEVICE_UID", "Device");
+            T.addTranslation("en", "STR_LICENSE_EXPIRED", "Expired");
+            T.addTranslation("en", "STR_LICENSE_EXPIRY_DATE", "Expiry date");
+            T.addTranslation("en", "STR_LICENSE_FREE", "Free");
+            T.addTranslation("en", "STR_LICENSE_INFO", "Licence information");
+            T.addTranslation("en", "STR_LICENSE_IN_USE", "In use");
+            T.addTranslation("en", "STR_LICENSE_ORIGIN", "Origin");
+            T.addTranslation("en", "STR_LICENSE_STATUS", "Status");
+            T.addTranslation("en", "STR_LICENSE_TYPE", "Type");
+            T.addTranslation("en", "STR_LICENSE_USAGE_HISTORY", "Licence usage history");
+            T.addTranslation("en", "STR_LOGIN", "Login");
+            T.addTranslation("en", "STR_LOGIN_INFO", "Log in with your cloud account.");
+            T.addTranslation("en", "STR_NAME", "Name");
+            T.addTranslation("en", "STR_NEW_PASSWORD", "New password");
+            T.addTranslation("en", "STR_NEW_USER", "New user");
+            T.addTranslation("en", "STR_NO_INSTALLER_FOUND", "No installer");
+            T.addTranslation("en", "STR_NO_INTERNET_TEXT", "The cloud cannot be reached. Check the internet connection.");
+            T.addTranslation("en", "STR_OLD_PASSWORD", "Current password");
+            T.addTranslation("en", "STR_OPERATION_COMPLETED", "Operation completed");
+            T.addTranslation("en", "STR_PAGE", "Page %s1 of %s2");
+            T.addTranslation("en", "STR_PASSWORD", "Password");
+            T.addTranslation("en", "STR_PASSWORDS_DO_NOT_MATCH", "The passwords do not match.");
+            T.addTranslation("en", "STR_PASSWORD_CHANGED", "The password has been changed.");
+            T.addTranslation("en", "STR_PASSWORD_NOT_CHANGED", "The password could not be changed.");
+            T.addTranslation("en", "STR_PASSWORD_RECOVERY", "Password recovery");
+            T.addTranslation("en", "STR_PASSWORD_RESET", "Password reset");
+            T.addTranslation("en", "STR_PASSWORD_SENT_TO_EMAIL", "A new password has been sent to your e-mail address.");
+            T.addTranslation("en", "STR_PERMISSION_ERROR_TARGET_NOT_INSTALLER", "The receiver is not an installer.");
+            T.addTranslation("en", "STR_PERMISSION_ERROR_UNKNOWN_INSTALLER", "Unknown installer.");
+            T.addTranslation("en", "STR_PERMISSION_ERROR_UNKNOWN_USER", "Unknown user.");
+            T.addTranslation("en", "STR_PHONE_NUMBER", "Phone number");
+            T.addTranslation("en", "STR_PREACTIVATION", "Preactivation");
+            T.addTranslation("en", "STR_PRE_ACTIVATE_NOW", "Pre-activate now");
+            T.addTranslation("en", "STR_PROVINCE", "Province");
+            T.addTranslation("en", "STR_RECOVER_USERNAME", "Recover user name");
+            T.addTranslation("en", "STR_REGISTRATION_DONE", "The account has been created. Open the activation link sent to %s1 before logging in.");
+            T.addTranslation("en", "STR_REGISTRATION_FAILED", "The account could not be created.");
+            T.addTranslation("en", "STR_REMEMBER_ME", "Remember me");
+            T.addTranslation("en", "STR_REPEAT_PASSWORD", "Repeat password");
+            T.addTranslation("en", "STR_REQUEST_SITE_INSTALLER_STATUS_INFO", "Ask to become the installer of site %s1?");
+            T.addTranslation("en", "STR_REQUEST_SITE_INSTALLER_STATUS_TO_BM", "Request installer status");
+            T.addTranslation("en", "STR_REQUEST_VERIFIED_STATUS", "Request verified status");
+            T.addTranslation("en", "STR_RESEND_ACTIVATION_LINK", "Resend activation link");
+            T.addTranslation("en", "STR_SAVE", "Save");
+            T.addTranslation("en", "STR_SCRATCH_CARD_PRE_ACTIVATION_INFO", "Pre-activate your newly purchased scratch cards before distributing them to building managers. Anyone owning a pre-activated scratch card can then use its code to unlock its licenses.");
+            T.addTranslation("en", "STR_SCRATCH_CARD_PRE_ACTIVATION_TITLE", "Scratch card pre-activation");
+            T.addTranslation("en", "STR_SEND_REQUEST", "Send request");
+            T.addTranslation("en", "STR_SERIALNO_FAILED", "The card could not be pre-activated for %s1.");
+            T.addTranslation("en", "STR_SERVER_ERROR", "Server error.");
+            T.addTranslation("en", "STR_SERVER_UNREACHABLE", "The server cannot be reached.");
+            T.addTranslation("en", "STR_SHOW", "Show");
+            T.addTranslation("en", "STR_SHOW_EULA", "Show EULA");
+            T.addTranslation("en", "STR_SITE", "Site");
+            T.addTranslation("en", "STR_SITE_DOES_NOT_EXIST", "The site does not exist.");
+            T.addTranslation("en", "STR_SITE_NOT_OWNED", "The site is not yours.");
+            T.addTranslation("en", "STR_SUCCESS", "Success");
+            T.addTranslation("en", "STR_SURNAME", "Surname");
+            T.addTranslation("en", "STR_TOOLTIP_USING_CHINESE_CLOUD", "Chinese cloud");
+            T.addTranslation("en", "STR_TOOLTIP_USING_INTL_CLOUD", "International cloud");
+            T.addTranslation("en", "STR_TRANSFER_INSTALLER_INFO", "Transfer the installer role of site %s1 to another installer.");
+            T.addTranslation("en", "STR_TRANSFER_OWNERSHIP_TOO", "Transfer the ownership too");
+            T.addTranslation("en", "STR_TRANSFER_SITE", "Transfer site");
+            T.addTranslation("en", "STR_TRANSFER_SITE_INFO", "Transfer site %s1 of %s2 to:");
+            T.addTranslation("en", "STR_TRANSFER_SITE_TO_ADMIN", "Transfer site to its administrator");
+            T.addTranslation("en", "STR_TRANSFER_SITE_TO_OTHER_INSTALLER", "Transfer site to another installer");
+            T.addTranslation("en", "STR_UNABLE_TO_SHOW_EULA_FOR_THIS_RECORD", "No licence agreement can be shown for this record.");
+            T.addTranslation("en", "STR_UNKNOWN", "Unknown");
+            T.addTranslation("en", "STR_UNKNOWN_ERROR", "Unknown error.");
+            T.addTranslation("en", "STR_UPDATE_GPDR", "The privacy statements have changed: please review them.");
+            T.addTranslation("en", "STR_UPDATE_PROFILE", "Please complete your installer profile.");
+            T.addTranslation("en", "STR_USER", "User");
+            T.addTranslation("en", "STR_USER_LOGIN", "User login");
+            T.addTranslation("en", "STR_USER_NOT_FOUND", "User not found.");
+            T.addTranslation("en", "STR_USER_PROFILE", "User profile");
+            T.addTranslation("en", "STR_USER_UNAUTHORIZED", "User %s1 is not authorized.");
+            T.addTranslation("en", "STR_VERIFIED_STATUS_REQUESTED", "The request has been sent to the technical contact.");
+            T.addTranslation("en", "STR_VERIFIED_STATUS_REQUEST_FAILED", "The request could not be sent.");
+            T.addTranslation("en", "STR_WARNING", "Warning");
+            T.addTranslation("en", "STR_ZIP_CODE", "ZIP code");
+        }
+    }
+}

@@ -1,0 +1,814 @@
+/*
+ * STAND-IN for the native UPTK_Extension.dll (the device-communication library that FensaRa's
+ * UPTK_Extension_Wrapper imports). Built with gcc into libUPTK_Extension.so, which Mono loads for
+ * "UPTK_Extension.dll" from the exe's folder. It exports only the functions the programs reach
+ * (plus lstrlenA, which the FensaRa marshalers import from kernel32).
+ *
+ * It plays a small site with no network traffic: three devices on 127.0.0.11-13 with their own
+ * state (capability bits, configuration timestamp and system id, key timestamp, alive flag), the
+ * PC's local device (capability bits, keys, loaded configuration), and the standard-interface
+ * request/response bus: each request gets a new id and its response comes back through the
+ * registered callback on another thread, as the real library does.
+ *
+ * Configuration files are plain text in this stand-in (the real ones are encrypted):
+ *     NORVIDOR_CONFIGURATION
+ *     version=3.1.0
+ *     password=<installer password>
+ *     timestamp=<configuration time, seconds since 1970>
+ *     systemid=<creation time = system id>
+ *
+ * To answer a new standard-interface command, write a handler and add a row to g_handlers.
+ * UPTK_STUB_PORTS (comma list) replaces the ports CheckUPTKPortsInUse looks at.
+ * UPTK_STUB_CLOCK_OFFSET (seconds) puts the site's clock off the PC's until a set-date command;
+ * UPTK_STUB_INTERNET=1 gives the devices an internet link (otherwise their internet check answers "ko").
+ * UPTK_STUB_VIRGIN=1 starts the site unconfigured (no configuration, no keys), as a new installation.
+ */
+#include <stdlib.h>
+#include <string.h>
+#include <stdio.h>
+#include <stdint.h>
+#include <time.h>
+#include <pthread.h>
+#include <unistd.h>
+
+#define API __attribute__((visibility("default")))
+typedef unsigned char u8;                       /* [return: MarshalAs(I1)] bool */
+typedef int BOOL32;                             /* default bool parameter = 4-byte Win32 BOOL */
+
+typedef void (*pfnStdIntReceiveData)(int nMessageType, int nIdMessage, const char *sComponent,
+    const char *sCommand, const char *sSubCommand, const char *sParams, const char *sData,
+    int nLenData, const char *sEvtResponse, const char *sResponse, const char *sRegister0,
+    const char *sRegister1);
+
+typedef struct { char *site, *block, *stair, *floor, *apt; } TOPOLOGICODE;
+typedef struct {
+    char *sPathFileResult; int nTypeLocate; int DeviceType; int Capability;
+    char *sSearchString; int nTimeoutResponse; TOPOLOGICODE topoCode;
+} LOCATEDEVICES;
+typedef struct { int devType; char *model, *name, *description, *ip, *mac, *version; } REMOTE_DEVINFO;
+
+#define STUB_UPTK_VERSION "9.9.9"
+#define LISTENING_PORT 46000
+#define MSG_RESPONSE 1
+#define MSG_NOTIFY 2
+
+/* capability bits (the wrapper's CapabilityType / _DeviceCapabilities numbers) */
+#define CAP_CALL_RX_AUDIO 0
+#define CAP_CALL_TX_AUDIO 2
+#define CAP_DIAGNOSTIC_SERVER 14
+#define CAP_CONFIG_SOURCE 31
+#define CAP_CONFIG_RECEIVER 33
+#define CAP_DATETIMESYNC_SERVICE 43
+#define CAP_DEVICE_LOCKED 57
+#define CAP_WORKING_IN_SERVER_MODE 69
+#define CAP_AUTOTEST_FAILURE 70
+#define CAP_EXTCAP_RST_ALL 106
+#define CAP_EXTCAP_CONFIG_CLEAR 107
+#define CAP_EXTCAP_FACT_RESET 108
+#define CAP_DATETIMESYNC_SOURCE 56
+
+/* ---------- state ---------- */
+typedef struct {
+    char version[32];
+    char password[128];
+    long timestamp;
+    long systemid;
+} config_t;
+
+typedef struct {
+    const char *model, *name, *ip, *mac, *fw;
+    int devType;
+    u8 caps[32];
+    int alive;
+    config_t cfg;                               /* timestamp 0 = not configured */
+    long keysTs;
+    long bootTime;                              /* uptime counts from here; a reboot resets it */
+} device_t;
+
+static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
+/* one callback per standard-interface user in the process (a test process hosts several programs) */
+#define MAX_CB 4
+static pfnStdIntReceiveData g_cbs[MAX_CB];
+static int g_next_id = 1;
+static device_t g_devs[3];
+#define NDEV ((int)(sizeof g_devs / sizeof g_devs[0]))
+static int g_site_ready;
+
+static u8 g_local_caps[32];
+static long g_local_keysTs;
+static config_t g_local_cfg;                    /* timestamp 0 = none loaded */
+static int g_server_status;                     /* UPTKServerStatus: 0 SERVERLESS, 2 WITH_SERVER */
+static char g_local_mac[64] = "02:00:00:00:00:01";
+static char g_local_ip[64] = "127.0.0.1";
+static char g_local_topo[6][16] = { "0", "0", "0", "0", "0", "0" };
+static long g_clock_offset;                     /* site clock minus PC clock, s (env UPTK_STUB_CLOCK_OFFSET) */
+static int g_status_registered;                 /* a client asked for SystemStatusNotify */
+static void notify_status(const char *mac);
+
+static void cap_set(u8 *caps, int id, int on)
+{
+    if (id < 0 || id >= 256) return;
+    if (on) caps[id / 8] |= (u8)(1u << (id % 8)); else caps[id / 8] &= (u8)~(1u << (id % 8));
+}
+static int cap_get(const u8 *caps, int id) { return id >= 0 && id < 256 && (caps[id / 8] >> (id % 8)) & 1; }
+
+static void site_init(void)                     /* called with g_lock held */
+{
+    static const config_t site_cfg = { "3.1.0", "admin", 1700000000, 1690000000 };
+    if (g_site_ready) return;
+    g_site_ready = 1;
+    device_t d0 = { "1717.21", "Entrance panel", "127.0.0.11", "02:00:00:00:00:11", "2.4.1", 0 };
+    device_t d1 = { "1760.10", "Apartment 1", "127.0.0.12", "02:00:00:00:00:12", "2.4.1", 1 };
+    device_t d2 = { "1060.84", "Decoder", "127.0.0.13", "02:00:00:00:00:13", "1.8.0", 10 };
+    g_devs[0] = d0; g_devs[1] = d1; g_devs[2] = d2;
+    for (int i = 0; i < NDEV; i++) {
+        g_devs[i].alive = 1;
+        g_devs[i].bootTime = (long)time(NULL);
+        if (!getenv("UPTK_STUB_VIRGIN") || atoi(getenv("UPTK_STUB_VIRGIN")) == 0) {
+            g_devs[i].cfg = site_cfg;
+            g_devs[i].keysTs = 1695000000;
+        }
+        cap_set(g_devs[i].caps, CAP_CALL_RX_AUDIO, 1);
+        cap_set(g_devs[i].caps, CAP_DIAGNOSTIC_SERVER, 1);
+    }
+    cap_set(g_devs[0].caps, CAP_CALL_TX_AUDIO, 1);
+    cap_set(g_devs[0].caps, CAP_CONFIG_SOURCE, 1);          /* the panel distributes the configuration */
+    cap_set(g_devs[0].caps, CAP_DATETIMESYNC_SERVICE, 1);
+    cap_set(g_devs[1].caps, CAP_CONFIG_RECEIVER, 1);
+    g_local_cfg.timestamp = 0;
+    if (getenv("UPTK_STUB_CLOCK_OFFSET")) g_clock_offset = atol(getenv("UPTK_STUB_CLOCK_OFFSET"));
+}
+
+static device_t *find_dev(const char *mac, const char *ip)
+{
+    for (int i = 0; i < NDEV; i++)
+        if ((mac && mac[0] && strcasecmp(g_devs[i].mac, mac) == 0) || (ip && ip[0] && strcmp(g_devs[i].ip, ip) == 0))
+            return &g_devs[i];
+    return NULL;
+}
+
+static char *dup_s(const char *s) { return strdup(s ? s : ""); }
+
+/* ---------- configuration files ---------- */
+static int config_read(const char *path, config_t *c)      /* 0 ok, -4 missing or damaged */
+{
+    FILE *f = path ? fopen(path, "r") : NULL;
+    char line[512];
+    int header = 0;
+    if (!f) return -4;
+    memset(c, 0, sizeof *c);
+    while (fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if (!header) { header = strcmp(line, "NORVIDOR_CONFIGURATION") == 0; if (!header) break; continue; }
+        if (!strncmp(line, "version=", 8)) snprintf(c->version, sizeof c->version, "%s", line + 8);
+        else if (!strncmp(line, "password=", 9)) snprintf(c->password, sizeof c->password, "%s", line + 9);
+        else if (!strncmp(line, "timestamp=", 10)) c->timestamp = atol(line + 10);
+        else if (!strncmp(line, "systemid=", 9)) c->systemid = atol(line + 9);
+    }
+    fclose(f);
+    return header && c->version[0] ? 0 : -4;
+}
+
+static int config_write(const char *path, const config_t *c)
+{
+    FILE *f = path ? fopen(path, "w") : NULL;
+    if (!f) return -1;
+    fprintf(f, "NORVIDOR_CONFIGURATION\nversion=%s\npassword=%s\ntimestamp=%ld\nsystemid=%ld\n",
+            c->version, c->password, c->timestamp, c->systemid);
+    fclose(f);
+    return 0;
+}
+
+/* ---------- asynchronous delivery through the standard-interface callback ---------- */
+typedef struct { int type, id, delay_ms; char *s[6]; } note_t;
+static void *note_thread(void *p)
+{
+    note_t *n = p;
+    usleep(n->delay_ms * 1000);
+    pthread_mutex_lock(&g_lock);
+    pfnStdIntReceiveData cbs[MAX_CB];
+    memcpy(cbs, g_cbs, sizeof cbs);
+    pthread_mutex_unlock(&g_lock);
+    for (int i = 0; i < MAX_CB; i++)
+        if (cbs[i])
+            cbs[i](n->type, n->id, n->s[0], n->s[1], n->s[2], n->s[3], n->s[4], (int)strlen(n->s[4]), "", n->s[5], "", "");
+    for (int i = 0; i < 6; i++) free(n->s[i]);
+    free(n);
+    return NULL;
+}
+static void post(int type, int id, const char *comp, const char *cmd, const char *sub,
+                 const char *par, const char *data, const char *resp, int delay_ms)
+{
+    note_t *n = calloc(1, sizeof *n);
+    const char *v[6] = { comp, cmd, sub, par, data, resp };
+    n->type = type; n->id = id; n->delay_ms = delay_ms;
+    for (int i = 0; i < 6; i++) n->s[i] = dup_s(v[i]);
+    pthread_t t;
+    if (pthread_create(&t, NULL, note_thread, n) == 0) pthread_detach(t);
+}
+
+/* ---------- descriptors ---------- */
+static void caps_hex(const u8 *bits, char *out) { for (int i = 0; i < 32; i++) sprintf(out + 2 * i, "%02X", bits[i]); }
+
+static void append_desc(char **buf, size_t *cap, size_t *len, const char *model, const char *name,
+                        const char *ip, const char *mac, const char *fw, int devType, const u8 *bits,
+                        long cfgTs, long systemid, long keysTs, int alive)
+{
+    char hex[65], item[2048];
+    caps_hex(bits, hex);
+    int n = snprintf(item, sizeof item,
+        "<descriptor><model>%s</model><localMac>%s</localMac><name>%s</name>"
+        "<description>%s</description><ipAddr>%s</ipAddr><macAddr>%s</macAddr>"
+        "<listeningPort>%d</listeningPort><devType>%d</devType><subType>0</subType>"
+        "<osType>Linux</osType><version>%s</version><uptkVersion>%s</uptkVersion>"
+        "<capabilities>%s</capabilities><site>%s</site><block>%s</block><stair>%s</stair>"
+        "<floor>%s</floor><apt>%s</apt><dev>%s</dev><stringData>{\"systemid\":\"%ld\"}</stringData>"
+        "<configTimestamp>%ld</configTimestamp><timestamp>%ld</timestamp>"
+        "<keysTs>%ld</keysTs><count>%d</count><interval>60</interval><multiple>1</multiple>"
+        "</descriptor>",
+        model, g_local_mac, name, name, ip, mac, LISTENING_PORT, devType, fw, STUB_UPTK_VERSION, hex,
+        g_local_topo[0], g_local_topo[1], g_local_topo[2], g_local_topo[3], g_local_topo[4], g_local_topo[5],
+        systemid, cfgTs, (long)time(NULL), keysTs, alive ? 1 : -2);
+    if (*len + (size_t)n + 1 > *cap) { *cap = (*len + (size_t)n + 1) * 2; *buf = realloc(*buf, *cap); }
+    memcpy(*buf + *len, item, (size_t)n + 1);
+    *len += (size_t)n;
+}
+
+API int EnumDevicesOnBuffer(const LOCATEDEVICES *loc, char **buffer, const char *localMac)
+{
+    size_t cap = 8192, len = 0;
+    char *b = malloc(cap);
+    int count = 0;
+    len = (size_t)sprintf(b, "<descriptors>");
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    for (int i = 0; i < NDEV; i++, count++)
+        append_desc(&b, &cap, &len, g_devs[i].model, g_devs[i].name, g_devs[i].ip, g_devs[i].mac, g_devs[i].fw,
+                    g_devs[i].devType, g_devs[i].caps, g_devs[i].cfg.timestamp, g_devs[i].cfg.systemid,
+                    g_devs[i].keysTs, g_devs[i].alive);
+    pthread_mutex_unlock(&g_lock);
+    if (len + 16 > cap) b = realloc(b, cap = len + 16);
+    strcpy(b + len, "</descriptors>");
+    *buffer = b;
+    return count;
+}
+
+API int GetLocalDeviceDescriptorOnBuffer(char **buffer, const char *localMac)
+{
+    size_t cap = 4096, len = 0;
+    char *b = malloc(cap);
+    len = (size_t)sprintf(b, "<descriptors>");
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    append_desc(&b, &cap, &len, "PC", "Installer tool", g_local_ip, g_local_mac, STUB_UPTK_VERSION, 28,
+                g_local_caps, g_local_cfg.timestamp, g_local_cfg.systemid, g_local_keysTs, 1);
+    pthread_mutex_unlock(&g_lock);
+    if (len + 16 > cap) b = realloc(b, cap = len + 16);
+    strcpy(b + len, "</descriptors>");
+    *buffer = b;
+    return 1;
+}
+
+API int GetSubtypeFromTypeVersionModel(int type, const char *version, const char *model) { return 0; }
+
+API int IsDeviceInConfiguration(const char *mac)
+{   /* 0 = the device holds the configuration the PC has loaded, -1 = not */
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    device_t *d = find_dev(mac, NULL);
+    int in = d && g_local_cfg.timestamp > 0 && d->cfg.systemid == g_local_cfg.systemid;
+    pthread_mutex_unlock(&g_lock);
+    return in ? 0 : -1;
+}
+
+API int AddRemoteDeviceDescriptor(const char *localMac, const REMOTE_DEVINFO *d)
+{
+    return (d && d->mac && d->mac[0]) ? 0 : -1;
+}
+
+/* ---------- start-up, discovery, provisioning ---------- */
+API int InitStandardInterface(pfnStdIntReceiveData cb)
+{
+    pthread_mutex_lock(&g_lock);
+    int i, free_slot = -1;
+    for (i = 0; i < MAX_CB && g_cbs[i] != cb; i++)
+        if (!g_cbs[i] && free_slot < 0) free_slot = i;
+    if (i == MAX_CB && free_slot >= 0) g_cbs[free_slot] = cb;
+    site_init();
+    pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+API void CloseStandardInterface(pfnStdIntReceiveData cb)
+{
+    pthread_mutex_lock(&g_lock);
+    for (int i = 0; i < MAX_CB; i++) if (g_cbs[i] == cb) g_cbs[i] = NULL;
+    pthread_mutex_unlock(&g_lock);
+}
+API int InitUptk(void) { return 0; }
+API int ShutdownUPTK(void)
+{   /* the callbacks stay registered: UPTKManager starts again after a shutdown without calling
+       InitStandardInterface a second time */
+    return 0;
+}
+API int InitLocalLogs(const char *path) { return 0; }
+API int EnableLocalLog(const char *tag) { return 0; }
+API int SubscribeStandardInterfaceNotification(const char *component) { return 0; }
+
+static int server_notice_param(char *par, size_t size, int with_kind)
+{
+    device_t *d = &g_devs[0];
+    int locked = cap_get(d->caps, CAP_DEVICE_LOCKED);
+    return snprintf(par, size, with_kind ? "%s|%s|%s|server" : "%s|%s|%s", d->mac, d->ip, locked ? "locked" : "unlocked");
+}
+
+API int StartServerDiscovery(const char *mac)
+{   /* EndOfDiscovery: parameter "mac|ip|locked|unlocked", sData = UPTKServerStatus number */
+    char par[160], status[16];
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    server_notice_param(par, sizeof par, 0);
+    snprintf(status, sizeof status, "%d", g_server_status);
+    pthread_mutex_unlock(&g_lock);
+    /* the manager subscribes to the topic only after this call returns */
+    post(MSG_NOTIFY, 0, "UPTK_HANDLER_STD_INT", "EndOfDiscovery", "", par, status, "", 300);
+    return 0;
+}
+
+API int ConnectToRemoteSystem(const char *localMac, const char *proxyIP, const char *pwd, int64_t systemID)
+{   /* the proxy must be a device of the site holding that system id */
+    char par[160];
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    device_t *d = find_dev(NULL, proxyIP);
+    int known = d != NULL && d->alive, ok = known && d->cfg.systemid == systemID;
+    server_notice_param(par, sizeof par, 1);
+    pthread_mutex_unlock(&g_lock);
+    if (ok) post(MSG_NOTIFY, 0, "UPTK_HANDLER_STD_INT", "ConnectedToRemoteSystem", "", par, "", "", 300);
+    else if (known) post(MSG_NOTIFY, 0, "UPTK_HANDLER_STD_INT", "RemoteAccessUnauthorized", "", "", "", "", 300);
+    else post(MSG_NOTIFY, 0, "UPTK_HANDLER_STD_INT", "RemoteSystemUnavailable", "", "", "", "", 300);
+    return 0;
+}
+
+API int StartOfflineMode(const char *keys, const char *uptk, const char *lastMac, const char *online) { return 0; }
+
+API int StartProvisioning(const char *path, const char *ip, const char *mac, const char *name,
+                          const char *descr, const char *ver, int devType)
+{
+    pthread_mutex_lock(&g_lock);
+    if (mac && mac[0]) snprintf(g_local_mac, sizeof g_local_mac, "%s", mac);
+    if (ip && ip[0]) snprintf(g_local_ip, sizeof g_local_ip, "%s", ip);
+    pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+API void SetUPTKMapsFilePath(const char *path, const char *mac) {}
+API void SetSecurityDataPath(const char *path, const char *mac, const char *prev) {}
+API int SetConfDataPathAndInterface(const char *path, const char *mac) { return 0; }
+API void EraseDevicesMaps(const char *mac) {}
+API u8 RequestUPTKMapsToServer(const char *mac) { return 1; }
+API int LoadMapsFromBuffer(const u8 *data, int size, const char *mac) { return 0; }
+
+/* ---------- capabilities ---------- */
+static void reset_devices(const char *mac, int keys_too)   /* called with g_lock held */
+{
+    for (int i = 0; i < NDEV; i++) {
+        if (mac && strcasecmp(g_devs[i].mac, mac) != 0) continue;
+        memset(&g_devs[i].cfg, 0, sizeof g_devs[i].cfg);
+        if (keys_too) g_devs[i].keysTs = 0;
+    }
+    notify_status(mac);
+}
+
+API int SetLocalCap(int id, BOOL32 val, const char *localMac)
+{
+    if (id < 0 || id >= 256) return -1;
+    pthread_mutex_lock(&g_lock);
+    cap_set(g_local_caps, id, val);
+    /* the reset requests act on every device at once */
+    if (val && (id == CAP_EXTCAP_RST_ALL || id == CAP_EXTCAP_FACT_RESET)) reset_devices(NULL, 1);
+    else if (val && id == CAP_EXTCAP_CONFIG_CLEAR) reset_devices(NULL, 0);
+    pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+API int SetLocalCapEx(int id, BOOL32 val, const char *localMac, char **holderIP, char **holderMAC, char **holderModel)
+{   /* 4 = another device holds the capability */
+    int held = -1;
+    pthread_mutex_lock(&g_lock);
+    for (int i = 0; i < NDEV && val; i++) if (cap_get(g_devs[i].caps, id)) { held = i; break; }
+    *holderIP = dup_s(held >= 0 ? g_devs[held].ip : "");
+    *holderMAC = dup_s(held >= 0 ? g_devs[held].mac : "");
+    *holderModel = dup_s(held >= 0 ? g_devs[held].model : "");
+    pthread_mutex_unlock(&g_lock);
+    return held >= 0 ? 4 : SetLocalCap(id, val, localMac);
+}
+
+/* ---------- configuration and keys ---------- */
+API int GetConfigTimeStamp(void)
+{
+    pthread_mutex_lock(&g_lock); long ts = g_local_cfg.timestamp; pthread_mutex_unlock(&g_lock);
+    return ts > 0 ? (int)ts : -1;
+}
+API int GetConfigCreationTimeStamp(void)
+{
+    pthread_mutex_lock(&g_lock); long id = g_local_cfg.timestamp > 0 ? g_local_cfg.systemid : 0; pthread_mutex_unlock(&g_lock);
+    return (int)id;
+}
+API u8 getUPTKVersion(char **version) { *version = dup_s(STUB_UPTK_VERSION); return 1; }
+
+API int CheckNorviDorVersion(const char *file, const char *pwd, char **result, const char *work)
+{   /* 0 and the format version; -1 wrong password; -4 missing or damaged */
+    config_t c;
+    int r = config_read(file, &c);
+    if (r == 0 && strcmp(c.password, pwd ? pwd : "") != 0) r = -1;
+    *result = dup_s(r == 0 ? c.version : "");
+    return r;
+}
+
+API int SetConfDataFromFile(const char *path, const char *pwd, BOOL32 bypassTs)
+{   /* 0 ok; -1 wrong password; -3 older than the loaded one (unless bypassed); -4 damaged */
+    config_t c;
+    int r = config_read(path, &c);
+    if (r) return r;
+    if (strcmp(c.password, pwd ? pwd : "") != 0) return -1;
+    pthread_mutex_lock(&g_lock);
+    if (!bypassTs && g_local_cfg.timestamp > c.timestamp) r = -3;
+    else { g_local_cfg = c; notify_status(NULL); }   /* which devices are in the configuration changes */
+    pthread_mutex_unlock(&g_lock);
+    return r;
+}
+
+static int remote_config(const char *ip, const char *mac, const char *file, int set)
+{   /* -1 not configured or no answer, -2 could not write the file */
+    config_t c;
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    device_t *d = find_dev(mac, ip);
+    int r = (d && d->alive && d->cfg.timestamp > 0) ? 0 : -1;
+    if (r == 0) { c = d->cfg; if (set) { g_local_cfg = c; notify_status(NULL); } }
+    pthread_mutex_unlock(&g_lock);
+    if (r == 0 && file && file[0] && config_write(file, &c) < 0) r = -2;
+    return r;
+}
+API int GetRemoteConfiguration(const char *lm, const char *ip, const char *mac, int tmo, const char *file)
+{
+    return remote_config(ip, mac, file, 0);
+}
+API int GetAndSetRemoteConfiguration(const char *lm, const char *ip, const char *mac, int tmo, const char *file)
+{
+    return remote_config(ip, mac, file, 1);
+}
+
+API int GetRemoteKeys(const char *lm, const char *ip, const char *mac, int tmo, const char *pwd)
+{   /* -1 no answer; -3 the device distributes no keys */
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    device_t *d = find_dev(mac, ip);
+    int r = !d || !d->alive ? -1 : d->keysTs <= 0 ? -3 : 0;
+    if (r == 0) g_local_keysTs = d->keysTs;
+    pthread_mutex_unlock(&g_lock);
+    return r;
+}
+
+static void distribute_keys(void)               /* called with g_lock held */
+{
+    long now = (long)time(NULL);
+    g_local_keysTs = now;
+    for (int i = 0; i < NDEV; i++) if (g_devs[i].alive) g_devs[i].keysTs = now;
+}
+API int SetAndDistributeOwnerKey(const char *lm, const char *oldOwner, const char *newOwner)
+{   /* a new owner key other than the default one locks the devices, the default one unlocks them */
+    pthread_mutex_lock(&g_lock);
+    distribute_keys();
+    for (int i = 0; i < NDEV; i++)
+        if (g_devs[i].alive) cap_set(g_devs[i].caps, CAP_DEVICE_LOCKED, strcmp(newOwner ? newOwner : "", "Admin123456") != 0);
+    notify_status(NULL);
+    pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+API int SetAndDistributeInstallerKey(const char *lm, const char *owner, const char *installer)
+{
+    pthread_mutex_lock(&g_lock); distribute_keys(); pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+API int SetAndDistributeNewInstallerKeyAndConf(const char *lm, const char *adm, const char *inst, BOOL32 upd, const char *file)
+{   /* the file is the configuration to distribute with the new keys */
+    config_t c;
+    int r = config_read(file, &c);
+    if (r) return r;
+    pthread_mutex_lock(&g_lock);
+    distribute_keys();
+    g_local_cfg = c;
+    for (int i = 0; i < NDEV; i++) if (g_devs[i].alive) g_devs[i].cfg = c;
+    notify_status(NULL);
+    pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+API int ResetAllRemoteKeysAndConf(void)
+{
+    pthread_mutex_lock(&g_lock); reset_devices(NULL, 1); pthread_mutex_unlock(&g_lock);
+    return 0;
+}
+API int ResetSingleRemoteKeysAndConf(const char *mac)
+{
+    pthread_mutex_lock(&g_lock);
+    int r = find_dev(mac, NULL) ? 0 : -1;
+    if (r == 0) reset_devices(mac, 1);
+    pthread_mutex_unlock(&g_lock);
+    return r;
+}
+
+API int WriteToDeviceTAG(const u8 *data, int size, const char *mac, const char *tags, const char *ip,
+                         BOOL32 enc, const char *localMac, BOOL32 compat)
+{
+    pthread_mutex_lock(&g_lock);
+    int r = (find_dev(mac, ip) || !(mac && mac[0]) ) ? size : -1;
+    pthread_mutex_unlock(&g_lock);
+    return r;
+}
+
+/* ---------- standard-interface commands ---------- */
+typedef struct {
+    char *data;                                 /* sData of the response, malloc'd or NULL */
+    const char *response;                       /* NULL = the component's ok word */
+} reply_t;
+typedef void (*stdint_handler)(const char *sub, char **p, int np, reply_t *r);
+
+static int split_params(char *s, char **p, int max)
+{
+    int n = 0;
+    if (!s || !*s) return 0;
+    for (p[n++] = s; *s && n < max; s++) if (*s == '|') { *s = 0; p[n++] = s + 1; }
+    for (; *s; s++) if (*s == '|') *s = 0;
+    return n;
+}
+
+static void h_set_topologic_code(const char *sub, char **p, int np, reply_t *r)
+{   /* mac|site|block|stair|floor|apt|device */
+    pthread_mutex_lock(&g_lock);
+    for (int i = 1; i < np && i < 7; i++) snprintf(g_local_topo[i - 1], sizeof g_local_topo[0], "%s", p[i]);
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void h_make_serverless(const char *sub, char **p, int np, reply_t *r)
+{
+    pthread_mutex_lock(&g_lock);
+    g_server_status = 0;
+    for (int i = 0; i < NDEV; i++) cap_set(g_devs[i].caps, CAP_WORKING_IN_SERVER_MODE, 0);
+    pthread_mutex_unlock(&g_lock);
+}
+
+static char *status_xml(const char *mac)        /* called with g_lock held; mac NULL = every device */
+{
+    size_t cap = 1024 + NDEV * 512, len = 0;
+    char *b = malloc(cap);
+    len += (size_t)sprintf(b, "<SystemStatus>");
+    for (int i = 0; i < NDEV; i++) {
+        device_t *d = &g_devs[i];
+        if (mac && strcasecmp(d->mac, mac) != 0) continue;
+        int inConf = g_local_cfg.timestamp > 0 && d->cfg.systemid == g_local_cfg.systemid;
+        len += (size_t)snprintf(b + len, cap - len,
+            "<Device name=\"%s\" macAddress=\"%s\" ipAddress=\"%s\" lastSeen=\"%ld\" configTimestamp=\"%ld\""
+            " keysTimestamp=\"%ld\" systemId=\"%ld\" uptkVersion=\"%s\" devType=\"%d\" model=\"%s\" fwVersion=\"%s\""
+            " alive=\"%d\" autotestFailure=\"%d\" inConfiguration=\"%d\" deviceLocked=\"%d\" usingServer=\"%d\"/>",
+            d->name, d->mac, d->ip, (long)time(NULL), d->cfg.timestamp, d->keysTs, d->cfg.systemid, STUB_UPTK_VERSION,
+            d->devType, d->model, d->fw, d->alive, cap_get(d->caps, CAP_AUTOTEST_FAILURE), inConf,
+            cap_get(d->caps, CAP_DEVICE_LOCKED), cap_get(d->caps, CAP_WORKING_IN_SERVER_MODE));
+    }
+    snprintf(b + len, cap - len, "</SystemStatus>");
+    return b;
+}
+
+static void notify_status(const char *mac)      /* called with g_lock held: the changed rows to the registered client */
+{
+    if (!g_status_registered) return;
+    char *x = status_xml(mac);
+    post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "SystemStatusNotify", "", "", x, "ok", 200);
+    free(x);
+}
+
+static void h_get_system_status(const char *sub, char **p, int np, reply_t *r)
+{
+    pthread_mutex_lock(&g_lock);
+    r->data = status_xml(NULL);
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void h_register_status(const char *sub, char **p, int np, reply_t *r)
+{
+    pthread_mutex_lock(&g_lock); g_status_registered = 1; pthread_mutex_unlock(&g_lock);
+}
+static void h_unregister_status(const char *sub, char **p, int np, reply_t *r)
+{
+    pthread_mutex_lock(&g_lock); g_status_registered = 0; pthread_mutex_unlock(&g_lock);
+}
+
+/* Device commands of the diagnostic panel: p[0] = the device's mac. The answer to a request is "ok"
+ * (or "ko" for an unknown or dead device); results come later as notifications, like the real devices. */
+static device_t *diag_device(char **p, int np, reply_t *r)      /* called with g_lock held */
+{
+    device_t *d = np > 0 ? find_dev(p[0], NULL) : NULL;
+    if (!d || !d->alive) r->response = "ko";
+    return r->response ? NULL : d;
+}
+
+static void h_reboot_device(const char *sub, char **p, int np, reply_t *r)
+{
+    pthread_mutex_lock(&g_lock);
+    device_t *d = diag_device(p, np, r);
+    if (d) { d->bootTime = (long)time(NULL); notify_status(d->mac); }
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void h_reboot_all(const char *sub, char **p, int np, reply_t *r)
+{
+    pthread_mutex_lock(&g_lock);
+    for (int i = 0; i < NDEV; i++) if (g_devs[i].alive) g_devs[i].bootTime = (long)time(NULL);
+    notify_status(NULL);
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void h_factory_reset(const char *sub, char **p, int np, reply_t *r)
+{
+    pthread_mutex_lock(&g_lock);
+    device_t *d = diag_device(p, np, r);
+    if (d) { d->bootTime = (long)time(NULL); cap_set(d->caps, CAP_DEVICE_LOCKED, 0); reset_devices(d->mac, 1); }
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void h_ping(const char *sub, char **p, int np, reply_t *r)
+{   /* mac|ip: PingNotify when the device answers, PingTimeout when not; sData = mac */
+    pthread_mutex_lock(&g_lock);
+    device_t *d = np > 1 ? find_dev(NULL, p[1]) : NULL;
+    int answers = d && d->alive && !strcasecmp(d->mac, p[0]);
+    pthread_mutex_unlock(&g_lock);
+    post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", answers ? "PingNotify" : "PingTimeout", "", "", np > 0 ? p[0] : "", "ok", answers ? 300 : 3000);
+}
+
+static void h_check_internet(const char *sub, char **p, int np, reply_t *r)
+{   /* sub = host to reach. The devices have no internet link here: the stand-in makes no traffic, so
+     * every device answers "ko" except when UPTK_STUB_INTERNET=1 says the site has a link. */
+    pthread_mutex_lock(&g_lock);
+    device_t *d = diag_device(p, np, r);
+    const char *net = getenv("UPTK_STUB_INTERNET");
+    int link = d && net && !strcmp(net, "1") && sub[0];
+    pthread_mutex_unlock(&g_lock);
+    if (d) post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "CheckInternetConnectionNotify", sub, "", d->mac, link ? "ok" : "ko", 500);
+}
+
+static void h_ups_status(const char *sub, char **p, int np, reply_t *r)
+{   /* only the power supply with a battery (model 1060.1) has a UPS */
+    char text[160];
+    pthread_mutex_lock(&g_lock);
+    device_t *d = diag_device(p, np, r);
+    int ups = d && !strcmp(d->model, "1060.1");
+    if (d) snprintf(text, sizeof text, "%s: UPS on mains, battery 100%%, uptime %ld s", d->mac, (long)time(NULL) - d->bootTime);
+    pthread_mutex_unlock(&g_lock);
+    if (d) post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "GetUPSStatusNotify", "", "", ups ? text : "", ups ? "ok" : "ko", 300);
+}
+
+static void h_get_date_time(const char *sub, char **p, int np, reply_t *r)
+{   /* DateTimeNotify: the device's clock (UTC epoch, zone offset 0) and its uptime */
+    char x[256];
+    pthread_mutex_lock(&g_lock);
+    device_t *d = diag_device(p, np, r);
+    long now = (long)time(NULL);
+    if (d) snprintf(x, sizeof x, "<DateTime device=\"%s\" localTime=\"%ld\" tzOffset=\"0\" uptime=\"%ld\"/>", d->mac, now + g_clock_offset, now - d->bootTime);
+    pthread_mutex_unlock(&g_lock);
+    if (d) post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "DateTimeNotify", "", "", x, "ok", 300);
+}
+
+static void h_date_time_set(const char *sub, char **p, int np, reply_t *r)
+{   /* AUTOMATIC_DATE_APPLY: the site sends its time (DATERECEIVED "utc|zone|epoch|local");
+     * SUBCMD_SET_DATE: the devices take the PC's time, if the PC is the time source (capability 56) */
+    if (!strcmp(sub, "SUBCMD_SET_DATE")) {
+        pthread_mutex_lock(&g_lock);
+        if (cap_get(g_local_caps, CAP_DATETIMESYNC_SOURCE)) g_clock_offset = 0; else r->response = "RESPONSE_ERROR";
+        pthread_mutex_unlock(&g_lock);
+    } else if (!strcmp(sub, "AUTOMATIC_DATE_APPLY")) {
+        char par[128], u[32], l[32];
+        pthread_mutex_lock(&g_lock);
+        time_t t = (time_t)((long)time(NULL) + g_clock_offset);
+        pthread_mutex_unlock(&g_lock);
+        struct tm gm, lt;
+        gmtime_r(&t, &gm); localtime_r(&t, &lt);
+        strftime(u, sizeof u, "%Y-%m-%d %H:%M:%S", &gm);
+        strftime(l, sizeof l, "%Y-%m-%d %H:%M:%S", &lt);
+        snprintf(par, sizeof par, "%s|%ld|%ld|%s", u, (long)lt.tm_gmtoff, (long)t, l);
+        post(MSG_NOTIFY, 0, "DATETIME_SYNC_STANDARD_INTERFACE", "DATERECEIVED", "", par, "", "RESPONSE_OK", 500);
+    }
+}
+
+static void h_decrypt_config_file(const char *sub, char **p, int np, reply_t *r)
+{   /* encrypted|decrypted|password: writes the readable copy */
+    config_t c;
+    if (np < 3 || config_read(p[0], &c) != 0 || strcmp(c.password, p[2]) != 0 || config_write(p[1], &c) != 0)
+        r->response = "RESPONSE_ERROR";
+}
+
+static void h_encrypt_config_file(const char *sub, char **p, int np, reply_t *r)
+{   /* encrypted|decrypted|password: writes the protected file from the readable copy */
+    config_t c;
+    if (np < 3 || config_read(p[1], &c) != 0) { r->response = "RESPONSE_ERROR"; return; }
+    snprintf(c.password, sizeof c.password, "%s", p[2]);
+    if (config_write(p[0], &c) != 0) r->response = "RESPONSE_ERROR";
+}
+
+/* component, command (NULL = any), handler */
+static const struct { const char *component, *command; stdint_handler fn; } g_handlers[] = {
+    { "MCAST_DESCRIPTOR_STANDARD_INT", "COMMAND_SET", h_set_topologic_code },
+    { "UPTK_HANDLER_STD_INT", "MakeNetworkServerless", h_make_serverless },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "GetSystemStatus", h_get_system_status },
+    { "CONFIG_MANAGER_STANDARD_INT", "decrypt_config_file", h_decrypt_config_file },
+    { "CONFIG_MANAGER_STANDARD_INT", "encrypt_config_file", h_encrypt_config_file },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "RegisterToSystemStatusUpdates", h_register_status },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "UnRegisterToSystemStatusUpdates", h_unregister_status },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "RebootDevice", h_reboot_device },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "RebootAllDevices", h_reboot_all },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "FactoryResetDevice", h_factory_reset },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "SyncPingDevice", h_ping },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "CheckInternetConnection", h_check_internet },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "GetUPSStatus", h_ups_status },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "GetDateTime", h_get_date_time },
+    { "DATETIME_SYNC_STANDARD_INTERFACE", "COMMAND_SET", h_date_time_set },
+};
+
+/* the word each component answers with on success */
+static const struct { const char *component, *ok; } g_ok_words[] = {
+    { "CONFIG_MANAGER_STANDARD_INT", "RESPONSE_OK" },
+    { "DATETIME_SYNC_STANDARD_INTERFACE", "RESPONSE_OK" },
+    { "IPS_SECURITY_STANDARD_INTERFACE", "RESPONSE_OK" },
+    { "BRS_STANDARD_INTERFACE", "RESPONSE_OK" },
+};
+
+API int SendIPSStandardCommand(const char *component, const char *command, const char *sub,
+                               const char *param, const u8 *data, int len)
+{
+    reply_t r = { NULL, NULL };
+    char *buf = dup_s(param), *p[16];
+    int np = split_params(buf, p, 16);
+    component = component ? component : "";
+    command = command ? command : "";
+    for (size_t i = 0; i < sizeof g_handlers / sizeof g_handlers[0]; i++)
+        if (!strcmp(g_handlers[i].component, component) && (!g_handlers[i].command || !strcmp(g_handlers[i].command, command))) {
+            g_handlers[i].fn(sub ? sub : "", p, np, &r);
+            break;
+        }
+    if (!r.response) {
+        r.response = "ok";
+        for (size_t i = 0; i < sizeof g_ok_words / sizeof g_ok_words[0]; i++)
+            if (!strcmp(g_ok_words[i].component, component)) r.response = g_ok_words[i].ok;
+    }
+    pthread_mutex_lock(&g_lock);
+    int id = g_next_id++;
+    pthread_mutex_unlock(&g_lock);
+    post(MSG_RESPONSE, id, component, command, sub, param, r.data ? r.data : "", r.response, 20);
+    free(r.data);
+    free(buf);
+    return id;                                  /* the id callers wait on */
+}
+
+API int ReadIPSStandardCommand(char **component, char **response, char **command, char **sub,
+                               char **param, u8 **data, int timeout)
+{   /* responses go through the callback: nothing is pending here (a positive value is an error) */
+    *component = NULL; *response = NULL; *command = NULL; *sub = NULL; *param = NULL; *data = NULL;
+    return 0;
+}
+
+/* ---------- ports check (first native call of BrinoRex's Main) ---------- */
+API u8 CheckUPTKPortsInUse(unsigned *count, unsigned **ports, unsigned **pids, unsigned **states)
+{   /* TCP sockets of this machine on the UPTK ports, states in Win32 MIB_TCP_STATE numbers */
+    static const unsigned linux_to_mib[12] = { 0, 5, 3, 4, 6, 7, 11, 1, 8, 10, 2, 9 };
+    unsigned watch[16], nwatch = 0, n = 0, cap = 8;
+    const char *env = getenv("UPTK_STUB_PORTS");
+    char list[256];
+    snprintf(list, sizeof list, "%s", env ? env : "46000,46001");
+    for (char *t = strtok(list, ","); t && nwatch < 16; t = strtok(NULL, ",")) watch[nwatch++] = (unsigned)atoi(t);
+    *ports = malloc(cap * sizeof(unsigned)); *pids = malloc(cap * sizeof(unsigned)); *states = malloc(cap * sizeof(unsigned));
+    const char *files[2] = { "/proc/net/tcp", "/proc/net/tcp6" };
+    for (int f = 0; f < 2; f++) {
+        FILE *fp = fopen(files[f], "r");
+        char line[512];
+        if (!fp) continue;
+        if (!fgets(line, sizeof line, fp)) { fclose(fp); continue; }
+        while (fgets(line, sizeof line, fp)) {
+            char local[128];
+            unsigned port, st;
+            if (sscanf(line, "%*d: %127[0-9A-Fa-f]:%x %*s %x", local, &port, &st) != 3) continue;
+            for (unsigned w = 0; w < nwatch; w++) {
+                if (watch[w] != port) continue;
+                if (n == cap) {
+                    cap *= 2;
+                    *ports = realloc(*ports, cap * sizeof(unsigned)); *pids = realloc(*pids, cap * sizeof(unsigned));
+                    *states = realloc(*states, cap * sizeof(unsigned));
+                }
+                (*ports)[n] = port; (*pids)[n] = 0; (*states)[n] = st < 12 ? linux_to_mib[st] : 100;
+                n++;
+            }
+        }
+        fclose(fp);
+    }
+    *count = n;
+    return 1;
+}
+
+/* kernel32 lstrlenA, used by both custom marshalers */
+API int lstrlenA(const char *s) { return s ? (int)strlen(s) : 0; }

@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BrinoRex;
+using BrinoRex.Projects;
+using FendaTia;
+using FendaTia.BelbedexHttp;
+using FendaTia.JSONElements;
+using FendaTia.Sharing;
+using Tests.FendaTia;
+using USharpShared;
+using Xunit;
+
+namespace Tests.BrinoRex
+{
+    /// <summary>
+    /// The Cloud panel of the main window on the cloud stand-in: login, the site and its owner, the site
+    /// transfer and its cancel, the sharing QR code, and the installer rule the start applies.
+    /// </summary>
+    [Collection("Cloud")]
+    public class CloudPanelTests
+    {
+        private readonly CloudStandIn mCloud;
+        private readonly frmMain mMain;
+        private readonly usrPanelCloud mPanel;
+
+        public CloudPanelTests(CloudStandIn cloud)
+        {
+            mCloud = cloud;
+            mMain = frmMain.instance ?? new MainWindowFixture().Main;
+            mPanel = (usrPanelCloud)typeof(frmMain).GetField("pnlCloud", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mMain);
+            // Online, as after Connect (another test may have left the models offline).
+            typeof(ApplicationModel).GetField("_isOfflineMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Models.Instance.ModelApplication, false);
+        }
+
+        /// <summary>A cloud call made from the test thread, which is the window's UI thread: off its context.</summary>
+        private static void off(Action call)
+        {
+            System.Threading.Tasks.Task.Run(call).GetAwaiter().GetResult();
+        }
+
+        private static T get<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        private void click(string handler)
+        {
+            typeof(usrPanelCloud).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mPanel, new object[] { null, EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Runs action while a timer plays the user: each open form of type T gets onForm once, and every
+        /// message box is read and closed. Anything still open after a minute is closed (no hang).
+        /// </summary>
+        private static List<string> withUser<T>(Action action, Action<T> onForm) where T : Form
+        {
+            List<string> messages = new List<string>();
+            HashSet<Form> done = new HashSet<Form>();
+            DateTime end = DateTime.Now.AddMinutes(1);
+            using (Timer user = new Timer { Interval = 200 })
+            {
+                user.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (f is T && done.Add(f))
+                            onForm((T)f);
+                        else if (f.GetType().Name == "MessageBoxForm" || f.GetType() == typeof(Form))
+                        {
+                            // Mono's message box draws its text; FFMessageBox is a form with a label.
+                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                            messages.Add(text != null ? (string)text.GetValue(f) : string.Join(" ", all(f).OfType<Label>().Select(l => l.Text)));
+                            f.Close();
+                        }
+                        else if (DateTime.Now > end && f != frmMain.instance)
+                            f.Close();
+                    }
+                };
+                user.Start();
+                action();
+            }
+            return messages;
+        }
+
+        private static IEnumerable<Control> all(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control child in all(c))
+                    yield return child;
+            }
+        }
+
+        /// <summary>A project whose configuration has this system id (the site's id on the cloud).</summary>
+        private void openSite(long systemId)
+        {
+            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
+            Project.Instance.onNewConfigurationCreated("inst", systemId + 1000, systemId);
+            ConfigurationManager.create(true);
+        }
+
+        /// <summary>Logged in as FormLogin leaves it: the client's session, the share, the user.</summary>
+        private JSONAdministrator logIn(string email)
+        {
+            JSONAdministrator user = null;
+            off(() =>
+            {
+                mCloud.Connect(email);
+                user = BelbedexCloudAuth.GetUserProfile().GetAwaiter().GetResult();
+                BelbedexCloudShare.Create(user, "").GetAwaiter().GetResult();
+            });
+            Models.Instance.ModelApplication.BelbedexCloudUser = user;
+            Global.BelbedexCloudLoggedIn = true;
+            return user;
+        }
+
+        private void linkSite()
+        {
+            string uid = Project.Instance.getProjectSettigs().getNorviDorUID();
+            off(() => BelbedexCloudShare.getInstance().SetNorviDorUID(uid, "Home", Models.Instance.ModelApplication.BelbedexCloudUser).GetAwaiter().GetResult());
+            mPanel.refreshUI();
+        }
+
+        [Fact]
+        public void TheLoginFormLogsInReadsTheProjectListAndThePanelShowsTheSiteOwnedByTheUser()
+        {
+            off(() =>
+            {
+                mCloud.Connect("complete@test.localhost");
+                BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]").GetAwaiter().GetResult();
+                mCloud.Connect();
+            });
+            Global.BelbedexCloudLoggedIn = false;
+            openSite(1700000101);
+
+            bool loggedIn = false;
+            List<string> messages = withUser<FormLogin>(() => loggedIn = mPanel.showUrmetCloudLoginForm(), form =>
+            {
+                get<TextBox>(form, "loginPanel_textBoxLogin").Text = "complete@test.localhost";
+                get<TextBox>(form, "loginPanel_textBoxPassword").Text = CloudStandIn.PASSWORD;
+                form.GetType().GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+            });
+            // The site is linked in the background after the login; the panel shows it when drawn again.
+            Assert.True(MainWindowFixture.PumpUntil(() => BelbedexCloudShare.getInstance().GetSiteID() > 0, 30));
+            mPanel.refreshUI();
+
+            Assert.True(loggedIn);
+            Assert.Contains(T.getText("STR_URMET_CLOUD_CONNECTED"), Assert.Single(messages));
+            Assert.Equal(new List<string> { "Seaside" }, UrmetCloudProjectManager.CloudProjects);
+            Assert.Contains("complete@test.localhost", get<Label>(mPanel, "lblCloudStatusValue").Text);
+            // Not a verified installer: no pre-activation.
+            Assert.False(get<Control>(mPanel, "btnPreActivate").Visible);
+            Assert.StartsWith(T.getText("STR_SITE_OWNED_BY", new string[] { "Co Mplete (complete@test.localhost)" }), get<Label>(mPanel, "labelSiteTransferStatus").Text);
+            Assert.True(get<Control>(mPanel, "btnTransferSite").Enabled);
+        }
+
+        [Fact]
+        public void TheSiteIsTransferredToAnotherUserFromThePanelAndTheTransferCancelled()
+        {
+            logIn("installer@localhost");
+            openSite(1700000202);
+            linkSite();
+
+            withUser<FormShareSite>(() => click("btnTransferSite_Click"), form =>
+            {
+                get<TextBox>(form, "txtEmail").Text = "fresh@localhost";
+                get<Button>(form, "btnOk").PerformClick();
+            });
+            string inTransfer = get<Label>(mPanel, "labelSiteTransferStatus").Text;
+            bool cancelShown = get<Control>(mPanel, "btnCancelSiteTransfer").Visible;
+
+            withUser<FormCancelShareSite>(() => click("btnCancelSiteTransfer_Click"), form => get<Button>(form, "btnOk").PerformClick());
+
+            Assert.Contains(T.getText("STR_SITE_IS_IN_TRANSFER", new string[] { " (fresh@localhost)" }), inTransfer);
+            Assert.True(cancelShown);
+            Assert.Contains(T.getText("STR_SITE_CAN_BE_TRANSFERRED"), get<Label>(mPanel, "labelSiteTransferStatus").Text);
+            Assert.False(get<Control>(mPanel, "btnCancelSiteTransfer").Visible);
+        }
+
+        [Fact]
+        public void TheQRCodeCarriesTheSitesSharingToken()
+        {
+            logIn("installer@localhost");
+            openSite(1700000303);
+            linkSite();
+
+            QRCodeViewerShown shown = new QRCodeViewerShown();
+            withUser<ZalneTro.QRCodeViewer>(() => click("btnAvatarTestModeQRCode_Click"), form =>
+            {
+                shown.Title = form.Text;
+                shown.HasImage = get<PictureBox>(form, "pictureBoxQRCode").Image != null;
+                form.Close();
+            });
+
+            Assert.Equal("1700000303", ConfigurationManager.instance().GetSharingToken());
+            Assert.Equal(Project.Instance.getProjectSettigs().projectName, shown.Title);
+            Assert.True(shown.HasImage);
+        }
+
+        private class QRCodeViewerShown
+        {
+            public string Title;
+            public bool HasImage;
+        }
+
+        [Fact]
+        public void AnInstallerWhoIsNotTheSitesInstallerMayNotMakeChanges()
+        {
+            // Another installer made the site first: that one is its installer.
+            logIn("installer@localhost");
+            openSite(1700000404);
+            linkSite();
+            Assert.Equal(Global.INSTALLER_CHANGES_ALLOWED, Global.canInstallerMakeChanges());
+
+            logIn("complete@test.localhost");
+            linkSite();
+            Assert.Equal(Global.INSTALLER_CHANGES_DENIED_INSTALLER_NOT_AUTHORIZED, Global.canInstallerMakeChanges());
+            Assert.Contains(T.getText("STR_SITE_INSTALLER_STATUS_YOU_ARE_NOT_INSTALLER"), get<Label>(mPanel, "labelSiteInstallerTransferStatus").Text);
+        }
+    }
+}

@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Windows.Forms;
+using BrightIdeasSoftware;
+using BrinoRex;
+using BrinoRex.Projects;
+using FensaRa.Uptk;
+using UPTK_Extension;
+using Xunit;
+using ZalneTro;
+
+namespace Tests.BrinoRex
+{
+    /// <summary>
+    /// Puts the device stand-in back as the other tests expect it: the site's configuration on every
+    /// device and the default owner key (unlocked).
+    /// </summary>
+    public class SiteRestore : IDisposable
+    {
+        public void Dispose()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "NORVIDOR_CONFIGURATION\nversion=3.1.0\npassword=admin\ntimestamp=1700000000\nsystemid=1690000000\n");
+            UPTK_Extension_Wrapper.SetAndDistributeNewInstallerKeyAndConf("", "", "", true, file);
+            UPTK_Extension_Wrapper.SetAndDistributeOwnerKey("", "", "Admin123456");
+            File.Delete(file);
+        }
+    }
+
+    /// <summary>
+    /// The Configuration panel on the device stand-in, connected once (keys and configuration taken
+    /// from the site at start), then each of its actions as the panel calls its model.
+    /// </summary>
+    [Collection("Uptk")]
+    public class ConfigurationTests : IClassFixture<SiteRestore>
+    {
+        private static bool sConnected;
+        private static List<string> sStartDialogs = new List<string>();
+        private readonly frmMain mMain;
+        private readonly usrPanelConfiguration mPanel;
+        private readonly ConfigurationModel mModel = Models.Instance.ModelConfiguration;
+
+        public ConfigurationTests()
+        {
+            mMain = frmMain.instance ?? new MainWindowFixture().Main;
+            mPanel = (usrPanelConfiguration)typeof(frmMain).GetField("pnlConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mMain);
+            if (!sConnected)
+            {
+                sConnected = true;
+                connect();
+            }
+        }
+
+        /// <summary>
+        /// Connect as the user does: a new project on this PC's wired adapter (the cable check looks
+        /// for it), discovery, then the administrator password the key acquisition asks.
+        /// </summary>
+        private void connect()
+        {
+            Models.Instance.ModelApplication.BelbedexCloudUser = new global::FendaTia.JSONElements.JSONAdministrator { email = "installer@localhost", prof_category = "installer" };
+            Global.BelbedexCloudLoggedIn = true;
+            typeof(ApplicationModel).GetField("_isOfflineMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Models.Instance.ModelApplication, false);
+            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
+            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
+            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
+            mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
+            sStartDialogs = withUser("admin", () =>
+            {
+                mMain.startOnline();
+                MainWindowFixture.PumpUntil(() => mModel.isReady, 90);
+            });
+        }
+
+        /// <summary>
+        /// Runs action while a timer plays the user: password boxes get password, message boxes are
+        /// read and closed, and any other dialog still open after 30 s is closed (never a hang).
+        /// </summary>
+        private static List<string> withUser(string password, Action action)
+        {
+            List<string> seen = new List<string>();
+            HashSet<Form> answered = new HashSet<Form>();
+            DateTime end = DateTime.Now.AddSeconds(30);
+            using (Timer user = new Timer { Interval = 200 })
+            {
+                user.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (f is frmStyledInputBox && f.Visible && answered.Add(f))
+                        {
+                            seen.Add(f.Text);
+                            f.BeginInvoke((MethodInvoker)(() =>
+                            {
+                                f.Controls.OfType<TextBox>().First().Text = password;
+                                f.DialogResult = DialogResult.OK;
+                            }));
+                        }
+                        else if (f.GetType().Name == "MessageBoxForm" || f is frmNetworkSettings)
+                        {
+                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                            seen.Add(text != null ? (string)text.GetValue(f) : f.Text);
+                            f.BeginInvoke((MethodInvoker)f.Close);
+                        }
+                        else if (DateTime.Now > end && f.Modal)
+                            f.BeginInvoke((MethodInvoker)f.Close);
+                    }
+                };
+                user.Start();
+                action();
+            }
+            return seen;
+        }
+
+        private void click(string handler)
+        {
+            typeof(usrPanelConfiguration).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mPanel, new object[] { null, EventArgs.Empty });
+        }
+
+        private static long[] deviceConfigTimestamps()
+        {
+            return UPTKManager.Instance.GetDescriptorListCopy().Where(d => d.configTimestamp > 0).Select(d => d.configTimestamp).ToArray();
+        }
+
+        [Fact]
+        public void KeysAndConfigurationAreTakenFromTheSiteAtConnection()
+        {
+            Assert.Contains(T_("STR_ADMINISTRATOR_PASSWORD"), sStartDialogs);
+            Assert.True(mModel.isReady);
+            // The configuration and system id of the site's devices are the project's now.
+            Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
+            Assert.True(Project.Instance.getProjectSettigs().configAvailable);
+            Assert.True(File.Exists(Project.Instance.getUserConfigurationPath()));
+        }
+
+        [Fact]
+        public void EditedConfigurationIsModifiedThenAppliedAndDistributed()
+        {
+            string configurator = UtilityClass.Utils.getConfiguratorLocalPath();
+            bool placed = !File.Exists(configurator);
+            try
+            {
+                if (placed)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(configurator));
+                    File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ConfigurationTests).Assembly.Location), "configurator.exe"), configurator);
+                }
+                long before = Project.Instance.getProjectSettigs().configTimestamp;
+                // Edit: the configurator saves the file; the watcher marks the configuration
+                // modified once its installer password is given.
+                List<string> dialogs = withUser("admin", () =>
+                {
+                    click("btnCfgDistEdit_Click");
+                    MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_MODIFIED, 30);
+                });
+                Assert.Equal(ConfigurationModel._States.STATE_MODIFIED, mModel.State);
+                long edited = Project.Instance.getProjectSettigs().configTimestamp;
+                Assert.True(edited > before);
+                Assert.False(mModel.IsConfigurationAlignedToSystem());
+
+                // Apply: locked first, distributed, complete once no device is older.
+                withUser("", () =>
+                {
+                    Assert.True(mModel.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
+                    MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_DISTRIBUTED, 60);
+                    MainWindowFixture.PumpUntil(() => Models.Instance.ModelDiagnostic.ListDevicesInConfiguration.Count == 2, 20);
+                });
+                Assert.Equal(ConfigurationModel._States.STATE_DISTRIBUTED, mModel.State);
+                Assert.False(mModel.OperationCompletedWithError);
+                Assert.True(Project.Instance.getProjectSettigs().isLocked);
+                Assert.Equal(2, Models.Instance.ModelDiagnostic.ListDevicesInConfiguration.Count);
+                Assert.True(mModel.IsConfigurationAlignedToSystem());
+            }
+            finally
+            {
+                if (placed && File.Exists(configurator))
+                    Directory.Delete(Path.GetDirectoryName(configurator), true);
+            }
+        }
+
+        [Fact]
+        public void AbortEndsTheDistributionWithAnError()
+        {
+            withUser("", () =>
+            {
+                Assert.True(mModel.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
+                click("buttonAbort_Click");
+                MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_DISTRIBUTED, 30);
+            });
+            Assert.Equal(ConfigurationModel._States.STATE_DISTRIBUTED, mModel.State);
+            Assert.True(mModel.OperationCompletedWithError);
+        }
+
+        [Fact]
+        public void ImportFromSystemTakesTheConfigurationTheDevicesHold()
+        {
+            Project.Instance.getProjectSettigs().configTimestamp = 1;
+            withUser("", () =>
+            {
+                click("btnCfgDistImportFromSystem_Click");
+                frmImportConfigurationFromSystemWizard wizard = Application.OpenForms.OfType<frmImportConfigurationFromSystemWizard>().Single();
+                ListView list = wizard.Controls.OfType<ListView>().Single();
+                // One configuration on the site, offered and selected.
+                Assert.Single(list.Items);
+                Button next = (Button)typeof(frmImportConfigurationFromSystemWizard).GetField("btnNext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard);
+                next.PerformClick();
+                // No password given: the project's installer password is kept; Import.
+                next.PerformClick();
+            });
+            long devices = deviceConfigTimestamps().Max();
+            Assert.Equal(devices, Project.Instance.getProjectSettigs().configTimestamp);
+            Assert.Equal(ConfigurationModel._States.STATE_LOADED, mModel.State);
+            foreach (Form f in Application.OpenForms.OfType<frmProcedureExecutionLog>().ToList())
+                f.Close();
+        }
+
+        [Fact]
+        public void TheFourDeviceListsShowTheirDevices()
+        {
+            withUser("", () =>
+            {
+                click("btnCfgDistShowDevicesConfigured_Click");
+                click("btnCfgDistShowDevicesNotInConfiguration_Click");
+                click("btnCfgDistShowDevicesWaitingForConfiguration_Click");
+                click("btnCfgDistShowDevicesWithNewConfiguration_Click");
+                MainWindowFixture.PumpUntil(() => false, 1);
+            });
+            List<frmDeviceDescriptorsList> lists = Application.OpenForms.OfType<frmDeviceDescriptorsList>().ToList();
+            Assert.Equal(4, lists.Count);
+            DiagnosticModel d = Models.Instance.ModelDiagnostic;
+            int[] expected = { d.ListDevicesInConfiguration.Count, d.ListDevicesNotInConfiguration.Count, d.ListDevicesOlderConfiguration.Count, d.ListDevicesNewerConfiguration.Count };
+            FieldInfo olv = typeof(frmDeviceDescriptorsList).GetField("olvDescriptors", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal(expected.OrderBy(n => n), lists.Select(l => ((ObjectListView)olv.GetValue(l)).Items.Count).OrderBy(n => n));
+            foreach (Form f in lists)
+                f.Close();
+        }
+
+        [Fact]
+        public void CmmExportWritesTheSiteData()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "brinorex-cmm-" + Guid.NewGuid().ToString("N") + ".kxml");
+            typeof(usrPanelConfiguration).GetField("mCMMExportFileName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mPanel, file);
+            MethodInfo worker = typeof(usrPanelConfiguration).GetMethod("WorkerMethodDoCMMExport", BindingFlags.NonPublic | BindingFlags.Instance);
+            string result = (string)WaitWindow.Show((s, e) => worker.Invoke(mPanel, new object[] { s, e }), "", false);
+            // Without a verified installer on the cloud the export is refused.
+            Assert.Equal("ERROR_AVATAR_NOT_VERIFIED", result);
+            Models.Instance.ModelApplication.BelbedexCloudUser.prof_category_validated = "1";
+            result = (string)WaitWindow.Show((s, e) => worker.Invoke(mPanel, new object[] { s, e }), "", false);
+            Assert.Equal("OK", result);
+            Assert.Equal("kxml", System.Xml.Linq.XDocument.Load(file).Root.Name.LocalName);
+            File.Delete(file);
+        }
+
+        private static string T_(string key)
+        {
+            return USharpShared.T.getText(key);
+        }
+    }
+}

@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using DorroVan;
+using DorroVan.FileTransfer;
+using DorroVan.Fup;
+using SelroVia;
+using Xunit;
+using static UPTK_Extension.UPTK_Extension_Wrapper;
+
+namespace Tests.DorroVan
+{
+    /// <summary>
+    /// The update engine (FWUpdateManager, FWCheckManager) driven as the windows drive it, with the
+    /// devices' reports fed in as RxWorker would hand them over. One class: both are singletons.
+    /// </summary>
+    public class EngineTests : IDisposable
+    {
+        private const string Mac = "02:00:00:00:00:11";
+
+        private readonly DeviceDescriptor m_device;
+        private readonly List<CmdSession.eCmdResult> m_results = new List<CmdSession.eCmdResult>();
+        private readonly ManualResetEventSlim m_ended = new ManualResetEventSlim(false);
+
+        public EngineTests()
+        {
+            m_device = new DeviceDescriptor(new descriptor { mac_addr = Mac, ip_addr = "127.0.0.11", model = "1060.1", version = "1.0.0" });
+            m_device.Checked = true;
+            FWUpdateManager.Instance.DeviceList = new List<DeviceDescriptor> { m_device };
+            FWUpdateManager.Instance.SetLocalMupInfo(new List<FtpInformation>
+            {
+                new FtpInformation { DestinationModel = "1060.1", FileVersion = "1.2.0", Tested = true, FileName = "fw.bin" }
+            });
+        }
+
+        public void Dispose()
+        {
+            FWUpdateManager.Instance.Dispose();
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        private LocalUpdateSession StartSession(int maxRecycles, bool expectStarted = true)
+        {
+            LocalUpdateSession session = new LocalUpdateSession();
+            session.OnSessionEnd += r => { m_results.Add(r); m_ended.Set(); };
+            Assert.Equal(expectStarted, session.Start(maxRecycles));
+            return session;
+        }
+
+        private void Report(string message)
+        {
+            FWUpdateManager.Instance.OnDeviceMessage("127.0.0.11", Mac, message);
+        }
+
+        /// <summary>
+        /// A failed cycle is cleared and the next cycle started by the session; the second cycle
+        /// completes and the device then runs the package version.
+        /// </summary>
+        [Fact]
+        public void FailedCycleIsClearedAndRetriedUntilSuccess()
+        {
+            Assert.Equal(DeviceDescriptor.eVersionMatch.MISMATCH, m_device.VersionMatch);
+            StartSession(3);
+            Assert.Equal(FWUpdateState.SMART_UPDATE, FWUpdateManager.Instance.ManagerState);
+            Assert.Equal(FWUpdateSubstate.DOWNLOAD_SET, m_device.Substate);
+
+            Report("DOWNLOAD_ERROR|0|1.0.0|ftp timeout");
+            WaitFor(() => m_device.Substate == FWUpdateSubstate.CANCEL_SET);
+            Assert.Equal(FWUpdateState.CLEAR_WARNING, FWUpdateManager.Instance.ManagerState);
+
+            Report("IDLE|0|1.0.0|");
+            WaitFor(() => m_device.Substate == FWUpdateSubstate.DOWNLOAD_SET);
+            Assert.Equal(FWUpdateState.SMART_UPDATE, FWUpdateManager.Instance.ManagerState);
+
+            Report("DOWNLOADING|50|1.0.0|");
+            Report("UPDATE_COMPLETED|100|1.2.0|");
+            Assert.True(m_ended.Wait(10000));
+            Assert.Equal(CmdSession.eCmdResult.Success, Assert.Single(m_results));
+            Assert.Equal(FWUpdateState.IDLE, FWUpdateManager.Instance.ManagerState);
+            Assert.Equal(DeviceDescriptor.eVersionMatch.MATCH, m_device.VersionMatch);
+        }
+
+        [Fact]
+        public void SessionFinishesWhenTheCyclesAreUsedUp()
+        {
+            StartSession(1);
+            Report("DEVICE_ERROR|0|1.0.0|flash");
+            WaitFor(() => m_device.Substate == FWUpdateSubstate.CANCEL_SET);
+            Report("CANCEL_CONFIRMED|0|1.0.0|");
+
+            Assert.True(m_ended.Wait(10000));
+            Assert.Equal(CmdSession.eCmdResult.Finished, Assert.Single(m_results));
+            Assert.Equal(FWUpdateState.IDLE, FWUpdateManager.Instance.ManagerState);
+        }
+
+        [Fact]
+        public void ErrorWhileClearingEndsTheSession()
+        {
+            StartSession(3);
+            Report("DOWNLOAD_ERROR|0|1.0.0|");
+            WaitFor(() => m_device.Substate == FWUpdateSubstate.CANCEL_SET);
+            Report("DEVICE_ERROR|0|1.0.0|cannot cancel");
+
+            Assert.True(m_ended.Wait(10000));
+            Assert.Equal(CmdSession.eCmdResult.ClearErrorFail, Assert.Single(m_results));
+            Assert.Equal(FWUpdateState.WARNING, FWUpdateManager.Instance.ManagerState);
+        }
+
+        [Fact]
+        public void NothingToUpdateDoesNotStart()
+        {
+            m_device.Version = "1.2.0";
+            FWUpdateManager.Instance.SetCanExeCommands();
+
+            StartSession(3, expectStarted: false);
+            Assert.Equal(CmdSession.eCmdResult.NotStarted, Assert.Single(m_results));
+            Assert.Equal(FWUpdateState.IDLE, FWUpdateManager.Instance.ManagerState);
+        }
+
+        #region Update file import
+        private static string Md5(byte[] data)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return string.Concat(md5.ComputeHash(data).Select(b => b.ToString("x2")));
+            }
+        }
+
+        private static string MakeMup(string index, Dictionary<string, byte[]> files)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xmup");
+            using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                using (StreamWriter w = new StreamWriter(zip.CreateEntry("mup.xml").Open()))
+                {
+                    w.Write(index);
+                }
+                foreach (KeyValuePair<string, byte[]> f in files)
+                {
+                    using (Stream s = zip.CreateEntry(f.Key).Open())
+                    {
+                        s.Write(f.Value, 0, f.Value.Length);
+                    }
+                }
+            }
+            return path;
+        }
+
+        private static (bool, string) Import(string path)
+        {
+            (bool, string) result = (false, null);
+            ManualResetEventSlim done = new ManualResetEventSlim(false);
+            FWCheckManager.ImportResultEventHandler handler = (ok, message) => { result = (ok, message); done.Set(); };
+            FWCheckManager.Instance.ImportResultEvent += handler;
+            try
+            {
+                FWCheckManager.Instance.ImportMupFile(path);
+                Assert.True(done.Wait(10000));
+            }
+            finally
+            {
+                FWCheckManager.Instance.ImportResultEvent -= handler;
+                File.Delete(path);
+            }
+            return result;
+        }
+
+        [Fact]
+        public void ImportStoresOneFirmwarePerModel()
+        {
+            byte[] fw = Encoding.ASCII.GetBytes("firmware 1060.1 v1.2.0");
+            string path = MakeMup(
+                "<MUP><FUP model=\"1060.1\" version=\"1.2.0\" file=\"fw_120.bin\" md5=\"" + Md5(fw) + "\"/></MUP>",
+                new Dictionary<string, byte[]> { { "fw_120.bin", fw } });
+
+            (bool ok, string _) = Import(path);
+
+            Assert.True(ok);
+            Assert.True(FWCheckManager.Instance.MupReady);
+            FtpInformation entry = Assert.Single(FWCheckManager.Instance.FupDetails);
+            Assert.True(entry.Tested);
+            string stored = Path.Combine(FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.ftp), "fw_120.bin");
+            Assert.Equal(fw, File.ReadAllBytes(stored));
+
+            // Handed to the manager as the windows do, the entry makes the device updatable.
+            FWUpdateManager.Instance.SetLocalMupInfo(null);
+            Assert.False(FWUpdateManager.Instance.CanUpdate);
+            FWUpdateManager.Instance.SetLocalMupInfo(FWCheckManager.Instance.FupDetails);
+            Assert.True(FWUpdateManager.Instance.CanUpdate);
+
+            FWCheckManager.Instance.Clear();
+            Assert.False(File.Exists(stored));
+            Assert.False(FWCheckManager.Instance.MupReady);
+        }
+
+        /// <summary>
+        /// A model listed twice keeps its highest version; a firmware whose MD5 differs fails its
+        /// check and so the whole import.
+        /// </summary>
+        [Fact]
+        public void ImportRejectsABadFirmwareAndKeepsTheHighestVersion()
+        {
+            byte[] a1 = Encoding.ASCII.GetBytes("A 1.0.0");
+            byte[] a2 = Encoding.ASCII.GetBytes("A 1.10.0");
+            byte[] b = Encoding.ASCII.GetBytes("B 2.0.0");
+            string path = MakeMup(
+                "<MUP>" +
+                "<FUP model=\"A\" version=\"1.10.0\" file=\"a2.bin\" md5=\"" + Md5(a2) + "\"/>" +
+                "<FUP model=\"A\" version=\"1.9.0\" file=\"a1.bin\" md5=\"" + Md5(a1) + "\"/>" +
+                "<FUP model=\"B\" version=\"2.0.0\" file=\"b.bin\" protocol=\"tftp\" md5=\"00000000000000000000000000000000\"/>" +
+                "</MUP>",
+                new Dictionary<string, byte[]> { { "a1.bin", a1 }, { "a2.bin", a2 }, { "b.bin", b } });
+
+            (bool ok, string message) = Import(path);
+
+            Assert.False(ok);
+            Assert.False(string.IsNullOrEmpty(message));
+            Assert.False(FWCheckManager.Instance.MupReady);
+            List<FtpInformation> details = FWCheckManager.Instance.FupDetails;
+            Assert.Equal(new[] { "A", "B" }, details.Select(x => x.DestinationModel));
+            Assert.Equal("1.10.0", details[0].FileVersion);
+            Assert.True(details[0].Tested);
+            Assert.False(details[1].Tested);
+            Assert.StartsWith("FUP_INVALID_CONTENT", details[1].FupDetails);
+            Assert.False(File.Exists(Path.Combine(FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.tftp), "b.bin")));
+            FWCheckManager.Instance.Clear();
+        }
+        #endregion
+    }
+
+    /// <summary>
+    /// The cloud list and download of update files against a loopback server, and the download
+    /// history that lets the next list point at the copy already on disk.
+    /// </summary>
+    public class UpdateFileDownloadTests
+    {
+        private static string StartCloud(byte[] file)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task.Run(() =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    using (NetworkStream s = client.GetStream())
+                    {
+                        StreamReader reader = new StreamReader(s);
+                        string request = reader.ReadLine() ?? string.Empty;
+                        while (!string.IsNullOrEmpty(reader.ReadLine()))
+                        {
+                        }
+                        byte[] body = request.Contains("/v3/updatefiles/uid-1 ")
+                            ? file
+                            : Encoding.UTF8.GetBytes(request.StartsWith("GET /v3/updatefiles?level=")
+                                ? "[{\"uid\":\"uid-1\",\"target\":\"norvidor\",\"version\":\"3.3.0\",\"flavour\":\"std\",\"filename\":\"plant.smup\"},{\"uid\":\"\",\"filename\":\"x\"}]"
+                                : "[]");
+                        byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                        s.Write(head, 0, head.Length);
+                        s.Write(body, 0, body.Length);
+                    }
+                }
+                listener.Stop();
+            });
+            return "http://127.0.0.1:" + port;
+        }
+
+        private static List<UFDownloader.UFInfo> GetList(string cloud)
+        {
+            List<UFDownloader.UFInfo> list = null;
+            ManualResetEventSlim done = new ManualResetEventSlim(false);
+            new UFDownloader().GetCloudList("v3", cloud, (r, l) => { Assert.Equal(eUFResult.UF_SUCCESS, r); list = l; done.Set(); });
+            Assert.True(done.Wait(10000));
+            return list;
+        }
+
+        [Fact]
+        public void DownloadedFileIsRememberedAcrossStarts()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string historyFile = Path.Combine(folder, "DownloadHistory.xml");
+            byte[] content = new byte[200000];
+            new Random(1).NextBytes(content);
+            string cloud = StartCloud(content);
+
+            UFDownloader.LoadDownloadHistory(historyFile);
+            UFDownloader.UFInfo entry = Assert.Single(GetList(cloud));
+            Assert.Equal("", entry.LocalPath);
+
+            string local = Path.Combine(folder, entry.Filename);
+            List<double> progress = new List<double>();
+            PhaseProgressNotifier notifier = new PhaseProgressNotifier(0, 100);
+            notifier.GlobalProgress += p => progress.Add(p);
+            eUFResult result = eUFResult.UF_EXCEPTION;
+            ManualResetEventSlim done = new ManualResetEventSlim(false);
+            new UFDownloader().DownloadFile(entry, local, notifier, (r, info) => { result = r; done.Set(); });
+            Assert.True(done.Wait(10000));
+
+            Assert.Equal(eUFResult.UF_SUCCESS, result);
+            Assert.Equal(content, File.ReadAllBytes(local));
+            Assert.Equal(100, progress.Last());
+            UFDownloader.SaveDownloadHistory(historyFile);
+
+            // A later start reads the history: the same cloud entry now points at the copy.
+            UFDownloader.LoadDownloadHistory(historyFile);
+            Assert.Equal(local, Assert.Single(GetList(cloud)).LocalPath);
+            Directory.Delete(folder, true);
+        }
+    }
+}

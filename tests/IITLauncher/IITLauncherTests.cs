@@ -1,0 +1,192 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using FensaRa.Uptk;
+using IITLauncher;
+using IITShared;
+using IITShared.IPerFWInfo;
+using USharpShared;
+using Xunit;
+
+namespace Tests.IITLauncher
+{
+    /// <summary>
+    /// The firmware manifest the launcher reads (a local manifest.xml: the server URL points at a
+    /// closed loopback port, as when the launcher is offline).
+    /// </summary>
+    public static class Manifest
+    {
+        public static readonly string XML =
+            "<Releases>" +
+            Release("2.2.0", "release", "2.2.0-30", "") +
+            Release("3.4.0", "release", "3.4.0-21",
+                "<Device model=\"1717.21\" regex=\"^2\\.4\\.\">2.4.1</Device><Device model=\"1760.10\" regex=\"^2\\.4\\.\">2.4.1</Device><Device model=\"1060.84\" regex=\"^1\\.8\\.\">1.8.0</Device>") +
+            Release("3.5.0", "release", "3.5.0-12", "<Device model=\"1717.21\" regex=\"^2\\.5\\.\">2.5.0</Device>") +
+            Release("3.6.0", "qac", "3.6.0-3", "") +
+            "</Releases>";
+
+        private static string Release(string family, string status, string version, string devices)
+        {
+            return "<Release><Realm>NorviDor</Realm><Family>" + family + "</Family><Latest_version><Status>" + status +
+                   "</Status><Version>" + version + "</Version><Uptk_version>4.1.0</Uptk_version><Scl_version>2.0.3</Scl_version>" +
+                   "<Url_mup>https://localhost/fw/" + version + ".mup</Url_mup><Devices>" + devices + "</Devices></Latest_version>" +
+                   "<IIT_Info url=\"https://localhost/iit/BrinoRex" + version + ".zip\">" + version + "</IIT_Info></Release>";
+        }
+
+        /// <summary>A fresh manager over a folder holding this manifest.</summary>
+        public static void Load()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "manifest.xml"), XML);
+            IPerFWInfoManager.Instance = (IPerFWInfoManager)Activator.CreateInstance(typeof(IPerFWInfoManager),
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dir }, null);
+            IPerFWInfoManager.Instance.setServerUrl("http://127.0.0.1:1/Releases/getManifest.php");
+            Assert.True(IPerFWInfoManager.Instance.readInfoFromServer());
+            NorviDorFirmwareUtils.create("3.5.0");
+        }
+    }
+
+    [Collection("Uptk")]
+    public class IITLauncherTests
+    {
+        [Fact]
+        public void TheSupportedVersionsAreTheManifestFamiliesOfTheRunLevel()
+        {
+            Manifest.Load();
+            SubComponentManager.HandleComponents();
+
+            // 2.2.0 is offered as its two builds; the qac-only 3.6.0 is not offered at release level.
+            Assert.Equal(new[] { "2.2.0-23", "2.2.0-32", "3.4.0", "3.5.0" }, SubComponentManager.Instance.getSupportedVersions());
+            Assert.False(SubComponentManager.Instance.isCurrentVersionAddedManually());
+            Assert.Equal("3.6.0-3", IPerFWInfoManager.Instance.getOfficialIITReleaseForFamily("3.6.0", "qac").Text);
+            Assert.Null(IPerFWInfoManager.Instance.getOfficialIITReleaseForFamily("3.6.0", "release"));
+        }
+
+        [Fact]
+        public void WithNoManifestAtAllTheReadFailsInsteadOfThrowing()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            IPerFWInfoManager manager = (IPerFWInfoManager)Activator.CreateInstance(typeof(IPerFWInfoManager),
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dir }, null);
+            manager.setServerUrl("http://127.0.0.1:1/Releases/getManifest.php");
+
+            Assert.False(manager.readInfoFromServer());
+            Assert.Empty(manager.getAllNorviDorReleaseFamilies("release"));
+        }
+
+        [Fact]
+        public void CheckSystemVersionDetectsTheSiteVersionFromItsDevices()
+        {
+            Manifest.Load();
+            InterfaceDefinition nic = InterfaceDefinition.getLocalInterfaces()[0];
+            Assert.True(FormConnectUPTK.connect(nic));
+            UPTKManager.Instance.enumerateDevices();
+
+            bool toolsNotFound = true;
+            NorviDorFirmwareUtils.Instance.detectNorviDorVersion(ref toolsNotFound);
+
+            // The three devices of the stand-in site run the firmware of 3.4.0.
+            Assert.False(toolsNotFound);
+            Assert.Equal("3.4.0", NorviDorFirmwareUtils.Instance.getNorviDorVersion());
+            Assert.Equal("3.4.0-21", NorviDorFirmwareUtils.Instance.getDetectedNorviDorVersionName());
+            Assert.Equal(3, NorviDorFirmwareUtils.Instance.DeviceVersions.Count);
+        }
+
+        [Fact]
+        public void TheFirmwareUpgradeHandsTheReleaseToTheUpdater()
+        {
+            Manifest.Load();
+            FWUModel.Create(false);
+            IPerFWInfoManager.IPerRelease release = IPerFWInfoManager.Instance.getWellKnownReleaseInfo("3.5.0");
+            InterfaceDefinition nic = new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1" };
+
+            string file = UpdaterInterchange.PackToFile(FWUModel.getInstance().buildUpdaterParams(release, nic, 1000));
+            UpdaterParams p = UpdaterInterchange.UnPackFromFile(file);
+
+            // What DorroVan checks before it upgrades the site.
+            Assert.Equal("3.5.0-12", p.MupVersion);
+            Assert.True(UpdaterParams.CheckFormatMupVersion(p.MupVersion));
+            Assert.True(UpdaterParams.CheckFormatMacInterface(p.MacInterface));
+            Assert.Equal(1000 + UpdaterInterchange.VALIDITY_TIMEOUT_SECS, p.ExpirationTime);
+            Assert.Equal(Application.ExecutablePath, p.RelaunchCommand);
+        }
+
+        [Fact]
+        public void ManageSiteInstallsTheComponentFromItsZip()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
+            string zip = dir + ".zip";
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "BrinoRex.exe"), "new");
+            ZipFile.CreateFromDirectory(dir, zip);
+            string dest = Path.Combine(dir, "3.4.0");
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(dest, "BrinoRex.exe"), "old");
+
+            using (FormUpdateComponent form = new FormUpdateComponent("NorviDor Installer Tools", "3.4.0", new Uri(zip).AbsoluteUri, dest))
+            {
+                Assert.Equal(DialogResult.OK, form.ShowDialog());
+            }
+            Assert.Equal("new", File.ReadAllText(Path.Combine(dest, "BrinoRex.exe")));
+        }
+
+        [Fact]
+        public void ABrokenComponentZipIsNotInstalled()
+        {
+            string zip = Path.GetTempFileName();
+            File.WriteAllText(zip, "not a zip");
+            string dest = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
+
+            using (FormUpdateComponent form = new FormUpdateComponent("NorviDor Installer Tools", "3.4.0", new Uri(zip).AbsoluteUri, dest))
+            {
+                // The error box is closed as soon as it shows.
+                Timer close = new Timer { Interval = 500 };
+                close.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList()) f.Close(); SendKeys.Send("{ENTER}"); };
+                close.Start();
+                Assert.NotEqual(DialogResult.OK, form.ShowDialog());
+                close.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheTechnicianPasswordIsRefused()
+        {
+            using (PasswordForm form = new PasswordForm())
+            {
+                form.Show();
+                form.Controls.OfType<TextBox>().First().Text = "technician";
+                ((Button)form.AcceptButton).PerformClick();
+
+                Assert.NotEqual(DialogResult.OK, form.DialogResult);
+                Assert.Equal("", form.Controls.OfType<TextBox>().First().Text);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AStaticAddressThatIsNotTheAdapterOnesIsAMismatch()
+        {
+            InterfaceDefinition nic = InterfaceDefinition.getLocalInterfaces().FirstOrDefault(i => i.MacAddr != "00:00:00:00:00:00");
+            if (nic == null)
+                return;
+            UPTKManager.Instance.SelectedInterface = nic;
+            systemSettings configured = new systemSettings("en", "UTC", "2", "2", "255.255.255.0", "", "", "10.254.254.254");
+
+            systemSettingsInfo info;
+            Assert.False(configured.checkConsistency(out info));
+            Assert.False(info.isOk[1]);
+            Assert.Equal(nic.IpAddr, info.nwkSettings[1]);
+            using (frmNetworkSettings dialog = new frmNetworkSettings(info, null))
+            {
+                dialog.Show();
+                Assert.Contains(nic.MacAddr, dialog.Text);
+                dialog.Hide();
+            }
+        }
+    }
+}
