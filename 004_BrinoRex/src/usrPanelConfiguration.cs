@@ -73,14 +73,13 @@ namespace BrinoRex
         {
             // Raising is switched off on the first Changed event, so a burst of events from one
             // save reaches the model once. No more events arrive until EnableRaisingEvents is set
-            // true again, at the end of this handler. The handler runs on a thread-pool thread, not
-            // the UI thread.
+            // true again, when the configurator is next opened to edit. The handler runs on a
+            // thread-pool thread, not the UI thread.
             _fsWatcher.EnableRaisingEvents = false;
            if (  Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED)
             {
                _model.configurationFileEdited(Project.Instance.getUserConfigurationPath());
             }
-            _fsWatcher.EnableRaisingEvents = true;
         }
 
         private void Instance_DeviceEnumerateStart(object sender, EventArgs e)
@@ -234,14 +233,6 @@ namespace BrinoRex
             {
                 lblFilePath.Text = Path.GetFileName(Project.Instance.getUserConfigurationPath());
                 lblFilePath.Tag = Project.Instance.getUserConfigurationPath();
-                // Watches the project's configuration file, so that editing it marks the
-                // configuration modified (_fsWatcher_Changed).
-                if (_fsWatcher.Path != Path.GetDirectoryName(Project.Instance.getUserConfigurationPath()))
-                {
-                    _fsWatcher.Path = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath());
-                    _fsWatcher.Filter = Path.GetFileName(Project.Instance.getUserConfigurationPath());
-                    _fsWatcher.EnableRaisingEvents = true;
-                }
             }
             else
             {
@@ -705,6 +696,10 @@ namespace BrinoRex
                     return;
                 }
             }
+            // The configurator saves the edited file: the watcher marks the configuration modified.
+            _fsWatcher.Path = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath());
+            _fsWatcher.Filter = Path.GetFileName(Project.Instance.getUserConfigurationPath());
+            _fsWatcher.EnableRaisingEvents = true;
             int retVal = _model.startConfiguratorProcessForImportFromFile(Project.Instance.getUserConfigurationPath(), false);
             if (retVal == -1)
             {

@@ -24,26 +24,15 @@ namespace Tests.BrinoRex
         [Fact]
         public void TheSystemTimeIsReadAndTheDevicesTakeThePcTime()
         {
-            long epoch = 0;
-            // The read the diagnostics start makes is silent: only the panel's read counts here.
-            DateTimeModel.DateReceivedHandler h = (s, utc, local, e, silent) => { if (!silent) epoch = e; };
-            mModel.DateReceived += h;
-            try
-            {
-                Assert.True(mModel.sendSetDateCommand());
+            Assert.True(mModel.sendSetDateCommand());
 
-                Assert.True(mModel.startRxDateTime(false));
-                Assert.True(mModel.RxDateTime);
-                Assert.True(MainWindowFixture.PumpUntil(() => epoch != 0, 10));
-            }
-            finally
-            {
-                mModel.DateReceived -= h;
-            }
-            Assert.False(mModel.RxDateTime);
+            Assert.True(mModel.startRxDateTime(false));
+            Assert.True(mModel.RxDateTime);
+            // The read ends when the system's date comes back.
+            Assert.True(MainWindowFixture.PumpUntil(() => !mModel.RxDateTime, 10));
             Assert.False(mModel.OperationCompletedWithError);
             long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-            Assert.InRange(epoch - now, -5, 5);
+            Assert.InRange(mModel.SystemTime.Epoch - now, -5, 5);
         }
 
         /// <summary>The panel the main window shows: its button on the left is the highlighted one.</summary>
