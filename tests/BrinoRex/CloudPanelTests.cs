@@ -35,10 +35,14 @@ namespace Tests.BrinoRex
             typeof(ApplicationModel).GetField("_isOfflineMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Models.Instance.ModelApplication, false);
         }
 
-        /// <summary>A cloud call made from the test thread, which is the window's UI thread: off its context.</summary>
-        private static void off(Action call)
+        /// <summary>
+        /// Waits for a cloud call as the window does: the UI loop runs meanwhile, so that the call's
+        /// continuations posted to it run (blocking this thread would hold them forever).
+        /// </summary>
+        private static T pump<T>(System.Threading.Tasks.Task<T> call)
         {
-            System.Threading.Tasks.Task.Run(call).GetAwaiter().GetResult();
+            Assert.True(MainWindowFixture.PumpUntil(() => call.IsCompleted, 60), "the cloud call did not end");
+            return call.GetAwaiter().GetResult();
         }
 
         private static T get<T>(object o, string name)
@@ -106,13 +110,10 @@ namespace Tests.BrinoRex
         /// <summary>Logged in as FormLogin leaves it: the client's session, the share, the user.</summary>
         private JSONAdministrator logIn(string email)
         {
-            JSONAdministrator user = null;
-            off(() =>
-            {
-                mCloud.Connect(email);
-                user = BelbedexCloudAuth.GetUserProfile().GetAwaiter().GetResult();
-                BelbedexCloudShare.Create(user, "").GetAwaiter().GetResult();
-            });
+            mCloud.Connect(email);
+            JSONAdministrator user = pump(BelbedexCloudAuth.GetUserProfile());
+            if (BelbedexCloudShare.getInstance() == null)
+                pump(BelbedexCloudShare.Create(user, "").ContinueWith(t => 0));
             Models.Instance.ModelApplication.BelbedexCloudUser = user;
             Global.BelbedexCloudLoggedIn = true;
             return user;
@@ -121,19 +122,16 @@ namespace Tests.BrinoRex
         private void linkSite()
         {
             string uid = Project.Instance.getProjectSettigs().getNorviDorUID();
-            off(() => BelbedexCloudShare.getInstance().SetNorviDorUID(uid, "Home", Models.Instance.ModelApplication.BelbedexCloudUser).GetAwaiter().GetResult());
+            pump(BelbedexCloudShare.getInstance().SetNorviDorUID(uid, "Home", Models.Instance.ModelApplication.BelbedexCloudUser));
             mPanel.refreshUI();
         }
 
         [Fact]
         public void TheLoginFormLogsInReadsTheProjectListAndThePanelShowsTheSiteOwnedByTheUser()
         {
-            off(() =>
-            {
-                mCloud.Connect("complete@test.localhost");
-                BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]").GetAwaiter().GetResult();
-                mCloud.Connect();
-            });
+            mCloud.Connect("complete@test.localhost");
+            pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
+            mCloud.Connect();
             Global.BelbedexCloudLoggedIn = false;
             openSite(1700000101);
 
