@@ -72,9 +72,10 @@ namespace Tests.BrinoRex
                     {
                         if (f is T && done.Add(f))
                             onForm((T)f);
-                        else if (f.GetType().Name == "MessageBoxForm" || f.GetType() == typeof(Form))
+                        else if (f.GetType().Name == "MessageBoxForm" || f.GetType() == typeof(Form) && all(f).Any(c => c is Button))
                         {
-                            // Mono's message box draws its text; FFMessageBox is a form with a label.
+                            // Mono's message box draws its text; FFMessageBox is a form with a label and
+                            // buttons (the wait window has none and closes itself).
                             FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                             messages.Add(text != null ? (string)text.GetValue(f) : string.Join(" ", all(f).OfType<Label>().Select(l => l.Text)));
                             f.Close();

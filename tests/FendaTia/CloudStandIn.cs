@@ -19,6 +19,7 @@ namespace Tests.FendaTia
   {""email"": ""installer@localhost"", ""password"": ""secret-1"", ""prof_category"": ""installer"", ""name"": ""Ina"", ""surname"": ""Staller"", ""language"": ""en""},
   {""email"": ""fresh@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
   {""email"": ""gdpr@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
+  {""email"": ""profile@localhost"", ""password"": ""secret-1"", ""language"": ""en"", ""city"": ""Torino""},
   {""email"": ""eula@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
   {""email"": ""blob@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
   {""email"": ""inactive@localhost"", ""password"": ""secret-1"", ""active"": false},

@@ -196,6 +196,28 @@ namespace Tests.FendaTia
             Assert.Equal(BelbedexCloudAuth.LOGIN_ERROR_NOT_ACTIVE, System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.CheckReasonOfLoginFailure(email, "pw-2")).GetAwaiter().GetResult());
         }
 
+        [Fact]
+        public void TheProfileEditorSavesTheEditedProfileAsAnInstallers()
+        {
+            mCloud.Connect("profile@localhost");
+            JSONAdministrator user = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
+
+            using (FormUserProfile form = new FormUserProfile(user, true, null, true))
+            {
+                form.Shown += (s, e) =>
+                {
+                    ((System.Collections.Generic.Dictionary<string, ZalneTro.StyledTextBox1>)member(form, "mFields"))["city"].Text = "Milano";
+                    ((Button)member(form, "btnSave")).PerformClick();
+                };
+                Assert.Equal(DialogResult.OK, show(form));
+                Assert.Equal("Milano", form.getUserData().city);
+            }
+
+            JSONAdministrator saved = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
+            Assert.Equal("Milano", saved.city);
+            Assert.Equal("installer", saved.prof_category);
+        }
+
         private static System.Collections.Generic.IEnumerable<TextBox> StyledTextBoxes(Form form)
         {
             return controls(form).OfType<TextBox>();
