@@ -497,7 +497,8 @@ namespace BrinoRex
             }
             catch
             {
-                Logger.log("Trapped exception! Impossible to get site transfer information on systemID = " + BelbedexCloudShare.getInstance().getNorviDorUID() + "! Has site been added to UC already? Does it need to?");
+                // No share object while logged out: the log line must not throw out of refreshUI.
+                Logger.log("Trapped exception! Impossible to get site transfer information on systemID = " + BelbedexCloudShare.getInstance()?.getNorviDorUID() + "! Has site been added to UC already? Does it need to?");
             }
         }
 

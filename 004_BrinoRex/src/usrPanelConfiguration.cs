@@ -63,6 +63,7 @@ namespace BrinoRex
 
             mNotEnabledText = T.getText("STR_PANEL_DISABLED_INFO_CONFIGURATION");
             _fsWatcher = new FileSystemWatcher();
+            _fsWatcher.SynchronizingObject = this;
             _fsWatcher.Changed += _fsWatcher_Changed;
             // The Load handler is called here so the texts are set before the control is first
             // shown. The designer also wires Load, so it runs a second time on load; it only sets
@@ -73,8 +74,8 @@ namespace BrinoRex
         {
             // Raising is switched off on the first Changed event, so a burst of events from one
             // save reaches the model once. No more events arrive until EnableRaisingEvents is set
-            // true again, when the configurator is next opened to edit. The handler runs on a
-            // thread-pool thread, not the UI thread.
+            // true again, when the configurator is next opened to edit. The handler runs on the
+            // UI thread (SynchronizingObject): it asks the installer password in a dialog.
             _fsWatcher.EnableRaisingEvents = false;
            if (  Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED)
             {

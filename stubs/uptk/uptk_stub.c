@@ -22,6 +22,7 @@
  * UPTK_STUB_CLOCK_OFFSET (seconds) puts the site's clock off the PC's until a set-date command;
  * UPTK_STUB_INTERNET=1 gives the devices an internet link (otherwise their internet check answers "ko").
  * UPTK_STUB_VIRGIN=1 starts the site unconfigured (no configuration, no keys), as a new installation.
+ * StubResetSite() (tests only: several programs share one test process) puts the site back as it starts.
  */
 #include <stdlib.h>
 #include <string.h>
@@ -137,6 +138,18 @@ static void site_init(void)                     /* called with g_lock held */
     cap_set(g_devs[1].caps, CAP_CONFIG_RECEIVER, 1);
     g_local_cfg.timestamp = 0;
     if (getenv("UPTK_STUB_CLOCK_OFFSET")) g_clock_offset = atol(getenv("UPTK_STUB_CLOCK_OFFSET"));
+}
+
+API void StubResetSite(void)
+{
+    pthread_mutex_lock(&g_lock);
+    g_site_ready = 0;
+    memset(g_local_caps, 0, sizeof g_local_caps);
+    g_local_keysTs = 0;
+    g_server_status = 0;
+    g_clock_offset = 0;
+    site_init();
+    pthread_mutex_unlock(&g_lock);
 }
 
 static device_t *find_dev(const char *mac, const char *ip)

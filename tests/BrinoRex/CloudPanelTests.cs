@@ -29,6 +29,8 @@ namespace Tests.BrinoRex
         public CloudPanelTests(CloudStandIn cloud)
         {
             mCloud = cloud;
+            global::FendaTia.ResourceStringLoader.LoadTranslations();
+            global::BrinoRex.ResourceStringLoader.LoadTranslations();
             mMain = frmMain.instance ?? new MainWindowFixture().Main;
             mPanel = (usrPanelCloud)typeof(frmMain).GetField("pnlCloud", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mMain);
             // Online, as after Connect (another test may have left the models offline).
@@ -48,6 +50,12 @@ namespace Tests.BrinoRex
         private static T get<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>The control's own Visible flag (the main window itself is not shown in the tests).</summary>
+        private bool shown(string control)
+        {
+            return (bool)typeof(Control).GetField("is_visible", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(get<Control>(mPanel, control));
         }
 
         private void click(string handler)
@@ -71,7 +79,8 @@ namespace Tests.BrinoRex
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     {
                         if (f is T && done.Add(f))
-                            onForm((T)f);
+                            // Out of the tick: a box onForm opens is closed by a later tick (Mono fires no tick during one).
+                            f.BeginInvoke((MethodInvoker)(() => onForm((T)f)));
                         else if (f.GetType().Name == "MessageBoxForm" || f.GetType() == typeof(Form) && all(f).Any(c => c is Button))
                         {
                             // Mono's message box draws its text; FFMessageBox is a form with a label and
@@ -144,7 +153,7 @@ namespace Tests.BrinoRex
                 form.GetType().GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
             });
             // The site is linked in the background after the login; the panel shows it when drawn again.
-            Assert.True(MainWindowFixture.PumpUntil(() => BelbedexCloudShare.getInstance().GetSiteID() > 0, 30));
+            Assert.True(MainWindowFixture.PumpUntil(() => BelbedexCloudShare.getInstance().GetSiteTransferInfo().status == BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, 30));
             mPanel.refreshUI();
 
             Assert.True(loggedIn);
@@ -152,9 +161,9 @@ namespace Tests.BrinoRex
             Assert.Equal(new List<string> { "Seaside" }, UrmetCloudProjectManager.CloudProjects);
             Assert.Contains("complete@test.localhost", get<Label>(mPanel, "lblCloudStatusValue").Text);
             // Not a verified installer: no pre-activation.
-            Assert.False(get<Control>(mPanel, "btnPreActivate").Visible);
+            Assert.False(shown("btnPreActivate"));
             Assert.StartsWith(T.getText("STR_SITE_OWNED_BY", new string[] { "Co Mplete (complete@test.localhost)" }), get<Label>(mPanel, "labelSiteTransferStatus").Text);
-            Assert.True(get<Control>(mPanel, "btnTransferSite").Enabled);
+            Assert.True(shown("btnTransferSite") && get<Control>(mPanel, "btnTransferSite").Enabled);
         }
 
         [Fact]
@@ -170,14 +179,17 @@ namespace Tests.BrinoRex
                 get<Button>(form, "btnOk").PerformClick();
             });
             string inTransfer = get<Label>(mPanel, "labelSiteTransferStatus").Text;
-            bool cancelShown = get<Control>(mPanel, "btnCancelSiteTransfer").Visible;
+            bool cancelShown = shown("btnCancelSiteTransfer");
 
             withUser<FormCancelShareSite>(() => click("btnCancelSiteTransfer_Click"), form => get<Button>(form, "btnOk").PerformClick());
 
-            Assert.Contains(T.getText("STR_SITE_IS_IN_TRANSFER", new string[] { " (fresh@localhost)" }), inTransfer);
+            Assert.Contains(T.getText("STR_SITE_IS_IN_TRANSFER", new string[] { "" }), inTransfer);
+            Assert.Contains("(fresh@localhost)", inTransfer);
             Assert.True(cancelShown);
-            Assert.Contains(T.getText("STR_SITE_CAN_BE_TRANSFERRED"), get<Label>(mPanel, "labelSiteTransferStatus").Text);
-            Assert.False(get<Control>(mPanel, "btnCancelSiteTransfer").Visible);
+            // Back with its owner; with no site configuration on the cloud yet, "not ready" (FendaTia's rule).
+            Assert.Equal(T.getText("STR_SITE_MUST_BE_CONFIGURED_YET"), get<Label>(mPanel, "labelSiteTransferStatus").Text);
+            Assert.True(shown("btnTransferSite"));
+            Assert.False(shown("btnCancelSiteTransfer"));
         }
 
         [Fact]
@@ -187,23 +199,18 @@ namespace Tests.BrinoRex
             openSite(1700000303);
             linkSite();
 
-            QRCodeViewerShown shown = new QRCodeViewerShown();
+            string title = null;
+            bool hasImage = false;
             withUser<ZalneTro.QRCodeViewer>(() => click("btnAvatarTestModeQRCode_Click"), form =>
             {
-                shown.Title = form.Text;
-                shown.HasImage = get<PictureBox>(form, "pictureBoxQRCode").Image != null;
+                title = form.Text;
+                hasImage = get<PictureBox>(form, "pictureBoxQRCode").Image != null;
                 form.Close();
             });
 
             Assert.Equal("1700000303", ConfigurationManager.instance().GetSharingToken());
-            Assert.Equal(Project.Instance.getProjectSettigs().projectName, shown.Title);
-            Assert.True(shown.HasImage);
-        }
-
-        private class QRCodeViewerShown
-        {
-            public string Title;
-            public bool HasImage;
+            Assert.Equal(Project.Instance.getProjectSettigs().projectName, title);
+            Assert.True(hasImage);
         }
 
         [Fact]

@@ -75,12 +75,31 @@ namespace Tests.DorroVan
             return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
         }
 
+        /// <summary>
+        /// The check, waited for off any synchronization context. Not an async test: after an await
+        /// xunit goes on with the rest of the run on another thread, and Mono's WinForms context
+        /// posts every continuation to the first thread that made a control (then never pumped).
+        /// </summary>
+        private static Tuple<bool, long> CheckExpirationTime(UpdaterParams p)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return p.CheckExpirationTime().GetAwaiter().GetResult();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
         [Fact]
-        public async Task ParametersFromTheCallerPassTheGate()
+        public void ParametersFromTheCallerPassTheGate()
         {
             UpdaterParams p = Unpacked(Now() + 600);
 
-            Tuple<bool, long> expiry = await p.CheckExpirationTime();
+            Tuple<bool, long> expiry = CheckExpirationTime(p);
 
             Assert.True(expiry.Item1);
             Assert.True(UpdaterParams.CheckFormatMacInterface(p.MacInterface));
@@ -89,11 +108,11 @@ namespace Tests.DorroVan
         }
 
         [Fact]
-        public async Task ExpiredParametersAreRefused()
+        public void ExpiredParametersAreRefused()
         {
             UpdaterParams p = Unpacked(Now() - 60);
 
-            Tuple<bool, long> expiry = await p.CheckExpirationTime();
+            Tuple<bool, long> expiry = CheckExpirationTime(p);
 
             Assert.False(expiry.Item1);
             Assert.True(expiry.Item2 > 0);

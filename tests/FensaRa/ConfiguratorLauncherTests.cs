@@ -40,9 +40,13 @@ namespace Tests.FensaRa
             psi.EnvironmentVariables["LANG"] = "en_US.UTF-8";
             using (Process p = Process.Start(psi))
             {
-                string output = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(60000), "launcher did not end");
-                return output;
+                System.Threading.Tasks.Task<string> output = p.StandardOutput.ReadToEndAsync();
+                bool ended = p.WaitForExit(60000);
+                if (!ended)
+                    p.Kill();
+                Assert.True(ended, "launcher did not end");
+                Assert.True(output.Wait(10000), "launcher output did not end");
+                return output.Result;
             }
         }
 

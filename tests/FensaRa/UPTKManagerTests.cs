@@ -20,8 +20,13 @@ namespace Tests.FensaRa
     {
         public UPTKManager.ServerDiscoveryEventArgs Discovery;
 
+        /// <summary>The stand-in's site as it starts: other classes distribute new keys and configurations.</summary>
+        [System.Runtime.InteropServices.DllImport(UPTK_Extension_Wrapper.libRSPlay)]
+        private static extern void StubResetSite();
+
         public UptkSession()
         {
+            StubResetSite();
             UPTKManager uptk = UPTKManager.Instance;
             uptk.SelectedInterface = new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" };
             uptk.ModeProvFromNotify = true;

@@ -51,8 +51,38 @@ namespace Tests.IITLauncher
     }
 
     [Collection("Uptk")]
-    public class IITLauncherTests
+    public class IITLauncherTests : IDisposable
     {
+        private readonly IPerFWInfoManager mManager = IPerFWInfoManager.Instance;
+        private readonly string mFamily = NorviDorFirmwareUtils.CURRENT_IIT_FAMILY;
+        private readonly Form[] mOpenBefore = Application.OpenForms.Cast<Form>().ToArray();
+
+        /// <summary>The manifest manager is process-wide (BrinoRex's firmware check reads it too): put it back.</summary>
+        public void Dispose()
+        {
+            IPerFWInfoManager.Instance = mManager;
+            NorviDorFirmwareUtils.CURRENT_IIT_FAMILY = mFamily;
+        }
+
+        /// <summary>
+        /// Closes every box the test opened besides the dialog under test as soon as it shows, and the
+        /// dialog itself after a minute (it then ends with Cancel instead of hanging the run).
+        /// </summary>
+        private Timer closeBoxes(Form dialog)
+        {
+            DateTime end = DateTime.Now.AddMinutes(1);
+            Timer close = new Timer { Interval = 500 };
+            close.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != dialog && !mOpenBefore.Contains(f)).ToList())
+                    f.Close();
+                if (DateTime.Now > end)
+                    dialog.Close();
+            };
+            close.Start();
+            return close;
+        }
+
         [Fact]
         public void TheSupportedVersionsAreTheManifestFamiliesOfTheRunLevel()
         {
@@ -129,6 +159,7 @@ namespace Tests.IITLauncher
             File.WriteAllText(Path.Combine(dest, "BrinoRex.exe"), "old");
 
             using (FormUpdateComponent form = new FormUpdateComponent("NorviDor Installer Tools", "3.4.0", new Uri(zip).AbsoluteUri, dest))
+            using (closeBoxes(form))
             {
                 Assert.Equal(DialogResult.OK, form.ShowDialog());
             }
@@ -143,13 +174,10 @@ namespace Tests.IITLauncher
             string dest = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
 
             using (FormUpdateComponent form = new FormUpdateComponent("NorviDor Installer Tools", "3.4.0", new Uri(zip).AbsoluteUri, dest))
+            // The error box is closed as soon as it shows.
+            using (closeBoxes(form))
             {
-                // The error box is closed as soon as it shows.
-                Timer close = new Timer { Interval = 500 };
-                close.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList()) f.Close(); SendKeys.Send("{ENTER}"); };
-                close.Start();
                 Assert.NotEqual(DialogResult.OK, form.ShowDialog());
-                close.Stop();
             }
         }
 
@@ -174,6 +202,8 @@ namespace Tests.IITLauncher
             InterfaceDefinition nic = InterfaceDefinition.getLocalInterfaces().FirstOrDefault(i => i.MacAddr != "00:00:00:00:00:00");
             if (nic == null)
                 return;
+            // The dialog's texts, as the launcher's Main loads them.
+            global::IITShared.ResourceStringLoader.LoadTranslations();
             UPTKManager.Instance.SelectedInterface = nic;
             systemSettings configured = new systemSettings("en", "UTC", "2", "2", "255.255.255.0", "", "", "10.254.254.254");
 

@@ -58,8 +58,16 @@ namespace Tests.SyncWorker
             start.EnvironmentVariables["XDG_DATA_HOME"] = dir;
             using (Process process = Process.Start(start))
             {
-                Assert.True(process.WaitForExit(60000));
-                Assert.Equal(0, process.ExitCode);
+                try
+                {
+                    Assert.True(process.WaitForExit(60000));
+                    Assert.Equal(0, process.ExitCode);
+                }
+                finally
+                {
+                    if (!process.HasExited)
+                        process.Kill();
+                }
             }
 
             Assert.True(File.Exists(launched));
@@ -70,11 +78,13 @@ namespace Tests.SyncWorker
 
         /// <summary>
         /// Shows a transfer dialog as the Cloud panel does, fills in the e-mail and presses OK; the message
-        /// box it opens is closed, and its caption is returned with the dialog's result.
+        /// box it opens is closed, and its caption is returned with the dialog's result. A dialog still
+        /// open after a minute is closed (no hang).
         /// </summary>
         private static Tuple<DialogResult, string> Run(Form form, string email = null)
         {
             string caption = null;
+            DateTime end = DateTime.Now.AddMinutes(1);
             using (Timer timer = new Timer() { Interval = 100 })
             using (form)
             {
@@ -85,6 +95,8 @@ namespace Tests.SyncWorker
                         caption = open.Text;
                         open.Close();
                     }
+                    if (DateTime.Now > end)
+                        form.Close();
                 };
                 form.Shown += (s, e) =>
                 {

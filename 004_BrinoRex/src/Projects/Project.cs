@@ -228,7 +228,8 @@ namespace BrinoRex.Projects
 
         /// <summary>
         /// At connection the keys and configuration came from the system: the UPTK copy becomes the
-        /// user configuration and the timestamps are UPTK's.
+        /// user configuration and the timestamps are UPTK's. The site id on the cloud is read from it
+        /// again (the installer check that follows links the site).
         /// </summary>
         public void onInitialConfigurationImported()
         {
@@ -239,6 +240,7 @@ namespace BrinoRex.Projects
             mSettings.keysTimestamp = FensaRa.Uptk.UPTKManager.Instance.getLatestKeyTimeStamp();
             mSettings.configAvailable = mSettings.configTimestamp > 0;
             mPendingChanges = true;
+            ConfigurationManager.onConfigurationLoaded();
         }
 
         public void onKeysAcquired(long keysTimestamp)
