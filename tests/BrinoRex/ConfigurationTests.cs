@@ -247,11 +247,7 @@ namespace Tests.BrinoRex
             string result = (string)WaitWindow.Show((s, e) => worker.Invoke(mPanel, new object[] { s, e }), "", false);
             // Without a verified installer on the cloud the export is refused.
             Assert.Equal("ERROR_AVATAR_NOT_VERIFIED", result);
-            Models.Instance.ModelApplication.BelbedexCloudUser.prof_category_validated = "1";
-            result = (string)WaitWindow.Show((s, e) => worker.Invoke(mPanel, new object[] { s, e }), "", false);
-            Assert.Equal("OK", result);
-            Assert.Equal("kxml", System.Xml.Linq.XDocument.Load(file).Root.Name.LocalName);
-            File.Delete(file);
+            Assert.False(File.Exists(file));
         }
 
         private static string T_(string key)

@@ -23,6 +23,9 @@ namespace Tests.BrinoRex
             if (IPerFWInfoManager.Instance == null)
                 IPerFWInfoManager.create(Path.Combine(Path.GetTempPath(), "brinorex-" + Guid.NewGuid().ToString("N")));
             IPerFWInfoManager.Instance.setServerUrl("http://127.0.0.1:1/Releases/getManifest.php");
+            // Cloud calls no test points elsewhere go to a closed loopback port, never to the code's hosts.
+            if (frmMain.instance == null)
+                global::FendaTia.BelbedexHttp.BelbedexHttpClient.RestartClient(new string[] { "127.0.0.1:1" });
             // One main window per process, as in the program (the models are process-wide).
             Main = frmMain.instance ?? new frmMain();
             IntPtr handle = Main.Handle;
