@@ -206,6 +206,8 @@ namespace BrinoRex.Projects
 
         public void onConfigurationDistributed(long timestamp)
         {
+            // The devices hold the new configuration: the backup of the old one is no longer restored.
+            deleteConfigurationBackup();
             mSettings.configTimestamp = timestamp;
             mPendingChanges = true;
         }
