@@ -112,6 +112,7 @@ namespace FendaTia
             List<Dictionary<string, string>> ListOfStm = null;
 
 
+            string client = BelbedexHttpClient.getBelbedexHttpClientOrigin();
             try
             {
                 bool installerOperation = BelbedexCloudAuth.GetUserType() == BelbedexCloudAuth.USER_TYPE_INSTALLER;
