@@ -19,9 +19,9 @@ namespace BrinoRex
     /// The site configuration as BrinoRex reads it, on top of the shared device allow-lists of
     /// ConfigurationManagerLite: site name, the site's cloud id (NorviDorUID, the configuration's
     /// system id), and the IPerCloud (avatar) and call-manager (CMM/KXML) data. The site name is the
-    /// project's. The avatar nodes and the PC network settings are stored inside the configuration
-    /// file, which only the configuration library (Urmet_SmartConfigLib, not in the tree) reads:
-    /// until it is there, a configuration shows no avatar node and the CMM/KXML steps fail.
+    /// project's. The avatar nodes are read from the project's configuration file, in the plain
+    /// format the stand-ins write (stubs/uptk); the PC network settings are stored in it by the
+    /// configuration library (Urmet_SmartConfigLib, not in the tree), so a configuration shows none.
     /// </summary>
     public class ConfigurationManager : ConfigurationManagerLite
     {
@@ -36,8 +36,6 @@ namespace BrinoRex
 
         public string NorviDorUID = "";
         public string SiteName = "";
-        private readonly List<string> mAvatarNodes = new List<string>();
-        private bool mAvatarTestMode;
         private XDocument mCMMData;
 
         public static new ConfigurationManager instance()
@@ -188,14 +186,31 @@ namespace BrinoRex
             return BelbedexCloudShare.getInstance() != null ? BelbedexCloudShare.getInstance().getNorviDorUID() : NorviDorUID;
         }
 
+        /// <summary>
+        /// The lines of the project's configuration file, read at each question (the file changes under
+        /// the manager): its IPerCloud (avatar) nodes are the "avatarnodes=" line (device MACs separated
+        /// by commas), its test mode the "avatartestmode=1" line.
+        /// </summary>
+        private string[] configurationLines()
+        {
+            string path = Project.Instance != null ? Project.Instance.getUserConfigurationPath() : null;
+            return path != null && File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
+
+        private List<string> avatarNodes()
+        {
+            string line = configurationLines().FirstOrDefault(l => l.StartsWith("avatarnodes="));
+            return line == null ? new List<string>() : line.Substring("avatarnodes=".Length).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
+
         public bool hasAvatarNodes()
         {
-            return mAvatarNodes.Count > 0;
+            return avatarNodes().Count > 0;
         }
 
         public bool isAvatarTestModeEnabled()
         {
-            return hasAvatarNodes() && mAvatarTestMode;
+            return hasAvatarNodes() && configurationLines().Contains("avatartestmode=1");
         }
 
         /// <summary>
@@ -210,19 +225,23 @@ namespace BrinoRex
             return eAvatarError.eAvatarErrorNone;
         }
 
+        /// <summary>
+        /// The avatar nodes' channels are registered on the cloud with the site's KXML.
+        /// </summary>
         public bool registerAvatarChannels()
         {
-            return hasAvatarNodes() && checkAvatar() == eAvatarError.eAvatarErrorNone;
+            return hasAvatarNodes() && checkAvatar() == eAvatarError.eAvatarErrorNone && mergeAndStoreKXMLOnUrmetCloud();
         }
 
         /// <summary>
-        /// Starts the call-manager data (KXML) of the site: one channel per avatar node.
+        /// Starts the call-manager data (KXML) of the site: one channel per avatar node, numbered from 1.
         /// </summary>
         public bool initCMMDataFile()
         {
-            mCMMData = new XDocument(new XElement("kxml", new XAttribute("site", getSiteName()), new XAttribute("uid", NorviDorUID)));
-            foreach (string node in mAvatarNodes)
-                mCMMData.Root.Add(new XElement("channel", new XAttribute("id", node)));
+            XElement site = new XElement("site", new XAttribute("name", getSiteName()), new XAttribute("uid", NorviDorUID));
+            mCMMData = new XDocument(new XElement("sites", site));
+            foreach (string node in avatarNodes())
+                site.Add(new XElement("channel", new XAttribute("channel_number", site.Elements("channel").Count() + 1), new XAttribute("id", node)));
             return true;
         }
 
@@ -233,7 +252,7 @@ namespace BrinoRex
         {
             if (mCMMData == null)
                 return false;
-            foreach (XElement ch in mCMMData.Root.Elements("channel").ToList())
+            foreach (XElement ch in mCMMData.Root.Descendants("channel").ToList())
             {
                 bool alive = aliveMacs.Contains((string)ch.Attribute("id"));
                 if (!alive && onlyAlive)
@@ -255,15 +274,19 @@ namespace BrinoRex
         }
 
         /// <summary>
-        /// Merges the site's KXML with the one on the cloud and stores it on the site.
+        /// Merges the site's KXML (the one being built, else a new one) with the one on the cloud and
+        /// stores it, encrypted as SyncWorker reads it, as the site's installer data.
         /// </summary>
         public bool mergeAndStoreKXMLOnUrmetCloud()
         {
             BelbedexCloudShare share = BelbedexCloudShare.getInstance();
-            if (share == null || !initCMMDataFile())
+            if (share == null || (mCMMData == null && !initCMMDataFile()))
                 return false;
-            string merged = share.MergeKXML(mCMMData.ToString(), "");
-            return BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.getIPVBlobKeyFor(NorviDorUID), merged).GetAwaiter().GetResult() == System.Net.HttpStatusCode.OK;
+            string fromCloud = share.GetSiteKXMLData(NorviDorUID, true).GetAwaiter().GetResult();
+            if (fromCloud != "")
+                fromCloud = SharedUtils.StringCipher.ForkDecrypt(fromCloud, "KXML_CIPHER_KEY_PLACEHOLDER");
+            string merged = share.MergeKXML(mCMMData.ToString(), fromCloud);
+            return share.SetSiteKXMLData(SharedUtils.StringCipher.ForkEncrypt(merged, "KXML_CIPHER_KEY_PLACEHOLDER"), NorviDorUID, true).GetAwaiter().GetResult().IsSuccess();
         }
 
         /// <summary>

@@ -14,6 +14,9 @@
 // Starts are appended to configurator.log beside this exe, or to the file named by the
 // CONFIGURATOR_STUB_LOG environment variable: one line per start, the arguments separated by tabs.
 // The password of a new configuration is the --password argument, else "installer".
+// The IPerCloud (avatar) nodes a user adds in the configurator come from CONFIGURATOR_STUB_AVATAR_NODES
+// (device MACs separated by commas) and CONFIGURATOR_STUB_AVATAR_TEST_MODE=1: the saved configuration gets
+// them as "avatarnodes=" and "avatartestmode=1" lines; other lines of a loaded configuration are kept.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,6 +67,11 @@ namespace ConfiguratorStandIn
                 return 1;
 
             cfg["timestamp"] = now.ToString();
+            string nodes = Environment.GetEnvironmentVariable("CONFIGURATOR_STUB_AVATAR_NODES");
+            if (!string.IsNullOrEmpty(nodes))
+                cfg["avatarnodes"] = nodes;
+            if (Environment.GetEnvironmentVariable("CONFIGURATOR_STUB_AVATAR_TEST_MODE") == "1")
+                cfg["avatartestmode"] = "1";
             write(src, cfg);
             if (result != null)
             {
@@ -94,8 +102,12 @@ namespace ConfiguratorStandIn
 
         static void write(string path, Dictionary<string, string> cfg)
         {
-            File.WriteAllText(path, "NORVIDOR_CONFIGURATION\nversion=" + cfg["version"] + "\npassword=" + cfg["password"] +
+            StringBuilder sb = new StringBuilder("NORVIDOR_CONFIGURATION\nversion=" + cfg["version"] + "\npassword=" + cfg["password"] +
                 "\ntimestamp=" + cfg["timestamp"] + "\nsystemid=" + cfg["systemid"] + "\n");
+            foreach (KeyValuePair<string, string> kv in cfg)
+                if (kv.Key != "version" && kv.Key != "password" && kv.Key != "timestamp" && kv.Key != "systemid")
+                    sb.Append(kv.Key + "=" + kv.Value + "\n");
+            File.WriteAllText(path, sb.ToString());
         }
 
         static string encode(string pwd)

@@ -16,6 +16,7 @@
  *     password=<installer password>
  *     timestamp=<configuration time, seconds since 1970>
  *     systemid=<creation time = system id>
+ *     (any other lines, e.g. the configurator's avatarnodes=, are kept as they are)
  *
  * To answer a new standard-interface command, write a handler and add a row to g_handlers.
  * UPTK_STUB_PORTS (comma list) replaces the ports CheckUPTKPortsInUse looks at.
@@ -74,6 +75,7 @@ typedef struct {
     char password[128];
     long timestamp;
     long systemid;
+    char rest[1024];                            /* the other lines, kept as they are */
 } config_t;
 
 typedef struct {
@@ -177,6 +179,7 @@ static int config_read(const char *path, config_t *c)      /* 0 ok, -4 missing o
         else if (!strncmp(line, "password=", 9)) snprintf(c->password, sizeof c->password, "%s", line + 9);
         else if (!strncmp(line, "timestamp=", 10)) c->timestamp = atol(line + 10);
         else if (!strncmp(line, "systemid=", 9)) c->systemid = atol(line + 9);
+        else if (strlen(c->rest) + strlen(line) + 2 < sizeof c->rest) strcat(strcat(c->rest, line), "\n");
     }
     fclose(f);
     return header && c->version[0] ? 0 : -4;
@@ -186,8 +189,8 @@ static int config_write(const char *path, const config_t *c)
 {
     FILE *f = path ? fopen(path, "w") : NULL;
     if (!f) return -1;
-    fprintf(f, "NORVIDOR_CONFIGURATION\nversion=%s\npassword=%s\ntimestamp=%ld\nsystemid=%ld\n",
-            c->version, c->password, c->timestamp, c->systemid);
+    fprintf(f, "NORVIDOR_CONFIGURATION\nversion=%s\npassword=%s\ntimestamp=%ld\nsystemid=%ld\n%s",
+            c->version, c->password, c->timestamp, c->systemid, c->rest);
     fclose(f);
     return 0;
 }

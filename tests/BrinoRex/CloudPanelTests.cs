@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -193,11 +194,17 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void TheQRCodeCarriesTheSitesSharingToken()
+        public void AnAvatarNodeInTestModeOffersTheSitesQRCodeAndIsRegisteredOnTheCloud()
         {
-            logIn("installer@localhost");
+            logIn("verified@localhost");
             openSite(1700000303);
             linkSite();
+            // Aligned with the site, and the configurator put an avatar node in test mode into the configuration.
+            long[] ids;
+            Project.Instance.onNewConfigurationCreated("inst", Models.Instance.ModelConfiguration.getConnectedSystemConfigurationTimestamp(out ids), 1700000303);
+            File.WriteAllText(Project.Instance.getUserConfigurationPath(), "NORVIDOR_CONFIGURATION\nversion=3.1.0\navatarnodes=00:11:22:33:44:01\navatartestmode=1\n");
+            mPanel.refreshUI();
+            Assert.True(shown("btnAvatarTestModeQRCode"));
 
             string title = null;
             bool hasImage = false;
@@ -211,6 +218,15 @@ namespace Tests.BrinoRex
             Assert.Equal("1700000303", ConfigurationManager.instance().GetSharingToken());
             Assert.Equal(Project.Instance.getProjectSettigs().projectName, title);
             Assert.True(hasImage);
+
+            // The owner may transfer the site once its KXML, with the avatar channel, is on the cloud.
+            BelbedexCloudShare share = BelbedexCloudShare.getInstance();
+            pump(share.ReloadTransferStatus());
+            Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eNotReady, share.CanSiteBetransferred().status);
+            Assert.True(pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().registerAvatarChannels())));
+            pump(share.ReloadTransferStatus());
+            Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, share.CanSiteBetransferred().status);
+            Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(pump(share.GetSiteKXMLData("1700000303", true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
         }
 
         [Fact]

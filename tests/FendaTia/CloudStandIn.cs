@@ -26,7 +26,8 @@ namespace Tests.FendaTia
   {""email"": ""complete@test.localhost"", ""password"": ""secret-1"", ""prof_category"": ""installer"", ""language"": ""en"", ""name"": ""Co"", ""surname"": ""Mplete"",
    ""business_name"": ""Installations"", ""fiscalCode"": ""X1"", ""cellphone"": ""1"", ""phoneNumber"": ""2"", ""address"": ""Via 1"", ""city"": ""Torino"",
    ""province"": ""TO"", ""zip_code"": ""10100"", ""auth_email"": ""1"", ""stm_list"": [{""STM_ID"": ""1"", ""is_applyed"": ""1""}, {""STM_ID"": ""2"", ""is_applyed"": ""-1""}]},
-  {""email"": ""history@localhost"", ""password"": ""secret-1"", ""prof_category"": ""installer"", ""language"": ""en""}],
+  {""email"": ""history@localhost"", ""password"": ""secret-1"", ""prof_category"": ""installer"", ""language"": ""en""},
+  {""email"": ""verified@localhost"", ""password"": ""secret-1"", ""prof_category"": ""installer"", ""prof_category_validated"": ""1"", ""language"": ""en""}],
  ""preactivation_history"": {""history@localhost"": [
   {""SKU_SERIAL_NUMBER"": ""AAAA-0001"", ""STATUS"": ""PREACTIVATED"", ""PREACTIVATION_TS"": ""2024-03-01 10:00:00""},
   {""SKU_SERIAL_NUMBER"": ""AAAA-0002"", ""STATUS"": ""PREACTIVATED"", ""PREACTIVATION_TS"": ""2024-03-02 10:00:00""},
