@@ -197,20 +197,21 @@ namespace BrinoRex
             return path != null && File.Exists(path) ? File.ReadAllLines(path) : new string[0];
         }
 
-        private List<string> avatarNodes()
+        private static List<string> avatarNodes(string[] lines)
         {
-            string line = configurationLines().FirstOrDefault(l => l.StartsWith("avatarnodes="));
+            string line = lines.FirstOrDefault(l => l.StartsWith("avatarnodes="));
             return line == null ? new List<string>() : line.Substring("avatarnodes=".Length).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         public bool hasAvatarNodes()
         {
-            return avatarNodes().Count > 0;
+            return avatarNodes(configurationLines()).Count > 0;
         }
 
         public bool isAvatarTestModeEnabled()
         {
-            return hasAvatarNodes() && configurationLines().Contains("avatartestmode=1");
+            string[] lines = configurationLines();
+            return avatarNodes(lines).Count > 0 && lines.Contains("avatartestmode=1");
         }
 
         /// <summary>
@@ -240,7 +241,7 @@ namespace BrinoRex
         {
             XElement site = new XElement("site", new XAttribute("name", getSiteName()), new XAttribute("uid", NorviDorUID));
             mCMMData = new XDocument(new XElement("sites", site));
-            foreach (string node in avatarNodes())
+            foreach (string node in avatarNodes(configurationLines()))
                 site.Add(new XElement("channel", new XAttribute("channel_number", site.Elements("channel").Count() + 1), new XAttribute("id", node)));
             return true;
         }
