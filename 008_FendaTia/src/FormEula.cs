@@ -108,24 +108,10 @@ namespace FendaTia
 
             foreach (JSONEULAStatement stm in mStms)
             {
-                CheckBox cb = new CheckBox()
-                {
-                    Text = (localized(stm, "STM_TITLE") ?? stm.STM_ID) + (stm.Mandatory == JSONEULAStatement.MANDATORY ? " *" : ""),
-                    AutoSize = true,
-                    Font = new Font("Dosis", 12F, FontStyle.Bold)
-                };
+                CheckBox cb = FormGpdr.addStatement(panelStms, (localized(stm, "STM_TITLE") ?? stm.STM_ID) + (stm.Mandatory == JSONEULAStatement.MANDATORY ? " *" : ""),
+                                                    localized(stm, "STM_CONTENT"), localized(stm, "STM_URL"));
                 cb.CheckedChanged += (s, a) => updateAccept();
                 mChecks.Add(cb);
-                panelStms.Controls.Add(cb);
-                panelStms.Controls.Add(new Label() { Text = localized(stm, "STM_CONTENT") ?? "", AutoSize = true, MaximumSize = new Size(500, 0) });
-
-                string url = localized(stm, "STM_URL");
-                if (!string.IsNullOrEmpty(url))
-                {
-                    LinkLabel link = new LinkLabel() { Text = url, AutoSize = true };
-                    link.LinkClicked += (s, a) => SharedGlobal.GoToSite(url);
-                    panelStms.Controls.Add(link);
-                }
             }
             updateAccept();
             HideTitlebarIcon(this, true);

@@ -115,26 +115,29 @@ namespace FendaTia
             foreach (Dictionary<string, string> stm in mStms)
             {
                 string title = localized(stm, "STM_TITLE") ?? stm["STM_ID"];
-                CheckBox cb = new CheckBox()
-                {
-                    Text = title + (value(stm, "Mandatory") == "1" ? " *" : ""),
-                    Checked = value(stm, "is_applyed") == "1",
-                    AutoSize = true,
-                    Font = new Font("Dosis", 12F, FontStyle.Bold)
-                };
+                CheckBox cb = addStatement(panelStms, title + (value(stm, "Mandatory") == "1" ? " *" : ""), localized(stm, "STM_CONTENT"), localized(stm, "STM_URL"));
+                cb.Checked = value(stm, "is_applyed") == "1";
                 mChecks.Add(cb);
-                panelStms.Controls.Add(cb);
-                panelStms.Controls.Add(new Label() { Text = localized(stm, "STM_CONTENT") ?? "", AutoSize = true, MaximumSize = new Size(500, 0) });
-
-                string url = localized(stm, "STM_URL");
-                if (!string.IsNullOrEmpty(url))
-                {
-                    LinkLabel link = new LinkLabel() { Text = url, AutoSize = true };
-                    link.LinkClicked += (s, a) => SharedGlobal.GoToSite(url);
-                    panelStms.Controls.Add(link);
-                }
             }
             HideTitlebarIcon(this, true);
+        }
+
+        /// <summary>
+        /// Adds one statement to the panel: its check box (the title), its text and, when it has one,
+        /// its link; the check box is returned unticked. FormEula shows its statements the same way.
+        /// </summary>
+        internal static CheckBox addStatement(FlowLayoutPanel panel, string title, string content, string url)
+        {
+            CheckBox cb = new CheckBox() { Text = title, AutoSize = true, Font = new Font("Dosis", 12F, FontStyle.Bold) };
+            panel.Controls.Add(cb);
+            panel.Controls.Add(new Label() { Text = content ?? "", AutoSize = true, MaximumSize = new Size(500, 0) });
+            if (!string.IsNullOrEmpty(url))
+            {
+                LinkLabel link = new LinkLabel() { Text = url, AutoSize = true };
+                link.LinkClicked += (s, a) => SharedGlobal.GoToSite(url);
+                panel.Controls.Add(link);
+            }
+            return cb;
         }
 
         private void InitializeComponent()
