@@ -461,6 +461,8 @@ def main():
         importlib.import_module("routes_share").register(api)
     if os.path.exists(os.path.join(HERE, "routes_iit.py")):
         importlib.import_module("routes_iit").register(api)
+    if os.path.exists(os.path.join(HERE, "routes_updatefiles.py")):
+        importlib.import_module("routes_updatefiles").register(api)
     server.RequestHandlerClass = make_handler(api)
     ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     ctx.load_cert_chain(cert, key)

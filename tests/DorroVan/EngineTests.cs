@@ -242,52 +242,56 @@ namespace Tests.DorroVan
             Assert.False(File.Exists(Path.Combine(FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.tftp), "b.bin")));
             FWCheckManager.Instance.Clear();
         }
+
+        /// <summary>The file of the tree at relative (the tests run from its bin folder).</summary>
+        internal static string InTree(string relative)
+        {
+            string dir = Path.GetDirectoryName(typeof(EngineTests).Assembly.Location);
+            while (!File.Exists(Path.Combine(dir, relative)))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(dir, relative);
+        }
+
+        /// <summary>
+        /// A .smup signed with the signing certificate the build made beside the stand-in root
+        /// certificate imports; the same package with one byte of its content changed is refused.
+        /// </summary>
+        [Fact]
+        public void SignedFileImportsAndATamperedOneIsRefused()
+        {
+            byte[] fw = Encoding.ASCII.GetBytes("firmware 1060.1 v3.3.0");
+            string mup = MakeMup("<MUP><FUP model=\"1060.1\" version=\"3.3.0\" file=\"fw.bin\" md5=\"" + Md5(fw) + "\"/></MUP>",
+                new Dictionary<string, byte[]> { { "fw.bin", fw } });
+            string signer = InTree("005_DorroVan/obj/upem/signer.pem");
+            System.Diagnostics.Process openssl = System.Diagnostics.Process.Start("openssl", "cms -sign -binary -nodetach -outform DER -in \"" + mup +
+                "\" -signer \"" + signer + "\" -inkey \"" + Path.ChangeExtension(signer, ".key") + "\" -out \"" + mup + ".smup\"");
+            openssl.WaitForExit();
+            byte[] smup = File.ReadAllBytes(mup + ".smup");
+            File.Delete(mup);
+
+            Assert.Equal((true, ""), Import(mup + ".smup"));
+            Assert.Equal(fw, File.ReadAllBytes(Path.Combine(FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.ftp), "fw.bin")));
+
+            smup[Encoding.ASCII.GetString(smup).IndexOf("fw.bin")] ^= 1;
+            File.WriteAllBytes(mup + ".smup", smup);
+            Assert.Equal((false, "Signature check failed"), Import(mup + ".smup"));
+            Assert.False(FWCheckManager.Instance.MupReady);
+        }
         #endregion
     }
 
     /// <summary>
-    /// The cloud list and download of update files against a loopback server, and the download
-    /// history that lets the next list point at the copy already on disk.
+    /// The cloud list and download of update files from the cloud stand-in (pointed at by the shared
+    /// setting urmetCloud), for the region the callers pass, and the download history that lets the
+    /// next list point at the copy already on disk.
     /// </summary>
     public class UpdateFileDownloadTests
     {
-        private static string StartCloud(byte[] file)
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Task.Run(() =>
-            {
-                for (int i = 0; i < 3; i++)
-                {
-                    using (TcpClient client = listener.AcceptTcpClient())
-                    using (NetworkStream s = client.GetStream())
-                    {
-                        StreamReader reader = new StreamReader(s);
-                        string request = reader.ReadLine() ?? string.Empty;
-                        while (!string.IsNullOrEmpty(reader.ReadLine()))
-                        {
-                        }
-                        byte[] body = request.Contains("/v3/updatefiles/uid-1 ")
-                            ? file
-                            : Encoding.UTF8.GetBytes(request.StartsWith("GET /v3/updatefiles?level=")
-                                ? "[{\"uid\":\"uid-1\",\"target\":\"norvidor\",\"version\":\"3.3.0\",\"flavour\":\"std\",\"filename\":\"plant.smup\"},{\"uid\":\"\",\"filename\":\"x\"}]"
-                                : "[]");
-                        byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
-                        s.Write(head, 0, head.Length);
-                        s.Write(body, 0, body.Length);
-                    }
-                }
-                listener.Stop();
-            });
-            return "http://127.0.0.1:" + port;
-        }
-
-        private static List<UFDownloader.UFInfo> GetList(string cloud)
+        private static List<UFDownloader.UFInfo> GetList()
         {
             List<UFDownloader.UFInfo> list = null;
             ManualResetEventSlim done = new ManualResetEventSlim(false);
-            new UFDownloader().GetCloudList("v3", cloud, (r, l) => { Assert.Equal(eUFResult.UF_SUCCESS, r); list = l; done.Set(); });
+            new UFDownloader().GetCloudList("v3", "0", (r, l) => { Assert.Equal(eUFResult.UF_SUCCESS, r); list = l; done.Set(); });
             Assert.True(done.Wait(10000));
             return list;
         }
@@ -296,15 +300,38 @@ namespace Tests.DorroVan
         public void DownloadedFileIsRememberedAcrossStarts()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string historyFile = Path.Combine(folder, "DownloadHistory.xml");
             byte[] content = new byte[200000];
             new Random(1).NextBytes(content);
-            string cloud = StartCloud(content);
+            string published = Path.Combine(folder, "cloud", "release", "norvidor", "3.3.0", "std", "plant.smup");
+            Directory.CreateDirectory(Path.GetDirectoryName(published));
+            File.WriteAllBytes(published, content);
+            System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("python3", "\"" + EngineTests.InTree("stubs/cloud/cloud_server.py") + "\" --stop-with-stdin")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true
+            };
+            start.EnvironmentVariables["CLOUD_UPDATEFILES_DIR"] = Path.Combine(folder, "cloud");
+            System.Diagnostics.Process cloud = System.Diagnostics.Process.Start(start);
+            string previous = global::USharpShared.SharedGlobal.SettingsManager.GetAppSetting<string>("urmetCloud");
+            global::USharpShared.SharedGlobal.SettingsManager.SetAppSetting("urmetCloud", "localhost:" + cloud.StandardOutput.ReadLine().Substring(5));
+            try
+            {
+                DownloadAndRemember(folder, content);
+            }
+            finally
+            {
+                global::USharpShared.SharedGlobal.SettingsManager.SetAppSetting("urmetCloud", previous);
+                cloud.Kill();
+            }
+        }
 
+        private static void DownloadAndRemember(string folder, byte[] content)
+        {
+            string historyFile = Path.Combine(folder, "DownloadHistory.xml");
             UFDownloader.LoadDownloadHistory(historyFile);
-            UFDownloader.UFInfo entry = Assert.Single(GetList(cloud));
-            Assert.Equal("", entry.LocalPath);
+            UFDownloader.UFInfo entry = Assert.Single(GetList());
+            Assert.Equal(("norvidor", "3.3.0", ""), (entry.Target, entry.Version, entry.LocalPath));
 
             string local = Path.Combine(folder, entry.Filename);
             List<double> progress = new List<double>();
@@ -322,7 +349,7 @@ namespace Tests.DorroVan
 
             // A later start reads the history: the same cloud entry now points at the copy.
             UFDownloader.LoadDownloadHistory(historyFile);
-            Assert.Equal(local, Assert.Single(GetList(cloud)).LocalPath);
+            Assert.Equal(local, Assert.Single(GetList()).LocalPath);
             Directory.Delete(folder, true);
         }
     }

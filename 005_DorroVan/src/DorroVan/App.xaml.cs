@@ -492,8 +492,9 @@ namespace DorroVan
                     if(testLogs)
                         Utils.LogV("StartOptions: " + args[1]);
                     STARTUP_PARAM = UpdaterInterchange.UnPackFromFile(args[1]);
-                    SetLanguageDictionary(new CultureInfo(STARTUP_PARAM.Language));
                 }
+                // Without parameters the default dictionary holds the texts of the refusal.
+                SetLanguageDictionary(new CultureInfo(STARTUP_PARAM?.Language ?? string.Empty));
 
                 m_splashScreen = new SplashScreen();
                 m_splashScreen.Show();

@@ -7,14 +7,16 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using USharpShared;
 
 namespace SelroVia
 {
     /// <summary>
-    /// Update files offered by the cloud: the list (GET {region}/{api}/updatefiles?level={runtime level},
-    /// a JSON array of entries) and the download of one file (GET {region}/{api}/updatefiles/{UID})
-    /// with progress. The region is the cloud address the caller was started with. Files downloaded
-    /// before are remembered in a download history, so the list points at the copy already on disk.
+    /// Update files offered by the cloud: the list (GET https://{host}/tool/{api}/updatefiles?level={runtime level},
+    /// a JSON array of entries) and the download of one file (GET .../{api}/updatefiles/{UID}) with
+    /// progress. The host is the cloud of the region the caller was started with ("0", "1"), as
+    /// BrinoRex chooses it. Files downloaded before are remembered in a download history, so the list
+    /// points at the copy already on disk.
     /// </summary>
     public class UFDownloader
     {
@@ -232,16 +234,35 @@ namespace SelroVia
         private static string m_lastBaseUrl = string.Empty;
 
         /// <summary>
-        /// A region without scheme ("cloud.example") is taken as https.
+        /// The cloud hosts of each runtime level, by region (0 Europe, 1 China), as BrinoRex sets them.
+        /// </summary>
+        private static string[] CloudHosts(eRuntimeDataLevel level)
+        {
+            switch (level)
+            {
+                case eRuntimeDataLevel.DEBUG:
+                    return new string[] { "api-dev.intercomhub.example", "api-dev.intercomhub-cn.example" };
+                case eRuntimeDataLevel.QAC:
+                    return new string[] { "api-preprod.intercomhub.example", "api-preprod.intercomhub-cn.example" };
+                default:
+                    return new string[] { "www.intercomhub.example", "intercomhub-cn.example" };
+            }
+        }
+
+        /// <summary>
+        /// An unknown region takes region 0. The shared setting "urmetCloud" (host[:port]) replaces
+        /// the hosts, as it does for the other programs of the suite.
         /// </summary>
         private static string BaseUrl(string region, string api)
         {
-            string host = (region ?? string.Empty).Trim().TrimEnd('/');
-            if (!host.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !host.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            string host = SharedGlobal.SettingsManager.GetAppSetting<string>("urmetCloud");
+            if (host == "")
             {
-                host = "https://" + host;
+                string[] hosts = CloudHosts(Utils.GetCurrentRuntimeDataLevel());
+                int index;
+                host = hosts[int.TryParse(region, out index) && index >= 0 && index < hosts.Length ? index : 0];
             }
-            m_lastBaseUrl = host + "/" + api;
+            m_lastBaseUrl = "https://" + host + "/tool/" + api;
             return m_lastBaseUrl;
         }
 

@@ -382,7 +382,7 @@ namespace DorroVan.Fup
         /// </summary>
         private string OpenSignedFile(string path, string output)
         {
-            string rootCaPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RootCaFileName);
+            string rootCaPath = Path.Combine(Path.GetDirectoryName(typeof(FWCheckManager).Assembly.Location), RootCaFileName);
             if (!File.Exists(rootCaPath))
             {
                 return "Root certificate " + RootCaFileName + " not found";
