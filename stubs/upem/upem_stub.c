@@ -297,7 +297,7 @@ API int libupem_getinfo_do_with_params(uint32_t id, char **filetype, char **extr
 
     OBJ_obj2txt(type, sizeof type, CMS_get0_eContentType(cms), 0);
     certs = CMS_get1_certs(cms);
-    json = malloc(64 + (size_t)sk_X509_num(certs) * 2 * sizeof name);
+    json = malloc(64 + (size_t)sk_X509_num(certs) * 3 * sizeof name);
     used = (size_t)sprintf(json, "{\"signers\":[");
     for (int i = 0; i < sk_X509_num(certs); i++) {
         X509_NAME_oneline(X509_get_subject_name(sk_X509_value(certs, i)), name, sizeof name);
