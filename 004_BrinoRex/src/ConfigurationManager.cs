@@ -19,9 +19,8 @@ namespace BrinoRex
     /// The site configuration as BrinoRex reads it, on top of the shared device allow-lists of
     /// ConfigurationManagerLite: site name, the site's cloud id (NorviDorUID, the configuration's
     /// system id), and the IPerCloud (avatar) and call-manager (CMM/KXML) data. The site name is the
-    /// project's. The avatar nodes are read from the project's configuration file, in the plain
-    /// format the stand-ins write (stubs/uptk); the PC network settings are stored in it by the
-    /// configuration library (Urmet_SmartConfigLib, not in the tree), so a configuration shows none.
+    /// project's. The avatar nodes, the cloud environment and region and the PC network settings are
+    /// read from the project's configuration file, in the plain format the stand-ins write (stubs/uptk).
     /// </summary>
     public class ConfigurationManager : ConfigurationManagerLite
     {
@@ -79,7 +78,7 @@ namespace BrinoRex
             if (instance() != null && instance().SiteName != "")
                 return instance().SiteName;
             if (Project.Instance != null && Project.Instance.getProjectSettigs() != null)
-                return Project.Instance.getProjectSettigs().siteName;
+                return Project.Instance.getProjectSettigs().siteName != "" ? Project.Instance.getProjectSettigs().siteName : Project.Instance.getProjectSettigs().projectName;
             return "";
         }
 
@@ -91,6 +90,7 @@ namespace BrinoRex
             ConfigurationManager cm = instance();
             if (cm == null || Project.Instance == null)
                 return;
+            cm.SiteName = getSiteName();
             cm.getNorviDorUidFromSmartConfigLib();
             if (cm.NorviDorUID != "" && NorviDorUIDAvailable != null)
                 NorviDorUIDAvailable(cm, EventArgs.Empty);
@@ -170,12 +170,33 @@ namespace BrinoRex
         }
 
         /// <summary>
-        /// The cloud environment and region the site's configuration was made for. The
-        /// configuration library that stores them is missing: false (unknown) means no check.
+        /// The cloud environment (run level) and region the site's configuration was made for: its
+        /// "env=" and "region=" (eu, cn) lines. False (unknown) when it has none: no check.
         /// </summary>
         public bool GetEnvironmentAndRegionFromUPTK(ref int region, ref string level)
         {
-            return false;
+            string[] lines = configurationLines();
+            string env = lineValue(lines, "env");
+            if (env == null)
+                return false;
+            level = env;
+            region = lineValue(lines, "region") == "cn" ? BelbedexHttpClient.BELBEDEX_CLOUD_REGION_CHINA : BelbedexHttpClient.BELBEDEX_CLOUD_REGION_EU;
+            return true;
+        }
+
+        /// <summary>
+        /// The PC network settings the configuration asks for: its "pcaddressing=" (dhcp, static),
+        /// "pcip=", "pcnetmask=", "pcgateway=", "pcdns=", "pclanguage=" and "pctimezone=" lines; none
+        /// gives empty settings (nothing to check).
+        /// </summary>
+        public override systemSettings getSystemSettingsFromConfiguration()
+        {
+            string[] lines = configurationLines();
+            string addressing = lineValue(lines, "pcaddressing") ?? "";
+            mSystemSettings = new systemSettings(lineValue(lines, "pclanguage") ?? "", lineValue(lines, "pctimezone") ?? "", addressing,
+                addressing == "dhcp" ? "1" : addressing == "static" ? "2" : "",
+                lineValue(lines, "pcnetmask") ?? "", lineValue(lines, "pcgateway") ?? "", lineValue(lines, "pcdns") ?? "", lineValue(lines, "pcip") ?? "");
+            return mSystemSettings;
         }
 
         /// <summary>
@@ -195,6 +216,12 @@ namespace BrinoRex
         {
             string path = Project.Instance != null ? Project.Instance.getUserConfigurationPath() : null;
             return path != null && File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
+
+        private static string lineValue(string[] lines, string key)
+        {
+            string line = lines.FirstOrDefault(l => l.StartsWith(key + "="));
+            return line == null ? null : line.Substring(key.Length + 1);
         }
 
         private static List<string> avatarNodes(string[] lines)

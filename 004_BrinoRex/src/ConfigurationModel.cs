@@ -49,6 +49,7 @@ namespace BrinoRex
 		private bool _userIsImportingConfiguration;
 		private bool _userIsEditingConfiguration;
 		private bool _configuratorOpen;
+		private readonly ManualResetEvent _configuratorExitHandled = new ManualResetEvent(true);
 
 		
 
@@ -1704,9 +1705,11 @@ namespace BrinoRex
 				}
 
 				_userIsEditingConfiguration = true;
+				_configuratorExitHandled.Reset();
 				_ConfiguratorProcessData.ConfigProcess = Process.Start(applicationWin32, launchparameters);
-				_ConfiguratorProcessData.ConfigProcess.EnableRaisingEvents = true;
 				_ConfiguratorProcessData.ConfigProcess.Exited += _ConfiguratorProcess_Exited;
+				_ConfiguratorProcessData.ConfigProcess.Exited += (s, e) => _configuratorExitHandled.Set();
+				_ConfiguratorProcessData.ConfigProcess.EnableRaisingEvents = true;
 
 				if (_ConfiguratorProcessData.FsWatcher == null)
 				{
@@ -1721,6 +1724,12 @@ namespace BrinoRex
 
 				_configuratorOpen = true;
 				_ConfiguratorProcessData.ConfigProcess.WaitForExit();
+				// Under Mono WaitForExit may return before the Exited handler ran: the caller goes on
+				// (e.g. drops the configuration backup) only once the handler is done.
+				while (!_configuratorExitHandled.WaitOne(50))
+				{
+					Application.DoEvents();
+				}
 			}
 			else
 			{

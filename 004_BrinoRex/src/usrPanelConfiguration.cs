@@ -73,9 +73,12 @@ namespace BrinoRex
         void _fsWatcher_Changed(object sender, FileSystemEventArgs e)
         {
             // Raising is switched off on the first Changed event, so a burst of events from one
-            // save reaches the model once. No more events arrive until EnableRaisingEvents is set
-            // true again, when the configurator is next opened to edit. The handler runs on the
-            // UI thread (SynchronizingObject): it asks the installer password in a dialog.
+            // save reaches the model once: the events of that burst already queued for the UI
+            // thread (SynchronizingObject) find it off and are dropped. No more events arrive until
+            // EnableRaisingEvents is set true again, when the configurator is next opened to edit.
+            // The handler asks the installer password in a dialog.
+            if (!_fsWatcher.EnableRaisingEvents)
+                return;
             _fsWatcher.EnableRaisingEvents = false;
            if (  Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED)
             {
@@ -230,6 +233,11 @@ namespace BrinoRex
                 });
                 return;
             }
+            // The panel is usable offline or once the model is ready (as when it is shown).
+            if (!mEnabled && (Models.Instance.ModelApplication.isOfflineMode || _model.isReady))
+            {
+                setEnabled(true);
+            }
             if (Project.Instance.getProjectSettigs().configAvailable)
             {
                 lblFilePath.Text = Path.GetFileName(Project.Instance.getUserConfigurationPath());
@@ -286,6 +294,8 @@ namespace BrinoRex
                     MessageBox.Show(this, T.getText("STR_IO_ERROR"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
+                // A failed Edit before leaves _importOk false: this import starts clean.
+                _importOk = true;
                 int retVal = _model.startConfiguratorProcessForImportFromFile(Project.Instance.getTmpConfigurationPath(), true);
                 if (retVal == -1)
                 {
@@ -297,9 +307,8 @@ namespace BrinoRex
                     MessageBox.Show(this, T.getText("STR_NO_CONFIGURATOR"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                // _importOk is read as soon as the configurator start returns, so it reflects only
-                // a failure event handled before that. The failure handler posts itself with
-                // BeginInvoke when raised off the UI thread.
+                // The configurator start returns once its exit was handled: a failure has set
+                // _importOk false by then (the failure handler sets it before posting its UI work).
                 if (_importOk)
                 {
                     frmMain.instance.DoCheckInstallerRights();
@@ -355,6 +364,8 @@ namespace BrinoRex
 
         void _model_ConfigImportFromFileFailed(object sender, EventArgs e)
         {
+            // Revert all.
+            _importOk = false;
             if (InvokeRequired)
             {
                 BeginInvoke((MethodInvoker)delegate ()
@@ -363,8 +374,9 @@ namespace BrinoRex
                 });
                 return;
             }
-            // Revert all.
-            _importOk = false;
+            // The configurator saved nothing to edit (e.g. it refused the password): the watcher
+            // armed for the Edit must not take a later change of the file for one.
+            _fsWatcher.EnableRaisingEvents = false;
             // Restores the file label to the stored configuration, the same as
             // updateConfigurationData does.
             if (Project.Instance.getProjectSettigs().configAvailable)
@@ -666,7 +678,7 @@ namespace BrinoRex
             btnCfgDistShowDevicesNotInConfiguration.Enabled = !Models.Instance.ModelApplication.isOfflineMode;
             btnCfgDistShowDevicesWaitingForConfiguration.Enabled = !Models.Instance.ModelApplication.isOfflineMode;
             btnCfgDistShowDevicesWithNewConfiguration.Enabled = !Models.Instance.ModelApplication.isOfflineMode;
-            buttonCMMExport.Visible = Global.IsCallMeManagerSupportEnabled();
+            buttonCMMExport.Visible = false;
             buttonCMMExport.Enabled = !Models.Instance.ModelApplication.isOfflineMode &&
                 (Project.Instance != null) &&
                 _model.IsConfigurationAlignedToSystem() &&

@@ -2,8 +2,9 @@
 // ConfiguratorLauncher and BrinoRex start. It has no window: it records each start (its
 // arguments) and does the file work of the command it was given:
 //   --cmd new      --src F --result R : writes a new configuration to F and the return file R
-//   --cmd load_enc --src F [--password P] [--result R] : opens F (P must be its password when given);
-//                                        with --result it saves F with a new timestamp and writes R
+//   --cmd load_enc --src F [--password P] [--result R] : opens F if P, else the password the user types
+//                                        (CONFIGURATOR_STUB_PASSWORD), is its password (otherwise exit 1,
+//                                        nothing written); with --result it saves F with a new timestamp and writes R
 // With --result the saved configuration is also written to a temporary file of its own, whose path
 // the return file gives (BrinoRex copies that file into the project).
 // Configuration files use the plain format of the device stand-in (stubs/uptk/uptk_stub.c):
@@ -17,6 +18,9 @@
 // The IPerCloud (avatar) nodes a user adds in the configurator come from CONFIGURATOR_STUB_AVATAR_NODES
 // (device MACs separated by commas) and CONFIGURATOR_STUB_AVATAR_TEST_MODE=1: the saved configuration gets
 // them as "avatarnodes=" and "avatartestmode=1" lines; other lines of a loaded configuration are kept.
+// The saved configuration records the cloud environment and region it is made for (--env, --region) as
+// "env=" and "region=" lines, and the PC network settings a user enters from CONFIGURATOR_STUB_PC_<NAME>
+// variables as "pc<name>=" lines (ADDRESSING dhcp or static, IP, NETMASK, GATEWAY, DNS, LANGUAGE, TIMEZONE).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,7 +36,7 @@ namespace ConfiguratorStandIn
         {
             string log = Environment.GetEnvironmentVariable("CONFIGURATOR_STUB_LOG");
             if (string.IsNullOrEmpty(log))
-                log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "configurator.log");
+                log = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location.Replace('\\', Path.DirectorySeparatorChar)), "configurator.log");
             File.AppendAllText(log, string.Join("\t", args) + Environment.NewLine);
 
             Dictionary<string, string> opt = new Dictionary<string, string>();
@@ -58,8 +62,8 @@ namespace ConfiguratorStandIn
             else if (cmd == "load_enc")
             {
                 cfg = read(src);
-                if (cfg == null || (password != null && cfg["password"] != password))
-                    return 2;
+                if (cfg == null || cfg["password"] != (password ?? Environment.GetEnvironmentVariable("CONFIGURATOR_STUB_PASSWORD")))
+                    return 1;
                 if (result == null)
                     return 0;
             }
@@ -72,6 +76,12 @@ namespace ConfiguratorStandIn
                 cfg["avatarnodes"] = nodes;
             if (Environment.GetEnvironmentVariable("CONFIGURATOR_STUB_AVATAR_TEST_MODE") == "1")
                 cfg["avatartestmode"] = "1";
+            foreach (string key in new[] { "env", "region" })
+                if (opt.ContainsKey("--" + key))
+                    cfg[key] = opt["--" + key];
+            foreach (System.Collections.DictionaryEntry v in Environment.GetEnvironmentVariables())
+                if (((string)v.Key).StartsWith("CONFIGURATOR_STUB_PC_"))
+                    cfg["pc" + ((string)v.Key).Substring(21).ToLowerInvariant()] = (string)v.Value;
             write(src, cfg);
             if (result != null)
             {

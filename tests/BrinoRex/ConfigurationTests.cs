@@ -134,6 +134,7 @@ namespace Tests.BrinoRex
             Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
             Assert.True(Project.Instance.getProjectSettigs().configAvailable);
             Assert.True(File.Exists(Project.Instance.getUserConfigurationPath()));
+            Assert.Equal(Project.Instance.getProjectSettigs().projectName, ConfigurationManager.getSiteName());
         }
 
         [Fact]
@@ -149,17 +150,35 @@ namespace Tests.BrinoRex
                     File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ConfigurationTests).Assembly.Location), "configurator.exe"), configurator);
                 }
                 long before = Project.Instance.getProjectSettigs().configTimestamp;
-                // Edit: the configurator saves the file; the watcher marks the configuration
-                // modified once its installer password is given.
+                // A wrong password typed in the configurator: it saves nothing, nothing is asked.
+                Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PASSWORD", "wrong");
+                Assert.Empty(withUser("admin", () => click("btnCfgDistEdit_Click")));
+                Assert.Equal(before, Project.Instance.getProjectSettigs().configTimestamp);
+                // Edit with PC network settings other than the adapter's: the configurator saves the
+                // file; the watcher marks the configuration modified once its installer password is
+                // given, asked once.
+                Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PASSWORD", "admin");
+                Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PC_ADDRESSING", "static");
+                Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PC_IP", "127.0.0.99");
                 List<string> dialogs = withUser("admin", () =>
                 {
                     click("btnCfgDistEdit_Click");
                     MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_MODIFIED, 30);
+                    MainWindowFixture.PumpUntil(() => false, 2);
                 });
+                Assert.Equal(new[] { T_("STR_IMPORT_CONFIGURATION") }, dialogs);
                 Assert.Equal(ConfigurationModel._States.STATE_MODIFIED, mModel.State);
                 long edited = Project.Instance.getProjectSettigs().configTimestamp;
                 Assert.True(edited > before);
                 Assert.False(mModel.IsConfigurationAlignedToSystem());
+                // The PC's network settings are shown against the configuration's.
+                Assert.Contains(USharpShared.T.getText("STR_NETWORK_SETTINGS_MISMATCH", UPTKManager.Instance.SelectedInterface.MacAddr), withUser("", mMain.showNetworkSettingsChangedWarningIfNeeded));
+                // Import from file: once the configurator is done the project holds the file, the
+                // one before it kept as backup.
+                string copy = Path.GetTempFileName();
+                File.Copy(Project.Instance.getUserConfigurationPath(), copy, true);
+                Assert.Equal(0, mModel.startConfiguratorProcessForImportFromFile(copy, true));
+                Assert.True(Project.Instance.isConfigurationBackupAvailable());
 
                 // Apply: locked first, distributed, complete once no device is older.
                 withUser("", () =>
@@ -176,6 +195,8 @@ namespace Tests.BrinoRex
             }
             finally
             {
+                foreach (string v in new[] { "PASSWORD", "PC_ADDRESSING", "PC_IP" })
+                    Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_" + v, null);
                 if (placed && File.Exists(configurator))
                     Directory.Delete(Path.GetDirectoryName(configurator), true);
             }
