@@ -11,6 +11,8 @@ namespace BrinoRex
     {
         static public void LoadTranslations()
         {
+            // The network-settings check BrinoRex shows is IITShared's, with its texts.
+            IITShared.ResourceStringLoader.LoadTranslations();
             T.addTranslation("en", "STR_1168_1_ERROR_D", "1168 1 error d");
             T.addTranslation("en", "STR_1168_1_ERROR_F", "1168 1 error f");
             T.addTranslation("en", "STR_1168_1_ERROR_N", "1168 1 error n");
