@@ -11,6 +11,8 @@ namespace BrinoRex
     {
         static public void LoadTranslations()
         {
+            // The network-settings check BrinoRex shows is IITShared's, with its texts.
+            IITShared.ResourceStringLoader.LoadTranslations();
             T.addTranslation("en", "STR_1168_1_ERROR_D", "1168 1 error d");
             T.addTranslation("en", "STR_1168_1_ERROR_F", "1168 1 error f");
             T.addTranslation("en", "STR_1168_1_ERROR_N", "1168 1 error n");
@@ -48,10 +50,10 @@ namespace BrinoRex
             T.addTranslation("en", "STR_AVATAR_TEST_MODE_ENABLED_INFO", "Avatar test mode enabled info");
             T.addTranslation("en", "STR_AVATAR_TEST_MODE_QR_CODE", "Avatar test mode QR code");
             T.addTranslation("en", "STR_BACK", "Back");
-            T.addTranslation("en", "STR_BACKUP_INFO2", "Backup info2");
+            T.addTranslation("en", "STR_BACKUP_INFO2", "The last change of the configuration was not completed: the previous configuration is restored from its backup.");
             T.addTranslation("en", "STR_BROKEN", "Broken");
-            T.addTranslation("en", "STR_CFG_ALIGNED", "Cfg aligned");
-            T.addTranslation("en", "STR_CFG_NOT_ALIGNED", "Cfg not aligned");
+            T.addTranslation("en", "STR_CFG_ALIGNED", "Aligned");
+            T.addTranslation("en", "STR_CFG_NOT_ALIGNED", "Not aligned");
             T.addTranslation("en", "STR_CHECKING_ALIVE_DEVICES", "Checking alive devices");
             T.addTranslation("en", "STR_CHECK_INTERNET_CONNECTION", "Check internet connection");
             T.addTranslation("en", "STR_CLOUD_STATUS", "Cloud status");
@@ -79,7 +81,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_DATETIME_SET_ERROR", "Datetime set error");
             T.addTranslation("en", "STR_DATETIME_SET_OK", "Date and time set: %s1");
             T.addTranslation("en", "STR_DATE_TIME", "Date and time");
-            T.addTranslation("en", "STR_DATE_TIME_ON_DEVICE", "Date and time on the system: %s1 %s2 (difference %s3)");
+            T.addTranslation("en", "STR_DATE_TIME_ON_DEVICE", "Date and time on device %s1: %s2 (running for %s3 s)");
             T.addTranslation("en", "STR_DEFAULT_GATEWAY", "Default gateway");
             T.addTranslation("en", "STR_DELETING_CONFIGURATION_IN_PROGRESS", "Deleting configuration in progress");
             T.addTranslation("en", "STR_DESCRIPTION_ALARM", "Alarm: %s1");
@@ -174,18 +176,18 @@ namespace BrinoRex
             T.addTranslation("en", "STR_ERASE_CONFIG_CONFIRM", "Erase config confirm");
             T.addTranslation("en", "STR_ERROR_ALREADY_A_PROJECT_FOR_THIS_SYSTEM_ID", "There is already a project for this system: %s1.");
             T.addTranslation("en", "STR_ERROR_CABLE_DISCONNECTED", "The network adapter is not connected. Check the cable.");
-            T.addTranslation("en", "STR_ERROR_CLOUD_MISMATCH", "Error: Cloud mismatch");
+            T.addTranslation("en", "STR_ERROR_CLOUD_MISMATCH", "This site's configuration was made for another cloud environment or region than the one this program uses. The program closes.");
             T.addTranslation("en", "STR_ERROR_CLOUD_PROJECT_LIST", "The list of cloud projects could not be read.");
             T.addTranslation("en", "STR_ERROR_CMM_ENABLED_BUT_NO_CLOUD", "Error: CMM enabled but no cloud");
             T.addTranslation("en", "STR_ERROR_CMM_EXPORT_IPERCLOUD_NOT_VERIFIED", "Error: CMM export IPerCloud not verified");
             T.addTranslation("en", "STR_ERROR_CMM_EXPORT_IPERCLOUD_NO_CLOUD", "Error: CMM export IPerCloud no cloud");
-            T.addTranslation("en", "STR_ERROR_DURING_CONFIG", "Error: During config");
+            T.addTranslation("en", "STR_ERROR_DURING_CONFIG", "The distribution of the configuration could not be started.");
             T.addTranslation("en", "STR_ERROR_FILE_NOT_FOUND", "File not found: %s1");
             T.addTranslation("en", "STR_ERROR_IMPORTING_CONFIGURATION", "Error: Importing configuration");
             T.addTranslation("en", "STR_ERROR_INSTALLER_CHANGES_FORBIDDEN", "Error: Installer changes forbidden");
             T.addTranslation("en", "STR_ERROR_KEY_DISTRIBUTION_FAILED", "Error: Key distribution failed");
             T.addTranslation("en", "STR_ERROR_NO_CONFIGURED_DEVICES", "Error: No configured devices");
-            T.addTranslation("en", "STR_ERROR_NO_URMET_CLOUD_IN_DISTRIBUTION", "Error: No Urmet cloud in distribution");
+            T.addTranslation("en", "STR_ERROR_NO_URMET_CLOUD_IN_DISTRIBUTION", "The configuration was distributed, but it could not be stored on the cloud: log in to the cloud and check the internet connection.");
             T.addTranslation("en", "STR_ERROR_OPENING_PROJECT", "The project %s1 cannot be opened.");
             T.addTranslation("en", "STR_ERROR_REMOTE_CONNECTION", "Error: Remote connection");
             T.addTranslation("en", "STR_ERROR_REMOTE_CONNECTION_TEXT1", "The remote system %s1 is not available.");
@@ -197,16 +199,16 @@ namespace BrinoRex
             T.addTranslation("en", "STR_ERROR_SERVER_DETECTED_IN_SERVERLESS_SYSTEM_TEXT", "Error: Server detected in serverless system text");
             T.addTranslation("en", "STR_ERROR_SERVER_DETECTED_IN_SERVERLESS_SYSTEM_TITLE", "Error: Server detected in serverless system title");
             T.addTranslation("en", "STR_ERROR_SYSTEM_ID_MISMATCH", "The system id of the connected system (%s1) does not match the system id of the project (%s2).");
-            T.addTranslation("en", "STR_ERROR_UNABLE_TO_CREATE_CHANNELS_ON_URMET_CLOUD", "Error: Unable to create channels on Urmet cloud");
+            T.addTranslation("en", "STR_ERROR_UNABLE_TO_CREATE_CHANNELS_ON_URMET_CLOUD", "The IPerCloud channels could not be registered on the cloud.");
             T.addTranslation("en", "STR_ERROR_WORK_OFFLINE_NO_CONFIGURATION", "The project has no configuration: it cannot be opened offline.");
-            T.addTranslation("en", "STR_ERR_1", "Err 1");
+            T.addTranslation("en", "STR_ERR_1", "the installer password is wrong.");
             T.addTranslation("en", "STR_ERR_10", "Err 10");
             T.addTranslation("en", "STR_ERR_11", "Err 11");
             T.addTranslation("en", "STR_ERR_12", "Err 12");
             T.addTranslation("en", "STR_ERR_13", "Err 13");
-            T.addTranslation("en", "STR_ERR_2", "Err 2");
-            T.addTranslation("en", "STR_ERR_3", "Err 3");
-            T.addTranslation("en", "STR_ERR_4", "Err 4");
+            T.addTranslation("en", "STR_ERR_2", "the configuration is older than the one in use.");
+            T.addTranslation("en", "STR_ERR_3", "the configuration is older than the one in use, or of an unknown version.");
+            T.addTranslation("en", "STR_ERR_4", "the configuration file is damaged or was changed outside the configurator.");
             T.addTranslation("en", "STR_ERR_5", "Err 5");
             T.addTranslation("en", "STR_ERR_6", "Err 6");
             T.addTranslation("en", "STR_ERR_7", "Err 7");
@@ -214,7 +216,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_ERR_9", "Err 9");
             T.addTranslation("en", "STR_ERR_MAX_PASSWORD_RETRIES_EXHAUSTED", "Err max password retries exhausted");
             T.addTranslation("en", "STR_ERR_PUSHING", "Err pushing");
-            T.addTranslation("en", "STR_ERR_SETTING_CONFIG", "Err setting config");
+            T.addTranslation("en", "STR_ERR_SETTING_CONFIG", "The configuration could not be loaded: ");
             T.addTranslation("en", "STR_ETA", "Eta");
             T.addTranslation("en", "STR_EXIT", "Exit");
             T.addTranslation("en", "STR_EXPECTED_MODULE_NOT_FOUND", "Expected module not found");
@@ -257,7 +259,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_INSTALLER_PASSWORD", "Installer password");
             T.addTranslation("en", "STR_INSTALLER_REQUEST_ONGOING", "Installer request ongoing");
             T.addTranslation("en", "STR_INVOLVED_DEVICES", "Involved devices");
-            T.addTranslation("en", "STR_IO_ERROR", "Io error");
+            T.addTranslation("en", "STR_IO_ERROR", "The file could not be read or written.");
             T.addTranslation("en", "STR_IP", "IP");
             T.addTranslation("en", "STR_IPERCLOUD_MANAGEMENT", "IPerCloud management");
             T.addTranslation("en", "STR_IP_ADDRESS", "IP address");
@@ -272,7 +274,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_LOGGED_IN_INFO", "Logged in info");
             T.addTranslation("en", "STR_MAC", "MAC");
             T.addTranslation("en", "STR_MAINTENANCE", "Maintenance");
-            T.addTranslation("en", "STR_MISMATCHED_DISTRIBUTION_WARNING", "Mismatched distribution warning");
+            T.addTranslation("en", "STR_MISMATCHED_DISTRIBUTION_WARNING", "Some devices run a different UPTK or firmware version than the others: update their firmware, or they may not work with the new configuration.");
             T.addTranslation("en", "STR_MISMATCHING_MODULES", "Mismatching modules");
             T.addTranslation("en", "STR_MODE", "Mode");
             T.addTranslation("en", "STR_MODEL", "Model");
@@ -282,8 +284,8 @@ namespace BrinoRex
             T.addTranslation("en", "STR_NETWORK_ADAPTER", "Network adapter");
             T.addTranslation("en", "STR_NETWORK_DISCONNECTED", "Network disconnected");
             T.addTranslation("en", "STR_NETWORK_SETTINGS_CHANGED_RECONNECT", "Change the network settings of this PC as the configuration requires, then reconnect: the program restarts.");
-            T.addTranslation("en", "STR_NETWORK_SETTINGS_INFO", "Network settings info");
-            T.addTranslation("en", "STR_NETWORK_SETTINGS_MISMATCH", "Network settings mismatch on %s1");
+            T.addTranslation("en", "STR_NETWORK_SETTINGS_INFO", "This PC's network adapter is not set as the site configuration requires (the rows marked as wrong). Change the adapter's settings, then run the checks again.");
+            T.addTranslation("en", "STR_NETWORK_SETTINGS_MISMATCH", "Network settings of adapter %s1");
             T.addTranslation("en", "STR_NEW_CONFIG", "New config");
             T.addTranslation("en", "STR_NEXT", "Next");
             T.addTranslation("en", "STR_NORVIDOR_CONFIGURATION", "NorviDor configuration");
@@ -293,7 +295,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_NO_AVATAR_NODES", "No avatar nodes");
             T.addTranslation("en", "STR_NO_AVATAR_NODES_INFO", "No avatar nodes info");
             T.addTranslation("en", "STR_NO_CALLMEMANAGER_SUPPORT", "No callmemanager support");
-            T.addTranslation("en", "STR_NO_CONFIGURATOR", "No configurator");
+            T.addTranslation("en", "STR_NO_CONFIGURATOR", "The configurator is not installed.");
             T.addTranslation("en", "STR_NO_INFORMATION_AVAILABLE", "No information available");
             T.addTranslation("en", "STR_NO_SITE_OPEN", "No site open");
             T.addTranslation("en", "STR_NUMBER_OF_CONFIGURED_DEVICES", "%s1 of %s2 devices configured");
@@ -304,7 +306,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_OR_IMPORT", "Or import");
             T.addTranslation("en", "STR_OTHER_PROCESS_RUNNING", "Other programs that use the devices are running. Close them and continue?");
             T.addTranslation("en", "STR_PANEL_DISABLED_INFO", "Panel disabled info");
-            T.addTranslation("en", "STR_PANEL_DISABLED_INFO_CONFIGURATION", "Panel disabled info configuration");
+            T.addTranslation("en", "STR_PANEL_DISABLED_INFO_CONFIGURATION", "The configuration is available once the keys and the configuration of the system have been read.");
             T.addTranslation("en", "STR_PANEL_DISABLED_INFO_CONFIGURATION_NOT_ALIGNED", "Panel disabled info configuration not aligned");
             T.addTranslation("en", "STR_PANEL_DISABLED_INFO_DISTRIBUTION_ONGOING", "Panel disabled info distribution ongoing");
             T.addTranslation("en", "STR_PING", "Ping");
@@ -318,7 +320,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_QUERYING_DB", "Querying database");
             T.addTranslation("en", "STR_REBOOT", "Reboot");
             T.addTranslation("en", "STR_REBOOT_COMMAND_SENT", "Reboot command sent");
-            T.addTranslation("en", "STR_REGISTERING_IPERCLOUD_CHANNELS_DONE", "Registering IPerCloud channels done");
+            T.addTranslation("en", "STR_REGISTERING_IPERCLOUD_CHANNELS_DONE", "The IPerCloud channels are registered on the cloud.");
             T.addTranslation("en", "STR_REQUEST_REJECTED", "Request rejected");
             T.addTranslation("en", "STR_REQUEST_SUCCEDED", "Request succeded");
             T.addTranslation("en", "STR_RETRIEVING_SITE_STRUCTURE", "Retrieving site structure");
@@ -364,8 +366,8 @@ namespace BrinoRex
             T.addTranslation("en", "STR_URMET_CLOUD_CONNECTED", "Connected to the cloud.");
             T.addTranslation("en", "STR_USER_ACCOUNT_DELETED_RESTART", "User account deleted restart");
             T.addTranslation("en", "STR_WAITING_FOR_RESPONSE", "Waiting for response");
-            T.addTranslation("en", "STR_WARNING_DISTRIBUTING_OLD_CONFIG", "Warning: Distributing old config");
-            T.addTranslation("en", "STR_WARNING_EDITING_OLD_CONFIG", "Warning: Editing old config");
+            T.addTranslation("en", "STR_WARNING_DISTRIBUTING_OLD_CONFIG", "The system holds a newer configuration than this project's. Distribute this older one anyway?");
+            T.addTranslation("en", "STR_WARNING_EDITING_OLD_CONFIG", "The system holds a newer configuration than this project's. Edit this older one anyway?");
             T.addTranslation("en", "STR_WARNING_ERASE_ALL", "Warning: Erase all");
             T.addTranslation("en", "STR_WARNING_FORCING_SERVERLESS_MODE", "Warning: Forcing serverless mode");
             T.addTranslation("en", "STR_WARNING_FORCING_SERVERLESS_MODE_DESCRIPTION", "Warning: Forcing serverless mode description");
@@ -373,7 +375,7 @@ namespace BrinoRex
             T.addTranslation("en", "STR_WARNING_MULTIPLE_SYSTEM_IDS", "Warning: Multiple system ids");
             T.addTranslation("en", "STR_WARNING_PROJECT_HAS_PENDING_CHANGES", "The project has changes that are not saved. Save them?");
             T.addTranslation("en", "STR_WARNING_UPTK_VERSION_MISMATCH", "The devices of the site run different UPTK versions.");
-            T.addTranslation("en", "STR_WARNING_ZEROED_SITE_DISTRIBUTION", "Warning: Zeroed site distribution: %s1");
+            T.addTranslation("en", "STR_WARNING_ZEROED_SITE_DISTRIBUTION", "The system has no configuration yet: the configuration of site %s1 will be distributed to its devices.");
             T.addTranslation("en", "STR_WORKING", "Working");
             T.addTranslation("en", "STR_WORK_OFFLINE", "Work offline");
             T.addTranslation("en", "STR_WRITING_FILE", "Writing file");
