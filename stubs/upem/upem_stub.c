@@ -2,8 +2,8 @@
  * STAND-IN for the native upem.dll (the signed-package library that 007's UPEM_Wrapper imports and
  * SMUP_Helper drives for DorroVan's .smup update files). Built with gcc and OpenSSL's libcrypto into
  * libupem.so, which Mono loads for "upem.dll" from the exe's folder. It exports only what the callers
- * reach: contexts, the logger callback, Verify (input and output path, recipient key, root CA, CRL flag)
- * and GetInfo; plus GetShortPathName and lstrlenA, which SMUP_Helper and the UPEM marshaler import
+ * reach: contexts, the logger callback, Verify (input and output path, recipient key, root CA, CRL flag);
+ * plus GetShortPathName and lstrlenA, which SMUP_Helper and the UPEM marshaler import
  * from kernel32 (Mono finds "kernel32.dll" functions here once this library is loaded; for "KERNEL32"
  * it loads the copy of this library that the build names libKERNEL32.so).
  *
@@ -14,7 +14,6 @@
  * signature and the chain (and, with the CRL flag, the CRLs the package carries) and writes the
  * content to the output path; any failure returns non-zero and writes nothing. Make one with
  *     openssl cms -sign -binary -nodetach -outform DER -in plant.xmup -signer signer.pem -inkey signer.key -out plant.smup
- * GetInfo (no verification) gives the content type's name and {"signers":[subjects],"size":bytes}.
  */
 #include <stdlib.h>
 #include <string.h>
@@ -121,11 +120,6 @@ API int libupem_verify_set_input_path(uint32_t id, const char *path)
 {
     upem_ctx *c = get(id);
     return c ? set_text(&c->in, path) : -1;
-}
-
-API int libupem_getinfo_set_input_path(uint32_t id, const char *path)
-{
-    return libupem_verify_set_input_path(id, path);
 }
 
 API int libupem_verify_set_output_path(uint32_t id, const char *path)
@@ -281,38 +275,6 @@ API int libupem_verify_do(uint32_t id)
     X509_STORE_free(store);
     CMS_ContentInfo_free(cms);
     return rc;
-}
-
-API int libupem_getinfo_do_with_params(uint32_t id, char **filetype, char **extras)
-{
-    upem_ctx *c = get(id);
-    CMS_ContentInfo *cms;
-    STACK_OF(X509) *certs;
-    ASN1_OCTET_STRING **content;
-    char type[80], name[256], *json;
-    size_t used;
-    *filetype = *extras = NULL;
-    if (!c) return -1;
-    if ((cms = read_package(c)) == NULL) return -3;
-
-    OBJ_obj2txt(type, sizeof type, CMS_get0_eContentType(cms), 0);
-    certs = CMS_get1_certs(cms);
-    json = malloc(64 + (size_t)sk_X509_num(certs) * 3 * sizeof name);
-    used = (size_t)sprintf(json, "{\"signers\":[");
-    for (int i = 0; i < sk_X509_num(certs); i++) {
-        X509_NAME_oneline(X509_get_subject_name(sk_X509_value(certs, i)), name, sizeof name);
-        used += (size_t)sprintf(json + used, i ? ",\"" : "\"");
-        for (char *p = name; *p; p++)
-            used += (size_t)sprintf(json + used, (*p == '"' || *p == '\\') ? "\\%c" : "%c", *p);
-        json[used++] = '"';
-    }
-    content = CMS_get0_content(cms);
-    sprintf(json + used, "],\"size\":%d}", content && *content ? ASN1_STRING_length(*content) : 0);
-    sk_X509_pop_free(certs, X509_free);
-    CMS_ContentInfo_free(cms);
-    *filetype = strdup(type);
-    *extras = json;
-    return 0;
 }
 
 /* kernel32 GetShortPathName: the path itself (no 8.3 names here); 0 when it does not exist. */
