@@ -391,7 +391,7 @@ namespace IITLauncher
                                     // only when the download succeeds.
                                     if (AutoUpdater.DownloadUpdate() || dialogResult.Equals(DialogResult.OK))
                                     {
-                                        Application.Exit();
+                                        Environment.Exit(0);
                                     }
                                 }
                                 catch (Exception exception)
@@ -500,6 +500,13 @@ namespace IITLauncher
                         if (forcedUpgrade != null && forcedUpgrade.Length > 0)
                         {
                             argument += " forcedUpgrade=" + forcedUpgrade;
+                        }
+
+                        // The cloud host the update manifest names (stored at the online start).
+                        string belbedexCloud = SharedGlobal.SettingsManager.GetAppSetting<string>("belbedexCloud", null);
+                        if (belbedexCloud != null && belbedexCloud.Length > 0)
+                        {
+                            argument += " urmetCloud=" + belbedexCloud;
                         }
 
                         // A start failure is swallowed. The launcher exits either way.

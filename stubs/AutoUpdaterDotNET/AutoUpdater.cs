@@ -2,13 +2,15 @@
 // here. Only the members IITLauncher's FormIntro calls: Start fetches the update manifest
 // (<item><version/><url/><mandatory/><args/></item>), compares its version with the entry
 // assembly's and raises CheckForUpdateEvent (args null when the manifest cannot be had);
-// DownloadUpdate downloads the offered file into DownloadPath and starts it.
+// DownloadUpdate downloads the offered file into DownloadPath and starts it; a failure is shown
+// and DownloadUpdate returns false.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using System.Xml;
 
 namespace AutoUpdaterDotNET
@@ -74,11 +76,19 @@ namespace AutoUpdaterDotNET
                 return false;
             string folder = DownloadPath ?? Path.GetTempPath();
             string file = Path.Combine(folder, Path.GetFileName(new Uri(mArgs.DownloadURL).LocalPath));
-            using (WebClient client = new WebClient())
+            try
             {
-                client.DownloadFile(mArgs.DownloadURL, file);
+                using (WebClient client = new WebClient())
+                {
+                    client.DownloadFile(mArgs.DownloadURL, file);
+                }
+                Process.Start(new ProcessStartInfo(file, mArgs.InstallerArgs ?? "") { UseShellExecute = true });
             }
-            Process.Start(new ProcessStartInfo(file, mArgs.InstallerArgs ?? "") { UseShellExecute = true });
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message, e.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
             return true;
         }
     }

@@ -5,6 +5,10 @@ firmwareServerUrl, usageStatsUrl) pointed at this server:
   GET  NorviDor/BrinoRex/getIITManifest.php?level=&region=  self-update manifest (AutoUpdater XML):
        the launcher version this server offers (env IIT_LAUNCHER_VERSION, default 3.6.0.0) and the
        cloud host BrinoRex should use (this server)
+  GET  NorviDor/BrinoRex/<level>/<region>/IITLauncherSetup-<version>.exe  the offered launcher
+       installer: the configurator stand-in (env IIT_LAUNCHER_INSTALLER, default
+       ../configurator/bin/Debug/configurator.exe), which records its arguments in configurator.log
+       beside itself; 404 for another version or when that file does not exist
   GET  Releases/getManifest.php?version=v3&level=&region=   firmware manifest (iit/manifest.xml, with
        this server's URL in its links)
   GET  Releases/NorviDor-<family>/<level>/BrinoRex<build>.zip  installer-tools zip: the files of the
@@ -43,6 +47,15 @@ def register(api):
             version, base(req), q.get("level", "release"), q.get("region", "eu"), version,
             req.headers.get("Host", "localhost"))
         return 200, xml, "application/xml"
+
+    @api.route("GET", r"NorviDor/BrinoRex/\w+/\w+/IITLauncherSetup-(?P<version>[^/]+)\.exe")
+    def launcher_installer(req, version):
+        path = os.environ.get("IIT_LAUNCHER_INSTALLER",
+                              os.path.join(HERE, "..", "configurator", "bin", "Debug", "configurator.exe"))
+        if version != os.environ.get("IIT_LAUNCHER_VERSION", "3.6.0.0") or not os.path.isfile(path):
+            return 404, {"result": "KO", "error": "no_installer"}
+        with open(path, "rb") as f:
+            return 200, f.read(), "application/octet-stream"
 
     @api.route("GET", r"Releases/getManifest\.php")
     def firmware_manifest(req):
