@@ -131,6 +131,8 @@ namespace IITLauncher
                     dataGridViewReport.Rows[0].Cells[0].Selected = false;
                 }
             }
+            // Sized once the rows exist.
+            dataGridViewReport.AutoResizeColumns();
         }
 
         private void FormReport_Load(object sender, EventArgs e)
@@ -167,7 +169,6 @@ namespace IITLauncher
             dataGridViewReport.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
             // The last column, the version, takes the remaining width.
             dataGridViewReport.Columns[dataGridViewReport.ColumnCount - 1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-            dataGridViewReport.AutoResizeColumns();
             // Ordinary grid copies leave out the header row. The copy button switches this, and
             // the switch stays in effect afterwards.
             dataGridViewReport.ClipboardCopyMode = DataGridViewClipboardCopyMode.EnableWithoutHeaderText;

@@ -26,6 +26,7 @@ namespace IITLauncher
             T.addTranslation("en", "STR_MANAGE_SITE", "Manage site");
             T.addTranslation("en", "STR_MANDATORY_UPDATE_TEXT", "Version %s1 of the launcher is available (installed: %s2). It must be installed now.");
             T.addTranslation("en", "STR_MANDATORY_UPDATE_TITLE", "Mandatory update");
+            T.addTranslation("en", "STR_MIXED", "MIXED");
             T.addTranslation("en", "STR_MODEL", "Model");
             T.addTranslation("en", "STR_NO_INTERNET_LONG_TIME_TEXT", "The launcher has not been online for too long. Connect this PC to the internet and start it again.");
             T.addTranslation("en", "STR_NO_INTERNET_MANIFEST_FAILURE_TEXT", "The list of NorviDor releases could not be read.");
