@@ -115,6 +115,22 @@ namespace FensaRa
         /// process name, or -1. When several match, the last matching index from the last process
         /// scanned wins, except that a match on index 0 stops the scan at once.
         /// </summary>
+        /// <summary>
+        /// The process's name, or "" for a process that has exited since it was listed (its name
+        /// can no longer be read), so that it matches no listed name.
+        /// </summary>
+        private static string nameOf(Process process)
+        {
+            try
+            {
+                return process.ProcessName;
+            }
+            catch (InvalidOperationException)
+            {
+                return "";
+            }
+        }
+
         private static int IsProcessOpen(List<string> processName)
         {
             int ret = -1;
@@ -122,7 +138,7 @@ namespace FensaRa
             {
                 for (int i = 0; i < processName.Count; i++)
                 {
-                    if (clsProcess.ProcessName.ToLower().Contains(processName[i].ToLower()))
+                    if (nameOf(clsProcess).ToLower().Contains(processName[i].ToLower()))
                     {
                         ret = i;
                     }
@@ -137,7 +153,7 @@ namespace FensaRa
         private static bool CloseProcess(string processName)
         {
             bool ret = true;
-            Process myProcess = Process.GetProcesses().FirstOrDefault(x => x.ProcessName.ToLower().Contains(processName.ToLower()));
+            Process myProcess = Process.GetProcesses().FirstOrDefault(x => nameOf(x).ToLower().Contains(processName.ToLower()));
 
             if (myProcess != null)
             {
