@@ -96,6 +96,7 @@ namespace BrinoRex
             // panel1
             // 
             this.panel1.AutoSize = true;
+            this.panel1.MinimumSize = new System.Drawing.Size(0, 77);
             this.panel1.Controls.Add(this.labelPageInfo);
             this.panel1.Controls.Add(this.buttonPageDown);
             this.panel1.Controls.Add(this.buttonPageUp);
