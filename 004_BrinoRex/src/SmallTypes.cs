@@ -55,17 +55,4 @@ namespace BrinoRex
             }
         }
     }
-
-    /// <summary>
-    /// The country of the PC's region settings.
-    /// </summary>
-    public class countryInfo
-    {
-        public System.Globalization.RegionInfo region;
-
-        public countryInfo(System.Globalization.RegionInfo region)
-        {
-            this.region = region;
-        }
-    }
 }

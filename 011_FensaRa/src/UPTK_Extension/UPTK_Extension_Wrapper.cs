@@ -479,16 +479,6 @@ namespace UPTK_Extension
             // numbers them after UNKNOWN_DEV_TYPE.
             [Description("TALKER")]
             TALKER,
-            [Description("DEV_TYPE_MASTER")]
-            DEV_TYPE_MASTER,
-            [Description("MCAST_DEV_TYPE_FW_PC_SEND")]
-            MCAST_DEV_TYPE_FW_PC_SEND,
-            [Description("MCAST_DEV_TYPE_MASTER")]
-            MCAST_DEV_TYPE_MASTER,
-            [Description("MCAST_DEV_TYPE_AGENT_ECO")]
-            MCAST_DEV_TYPE_AGENT_ECO,
-            [Description("VPU_DEVICE")]
-            VPU_DEVICE,
             [Description("DEVTYPE_CONCENTRATOR4")]
             DEVTYPE_CONCENTRATOR4,
             [Description("DEVTYPE_CONCENTRATOR16")]

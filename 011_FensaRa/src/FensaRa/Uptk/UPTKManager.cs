@@ -266,7 +266,6 @@ namespace FensaRa.Uptk
             SERVERLESS = 0,
             IS_SERVER = 1,
             WITH_SERVER = 2,
-            UPTK_SERVER_AVAILABLE = WITH_SERVER,
             DISCOVERING = 3,
             OFFLINE = 4,
             LEGACY = 5,
