@@ -112,9 +112,9 @@ namespace BrinoRex
             panel.Dock = DockStyle.Fill;
             panel.Visible = false;
             mContent.Controls.Add(panel);
-            // Models post to the panels with BeginInvoke, so every panel gets its handle now
-            // (CreateControl makes none for a hidden panel).
-            IntPtr handle = panel.Handle;
+            // Models post to the panels with BeginInvoke, so every panel gets its handle as soon as
+            // the window is made (CreateControl makes none for a hidden panel).
+            Load += (s, e) => { IntPtr handle = panel.Handle; };
             mPanels.Add(panel);
 
             Button b = new Button { Width = 170, Height = 40, FlatStyle = FlatStyle.Flat, ForeColor = Color.White, Text = T.getText(titleKey), TextAlign = ContentAlignment.MiddleLeft };

@@ -3,8 +3,8 @@
 The launcher's update, firmware and usage-statistics servers are settings (updateServerUrl,
 firmwareServerUrl, usageStatsUrl) pointed at this server:
   GET  NorviDor/BrinoRex/getIITManifest.php?level=&region=  self-update manifest (AutoUpdater XML):
-       the launcher version this server offers (env IIT_LAUNCHER_VERSION, default 3.6.0.0) and the
-       cloud host BrinoRex should use (this server)
+       the launcher version this server offers (env IIT_LAUNCHER_VERSION, default 3.6.0.0; mandatory
+       with IIT_LAUNCHER_MANDATORY=1) and the cloud host BrinoRex should use (this server)
   GET  NorviDor/BrinoRex/<level>/<region>/IITLauncherSetup-<version>.exe  the offered launcher
        installer: the configurator stand-in (env IIT_LAUNCHER_INSTALLER, default
        ../configurator/bin/Debug/configurator.exe), which records its arguments in configurator.log
@@ -42,9 +42,10 @@ def register(api):
         xml = ("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<item>\n"
                "  <version>%s</version>\n"
                "  <url>%sNorviDor/BrinoRex/%s/%s/IITLauncherSetup-%s.exe</url>\n"
-               "  <mandatory>false</mandatory>\n"
+               "  <mandatory>%s</mandatory>\n"
                "  <belbedexCloud>%s</belbedexCloud>\n</item>\n") % (
             version, base(req), q.get("level", "release"), q.get("region", "eu"), version,
+            "true" if os.environ.get("IIT_LAUNCHER_MANDATORY") == "1" else "false",
             req.headers.get("Host", "localhost"))
         return 200, xml, "application/xml"
 
