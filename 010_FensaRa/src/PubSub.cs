@@ -111,11 +111,6 @@ namespace FensaRa
     {
 
         /// <summary>
-        /// Returns the index of a listed name found as a case-insensitive substring of a running
-        /// process name, or -1. When several match, the last matching index from the last process
-        /// scanned wins, except that a match on index 0 stops the scan at once.
-        /// </summary>
-        /// <summary>
         /// The process's name, or "" for a process that has exited since it was listed (its name
         /// can no longer be read), so that it matches no listed name.
         /// </summary>
@@ -131,6 +126,11 @@ namespace FensaRa
             }
         }
 
+        /// <summary>
+        /// Returns the index of a listed name found as a case-insensitive substring of a running
+        /// process name, or -1. When several match, the last matching index from the last process
+        /// scanned wins, except that a match on index 0 stops the scan at once.
+        /// </summary>
         private static int IsProcessOpen(List<string> processName)
         {
             int ret = -1;
