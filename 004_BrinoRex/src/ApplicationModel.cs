@@ -122,9 +122,12 @@ namespace BrinoRex
 
                 if (_State != ApplicationModel._States.STATE_SERVER_DISCOVERY_STARTED)
                 {
-                    System.Windows.Forms.MessageBox.Show(T.getText("STR_ERROR_SERVER_DETECTED_IN_SERVERLESS_SYSTEM_TEXT"),
-                        T.getText("STR_ERROR_SERVER_DETECTED_IN_SERVERLESS_SYSTEM_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-                    Global.Exit(0);
+                    frmMain.instance.Invoke(new MethodInvoker(() =>
+                    {
+                        System.Windows.Forms.MessageBox.Show(frmMain.instance, T.getText("STR_ERROR_SERVER_DETECTED_IN_SERVERLESS_SYSTEM_TEXT"),
+                            T.getText("STR_ERROR_SERVER_DETECTED_IN_SERVERLESS_SYSTEM_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        Global.Exit(0);
+                    }));
                 }
             } else {
                 _SystemMode = SystemMode.SERVERLESS_SYSTEM;
@@ -228,7 +231,7 @@ namespace BrinoRex
 
 					if (Global.BelbedexCloudLoggedIn == false)
 					{
-						System.Windows.Forms.MessageBox.Show(T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"), T.getText("STR_WARNING"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+						// Tells the user and opens the login form, once and on the UI thread.
 						frmMain.instance.enforceUrmetCloudLogin();
 						await Task.Delay(500);
 					}
@@ -264,6 +267,7 @@ namespace BrinoRex
 
 
 				await FendaTia.BelbedexHttp.BelbedexCloudShare.getInstance().SetNorviDorUID(Projects.Project.Instance.getProjectSettigs().getNorviDorUID(), ConfigurationManager.getSiteName(), Models.Instance.ModelApplication.BelbedexCloudUser);
+				frmMain.instance.refreshCloudPanel();
 				int result = Global.canInstallerMakeChanges();
                 if (result != 2)
 				{
@@ -311,6 +315,9 @@ namespace BrinoRex
 
 			if (!_UptkReady)
 			{
+				// Refused: not offline after all.
+				_isOfflineMode = false;
+				changeState(_States.STATE_NONE);
 				return -1;
 			}
 

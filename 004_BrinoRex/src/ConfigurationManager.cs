@@ -179,11 +179,18 @@ namespace BrinoRex
         }
 
         /// <summary>
-        /// Token of the site shared for the IPerCloud test mode: the site id on the cloud.
+        /// Token shared for the IPerCloud test mode: the cloud's sharing token of the site's avatar
+        /// channel (the KXML's channel 1 of the site, "&lt;site id&gt;_1" on the cloud); "" without one.
         /// </summary>
         public string GetSharingToken()
         {
-            return BelbedexCloudShare.getInstance() != null ? BelbedexCloudShare.getInstance().getNorviDorUID() : NorviDorUID;
+            BelbedexCloudShare share = BelbedexCloudShare.getInstance();
+            if (share == null || share.GetSiteID() < 0 || !hasAvatarNodes())
+                return "";
+            FendaTia.JSONElements.JSONChannel channel = new FendaTia.JSONElements.JSONChannel(1, getSiteName(), "", "1") { channel_id = share.GetSiteID() + "_1" };
+            // Off the UI thread: the call's continuations must not wait for the caller's loop.
+            System.Threading.Tasks.Task.Run(() => BelbedexCloudChannel.GetSharingToken(channel)).GetAwaiter().GetResult();
+            return channel.sharing_token ?? "";
         }
 
         /// <summary>
@@ -276,7 +283,8 @@ namespace BrinoRex
 
         /// <summary>
         /// Merges the site's KXML (the one being built, else a new one) with the one on the cloud and
-        /// stores it, encrypted as SyncWorker reads it, as the site's installer data.
+        /// stores it, encrypted as SyncWorker reads it, as the site's installer data; the site's
+        /// transfer status is read again then (with its installer data on the cloud it may be transferred).
         /// </summary>
         public bool mergeAndStoreKXMLOnUrmetCloud()
         {
@@ -287,7 +295,10 @@ namespace BrinoRex
             if (fromCloud != "")
                 fromCloud = SharedUtils.StringCipher.ForkDecrypt(fromCloud, "KXML_CIPHER_KEY_PLACEHOLDER");
             string merged = share.MergeKXML(mCMMData.ToString(), fromCloud);
-            return share.SetSiteKXMLData(SharedUtils.StringCipher.ForkEncrypt(merged, "KXML_CIPHER_KEY_PLACEHOLDER"), NorviDorUID, true).GetAwaiter().GetResult().IsSuccess();
+            if (!share.SetSiteKXMLData(SharedUtils.StringCipher.ForkEncrypt(merged, "KXML_CIPHER_KEY_PLACEHOLDER"), NorviDorUID, true).GetAwaiter().GetResult().IsSuccess())
+                return false;
+            share.ReloadTransferStatus().GetAwaiter().GetResult();
+            return true;
         }
 
         /// <summary>

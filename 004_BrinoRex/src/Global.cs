@@ -490,11 +490,11 @@ namespace BrinoRex
         }
 
         /// <summary>
-        /// Because this is async void, the caller gets control back at the first await and cannot
-        /// observe exceptions. It acts only when logged in with a project whose systemId is above
+        /// The caller gets control back at the first await; the task ends once the site is linked.
+        /// It acts only when logged in with a project whose systemId is above
         /// 0. It creates the share the first time and otherwise updates its UID.
         /// </summary>
-        internal static async void EnforceBelbedexCloud()
+        internal static async Task EnforceBelbedexCloud()
         {
             if(Global.BelbedexCloudLoggedIn && Project.Instance != null && Project.Instance.getProjectSettigs() != null && Project.Instance.getProjectSettigs().systemId > 0)
             {

@@ -38,6 +38,7 @@ namespace BrinoRex
 
         private frmLoading mLoading;
         private bool mAskingAdminPassword;
+        private bool mEnforcingLogin;
         private bool mNetworkSettingsDialogOn;
         private bool mNetworkSettingsWarningShown;
         private bool mStarted;
@@ -303,7 +304,7 @@ namespace BrinoRex
 
         public bool isAskingLogin()
         {
-            return pnlCloud.askingLogin;
+            return pnlCloud.askingLogin || mEnforcingLogin;
         }
 
         /// <summary>
@@ -325,7 +326,18 @@ namespace BrinoRex
         private string askPassword(string title, string text, bool admin)
         {
             if (InvokeRequired)
-                return (string)Invoke(new Func<string>(() => askPassword(title, text, admin)));
+            {
+                // The administrator password waits for a cloud login being asked, and is asked again
+                // if the login came up first: its box never opens over the login form.
+                string answer = null;
+                while (answer == null)
+                {
+                    while (admin && isAskingLogin())
+                        System.Threading.Thread.Sleep(200);
+                    answer = (string)Invoke(new Func<string>(() => admin && isAskingLogin() ? null : askPassword(title, text, admin)));
+                }
+                return answer;
+            }
 
             if (admin)
                 mAskingAdminPassword = true;
@@ -348,8 +360,9 @@ namespace BrinoRex
         }
 
         /// <summary>
-        /// The model needs a cloud login: the Cloud panel comes up with the login form. Several
-        /// checks may wait on the same login; once one logged in, the others ask no more.
+        /// The model needs a cloud login: the user is told so, then the Cloud panel comes up with the
+        /// login form, on the UI thread. Several checks may wait on the same login: while it is asked
+        /// (or an administrator password is), they ask nothing; once one logged in, they ask no more.
         /// </summary>
         public void enforceUrmetCloudLogin()
         {
@@ -358,9 +371,20 @@ namespace BrinoRex
                 Invoke((MethodInvoker)enforceUrmetCloudLogin);
                 return;
             }
-            if (Global.BelbedexCloudLoggedIn)
+            if (Global.BelbedexCloudLoggedIn || isAskingLogin() || mAskingAdminPassword)
                 return;
-            showLogin();
+            mEnforcingLogin = true;
+            try
+            {
+                if (mLoading != null)
+                    mLoading.Hide();
+                MessageBox.Show(this, T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"), T.getText("STR_WARNING"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                showLogin();
+            }
+            finally
+            {
+                mEnforcingLogin = false;
+            }
         }
 
         private void showLogin()
@@ -379,11 +403,19 @@ namespace BrinoRex
         /// </summary>
         public void onUrmetCloudConnected()
         {
-            Global.EnforceBelbedexCloud();
+            Global.EnforceBelbedexCloud().ContinueWith(t => refreshCloudPanel());
             refreshStatus();
             pnlCloud.refreshUI();
             if (Project.Instance != null && Models.Instance.ModelApplication.State >= ApplicationModel._States.STATE_SERVER_DISCOVERY_DONE)
                 Models.Instance.ModelApplication.checkForAuthorizedInstaller();
+        }
+
+        /// <summary>
+        /// The Cloud panel is drawn again once the site is linked on the cloud (the share reads its state then).
+        /// </summary>
+        public void refreshCloudPanel()
+        {
+            pnlCloud.refreshUI();
         }
 
         /// <summary>

@@ -9,10 +9,12 @@ Imported by cloud_server.py when present; see the registration convention at the
 
 State (api.state.sites, by site id): name, description, NorviDor UID, owner and installer (e-mails), the pending
 site transfer and the pending installer transfer, and the two configuration blobs (installer and admin data),
-kept as the gzip bytes the client sent. A site transfer or an installer handoff stays pending until the receiving
+kept as the gzip bytes the client sent. Each channel of a site's KXML ("<site id>_<n>") gets a sharing token at its first
+request, kept in api.state.sharing_tokens. A site transfer or an installer handoff stays pending until the receiving
 account accepts it (accept_transfer, standing in for the receiver's own app, which is not part of this suite);
 cancelling it leaves the site as it was. TransferResult answers: {"data": {"result": "OK"|"KO", "error": ...}}.
 """
+import secrets
 import time
 
 
@@ -134,6 +136,22 @@ def register(api):
 
     config_route("installer")
     config_route("admin")
+
+    # ---- channel sharing tokens (a site's channels: those of the KXML in its installer data) -----------------
+    st.sharing_tokens = {}
+
+    @api.route("GET", r"callmeapi/private/get_sharing_token/(?P<site_id>\d+)_(?P<number>[1-9]\d*)")
+    def get_sharing_token(req, site_id, number):
+        channel = site_id + "_" + number
+        with st.lock:
+            s = by_id(site_id)
+            if s is None or s["installer_data"] is None:
+                return 404, {"http_code": 404, "result_code": "UnknownChannelId"}
+            if me(req) not in (s["owner"], s["installer"]):
+                return 403, {"http_code": 403, "result_code": "PermissionDenied"}
+            token = st.sharing_tokens.setdefault(channel, secrets.token_urlsafe(16))
+            return 200, {"http_code": 200, "result_code": "Success",
+                         "data": {"channel_id": channel, "sharing_token": token}}
 
     # ---- installer role -------------------------------------------------------------------------------------
     @api.route("POST", r"callmeapi/private/i_am_installer/(?P<site_id>-?\d+)")
