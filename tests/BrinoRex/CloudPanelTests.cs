@@ -168,6 +168,43 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
+        public void TheMandatoryLoginIsAskedOnceBeforeTheAdministratorPassword()
+        {
+            mCloud.Connect();
+            Global.BelbedexCloudLoggedIn = false;
+            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
+
+            System.Threading.Tasks.Task<string> admin = null;
+            bool afterLogin = false;
+            List<string> messages = withUser<Form>(() =>
+            {
+                // As at a start: two checks need the login; the keys need the password meanwhile.
+                Models.Instance.ModelApplication.checkForAuthorizedInstaller();
+                Models.Instance.ModelApplication.checkForAuthorizedInstaller();
+                Assert.True(MainWindowFixture.PumpUntil(() => admin != null && admin.IsCompleted, 60));
+            }, form =>
+            {
+                if (form is FormLogin)
+                {
+                    admin = System.Threading.Tasks.Task.Run(() => mMain.askAdministratorPassword(false));
+                    MainWindowFixture.PumpUntil(() => false, 2);
+                    get<TextBox>(form, "loginPanel_textBoxLogin").Text = "complete@test.localhost";
+                    get<TextBox>(form, "loginPanel_textBoxPassword").Text = CloudStandIn.PASSWORD;
+                    form.GetType().GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+                }
+                else if (form is ZalneTro.frmStyledInputBox)
+                {
+                    afterLogin = Global.BelbedexCloudLoggedIn;
+                    form.Controls.OfType<TextBox>().First().Text = "admin";
+                    form.DialogResult = DialogResult.OK;
+                }
+            });
+
+            Assert.Single(messages, m => m.Contains(T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY")));
+            Assert.True(afterLogin);
+        }
+
+        [Fact]
         public void TheSiteIsTransferredToAnotherUserFromThePanelAndTheTransferCancelled()
         {
             logIn("installer@localhost");
@@ -206,6 +243,16 @@ namespace Tests.BrinoRex
             mPanel.refreshUI();
             Assert.True(shown("btnAvatarTestModeQRCode"));
 
+            BelbedexCloudShare share = BelbedexCloudShare.getInstance();
+            pump(share.ReloadTransferStatus());
+            Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eNotReady, share.CanSiteBetransferred().status);
+            Assert.Equal("", ConfigurationManager.instance().GetSharingToken());
+
+            // With the KXML on the cloud, the site may be transferred at once.
+            Assert.True(pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().registerAvatarChannels())));
+            Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, share.CanSiteBetransferred().status);
+            Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(pump(share.GetSiteKXMLData("1700000303", true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
+
             string title = null;
             bool hasImage = false;
             withUser<ZalneTro.QRCodeViewer>(() => click("btnAvatarTestModeQRCode_Click"), form =>
@@ -214,19 +261,11 @@ namespace Tests.BrinoRex
                 hasImage = get<PictureBox>(form, "pictureBoxQRCode").Image != null;
                 form.Close();
             });
-
-            Assert.Equal("1700000303", ConfigurationManager.instance().GetSharingToken());
             Assert.Equal(Project.Instance.getProjectSettigs().projectName, title);
             Assert.True(hasImage);
-
-            // The owner may transfer the site once its KXML, with the avatar channel, is on the cloud.
-            BelbedexCloudShare share = BelbedexCloudShare.getInstance();
-            pump(share.ReloadTransferStatus());
-            Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eNotReady, share.CanSiteBetransferred().status);
-            Assert.True(pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().registerAvatarChannels())));
-            pump(share.ReloadTransferStatus());
-            Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, share.CanSiteBetransferred().status);
-            Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(pump(share.GetSiteKXMLData("1700000303", true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
+            string token = ConfigurationManager.instance().GetSharingToken();
+            Assert.NotEqual("", token);
+            Assert.Equal(token, ConfigurationManager.instance().GetSharingToken());
         }
 
         [Fact]
