@@ -23,6 +23,7 @@
  * UPTK_STUB_CLOCK_OFFSET (seconds) puts the site's clock off the PC's until a set-date command;
  * UPTK_STUB_INTERNET=1 gives the devices an internet link (otherwise their internet check answers "ko").
  * UPTK_STUB_VIRGIN=1 starts the site unconfigured (no configuration, no keys), as a new installation.
+ * The firmware-update component and the tag channel (ReadTAG) are in uptk_update.c.
  * StubResetSite() (tests only: several programs share one test process) puts the site back as it starts.
  */
 #include <stdlib.h>
@@ -79,7 +80,8 @@ typedef struct {
 } config_t;
 
 typedef struct {
-    const char *model, *name, *ip, *mac, *fw;
+    const char *model, *name, *ip, *mac;
+    char fw[16];                                /* firmware version: a firmware update changes it */
     int devType;
     u8 caps[32];
     int alive;
@@ -103,10 +105,13 @@ static config_t g_local_cfg;                    /* timestamp 0 = none loaded */
 static int g_server_status;                     /* UPTKServerStatus: 0 SERVERLESS, 2 WITH_SERVER */
 static char g_local_mac[64] = "02:00:00:00:00:01";
 static char g_local_ip[64] = "127.0.0.1";
+static int g_local_devtype;                     /* McastDevType the PC provisioned as */
 static char g_local_topo[6][16] = { "0", "0", "0", "0", "0", "0" };
 static long g_clock_offset;                     /* site clock minus PC clock, s (env UPTK_STUB_CLOCK_OFFSET) */
 static int g_status_registered;                 /* a client asked for SystemStatusNotify */
 static void notify_status(const char *mac);
+void fup_reset(void);                           /* uptk_update.c */
+const char *fup_command(const char *sub, char **p, int np);
 
 static void cap_set(u8 *caps, int id, int on)
 {
@@ -152,6 +157,7 @@ API void StubResetSite(void)
     g_clock_offset = 0;
     site_init();
     pthread_mutex_unlock(&g_lock);
+    fup_reset();
 }
 
 static device_t *find_dev(const char *mac, const char *ip)
@@ -373,6 +379,7 @@ API int StartProvisioning(const char *path, const char *ip, const char *mac, con
     pthread_mutex_lock(&g_lock);
     if (mac && mac[0]) snprintf(g_local_mac, sizeof g_local_mac, "%s", mac);
     if (ip && ip[0]) snprintf(g_local_ip, sizeof g_local_ip, "%s", ip);
+    g_local_devtype = devType;
     pthread_mutex_unlock(&g_lock);
     return 0;
 }
@@ -728,6 +735,11 @@ static void h_encrypt_config_file(const char *sub, char **p, int np, reply_t *r)
     if (config_write(p[0], &c) != 0) r->response = "RESPONSE_ERROR";
 }
 
+static void h_firmware_update(const char *sub, char **p, int np, reply_t *r)
+{
+    r->response = fup_command(sub, p, np);
+}
+
 /* component, command (NULL = any), handler */
 static const struct { const char *component, *command; stdint_handler fn; } g_handlers[] = {
     { "MCAST_DESCRIPTOR_STANDARD_INT", "COMMAND_SET", h_set_topologic_code },
@@ -745,6 +757,7 @@ static const struct { const char *component, *command; stdint_handler fn; } g_ha
     { "DIAGNOSTIC_STANDARD_INTERFACE", "GetUPSStatus", h_ups_status },
     { "DIAGNOSTIC_STANDARD_INTERFACE", "GetDateTime", h_get_date_time },
     { "DATETIME_SYNC_STANDARD_INTERFACE", "COMMAND_SET", h_date_time_set },
+    { "FUP_SRV_STD_INT", "CMD_UPGRADE", h_firmware_update },
 };
 
 /* the word each component answers with on success */
@@ -824,6 +837,41 @@ API u8 CheckUPTKPortsInUse(unsigned *count, unsigned **ports, unsigned **pids, u
     }
     *count = n;
     return 1;
+}
+
+/* ---------- for the update component (uptk_update.c) ---------- */
+/* A device by MAC: 0 and its address, model and firmware when it answers, -1 when not. With newFw
+ * the device installs that firmware and restarts. */
+int stub_device_fw(const char *mac, char *ip, char *model, char *fw, const char *newFw)
+{
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    device_t *d = find_dev(mac, NULL);
+    int r = d && d->alive ? 0 : -1;
+    if (r == 0) {
+        if (newFw) {
+            snprintf(d->fw, sizeof d->fw, "%s", newFw);
+            d->bootTime = (long)time(NULL);
+            notify_status(d->mac);
+        }
+        strcpy(ip, d->ip); strcpy(model, d->model); strcpy(fw, d->fw);
+    }
+    pthread_mutex_unlock(&g_lock);
+    return r;
+}
+/* The PC's device (its MAC and the type it provisioned as); 1 when the site works with a server. */
+int stub_local_device(char *mac, int *devType)
+{
+    pthread_mutex_lock(&g_lock);
+    strcpy(mac, g_local_mac);
+    *devType = g_local_devtype;
+    int server = g_server_status == 2;
+    pthread_mutex_unlock(&g_lock);
+    return server;
+}
+void stub_notify(const char *component, const char *command, const char *sub, const char *param, int delay_ms)
+{
+    post(MSG_NOTIFY, 0, component, command, sub, param, "", "ok", delay_ms);
 }
 
 /* kernel32 lstrlenA, used by both custom marshalers */

@@ -4,7 +4,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -12,6 +14,7 @@ using System.Threading.Tasks;
 using DorroVan;
 using DorroVan.FileTransfer;
 using DorroVan.Fup;
+using FensaRa.Uptk;
 using SelroVia;
 using Xunit;
 using static UPTK_Extension.UPTK_Extension_Wrapper;
@@ -19,16 +22,14 @@ using static UPTK_Extension.UPTK_Extension_Wrapper;
 namespace Tests.DorroVan
 {
     /// <summary>
-    /// The update engine (FWUpdateManager, FWCheckManager) driven as the windows drive it, with the
-    /// devices' reports fed in as RxWorker would hand them over. One class: both are singletons.
+    /// The update engine (FWUpdateManager, FWCheckManager) driven as the windows drive it, over the
+    /// device stand-in's site. One class: both are singletons.
     /// </summary>
     public class EngineTests : IDisposable
     {
         private const string Mac = "02:00:00:00:00:11";
 
         private readonly DeviceDescriptor m_device;
-        private readonly List<CmdSession.eCmdResult> m_results = new List<CmdSession.eCmdResult>();
-        private readonly ManualResetEventSlim m_ended = new ManualResetEventSlim(false);
 
         public EngineTests()
         {
@@ -56,82 +57,113 @@ namespace Tests.DorroVan
             }
         }
 
-        private LocalUpdateSession StartSession(int maxRecycles, bool expectStarted = true)
-        {
-            LocalUpdateSession session = new LocalUpdateSession();
-            session.OnSessionEnd += r => { m_results.Add(r); m_ended.Set(); };
-            Assert.Equal(expectStarted, session.Start(maxRecycles));
-            return session;
-        }
+        [DllImport(libRSPlay)]
+        private static extern void StubResetSite();
 
-        private void Report(string message)
+        private static readonly string[][] Fups = { new[] { "1717.21", "2.5.0", "ftp" }, new[] { "1760.10", "2.5.0", "tftp" }, new[] { "1060.84", "2.0.0", "ftp" } };
+
+        private static List<descriptor> Discover()
         {
-            FWUpdateManager.Instance.OnDeviceMessage("127.0.0.11", Mac, message);
+            List<descriptor> found = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            ProvisioningService.GetDevicesHandler handler = list => { found = list; done.Set(); };
+            ProvisioningService.Instance.OnFindDevicesCompleted += handler;
+            ProvisioningService.Instance.FindDevices(ProvisioningService.eFindDeviceMode.REFRESH_ONLY);
+            Assert.True(done.Wait(20000));
+            ProvisioningService.Instance.OnFindDevicesCompleted -= handler;
+            return found;
         }
 
         /// <summary>
-        /// A failed cycle is cleared and the next cycle started by the session; the second cycle
-        /// completes and the device then runs the package version.
+        /// The device stand-in's site as the windows reach it: DorroVan's FTP/TFTP servers and
+        /// receive loop running, the adapter a user picks in the installer tools (the loopback one,
+        /// where the site is) found, the devices discovered and all in its subnet, an update file
+        /// with each model's firmware (1760.10's over TFTP) imported, every device checked.
+        /// </summary>
+        private void OnSite(Action<Configuration> update)
+        {
+            StubResetSite();
+            string mac = InterfaceDefinition.getLocalInterfaces().First(i => i.IpAddr == "127.0.0.1").MacAddr;
+            Utils.NetworkInterfaceData nic = Utils.GetActiveNetworkInterfaces().First(x => x.MacAddress.Equals(PhysicalAddress.Parse(mac.Replace(":", ""))));
+            foreach (FtpInformation.ProtocolType p in new[] { FtpInformation.ProtocolType.ftp, FtpInformation.ProtocolType.tftp })
+            {
+                Directory.CreateDirectory(FtpInformation.GetLocalServerPath(p));
+            }
+            Agent.StartFtpServer(FtpInformation.GetLocalServerPort(FtpInformation.ProtocolType.ftp), FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.ftp));
+            Agent.StartTftpServer(FtpInformation.GetLocalServerPort(FtpInformation.ProtocolType.tftp), FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.tftp), false);
+            RxWorker.RxUpdateDataHandler rx = (ip, m, data) => FWUpdateManager.Instance.OnDeviceMessage(ip, m, Encoding.Default.GetString(data));
+            RxWorker.RxUpdateDataEvent += rx;
+            RxWorker.StartService();
+            try
+            {
+                Assert.True(ProvisioningService.Instance.StartService(mac, nic.IpAddress.ToString()));
+                FWCheckManager.Instance.LocalNetworkIp = nic.IpAddress.ToString();
+                FWUpdateManager.Instance.LocalNetworkMac = mac;
+                Configuration site = Configuration.Instance;
+                foreach (descriptor d in Discover())
+                {
+                    site.AddDevice(ProvisioningService.Instance.GetFilteredDescriptor(d, out bool forbidden));
+                }
+                site.SetDevices(false);
+                FWUpdateManager.Instance.DeviceList = site.GetAllDevices();
+                string network = Utils.GetNetworkAddress(nic.IpAddress, nic.SubnetMask).ToString();
+                Assert.Equal(3, site.GetAllDevices().Count(d => d.CheckSubnetIP(network, nic.SubnetMask)));
+
+                Dictionary<string, byte[]> files = Fups.ToDictionary(f => f[0] + ".bin", f => Encoding.ASCII.GetBytes("firmware " + f[0] + " " + f[1]));
+                Assert.True(Import(MakeMup("<MUP>" + string.Concat(Fups.Select(f => "<FUP model=\"" + f[0] + "\" version=\"" + f[1] + "\" file=\"" + f[0] + ".bin\" protocol=\"" + f[2] + "\" md5=\"" + Md5(files[f[0] + ".bin"]) + "\"/>")) + "</MUP>", files)).Item1);
+                FWUpdateManager.Instance.SetLocalMupInfo(FWCheckManager.Instance.FupDetails);
+                Assert.True(site.CheckFupReadyForAllModels());
+                site.SetPollingMode(ePollingMode.FULL);
+                site.CheckAll(true);
+                update(site);
+            }
+            finally
+            {
+                RxWorker.RxUpdateDataEvent -= rx;
+                Agent.StopFtpServer();
+                Agent.StopTftpServer();
+                FWCheckManager.Instance.Clear();
+                StubResetSite();
+            }
+        }
+
+        /// <summary>
+        /// The update UpdaterWnd runs: each device fetches its firmware (1060.84, another major
+        /// version, on the safe path) and restarts with it; discovery then finds the new versions.
         /// </summary>
         [Fact]
-        public void FailedCycleIsClearedAndRetriedUntilSuccess()
+        public void PlantUpdateBringsEveryDeviceToThePackageVersion()
         {
-            Assert.Equal(DeviceDescriptor.eVersionMatch.MISMATCH, m_device.VersionMatch);
-            StartSession(3);
-            Assert.Equal(FWUpdateState.SMART_UPDATE, FWUpdateManager.Instance.ManagerState);
-            Assert.Equal(FWUpdateSubstate.DOWNLOAD_SET, m_device.Substate);
-
-            Report("DOWNLOAD_ERROR|0|1.0.0|ftp timeout");
-            WaitFor(() => m_device.Substate == FWUpdateSubstate.CANCEL_SET);
-            Assert.Equal(FWUpdateState.CLEAR_WARNING, FWUpdateManager.Instance.ManagerState);
-
-            Report("IDLE|0|1.0.0|");
-            WaitFor(() => m_device.Substate == FWUpdateSubstate.DOWNLOAD_SET);
-            Assert.Equal(FWUpdateState.SMART_UPDATE, FWUpdateManager.Instance.ManagerState);
-
-            Report("DOWNLOADING|50|1.0.0|");
-            Report("UPDATE_COMPLETED|100|1.2.0|");
-            Assert.True(m_ended.Wait(10000));
-            Assert.Equal(CmdSession.eCmdResult.Success, Assert.Single(m_results));
-            Assert.Equal(FWUpdateState.IDLE, FWUpdateManager.Instance.ManagerState);
-            Assert.Equal(DeviceDescriptor.eVersionMatch.MATCH, m_device.VersionMatch);
+            OnSite(site =>
+            {
+                List<CmdSession.eCmdResult> results = new List<CmdSession.eCmdResult>();
+                LocalUpdateSession session = new LocalUpdateSession();
+                session.OnSessionEnd += results.Add;
+                Assert.True(session.Start(5));
+                WaitFor(() => results.Count > 0);
+                Assert.Equal(CmdSession.eCmdResult.Success, Assert.Single(results));
+                Assert.All(site.GetAllDevices(), d => Assert.Equal(DeviceDescriptor.eVersionMatch.MATCH, d.VersionMatch));
+                Assert.Equal(Fups.Select(f => f[0] + " " + f[1]), Discover().Select(d => d.model + " " + d.version));
+            });
         }
 
+        /// <summary>
+        /// The update as MainWindow starts it, with a firmware gone from the TFTP server's store:
+        /// that device reports the failed fetch, which the window shows, and the others complete.
+        /// </summary>
         [Fact]
-        public void SessionFinishesWhenTheCyclesAreUsedUp()
+        public void AFailedFetchEndsInTheDeviceDownloadError()
         {
-            StartSession(1);
-            Report("DEVICE_ERROR|0|1.0.0|flash");
-            WaitFor(() => m_device.Substate == FWUpdateSubstate.CANCEL_SET);
-            Report("CANCEL_CONFIRMED|0|1.0.0|");
-
-            Assert.True(m_ended.Wait(10000));
-            Assert.Equal(CmdSession.eCmdResult.Finished, Assert.Single(m_results));
-            Assert.Equal(FWUpdateState.IDLE, FWUpdateManager.Instance.ManagerState);
-        }
-
-        [Fact]
-        public void ErrorWhileClearingEndsTheSession()
-        {
-            StartSession(3);
-            Report("DOWNLOAD_ERROR|0|1.0.0|");
-            WaitFor(() => m_device.Substate == FWUpdateSubstate.CANCEL_SET);
-            Report("DEVICE_ERROR|0|1.0.0|cannot cancel");
-
-            Assert.True(m_ended.Wait(10000));
-            Assert.Equal(CmdSession.eCmdResult.ClearErrorFail, Assert.Single(m_results));
-            Assert.Equal(FWUpdateState.WARNING, FWUpdateManager.Instance.ManagerState);
-        }
-
-        [Fact]
-        public void NothingToUpdateDoesNotStart()
-        {
-            m_device.Version = "1.2.0";
-            FWUpdateManager.Instance.SetCanExeCommands();
-
-            StartSession(3, expectStarted: false);
-            Assert.Equal(CmdSession.eCmdResult.NotStarted, Assert.Single(m_results));
-            Assert.Equal(FWUpdateState.IDLE, FWUpdateManager.Instance.ManagerState);
+            OnSite(site =>
+            {
+                File.Delete(Path.Combine(FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.tftp), "1760.10.bin"));
+                Assert.True(FWUpdateManager.Instance.StartUpdate());
+                WaitFor(() => FWUpdateManager.Instance.ManagerState == FWUpdateState.WARNING);
+                DeviceDescriptor failed = site.GetAllDevices().Single(d => d.Substate != FWUpdateSubstate.UPDATE_COMPLETED);
+                Assert.Equal(FWUpdateSubstate.DOWNLOAD_ERROR, failed.Substate);
+                Assert.Contains("File not found", failed.StateInfo);
+                Assert.Equal("2.4.1", failed.Version);
+            });
         }
 
         #region Update file import

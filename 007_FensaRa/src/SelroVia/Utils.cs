@@ -97,16 +97,22 @@ namespace SelroVia
         }
 
         /// <summary>
-        /// One entry per IPv4 address of every interface that is up.
+        /// One entry per IPv4 address of every interface that is up, and of the loopback one, as
+        /// the adapter lists the installer tools offer (FensaRa's InterfaceDefinition): there the
+        /// loopback, which has no hardware address, is 00:00:00:00:00:00.
         /// </summary>
         public static List<NetworkInterfaceData> GetActiveNetworkInterfaces()
         {
             List<NetworkInterfaceData> result = new List<NetworkInterfaceData>();
             foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
             {
-                if (nic.OperationalStatus != OperationalStatus.Up)
+                bool isLoopback = nic.NetworkInterfaceType == NetworkInterfaceType.Loopback;
+                if (nic.OperationalStatus != OperationalStatus.Up && !isLoopback)
                     continue;
 
+                PhysicalAddress mac = nic.GetPhysicalAddress();
+                if (mac.GetAddressBytes().Length == 0)
+                    mac = new PhysicalAddress(new byte[6]);
                 foreach (UnicastIPAddressInformation addr in nic.GetIPProperties().UnicastAddresses)
                 {
                     if (addr.Address.AddressFamily == AddressFamily.InterNetwork)
@@ -115,7 +121,7 @@ namespace SelroVia
                         {
                             IpAddress = addr.Address,
                             SubnetMask = addr.IPv4Mask,
-                            MacAddress = nic.GetPhysicalAddress()
+                            MacAddress = mac
                         });
                     }
                 }

@@ -582,6 +582,8 @@ namespace DorroVan.Fup
                 {
                     // An idle device in an update has either not started yet or has come back
                     // from its reboot: with the package version that is the end of its update.
+                    // One that has not started is no answer to the command, which is sent again
+                    // when it times out.
                     if (dev.Substate == FWUpdateSubstate.REBOOTING || dev.Substate == FWUpdateSubstate.REBOOT_SET)
                     {
                         substate = dev.VersionMatch == DeviceDescriptor.eVersionMatch.MATCH ? FWUpdateSubstate.UPDATE_COMPLETED : FWUpdateSubstate.DEVICE_ERROR;
@@ -589,7 +591,6 @@ namespace DorroVan.Fup
                     }
                     else
                     {
-                        job.LastReport = DateTime.Now;
                         return;
                     }
                 }
