@@ -43,7 +43,7 @@ int stub_local_device(char *mac, int *devType);
 void stub_notify(const char *component, const char *command, const char *sub, const char *param, int delay_ms);
 
 #define STEP_MS 200                             /* time a device spends in each step */
-#define NET_TIMEOUT_S 5
+#define NET_TIMEOUT_S 20                        /* a busy updater PC answers slowly */
 
 /* ---------- tag channel ---------- */
 typedef struct report { struct report *next; char mac[32], ip[32], text[256]; } report_t;

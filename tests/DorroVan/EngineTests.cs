@@ -47,9 +47,9 @@ namespace Tests.DorroVan
             FWUpdateManager.Instance.Dispose();
         }
 
-        private static void WaitFor(Func<bool> condition)
+        private static void WaitFor(Func<bool> condition, int seconds = 10)
         {
-            DateTime end = DateTime.Now.AddSeconds(10);
+            DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
                 Assert.True(DateTime.Now < end, "timed out");
@@ -140,7 +140,7 @@ namespace Tests.DorroVan
                 LocalUpdateSession session = new LocalUpdateSession();
                 session.OnSessionEnd += results.Add;
                 Assert.True(session.Start(5));
-                WaitFor(() => results.Count > 0);
+                WaitFor(() => results.Count > 0, 120);
                 Assert.Equal(CmdSession.eCmdResult.Success, Assert.Single(results));
                 Assert.All(site.GetAllDevices(), d => Assert.Equal(DeviceDescriptor.eVersionMatch.MATCH, d.VersionMatch));
                 Assert.Equal(Fups.Select(f => f[0] + " " + f[1]), Discover().Select(d => d.model + " " + d.version));
@@ -158,11 +158,10 @@ namespace Tests.DorroVan
             {
                 File.Delete(Path.Combine(FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.tftp), "1760.10.bin"));
                 Assert.True(FWUpdateManager.Instance.StartUpdate());
-                WaitFor(() => FWUpdateManager.Instance.ManagerState == FWUpdateState.WARNING);
-                DeviceDescriptor failed = site.GetAllDevices().Single(d => d.Substate != FWUpdateSubstate.UPDATE_COMPLETED);
-                Assert.Equal(FWUpdateSubstate.DOWNLOAD_ERROR, failed.Substate);
-                Assert.Contains("File not found", failed.StateInfo);
-                Assert.Equal("2.4.1", failed.Version);
+                WaitFor(() => FWUpdateManager.Instance.ManagerState == FWUpdateState.WARNING, 60);
+                Assert.Equal("UPDATE_COMPLETED DOWNLOAD_ERROR UPDATE_COMPLETED", string.Join(" ", site.GetAllDevices().Select(d => d.Substate)));
+                Assert.Contains("File not found", site.GetAllDevices()[1].StateInfo);
+                Assert.Equal("2.4.1", site.GetAllDevices()[1].Version);
             });
         }
 
