@@ -23,7 +23,15 @@
  * UPTK_STUB_CLOCK_OFFSET (seconds) puts the site's clock off the PC's until a set-date command;
  * UPTK_STUB_INTERNET=1 gives the devices an internet link (otherwise their internet check answers "ko").
  * UPTK_STUB_VIRGIN=1 starts the site unconfigured (no configuration, no keys), as a new installation.
- * StubResetSite() (tests only: several programs share one test process) puts the site back as it starts.
+ * The site's keys: owner (administrator) key Admin123456 until another is distributed, installer key the
+ * configuration's password (admin; none on a virgin site). Calls given another key fail.
+ * More site states: UPTK_STUB_UPS=1 adds a 1060.1 power supply with a UPS (=battery: on battery, which
+ * drains 1 % a minute), UPTK_STUB_AUTOTEST_FAILURE=1 makes the entrance panel fail its autotest,
+ * UPTK_STUB_DEVICES=N makes the site N devices (more apartment stations, up to 64),
+ * UPTK_STUB_SERVER_MODE=1 puts the decoder in server mode (until serverless mode is forced).
+ * Each change of a device is notified (SystemStatusNotify to a registered client, DESCRIPTORS_MAP_CHANGED).
+ * StubResetSite() (tests only: several programs share one test process) puts the site back as it starts
+ * (the PC's own device is left as the program set it).
  */
 #include <stdlib.h>
 #include <string.h>
@@ -64,6 +72,7 @@ typedef struct { int devType; char *model, *name, *description, *ip, *mac, *vers
 #define CAP_DEVICE_LOCKED 57
 #define CAP_WORKING_IN_SERVER_MODE 69
 #define CAP_AUTOTEST_FAILURE 70
+#define CAP_CONFIG_MENU_ACCESSIBLE 82
 #define CAP_EXTCAP_RST_ALL 106
 #define CAP_EXTCAP_CONFIG_CLEAR 107
 #define CAP_EXTCAP_FACT_RESET 108
@@ -86,6 +95,8 @@ typedef struct {
     config_t cfg;                               /* timestamp 0 = not configured */
     long keysTs;
     long bootTime;                              /* uptime counts from here; a reboot resets it */
+    const char *failure;                        /* autotest failure description, NULL = passed */
+    long upsOnBattery;                          /* 1060.1: since when on battery, 0 = on mains */
 } device_t;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -93,9 +104,14 @@ static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 #define MAX_CB 4
 static pfnStdIntReceiveData g_cbs[MAX_CB];
 static int g_next_id = 1;
-static device_t g_devs[3];
-#define NDEV ((int)(sizeof g_devs / sizeof g_devs[0]))
+#define MAX_DEV 64
+static device_t g_devs[MAX_DEV];
+static int g_ndev;
+#define NDEV g_ndev
+static char g_names[MAX_DEV][3][24];            /* name, ip, mac of the added devices */
 static int g_site_ready;
+static char g_owner_key[128], g_installer_key[128];
+#define DEFAULT_OWNER_KEY "Admin123456"
 
 static u8 g_local_caps[32];
 static long g_local_keysTs;
@@ -107,6 +123,7 @@ static char g_local_topo[6][16] = { "0", "0", "0", "0", "0", "0" };
 static long g_clock_offset;                     /* site clock minus PC clock, s (env UPTK_STUB_CLOCK_OFFSET) */
 static int g_status_registered;                 /* a client asked for SystemStatusNotify */
 static void notify_status(const char *mac);
+static int env_on(const char *name) { const char *v = getenv(name); return v && *v && strcmp(v, "0"); }
 
 static void cap_set(u8 *caps, int id, int on)
 {
@@ -123,34 +140,57 @@ static void site_init(void)                     /* called with g_lock held */
     device_t d0 = { "1717.21", "Entrance panel", "127.0.0.11", "02:00:00:00:00:11", "2.4.1", 0 };
     device_t d1 = { "1760.10", "Apartment 1", "127.0.0.12", "02:00:00:00:00:12", "2.4.1", 1 };
     device_t d2 = { "1060.84", "Decoder", "127.0.0.13", "02:00:00:00:00:13", "1.8.0", 10 };
+    device_t ps = { "1060.1", "Power supply", "127.0.0.14", "02:00:00:00:00:14", "1.2.0", 10 };
+    int virgin = env_on("UPTK_STUB_VIRGIN");
+    memset(g_devs, 0, sizeof g_devs);
     g_devs[0] = d0; g_devs[1] = d1; g_devs[2] = d2;
+    g_ndev = 3;
+    if (env_on("UPTK_STUB_UPS")) {
+        g_devs[g_ndev++] = ps;
+        if (!strcmp(getenv("UPTK_STUB_UPS"), "battery")) g_devs[3].upsOnBattery = (long)time(NULL);
+    }
+    int want = getenv("UPTK_STUB_DEVICES") ? atoi(getenv("UPTK_STUB_DEVICES")) : 0;
+    for (; g_ndev < want && g_ndev < MAX_DEV; g_ndev++) {       /* more apartment stations */
+        char (*n)[24] = g_names[g_ndev];
+        snprintf(n[0], 24, "Apartment %d", g_ndev - 1);
+        snprintf(n[1], 24, "127.0.0.%d", 11 + g_ndev);
+        snprintf(n[2], 24, "02:00:00:00:00:%02d", (11 + g_ndev) % 100);
+        device_t d = { "1760.10", n[0], n[1], n[2], "2.4.1", 1 };
+        g_devs[g_ndev] = d;
+        cap_set(g_devs[g_ndev].caps, CAP_CONFIG_RECEIVER, 1);
+    }
     for (int i = 0; i < NDEV; i++) {
         g_devs[i].alive = 1;
         g_devs[i].bootTime = (long)time(NULL);
-        if (!getenv("UPTK_STUB_VIRGIN") || atoi(getenv("UPTK_STUB_VIRGIN")) == 0) {
+        if (!virgin) {
             g_devs[i].cfg = site_cfg;
             g_devs[i].keysTs = 1695000000;
         }
         cap_set(g_devs[i].caps, CAP_CALL_RX_AUDIO, 1);
         cap_set(g_devs[i].caps, CAP_DIAGNOSTIC_SERVER, 1);
+        cap_set(g_devs[i].caps, CAP_CONFIG_MENU_ACCESSIBLE, 1);
     }
     cap_set(g_devs[0].caps, CAP_CALL_TX_AUDIO, 1);
     cap_set(g_devs[0].caps, CAP_CONFIG_SOURCE, 1);          /* the panel distributes the configuration */
     cap_set(g_devs[0].caps, CAP_DATETIMESYNC_SERVICE, 1);
     cap_set(g_devs[1].caps, CAP_CONFIG_RECEIVER, 1);
-    g_local_cfg.timestamp = 0;
-    if (getenv("UPTK_STUB_CLOCK_OFFSET")) g_clock_offset = atol(getenv("UPTK_STUB_CLOCK_OFFSET"));
+    if (env_on("UPTK_STUB_SERVER_MODE")) cap_set(g_devs[2].caps, CAP_WORKING_IN_SERVER_MODE, 1);
+    if (env_on("UPTK_STUB_AUTOTEST_FAILURE")) {
+        g_devs[0].failure = "Camera module not responding";
+        cap_set(g_devs[0].caps, CAP_AUTOTEST_FAILURE, 1);
+    }
+    snprintf(g_owner_key, sizeof g_owner_key, "%s", DEFAULT_OWNER_KEY);
+    snprintf(g_installer_key, sizeof g_installer_key, "%s", virgin ? "" : site_cfg.password);
+    g_clock_offset = getenv("UPTK_STUB_CLOCK_OFFSET") ? atol(getenv("UPTK_STUB_CLOCK_OFFSET")) : 0;
 }
 
 API void StubResetSite(void)
 {
     pthread_mutex_lock(&g_lock);
     g_site_ready = 0;
-    memset(g_local_caps, 0, sizeof g_local_caps);
-    g_local_keysTs = 0;
     g_server_status = 0;
-    g_clock_offset = 0;
     site_init();
+    notify_status(NULL);
     pthread_mutex_unlock(&g_lock);
 }
 
@@ -351,12 +391,12 @@ API int StartServerDiscovery(const char *mac)
 }
 
 API int ConnectToRemoteSystem(const char *localMac, const char *proxyIP, const char *pwd, int64_t systemID)
-{   /* the proxy must be a device of the site holding that system id */
+{   /* the proxy must be a device of the site holding that system id, and pwd the site's installer key */
     char par[160];
     pthread_mutex_lock(&g_lock);
     site_init();
     device_t *d = find_dev(NULL, proxyIP);
-    int known = d != NULL && d->alive, ok = known && d->cfg.systemid == systemID;
+    int known = d != NULL && d->alive, ok = known && d->cfg.systemid == systemID && g_installer_key[0] && !strcmp(pwd ? pwd : "", g_installer_key);
     server_notice_param(par, sizeof par, 1);
     pthread_mutex_unlock(&g_lock);
     if (ok) post(MSG_NOTIFY, 0, "UPTK_HANDLER_STD_INT", "ConnectedToRemoteSystem", "", par, "", "", 300);
@@ -380,8 +420,29 @@ API void SetUPTKMapsFilePath(const char *path, const char *mac) {}
 API void SetSecurityDataPath(const char *path, const char *mac, const char *prev) {}
 API int SetConfDataPathAndInterface(const char *path, const char *mac) { return 0; }
 API void EraseDevicesMaps(const char *mac) {}
-API u8 RequestUPTKMapsToServer(const char *mac) { return 1; }
-API int LoadMapsFromBuffer(const u8 *data, int size, const char *mac) { return 0; }
+API u8 RequestUPTKMapsToServer(const char *mac)
+{   /* only a server has the maps: the site's devices are serverless (none is of type SERVER) */
+    return 0;
+}
+API int LoadMapsFromBuffer(const u8 *data, int size, const char *mac)
+{   /* maps in this stand-in's form (the <descriptors> of EnumDevicesOnBuffer): the number of the site's
+     * devices they name; -1 for anything else */
+    char *b = data && size > 0 ? strndup((const char *)data, (size_t)size) : NULL;
+    int n = -1;
+    if (b && strstr(b, "<descriptors>")) {
+        n = 0;
+        pthread_mutex_lock(&g_lock);
+        site_init();
+        for (char *m = strstr(b, "<macAddr>"); m; m = strstr(m + 1, "<macAddr>")) {
+            char mac_s[32] = "";
+            sscanf(m + 9, "%31[^<]", mac_s);
+            if (find_dev(mac_s, NULL)) n++;
+        }
+        pthread_mutex_unlock(&g_lock);
+    }
+    free(b);
+    return n;
+}
 
 /* ---------- capabilities ---------- */
 static void reset_devices(const char *mac, int keys_too)   /* called with g_lock held */
@@ -391,7 +452,21 @@ static void reset_devices(const char *mac, int keys_too)   /* called with g_lock
         memset(&g_devs[i].cfg, 0, sizeof g_devs[i].cfg);
         if (keys_too) g_devs[i].keysTs = 0;
     }
+    if (!mac && keys_too) {                     /* no device keeps the site's keys */
+        snprintf(g_owner_key, sizeof g_owner_key, "%s", DEFAULT_OWNER_KEY);
+        g_installer_key[0] = 0;
+    }
     notify_status(mac);
+}
+
+static void factory_reset(const char *mac)      /* called with g_lock held; mac NULL = every device */
+{   /* the device restarts unlocked, without configuration and keys */
+    for (int i = 0; i < NDEV; i++) {
+        if (!g_devs[i].alive || (mac && strcasecmp(g_devs[i].mac, mac) != 0)) continue;
+        g_devs[i].bootTime = (long)time(NULL);
+        cap_set(g_devs[i].caps, CAP_DEVICE_LOCKED, 0);
+    }
+    reset_devices(mac, 1);
 }
 
 API int SetLocalCap(int id, BOOL32 val, const char *localMac)
@@ -400,7 +475,8 @@ API int SetLocalCap(int id, BOOL32 val, const char *localMac)
     pthread_mutex_lock(&g_lock);
     cap_set(g_local_caps, id, val);
     /* the reset requests act on every device at once */
-    if (val && (id == CAP_EXTCAP_RST_ALL || id == CAP_EXTCAP_FACT_RESET)) reset_devices(NULL, 1);
+    if (val && id == CAP_EXTCAP_FACT_RESET) factory_reset(NULL);
+    else if (val && id == CAP_EXTCAP_RST_ALL) reset_devices(NULL, 1);
     else if (val && id == CAP_EXTCAP_CONFIG_CLEAR) reset_devices(NULL, 0);
     pthread_mutex_unlock(&g_lock);
     return 0;
@@ -474,11 +550,11 @@ API int GetAndSetRemoteConfiguration(const char *lm, const char *ip, const char 
 }
 
 API int GetRemoteKeys(const char *lm, const char *ip, const char *mac, int tmo, const char *pwd)
-{   /* -1 no answer; -3 the device distributes no keys */
+{   /* -1 no answer (also to another owner key than the site's); -3 the device distributes no keys */
     pthread_mutex_lock(&g_lock);
     site_init();
     device_t *d = find_dev(mac, ip);
-    int r = !d || !d->alive ? -1 : d->keysTs <= 0 ? -3 : 0;
+    int r = !d || !d->alive || strcmp(pwd ? pwd : "", g_owner_key) ? -1 : d->keysTs <= 0 ? -3 : 0;
     if (r == 0) g_local_keysTs = d->keysTs;
     pthread_mutex_unlock(&g_lock);
     return r;
@@ -490,27 +566,39 @@ static void distribute_keys(void)               /* called with g_lock held */
     g_local_keysTs = now;
     for (int i = 0; i < NDEV; i++) if (g_devs[i].alive) g_devs[i].keysTs = now;
 }
+static int is_owner(const char *key) { return !strcmp(key ? key : "", g_owner_key); }   /* called with g_lock held */
+static void set_key(char *dst, const char *key) { snprintf(dst, sizeof g_owner_key, "%s", key ? key : ""); }
 API int SetAndDistributeOwnerKey(const char *lm, const char *oldOwner, const char *newOwner)
-{   /* a new owner key other than the default one locks the devices, the default one unlocks them */
+{   /* -1 the old owner key is not the site's; a new owner key other than the default one locks the
+     * devices, the default one unlocks them */
     pthread_mutex_lock(&g_lock);
-    distribute_keys();
-    for (int i = 0; i < NDEV; i++)
-        if (g_devs[i].alive) cap_set(g_devs[i].caps, CAP_DEVICE_LOCKED, strcmp(newOwner ? newOwner : "", "Admin123456") != 0);
-    notify_status(NULL);
+    int r = is_owner(oldOwner) ? 0 : -1;
+    if (r == 0) {
+        set_key(g_owner_key, newOwner);
+        distribute_keys();
+        for (int i = 0; i < NDEV; i++)
+            if (g_devs[i].alive) cap_set(g_devs[i].caps, CAP_DEVICE_LOCKED, strcmp(g_owner_key, DEFAULT_OWNER_KEY) != 0);
+        notify_status(NULL);
+    }
     pthread_mutex_unlock(&g_lock);
-    return 0;
+    return r;
 }
 API int SetAndDistributeInstallerKey(const char *lm, const char *owner, const char *installer)
-{
-    pthread_mutex_lock(&g_lock); distribute_keys(); pthread_mutex_unlock(&g_lock);
-    return 0;
+{   /* -1 the owner key is not the site's */
+    pthread_mutex_lock(&g_lock);
+    int r = is_owner(owner) ? 0 : -1;
+    if (r == 0) { set_key(g_installer_key, installer); distribute_keys(); notify_status(NULL); }
+    pthread_mutex_unlock(&g_lock);
+    return r;
 }
 API int SetAndDistributeNewInstallerKeyAndConf(const char *lm, const char *adm, const char *inst, BOOL32 upd, const char *file)
-{   /* the file is the configuration to distribute with the new keys */
+{   /* the file is the configuration to distribute with the new keys; -1 the owner key is not the site's */
     config_t c;
     int r = config_read(file, &c);
     if (r) return r;
     pthread_mutex_lock(&g_lock);
+    if (!is_owner(adm)) { pthread_mutex_unlock(&g_lock); return -1; }
+    set_key(g_installer_key, inst);
     distribute_keys();
     g_local_cfg = c;
     for (int i = 0; i < NDEV; i++) if (g_devs[i].alive) g_devs[i].cfg = c;
@@ -534,9 +622,28 @@ API int ResetSingleRemoteKeysAndConf(const char *mac)
 
 API int WriteToDeviceTAG(const u8 *data, int size, const char *mac, const char *tags, const char *ip,
                          BOOL32 enc, const char *localMac, BOOL32 compat)
-{
+{   /* the tags the devices play: "&%FACTORY_RESET%$" FACTORY_RESET to one device, "&$NORVIDOR_CMD$%"
+     * lock_/unlock_norvidor_access (the configuration menu of the VDP devices) to MULTI_MAC = all.
+     * Returns the bytes written, -1 when no device takes the message. */
+    char msg[64];
+    snprintf(msg, sizeof msg, "%.*s", data && size > 0 ? size : 0, data ? (const char *)data : "");
+    tags = tags ? tags : "";
+    int r = -1;
     pthread_mutex_lock(&g_lock);
-    int r = (find_dev(mac, ip) || !(mac && mac[0]) ) ? size : -1;
+    site_init();
+    device_t *d = find_dev(mac, ip);
+    if (!strcmp(tags, "&%FACTORY_RESET%$") && !strcmp(msg, "FACTORY_RESET") && d && d->alive) {
+        factory_reset(d->mac);
+        r = size;
+    } else if (!strcmp(tags, "&$NORVIDOR_CMD$%") && (!strcmp(msg, "lock_norvidor_access") || !strcmp(msg, "unlock_norvidor_access"))) {
+        for (int i = 0; i < NDEV; i++) {
+            device_t *v = &g_devs[i];
+            if (!v->alive || v->devType != 0 || (d ? v != d : strcmp(mac ? mac : "", "MULTI_MAC") != 0)) continue;
+            cap_set(v->caps, CAP_CONFIG_MENU_ACCESSIBLE, msg[0] == 'u');
+            notify_status(v->mac);
+            r = size;
+        }
+    }
     pthread_mutex_unlock(&g_lock);
     return r;
 }
@@ -565,16 +672,21 @@ static void h_set_topologic_code(const char *sub, char **p, int np, reply_t *r)
 }
 
 static void h_make_serverless(const char *sub, char **p, int np, reply_t *r)
-{
+{   /* the devices working in server mode switch to serverless mode and restart */
     pthread_mutex_lock(&g_lock);
     g_server_status = 0;
-    for (int i = 0; i < NDEV; i++) cap_set(g_devs[i].caps, CAP_WORKING_IN_SERVER_MODE, 0);
+    for (int i = 0; i < NDEV; i++)
+        if (g_devs[i].alive && cap_get(g_devs[i].caps, CAP_WORKING_IN_SERVER_MODE)) {
+            cap_set(g_devs[i].caps, CAP_WORKING_IN_SERVER_MODE, 0);
+            g_devs[i].bootTime = (long)time(NULL);
+            notify_status(g_devs[i].mac);
+        }
     pthread_mutex_unlock(&g_lock);
 }
 
 static char *status_xml(const char *mac)        /* called with g_lock held; mac NULL = every device */
 {
-    size_t cap = 1024 + NDEV * 512, len = 0;
+    size_t cap = 1024 + NDEV * 768, len = 0;
     char *b = malloc(cap);
     len += (size_t)sprintf(b, "<SystemStatus>");
     for (int i = 0; i < NDEV; i++) {
@@ -584,17 +696,44 @@ static char *status_xml(const char *mac)        /* called with g_lock held; mac 
         len += (size_t)snprintf(b + len, cap - len,
             "<Device name=\"%s\" macAddress=\"%s\" ipAddress=\"%s\" lastSeen=\"%ld\" configTimestamp=\"%ld\""
             " keysTimestamp=\"%ld\" systemId=\"%ld\" uptkVersion=\"%s\" devType=\"%d\" model=\"%s\" fwVersion=\"%s\""
-            " alive=\"%d\" autotestFailure=\"%d\" inConfiguration=\"%d\" deviceLocked=\"%d\" usingServer=\"%d\"/>",
+            " alive=\"%d\" autotestFailure=\"%d\" inConfiguration=\"%d\" deviceLocked=\"%d\" usingServer=\"%d\">",
             d->name, d->mac, d->ip, (long)time(NULL), d->cfg.timestamp, d->keysTs, d->cfg.systemid, STUB_UPTK_VERSION,
             d->devType, d->model, d->fw, d->alive, cap_get(d->caps, CAP_AUTOTEST_FAILURE), inConf,
             cap_get(d->caps, CAP_DEVICE_LOCKED), cap_get(d->caps, CAP_WORKING_IN_SERVER_MODE));
+        if (d->failure)                         /* reason 2: a module of the device does not answer */
+            len += (size_t)snprintf(b + len, cap - len, "<Failure reason=\"2\" description=\"%s\"/>", d->failure);
+        len += (size_t)snprintf(b + len, cap - len, "</Device>");
     }
     snprintf(b + len, cap - len, "</SystemStatus>");
     return b;
 }
 
-static void notify_status(const char *mac)      /* called with g_lock held: the changed rows to the registered client */
+static void text_field(char *out, size_t size, const char *s)    /* a text of the serialized descriptor */
 {
+    size_t n = 0;
+    for (out[0] = 0; s && *s && n + 4 < size; s++)
+        n += (size_t)snprintf(out + n, size - n, *s == ' ' ? "#$%%" : "%c", *s);
+}
+
+static void notify_descriptor(const device_t *d)   /* called with g_lock held */
+{   /* DESCRIPTORS_MAP_CHANGED, parameter "upd|mac|" + the descriptor's fields separated by spaces
+     * (capabilities as 256 '0'/'1' characters, the highest bit first; spaces in texts as "#$%") */
+    char bits[257], name[96], par[1024];
+    for (int i = 0; i < 256; i++) bits[255 - i] = cap_get(d->caps, i) ? '1' : '0';
+    bits[256] = 0;
+    text_field(name, sizeof name, d->name);
+    snprintf(par, sizeof par, "upd|%s|%s %s %d %s %d %s %s Linux %s %s %s %s %s %s %s %ld {\"systemid\":\"%ld\"} %s %s   0 %ld %ld %d 60 %s 1",
+             d->mac, bits, name, d->devType, d->ip, LISTENING_PORT, d->mac, name, d->fw,
+             g_local_topo[0], g_local_topo[1], g_local_topo[2], g_local_topo[3], g_local_topo[4], g_local_topo[5],
+             d->cfg.timestamp, d->cfg.systemid, d->model, g_local_mac, (long)time(NULL), d->keysTs, d->alive ? 1 : -2,
+             STUB_UPTK_VERSION);
+    post(MSG_NOTIFY, 0, "MCAST_DESCRIPTOR_STANDARD_INT", "COMMAND_NOTIFY", "DESCRIPTORS_MAP_CHANGED", par, "", "", 200);
+}
+
+static void notify_status(const char *mac)      /* called with g_lock held: the changed devices, to every client */
+{
+    for (int i = 0; i < NDEV; i++)
+        if (!mac || strcasecmp(g_devs[i].mac, mac) == 0) notify_descriptor(&g_devs[i]);
     if (!g_status_registered) return;
     char *x = status_xml(mac);
     post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "SystemStatusNotify", "", "", x, "ok", 200);
@@ -646,7 +785,7 @@ static void h_factory_reset(const char *sub, char **p, int np, reply_t *r)
 {
     pthread_mutex_lock(&g_lock);
     device_t *d = diag_device(p, np, r);
-    if (d) { d->bootTime = (long)time(NULL); cap_set(d->caps, CAP_DEVICE_LOCKED, 0); reset_devices(d->mac, 1); }
+    if (d) factory_reset(d->mac);
     pthread_mutex_unlock(&g_lock);
 }
 
@@ -671,12 +810,17 @@ static void h_check_internet(const char *sub, char **p, int np, reply_t *r)
 }
 
 static void h_ups_status(const char *sub, char **p, int np, reply_t *r)
-{   /* only the power supply with a battery (model 1060.1) has a UPS */
-    char text[160];
+{   /* only the power supply with a battery (model 1060.1) has a UPS; on battery it loses 1 % a minute */
+    char text[200];
     pthread_mutex_lock(&g_lock);
     device_t *d = diag_device(p, np, r);
     int ups = d && !strcmp(d->model, "1060.1");
-    if (d) snprintf(text, sizeof text, "%s: UPS on mains, battery 100%%, uptime %ld s", d->mac, (long)time(NULL) - d->bootTime);
+    long now = (long)time(NULL), onBattery = d && d->upsOnBattery ? now - d->upsOnBattery : 0;
+    long charge = 100 - onBattery / 60 > 0 ? 100 - onBattery / 60 : 0;
+    if (d && d->upsOnBattery)
+        snprintf(text, sizeof text, "%s: mains power missing, UPS on battery for %ld s, battery %ld%%, uptime %ld s", d->mac, onBattery, charge, now - d->bootTime);
+    else if (d)
+        snprintf(text, sizeof text, "%s: UPS on mains, battery %ld%%, uptime %ld s", d->mac, charge, now - d->bootTime);
     pthread_mutex_unlock(&g_lock);
     if (d) post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "GetUPSStatusNotify", "", "", ups ? text : "", ups ? "ok" : "ko", 300);
 }
@@ -710,7 +854,7 @@ static void h_date_time_set(const char *sub, char **p, int np, reply_t *r)
         strftime(l, sizeof l, "%Y-%m-%d %H:%M:%S", &lt);
         snprintf(par, sizeof par, "%s|%ld|%ld|%s", u, (long)lt.tm_gmtoff, (long)t, l);
         post(MSG_NOTIFY, 0, "DATETIME_SYNC_STANDARD_INTERFACE", "DATERECEIVED", "", par, "", "RESPONSE_OK", 500);
-    }
+    } else r->response = "RESPONSE_ERROR";
 }
 
 static void h_decrypt_config_file(const char *sub, char **p, int np, reply_t *r)
@@ -726,6 +870,53 @@ static void h_encrypt_config_file(const char *sub, char **p, int np, reply_t *r)
     if (np < 3 || config_read(p[1], &c) != 0) { r->response = "RESPONSE_ERROR"; return; }
     snprintf(c.password, sizeof c.password, "%s", p[2]);
     if (config_write(p[0], &c) != 0) r->response = "RESPONSE_ERROR";
+}
+
+static void h_get_system_id(const char *sub, char **p, int np, reply_t *r)
+{   /* mac|timeout: sData = the device's system id (its configuration's creation time) */
+    char id[32];
+    pthread_mutex_lock(&g_lock);
+    device_t *d = diag_device(p, np, r);
+    if (d) { snprintf(id, sizeof id, "%ld", d->cfg.systemid); r->data = strdup(id); }
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void h_get_elected_leader(const char *sub, char **p, int np, reply_t *r)
+{   /* the device the others follow: the entrance panel, as the discovery reports it */
+    char x[200];
+    pthread_mutex_lock(&g_lock);
+    device_t *d = &g_devs[0];
+    if (d->alive) snprintf(x, sizeof x, "<?xml version=\"1.0\"?><Leader mac=\"%s\" ip=\"%s\"/>", d->mac, d->ip);
+    else r->response = "ko";
+    pthread_mutex_unlock(&g_lock);
+    if (!r->response) r->data = strdup(x);
+}
+
+static void h_conf_validation(const char *sub, char **p, int np, reply_t *r)
+{   /* the devices check the configuration: a device working in server mode needs a server, and the
+     * site has none */
+    int failed = 0;
+    pthread_mutex_lock(&g_lock);
+    for (int i = 0; i < NDEV; i++) failed |= g_devs[i].alive && cap_get(g_devs[i].caps, CAP_WORKING_IN_SERVER_MODE);
+    pthread_mutex_unlock(&g_lock);
+    post(MSG_NOTIFY, 0, "CONFIG_MANAGER_STANDARD_INT", "notify_conf_validation_result", "",
+         failed ? "mandatory_server_check_failed" : "validation_ok", "", "RESPONSE_OK", 50);
+}
+
+static void h_check_key(const char *sub, char **p, int np, reply_t *r)
+{   /* sub installer|owner, key|mac: whether the site's key is that one */
+    pthread_mutex_lock(&g_lock);
+    const char *key = !strcmp(sub, "installer") ? g_installer_key : !strcmp(sub, "owner") ? g_owner_key : NULL;
+    if (!key || np < 1 || !key[0] || strcmp(p[0], key)) r->response = "RESPONSE_ERROR";
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void h_set_key(const char *sub, char **p, int np, reply_t *r)
+{   /* sub installer, owner key|new installer key|mac: the new installer key is distributed */
+    pthread_mutex_lock(&g_lock);
+    if (strcmp(sub, "installer") || np < 2 || !is_owner(p[0])) r->response = "RESPONSE_ERROR";
+    else { set_key(g_installer_key, p[1]); distribute_keys(); notify_status(NULL); }
+    pthread_mutex_unlock(&g_lock);
 }
 
 /* component, command (NULL = any), handler */
@@ -745,14 +936,19 @@ static const struct { const char *component, *command; stdint_handler fn; } g_ha
     { "DIAGNOSTIC_STANDARD_INTERFACE", "GetUPSStatus", h_ups_status },
     { "DIAGNOSTIC_STANDARD_INTERFACE", "GetDateTime", h_get_date_time },
     { "DATETIME_SYNC_STANDARD_INTERFACE", "COMMAND_SET", h_date_time_set },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "GetSystemId", h_get_system_id },
+    { "DIAGNOSTIC_STANDARD_INTERFACE", "GetElectedLeader", h_get_elected_leader },
+    { "CONFIG_MANAGER_STANDARD_INT", "notify_conf_validation_result", h_conf_validation },
+    { "IPS_SECURITY_STANDARD_INTERFACE", "check_key", h_check_key },
+    { "IPS_SECURITY_STANDARD_INTERFACE", "set_key", h_set_key },
 };
 
-/* the word each component answers with on success */
-static const struct { const char *component, *ok; } g_ok_words[] = {
-    { "CONFIG_MANAGER_STANDARD_INT", "RESPONSE_OK" },
-    { "DATETIME_SYNC_STANDARD_INTERFACE", "RESPONSE_OK" },
-    { "IPS_SECURITY_STANDARD_INTERFACE", "RESPONSE_OK" },
-    { "BRS_STANDARD_INTERFACE", "RESPONSE_OK" },
+/* the words each component answers with on success and on error (others: "ok" and "ko") */
+static const struct { const char *component, *ok, *error; } g_ok_words[] = {
+    { "CONFIG_MANAGER_STANDARD_INT", "RESPONSE_OK", "RESPONSE_ERROR" },
+    { "DATETIME_SYNC_STANDARD_INTERFACE", "RESPONSE_OK", "RESPONSE_ERROR" },
+    { "IPS_SECURITY_STANDARD_INTERFACE", "RESPONSE_OK", "RESPONSE_ERROR" },
+    { "BRS_STANDARD_INTERFACE", "RESPONSE_OK", "RESPONSE_ERROR" },
 };
 
 API int SendIPSStandardCommand(const char *component, const char *command, const char *sub,
@@ -760,19 +956,20 @@ API int SendIPSStandardCommand(const char *component, const char *command, const
 {
     reply_t r = { NULL, NULL };
     char *buf = dup_s(param), *p[16];
-    int np = split_params(buf, p, 16);
+    int np = split_params(buf, p, 16), played = 0;
+    const char *ok = "ok", *error = "ko";
     component = component ? component : "";
     command = command ? command : "";
+    for (size_t i = 0; i < sizeof g_ok_words / sizeof g_ok_words[0]; i++)
+        if (!strcmp(g_ok_words[i].component, component)) { ok = g_ok_words[i].ok; error = g_ok_words[i].error; }
     for (size_t i = 0; i < sizeof g_handlers / sizeof g_handlers[0]; i++)
         if (!strcmp(g_handlers[i].component, component) && (!g_handlers[i].command || !strcmp(g_handlers[i].command, command))) {
             g_handlers[i].fn(sub ? sub : "", p, np, &r);
+            played = 1;
             break;
         }
-    if (!r.response) {
-        r.response = "ok";
-        for (size_t i = 0; i < sizeof g_ok_words / sizeof g_ok_words[0]; i++)
-            if (!strcmp(g_ok_words[i].component, component)) r.response = g_ok_words[i].ok;
-    }
+    if (!played) r.response = error;           /* a command this stand-in does not play */
+    else if (!r.response) r.response = ok;
     pthread_mutex_lock(&g_lock);
     int id = g_next_id++;
     pthread_mutex_unlock(&g_lock);

@@ -15,19 +15,12 @@ using ZalneTro;
 
 namespace Tests.BrinoRex
 {
-    /// <summary>
-    /// Puts the device stand-in back as the other tests expect it: the site's configuration on every
-    /// device and the default owner key (unlocked).
-    /// </summary>
+    /// <summary>Puts the device stand-in's site back as the other tests expect it (configured, unlocked).</summary>
     public class SiteRestore : IDisposable
     {
         public void Dispose()
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "NORVIDOR_CONFIGURATION\nversion=3.1.0\npassword=admin\ntimestamp=1700000000\nsystemid=1690000000\n");
-            UPTK_Extension_Wrapper.SetAndDistributeNewInstallerKeyAndConf("", "", "", true, file);
-            UPTK_Extension_Wrapper.SetAndDistributeOwnerKey("", "", "Admin123456");
-            File.Delete(file);
+            global::Tests.FensaRa.UptkSession.StubResetSite();
         }
     }
 
@@ -68,7 +61,7 @@ namespace Tests.BrinoRex
             string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
             Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
             mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
-            sStartDialogs = withUser("admin", () =>
+            sStartDialogs = withUser("Admin123456", () =>
             {
                 mMain.startOnline();
                 MainWindowFixture.PumpUntil(() => mModel.isReady, 90);

@@ -10,10 +10,14 @@ namespace Tests.BrinoRex
         private readonly DiagnosticModel mDiag = DiagnosticSite.Start();
 
         [Fact]
-        public void ServerlessModeIsAccepted()
+        public void ServerlessModeMovesTheServerModeDevice()
         {
+            System.Environment.SetEnvironmentVariable("UPTK_STUB_SERVER_MODE", "1");
+            global::Tests.FensaRa.UptkSession.StubResetSite();
+            System.Environment.SetEnvironmentVariable("UPTK_STUB_SERVER_MODE", null);
+            Assert.True(MainWindowFixture.PumpUntil(() => mDiag.NumDevicesInServerMode == 1, 10));
             Assert.True(Models.Instance.ModelMaintenance.MakeNetworkServerless());
-            Assert.Equal(0, mDiag.NumDevicesInServerMode);
+            Assert.True(MainWindowFixture.PumpUntil(() => mDiag.NumDevicesInServerMode == 0, 10));
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace Tests.FensaRa
 
         /// <summary>The stand-in's site as it starts: other classes distribute new keys and configurations.</summary>
         [System.Runtime.InteropServices.DllImport(UPTK_Extension_Wrapper.libRSPlay)]
-        private static extern void StubResetSite();
+        internal static extern void StubResetSite();
 
         public UptkSession()
         {
@@ -76,7 +76,7 @@ namespace Tests.FensaRa
             string mac = uptk.SelectedInterface.MacAddr;
             uptk.enableDisableConfigurationReceiverCapability(false, mac);
 
-            Assert.True(uptk.importRemoteKeys(mac, "admin", "02:00:00:00:00:12", "127.0.0.12"));
+            Assert.True(uptk.importRemoteKeys(mac, "Admin123456", "02:00:00:00:00:12", "127.0.0.12"));
 
             Assert.Equal(1695000000L, uptk.GetLocalKeyTimestamp());
             Assert.False(uptk.IsConfigReceiverCapabilityOn());
