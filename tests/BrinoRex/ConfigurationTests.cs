@@ -9,7 +9,6 @@ using BrightIdeasSoftware;
 using BrinoRex;
 using BrinoRex.Projects;
 using FensaRa.Uptk;
-using UPTK_Extension;
 using Xunit;
 using ZalneTro;
 
@@ -20,7 +19,7 @@ namespace Tests.BrinoRex
     {
         public void Dispose()
         {
-            global::Tests.FensaRa.UptkSession.StubResetSite();
+            FensaRa.UptkSession.StubResetSite();
         }
     }
 
@@ -65,14 +64,14 @@ namespace Tests.BrinoRex
             {
                 mMain.startOnline();
                 MainWindowFixture.PumpUntil(() => mModel.isReady, 90);
-            });
+            }, "wrong");
         }
 
         /// <summary>
-        /// Runs action while a timer plays the user: password boxes get password, message boxes are
+        /// Runs action while a timer plays the user: password boxes get password (the first first), message boxes are
         /// read and closed, and any other dialog still open after 30 s is closed (never a hang).
         /// </summary>
-        private static List<string> withUser(string password, Action action)
+        private static List<string> withUser(string password, Action action, string first = null)
         {
             List<string> seen = new List<string>();
             HashSet<Form> answered = new HashSet<Form>();
@@ -88,7 +87,8 @@ namespace Tests.BrinoRex
                             seen.Add(f.Text);
                             f.BeginInvoke((MethodInvoker)(() =>
                             {
-                                f.Controls.OfType<TextBox>().First().Text = password;
+                                f.Controls.OfType<TextBox>().First().Text = first ?? password;
+                                first = null;
                                 f.DialogResult = DialogResult.OK;
                             }));
                         }
@@ -121,7 +121,7 @@ namespace Tests.BrinoRex
         [Fact]
         public void KeysAndConfigurationAreTakenFromTheSiteAtConnection()
         {
-            Assert.Contains(T_("STR_ADMINISTRATOR_PASSWORD"), sStartDialogs);
+            Assert.Equal(2, sStartDialogs.Count(d => d == T_("STR_ADMINISTRATOR_PASSWORD")));
             Assert.True(mModel.isReady);
             // The configuration and system id of the site's devices are the project's now.
             Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);

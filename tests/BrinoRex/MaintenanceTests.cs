@@ -10,10 +10,10 @@ namespace Tests.BrinoRex
         private readonly DiagnosticModel mDiag = DiagnosticSite.Start();
 
         [Fact]
-        public void ServerlessModeMovesTheServerModeDevice()
+        public void ServerModeDeviceGoesServerless()
         {
             System.Environment.SetEnvironmentVariable("UPTK_STUB_SERVER_MODE", "1");
-            global::Tests.FensaRa.UptkSession.StubResetSite();
+            FensaRa.UptkSession.StubResetSite();
             System.Environment.SetEnvironmentVariable("UPTK_STUB_SERVER_MODE", null);
             Assert.True(MainWindowFixture.PumpUntil(() => mDiag.NumDevicesInServerMode == 1, 10));
             Assert.True(Models.Instance.ModelMaintenance.MakeNetworkServerless());
