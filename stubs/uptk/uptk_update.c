@@ -102,7 +102,7 @@ typedef struct {
     int running, cancel;
 } fupdev_t;
 static pthread_mutex_t s_lock = PTHREAD_MUTEX_INITIALIZER;
-static fupdev_t g_fup[8];
+static fupdev_t g_fup[64];                      /* as many as the site may have (UPTK_STUB_DEVICES) */
 static int g_nfup;
 static unsigned g_gen;                          /* a site reset ends the jobs of the site before */
 

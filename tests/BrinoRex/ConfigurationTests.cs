@@ -9,25 +9,17 @@ using BrightIdeasSoftware;
 using BrinoRex;
 using BrinoRex.Projects;
 using FensaRa.Uptk;
-using UPTK_Extension;
 using Xunit;
 using ZalneTro;
 
 namespace Tests.BrinoRex
 {
-    /// <summary>
-    /// Puts the device stand-in back as the other tests expect it: the site's configuration on every
-    /// device and the default owner key (unlocked).
-    /// </summary>
+    /// <summary>Puts the device stand-in's site back as the other tests expect it (configured, unlocked).</summary>
     public class SiteRestore : IDisposable
     {
         public void Dispose()
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "NORVIDOR_CONFIGURATION\nversion=3.1.0\npassword=admin\ntimestamp=1700000000\nsystemid=1690000000\n");
-            UPTK_Extension_Wrapper.SetAndDistributeNewInstallerKeyAndConf("", "", "", true, file);
-            UPTK_Extension_Wrapper.SetAndDistributeOwnerKey("", "", "Admin123456");
-            File.Delete(file);
+            FensaRa.UptkSession.StubResetSite();
         }
     }
 
@@ -68,18 +60,18 @@ namespace Tests.BrinoRex
             string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
             Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
             mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
-            sStartDialogs = withUser("admin", () =>
+            sStartDialogs = withUser("Admin123456", () =>
             {
                 mMain.startOnline();
                 MainWindowFixture.PumpUntil(() => mModel.isReady, 90);
-            });
+            }, "wrong");
         }
 
         /// <summary>
-        /// Runs action while a timer plays the user: password boxes get password, message boxes are
+        /// Runs action while a timer plays the user: password boxes get password (the first first), message boxes are
         /// read and closed, and any other dialog still open after 30 s is closed (never a hang).
         /// </summary>
-        private static List<string> withUser(string password, Action action)
+        private static List<string> withUser(string password, Action action, string first = null)
         {
             List<string> seen = new List<string>();
             HashSet<Form> answered = new HashSet<Form>();
@@ -95,7 +87,8 @@ namespace Tests.BrinoRex
                             seen.Add(f.Text);
                             f.BeginInvoke((MethodInvoker)(() =>
                             {
-                                f.Controls.OfType<TextBox>().First().Text = password;
+                                f.Controls.OfType<TextBox>().First().Text = first ?? password;
+                                first = null;
                                 f.DialogResult = DialogResult.OK;
                             }));
                         }
@@ -128,7 +121,7 @@ namespace Tests.BrinoRex
         [Fact]
         public void KeysAndConfigurationAreTakenFromTheSiteAtConnection()
         {
-            Assert.Contains(T_("STR_ADMINISTRATOR_PASSWORD"), sStartDialogs);
+            Assert.Equal(2, sStartDialogs.Count(d => d == T_("STR_ADMINISTRATOR_PASSWORD")));
             Assert.True(mModel.isReady);
             // The configuration and system id of the site's devices are the project's now.
             Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
