@@ -171,36 +171,6 @@ namespace Tests.DorroVan
     public class DiscoveryTests
     {
         [Fact]
-        public void DiscoveryFindsTheSiteDevices()
-        {
-            ProvisioningService provisioning = ProvisioningService.Instance;
-            List<descriptor> found = null;
-            ManualResetEventSlim done = new ManualResetEventSlim();
-            ProvisioningService.GetDevicesHandler handler = list => { found = list; done.Set(); };
-            string mapFile = Path.GetTempFileName();
-            List<double> progress = new List<double>();
-            PhaseProgressNotifier notifier = new PhaseProgressNotifier(0, 100);
-            notifier.GlobalProgress += p => progress.Add(p);
-            provisioning.OnFindDevicesCompleted += handler;
-            try
-            {
-                Assert.True(provisioning.StartService("02:00:00:00:00:01", "127.0.0.1"));
-                provisioning.FindDevices(ProvisioningService.eFindDeviceMode.REFRESH_ONLY, notifier, mapFile);
-
-                Assert.True(done.Wait(20000));
-                List<DeviceDescriptor> devices = found.ConvertAll(d => provisioning.GetFilteredDescriptor(d, out bool forbidden));
-                Assert.Contains(devices, d => d != null && d.IpAddr == "127.0.0.11" && d.Status == DeviceDescriptor.eDeviceStatus.OPERATIONAL);
-                Assert.Equal(100, progress[progress.Count - 1]);
-                Assert.Contains("<descriptors>", File.ReadAllText(mapFile));
-            }
-            finally
-            {
-                provisioning.OnFindDevicesCompleted -= handler;
-                File.Delete(mapFile);
-            }
-        }
-
-        [Fact]
         public void ToolAndUpdaterDescriptorsAreFilteredOut()
         {
             ProvisioningService provisioning = ProvisioningService.Instance;

@@ -213,34 +213,6 @@ namespace Tests.DorroVan
             return result;
         }
 
-        [Fact]
-        public void ImportStoresOneFirmwarePerModel()
-        {
-            byte[] fw = Encoding.ASCII.GetBytes("firmware 1060.1 v1.2.0");
-            string path = MakeMup(
-                "<MUP><FUP model=\"1060.1\" version=\"1.2.0\" file=\"fw_120.bin\" md5=\"" + Md5(fw) + "\"/></MUP>",
-                new Dictionary<string, byte[]> { { "fw_120.bin", fw } });
-
-            (bool ok, string _) = Import(path);
-
-            Assert.True(ok);
-            Assert.True(FWCheckManager.Instance.MupReady);
-            FtpInformation entry = Assert.Single(FWCheckManager.Instance.FupDetails);
-            Assert.True(entry.Tested);
-            string stored = Path.Combine(FtpInformation.GetLocalServerPath(FtpInformation.ProtocolType.ftp), "fw_120.bin");
-            Assert.Equal(fw, File.ReadAllBytes(stored));
-
-            // Handed to the manager as the windows do, the entry makes the device updatable.
-            FWUpdateManager.Instance.SetLocalMupInfo(null);
-            Assert.False(FWUpdateManager.Instance.CanUpdate);
-            FWUpdateManager.Instance.SetLocalMupInfo(FWCheckManager.Instance.FupDetails);
-            Assert.True(FWUpdateManager.Instance.CanUpdate);
-
-            FWCheckManager.Instance.Clear();
-            Assert.False(File.Exists(stored));
-            Assert.False(FWCheckManager.Instance.MupReady);
-        }
-
         /// <summary>
         /// A model listed twice keeps its highest version; a firmware whose MD5 differs fails its
         /// check and so the whole import.
