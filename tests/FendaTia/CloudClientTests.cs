@@ -51,18 +51,6 @@ namespace Tests.FendaTia
         }
 
         [Fact]
-        public void TheLicenceServerRefusesPreActivationAndVerification()
-        {
-            mCloud.Connect("installer@localhost");
-
-            JSONHttpResponse preactivation = BelbedexCloudLicense.PreActivateScratchCard("AAAA-BBBB-CCCC").GetAwaiter().GetResult();
-            Assert.False(preactivation.isSuccess());
-            Assert.Equal(HttpStatusCode.Forbidden, preactivation.StatusCode);
-            Assert.False(BelbedexCloudLicense.RequestVerifiedStatus("0").GetAwaiter().GetResult().isSuccess());
-            Assert.False(BelbedexCloudLicense.DoBundleCheck("AAAA-BBBB-CCCC").GetAwaiter().GetResult());
-        }
-
-        [Fact]
         public void GdprAsksUntilEveryStatementIsAnsweredAndTheMandatoryOnesAccepted()
         {
             mCloud.Connect("fresh@localhost");

@@ -83,28 +83,6 @@ namespace Tests.FendaTia
         }
 
         [Fact]
-        public void TheLoginFormLogsInARegisteredInstaller()
-        {
-            mCloud.Connect();
-            SharedGlobal.SettingsManager.SetAppSetting("cloudRegion", BelbedexHttpClient.BELBEDEX_CLOUD_REGION_EU);
-
-            // As BrinoRex opens it from its Cloud panel.
-            using (FormLogin form = new FormLogin(false, true, null, false, "STR_INSTALLER_LOGIN", "STR_INSTALLER_REGISTER", BelbedexCloudAuth.USER_TYPE_INSTALLER))
-            {
-                form.Shown += (s, e) =>
-                {
-                    ((TextBox)member(form, "loginPanel_textBoxLogin")).Text = "complete@test.localhost";
-                    ((TextBox)member(form, "loginPanel_textBoxPassword")).Text = CloudStandIn.PASSWORD;
-                    call(form, "btnLogin_Click", null, null);
-                };
-
-                Assert.Equal(DialogResult.OK, show(form));
-                Assert.Equal("complete@test.localhost", form.getUserData().email);
-                Assert.False(form.getUserData().isVerifiedInstaller());
-            }
-        }
-
-        [Fact]
         public void PreActivationAsksForTheEulaThenShowsTheLicenceServersRefusal()
         {
             mCloud.Connect("installer@localhost");

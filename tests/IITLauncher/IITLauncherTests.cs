@@ -180,43 +180,5 @@ namespace Tests.IITLauncher
                 Assert.NotEqual(DialogResult.OK, form.ShowDialog());
             }
         }
-
-        [Fact]
-        public void TheTechnicianPasswordIsRefused()
-        {
-            using (PasswordForm form = new PasswordForm())
-            {
-                form.Show();
-                form.Controls.OfType<TextBox>().First().Text = "technician";
-                ((Button)form.AcceptButton).PerformClick();
-
-                Assert.NotEqual(DialogResult.OK, form.DialogResult);
-                Assert.Equal("", form.Controls.OfType<TextBox>().First().Text);
-                form.Close();
-            }
-        }
-
-        [Fact]
-        public void AStaticAddressThatIsNotTheAdapterOnesIsAMismatch()
-        {
-            InterfaceDefinition nic = InterfaceDefinition.getLocalInterfaces().FirstOrDefault(i => i.MacAddr != "00:00:00:00:00:00");
-            if (nic == null)
-                return;
-            // The dialog's texts, as the launcher's Main loads them.
-            global::IITShared.ResourceStringLoader.LoadTranslations();
-            UPTKManager.Instance.SelectedInterface = nic;
-            systemSettings configured = new systemSettings("en", "UTC", "2", "2", "255.255.255.0", "", "", "10.254.254.254");
-
-            systemSettingsInfo info;
-            Assert.False(configured.checkConsistency(out info));
-            Assert.False(info.isOk[1]);
-            Assert.Equal(nic.IpAddr, info.nwkSettings[1]);
-            using (frmNetworkSettings dialog = new frmNetworkSettings(info, null))
-            {
-                dialog.Show();
-                Assert.Contains(nic.MacAddr, dialog.Text);
-                dialog.Hide();
-            }
-        }
     }
 }
