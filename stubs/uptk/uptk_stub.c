@@ -154,6 +154,13 @@ API void StubResetSite(void)
     pthread_mutex_unlock(&g_lock);
 }
 
+API void StubSetClockOffset(long seconds)       /* tests: the site's clock off the PC's, as UPTK_STUB_CLOCK_OFFSET does at start */
+{
+    pthread_mutex_lock(&g_lock);
+    g_clock_offset = seconds;
+    pthread_mutex_unlock(&g_lock);
+}
+
 static device_t *find_dev(const char *mac, const char *ip)
 {
     for (int i = 0; i < NDEV; i++)

@@ -32,10 +32,10 @@ namespace Tests.BrinoRex
             mCloud = cloud;
             global::FendaTia.ResourceStringLoader.LoadTranslations();
             global::BrinoRex.ResourceStringLoader.LoadTranslations();
-            mMain = frmMain.instance ?? new MainWindowFixture().Main;
-            mPanel = (usrPanelCloud)typeof(frmMain).GetField("pnlCloud", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mMain);
             // Online, as after Connect (another test may have left the models offline).
-            typeof(ApplicationModel).GetField("_isOfflineMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Models.Instance.ModelApplication, false);
+            MainWindowFixture.Online();
+            mMain = frmMain.instance;
+            mPanel = get<usrPanelCloud>(mMain, "pnlCloud");
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Tests.BrinoRex
 
         private static T get<T>(object o, string name)
         {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+            return MainWindowFixture.Field<T>(o, name);
         }
 
         /// <summary>The control's own Visible flag (the main window itself is not shown in the tests).</summary>
@@ -64,50 +64,17 @@ namespace Tests.BrinoRex
             typeof(usrPanelCloud).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mPanel, new object[] { null, EventArgs.Empty });
         }
 
-        /// <summary>
-        /// Runs action while a timer plays the user: each open form of type T gets onForm once, and every
-        /// message box is read and closed. Anything still open after a minute is closed (no hang).
-        /// </summary>
+        /// <summary>Runs action while the user plays (MainWindowFixture.AsUser); each form of type T gets onForm once.</summary>
         private static List<string> withUser<T>(Action action, Action<T> onForm) where T : Form
         {
-            List<string> messages = new List<string>();
-            HashSet<Form> done = new HashSet<Form>();
-            DateTime end = DateTime.Now.AddMinutes(1);
-            using (Timer user = new Timer { Interval = 200 })
+            return MainWindowFixture.AsUser(action, onForm: f =>
             {
-                user.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        if (f is T && done.Add(f))
-                            // Out of the tick: a box onForm opens is closed by a later tick (Mono fires no tick during one).
-                            f.BeginInvoke((MethodInvoker)(() => onForm((T)f)));
-                        else if (f.GetType().Name == "MessageBoxForm" || f.GetType() == typeof(Form) && all(f).Any(c => c is Button))
-                        {
-                            // Mono's message box draws its text; FFMessageBox is a form with a label and
-                            // buttons (the wait window has none and closes itself).
-                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                            messages.Add(text != null ? (string)text.GetValue(f) : string.Join(" ", all(f).OfType<Label>().Select(l => l.Text)));
-                            f.Close();
-                        }
-                        else if (DateTime.Now > end && f != frmMain.instance)
-                            f.Close();
-                    }
-                };
-                user.Start();
-                action();
-            }
-            return messages;
-        }
-
-        private static IEnumerable<Control> all(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control child in all(c))
-                    yield return child;
-            }
+                if (!(f is T))
+                    return false;
+                // Out of the tick: a box onForm opens is closed by a later tick (Mono fires no tick during one).
+                f.BeginInvoke((MethodInvoker)(() => onForm((T)f)));
+                return true;
+            });
         }
 
         /// <summary>A project whose configuration has this system id (the site's id on the cloud).</summary>
@@ -118,16 +85,11 @@ namespace Tests.BrinoRex
             ConfigurationManager.create(true);
         }
 
-        /// <summary>Logged in as FormLogin leaves it: the client's session, the share, the user.</summary>
+        /// <summary>Logged in from the panel's login form (on a new project: openSite follows).</summary>
         private JSONAdministrator logIn(string email)
         {
-            mCloud.Connect(email);
-            JSONAdministrator user = pump(BelbedexCloudAuth.GetUserProfile());
-            if (BelbedexCloudShare.getInstance() == null)
-                pump(BelbedexCloudShare.Create(user, "").ContinueWith(t => 0));
-            Models.Instance.ModelApplication.BelbedexCloudUser = user;
-            Global.BelbedexCloudLoggedIn = true;
-            return user;
+            MainWindowFixture.LogIn(email);
+            return Models.Instance.ModelApplication.BelbedexCloudUser;
         }
 
         private void linkSite()
@@ -143,7 +105,6 @@ namespace Tests.BrinoRex
             mCloud.Connect("complete@test.localhost");
             pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
             mCloud.Connect();
-            Global.BelbedexCloudLoggedIn = false;
             openSite(1700000101);
 
             bool loggedIn = false;
@@ -170,7 +131,7 @@ namespace Tests.BrinoRex
         [Fact]
         public void TheSiteIsTransferredToAnotherUserFromThePanelAndTheTransferCancelled()
         {
-            logIn("installer@localhost");
+            logIn("installer@test.localhost");
             openSite(1700000202);
             linkSite();
 
@@ -196,7 +157,7 @@ namespace Tests.BrinoRex
         [Fact]
         public void AnAvatarNodeInTestModeOffersTheSitesQRCodeAndIsRegisteredOnTheCloud()
         {
-            logIn("verified@localhost");
+            logIn("verified@test.localhost");
             openSite(1700000303);
             linkSite();
             // Aligned with the site, and the configurator put an avatar node in test mode into the configuration.
@@ -233,12 +194,13 @@ namespace Tests.BrinoRex
         public void AnInstallerWhoIsNotTheSitesInstallerMayNotMakeChanges()
         {
             // Another installer made the site first: that one is its installer.
-            logIn("installer@localhost");
+            logIn("installer@test.localhost");
             openSite(1700000404);
             linkSite();
             Assert.Equal(Global.INSTALLER_CHANGES_ALLOWED, Global.canInstallerMakeChanges());
 
             logIn("complete@test.localhost");
+            openSite(1700000404);
             linkSite();
             Assert.Equal(Global.INSTALLER_CHANGES_DENIED_INSTALLER_NOT_AUTHORIZED, Global.canInstallerMakeChanges());
             Assert.Contains(T.getText("STR_SITE_INSTALLER_STATUS_YOU_ARE_NOT_INSTALLER"), get<Label>(mPanel, "labelSiteInstallerTransferStatus").Text);

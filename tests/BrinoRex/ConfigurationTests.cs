@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
@@ -32,87 +31,20 @@ namespace Tests.BrinoRex
     }
 
     /// <summary>
-    /// The Configuration panel on the device stand-in, connected once (keys and configuration taken
-    /// from the site at start), then each of its actions as the panel calls its model.
+    /// The Configuration panel on the device stand-in, online (keys and configuration taken from the
+    /// site at start), then each of its actions as the panel calls its model.
     /// </summary>
     [Collection("Uptk")]
     public class ConfigurationTests : IClassFixture<SiteRestore>
     {
-        private static bool sConnected;
-        private static List<string> sStartDialogs = new List<string>();
-        private readonly frmMain mMain;
-        private readonly usrPanelConfiguration mPanel;
+        private readonly List<string> mStartDialogs = MainWindowFixture.Online();
+        private readonly usrPanelConfiguration mPanel = MainWindowFixture.Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration");
         private readonly ConfigurationModel mModel = Models.Instance.ModelConfiguration;
 
-        public ConfigurationTests()
-        {
-            mMain = frmMain.instance ?? new MainWindowFixture().Main;
-            mPanel = (usrPanelConfiguration)typeof(frmMain).GetField("pnlConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mMain);
-            if (!sConnected)
-            {
-                sConnected = true;
-                connect();
-            }
-        }
-
-        /// <summary>
-        /// Connect as the user does: a new project on this PC's wired adapter (the cable check looks
-        /// for it), discovery, then the administrator password the key acquisition asks.
-        /// </summary>
-        private void connect()
-        {
-            Models.Instance.ModelApplication.BelbedexCloudUser = new global::FendaTia.JSONElements.JSONAdministrator { email = "installer@localhost", prof_category = "installer" };
-            Global.BelbedexCloudLoggedIn = true;
-            typeof(ApplicationModel).GetField("_isOfflineMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Models.Instance.ModelApplication, false);
-            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
-            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
-            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
-            mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
-            sStartDialogs = withUser("admin", () =>
-            {
-                mMain.startOnline();
-                MainWindowFixture.PumpUntil(() => mModel.isReady, 90);
-            });
-        }
-
-        /// <summary>
-        /// Runs action while a timer plays the user: password boxes get password, message boxes are
-        /// read and closed, and any other dialog still open after 30 s is closed (never a hang).
-        /// </summary>
+        /// <summary>Runs action while the user answers: password boxes get password (see MainWindowFixture.AsUser).</summary>
         private static List<string> withUser(string password, Action action)
         {
-            List<string> seen = new List<string>();
-            HashSet<Form> answered = new HashSet<Form>();
-            DateTime end = DateTime.Now.AddSeconds(30);
-            using (Timer user = new Timer { Interval = 200 })
-            {
-                user.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        if (f is frmStyledInputBox && f.Visible && answered.Add(f))
-                        {
-                            seen.Add(f.Text);
-                            f.BeginInvoke((MethodInvoker)(() =>
-                            {
-                                f.Controls.OfType<TextBox>().First().Text = password;
-                                f.DialogResult = DialogResult.OK;
-                            }));
-                        }
-                        else if (f.GetType().Name == "MessageBoxForm" || f is frmNetworkSettings)
-                        {
-                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                            seen.Add(text != null ? (string)text.GetValue(f) : f.Text);
-                            f.BeginInvoke((MethodInvoker)f.Close);
-                        }
-                        else if (DateTime.Now > end && f.Modal)
-                            f.BeginInvoke((MethodInvoker)f.Close);
-                    }
-                };
-                user.Start();
-                action();
-            }
-            return seen;
+            return MainWindowFixture.AsUser(action, password);
         }
 
         private void click(string handler)
@@ -128,7 +60,7 @@ namespace Tests.BrinoRex
         [Fact]
         public void KeysAndConfigurationAreTakenFromTheSiteAtConnection()
         {
-            Assert.Contains(T_("STR_ADMINISTRATOR_PASSWORD"), sStartDialogs);
+            Assert.Contains(T_("STR_ADMINISTRATOR_PASSWORD"), mStartDialogs);
             Assert.True(mModel.isReady);
             // The configuration and system id of the site's devices are the project's now.
             Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
@@ -239,7 +171,7 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void CmmExportWritesTheSiteData()
+        public void CmmExportIsRefusedToAnInstallerWhoIsNotVerified()
         {
             string file = Path.Combine(Path.GetTempPath(), "brinorex-cmm-" + Guid.NewGuid().ToString("N") + ".kxml");
             typeof(usrPanelConfiguration).GetField("mCMMExportFileName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mPanel, file);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using BrinoRex;
-using FensaRa.Uptk;
 using UPTK_Extension;
 using USharpShared;
 using Xunit;
@@ -43,39 +42,36 @@ namespace Tests.BrinoRex
             return b == null ? null : b.Text == T.getText("STR_DATE_TIME") ? "STR_DATE_TIME" : b.Text;
         }
 
+        [System.Runtime.InteropServices.DllImport(UPTK_Extension_Wrapper.libRSPlay)]
+        private static extern void StubSetClockOffset(long seconds);
+
         [Fact]
         public void AStartReadMoreThanAMinuteOffWarnsAndShowsTheDateTimePanel()
         {
             frmMain main = frmMain.instance;
             int warnings = 0;
-            using (Timer user = new Timer { Interval = 100 })
+            // The site's clock five minutes behind the PC's.
+            StubSetClockOffset(-300);
+            MainWindowFixture.AsUser(() =>
             {
-                // Plays the user: closes the warning.
-                user.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f is frmWarning).ToList())
-                    {
-                        warnings++;
-                        f.Close();
-                    }
-                };
-                user.Start();
-
-                // The silent read the diagnostics start makes; the system answers 5 minutes behind.
+                // The silent read the diagnostics start makes.
                 Assert.True(mModel.startRxDateTime(true));
-                DateTime site = DateTime.Now.AddMinutes(-5);
-                UPTK_Extension_Wrapper.IPSStandardMessage msg = new UPTK_Extension_Wrapper.IPSStandardMessage();
-                msg.messageType = 2;
-                msg.component = "DATETIME_SYNC_STANDARD_INTERFACE";
-                msg.command = "DATERECEIVED";
-                msg.parameter = site.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss") + "|0|" +
-                    (long)(site.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds + "|" + site.ToString("yyyy-MM-dd HH:mm:ss");
-                UPTKManager.Instance.StdIntPublisher.publish(msg.component, msg);
-
                 Assert.True(MainWindowFixture.PumpUntil(() => warnings > 0 && shown(main) == "STR_DATE_TIME", 15));
-                // Let the new read the warning asks for come back aligned: no second warning.
+                // The read the warning asks for comes back aligned: no second warning.
                 MainWindowFixture.PumpUntil(() => false, 2);
-            }
+            }, onForm: f =>
+            {
+                if (!(f is frmWarning))
+                    return false;
+                warnings++;
+                // The user sets the site's date from the PC, then closes the warning.
+                f.BeginInvoke((MethodInvoker)(() =>
+                {
+                    mModel.sendSetDateCommand();
+                    f.Close();
+                }));
+                return true;
+            });
             Assert.Equal(1, warnings);
         }
     }

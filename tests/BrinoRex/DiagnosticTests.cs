@@ -10,7 +10,7 @@ namespace Tests.BrinoRex
 {
     /// <summary>
     /// The site online with the diagnostics running, as after Connect (the main window starts them
-    /// when the devices are enumerated). Done once per test process.
+    /// when the devices are enumerated).
     /// </summary>
     internal static class DiagnosticSite
     {
@@ -19,23 +19,9 @@ namespace Tests.BrinoRex
 
         public static DiagnosticModel Start()
         {
-            frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
+            MainWindowFixture.Online();
             DiagnosticModel diag = Models.Instance.ModelDiagnostic;
-            if (!diag.IsStarted)
-            {
-                Models.Instance.ModelApplication.BelbedexCloudUser = new global::FendaTia.JSONElements.JSONAdministrator { email = "installer@localhost", prof_category = "installer" };
-                Global.BelbedexCloudLoggedIn = true;
-                if (Models.Instance.ModelApplication.State < ApplicationModel._States.STATE_CONNECTED)
-                {
-                    Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
-                    main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
-                    main.startOnline();
-                    MainWindowFixture.PumpUntil(() => Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED, 60);
-                    // The key acquisition asks the administrator password: not in these tests.
-                    Models.Instance.ModelConfiguration.abortStartup();
-                }
-                Assert.True(MainWindowFixture.PumpUntil(() => diag.IsStarted, 30), "the diagnostics did not start");
-            }
+            Assert.True(MainWindowFixture.PumpUntil(() => diag.IsStarted, 30), "the diagnostics did not start");
             return diag;
         }
 

@@ -1,21 +1,32 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reflection;
 using System.Windows.Forms;
 using BrinoRex;
 using BrinoRex.Projects;
+using FendaTia;
 using FensaRa.Uptk;
 using IITShared.IPerFWInfo;
+using Tests.FendaTia;
 using Xunit;
+using ZalneTro;
 
 namespace Tests.BrinoRex
 {
     /// <summary>
-    /// One main window for the class: building it builds and wires every model, as at start.
-    /// The firmware manifest server is a closed loopback port (no manifest: the check stays idle).
+    /// The main window, one per process as in the program: building it builds and wires every model, as at
+    /// start. The cloud is the stand-in (as with the program's urmetCloud argument); the firmware manifest
+    /// server is a closed loopback port (no manifest: the check stays idle).
     /// </summary>
-    public class MainWindowFixture : IDisposable
+    public class MainWindowFixture
     {
+        public const string INSTALLER = "complete@test.localhost", ADMIN_PASSWORD = "Admin123456";
+        private static List<string> sStart;
+
         public frmMain Main { get; private set; }
 
         public MainWindowFixture()
@@ -23,10 +34,12 @@ namespace Tests.BrinoRex
             if (IPerFWInfoManager.Instance == null)
                 IPerFWInfoManager.create(Path.Combine(Path.GetTempPath(), "brinorex-" + Guid.NewGuid().ToString("N")));
             IPerFWInfoManager.Instance.setServerUrl("http://127.0.0.1:1/Releases/getManifest.php");
-            // Cloud calls no test points elsewhere go to a closed loopback port, never to the code's hosts.
             if (frmMain.instance == null)
-                global::FendaTia.BelbedexHttp.BelbedexHttpClient.RestartClient(new string[] { "127.0.0.1:1" });
-            // One main window per process, as in the program (the models are process-wide).
+            {
+                global::FendaTia.BelbedexHttp.BelbedexHttpClient.setBelbedexHttpClientBase(new string[] { new CloudStandIn().Host }, 0, "");
+                // The region a user picks on the login form (its detection pings the host, which fails for host:port under Mono).
+                USharpShared.SharedGlobal.SettingsManager.SetAppSetting("cloudRegion", 0);
+            }
             Main = frmMain.instance ?? new frmMain();
             IntPtr handle = Main.Handle;
         }
@@ -48,8 +61,107 @@ namespace Tests.BrinoRex
             return done();
         }
 
-        public void Dispose()
+        public static IEnumerable<Control> All(Control parent)
         {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control child in All(c))
+                    yield return child;
+            }
+        }
+
+        /// <summary>
+        /// Runs action while a timer plays the user, once per dialog: onForm first (true: it took the form);
+        /// the login form gets email's credentials, a password box gets password, message boxes and the
+        /// network-settings dialog are read and closed. A modal dialog still open after a minute is closed
+        /// (no hang). Returns what was read.
+        /// </summary>
+        public static List<string> AsUser(Action action, string password = ADMIN_PASSWORD, string email = INSTALLER, Func<Form, bool> onForm = null)
+        {
+            List<string> seen = new List<string>();
+            HashSet<Form> done = new HashSet<Form>();
+            DateTime end = DateTime.Now.AddMinutes(1);
+            using (Timer user = new Timer { Interval = 200 })
+            {
+                user.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (DateTime.Now > end && f.Modal)
+                            f.BeginInvoke((MethodInvoker)f.Close);
+                        else if (!f.Visible || !done.Add(f) || onForm != null && onForm(f))
+                            continue;
+                        else if (f is FormLogin)
+                            f.BeginInvoke((MethodInvoker)(() =>
+                            {
+                                Field<TextBox>(f, "loginPanel_textBoxLogin").Text = email;
+                                Field<TextBox>(f, "loginPanel_textBoxPassword").Text = CloudStandIn.PASSWORD;
+                                typeof(FormLogin).GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, null });
+                            }));
+                        else if (f is frmStyledInputBox)
+                        {
+                            seen.Add(f.Text);
+                            f.BeginInvoke((MethodInvoker)(() =>
+                            {
+                                f.Controls.OfType<TextBox>().First().Text = password;
+                                f.DialogResult = DialogResult.OK;
+                            }));
+                        }
+                        else if (f.GetType().Name == "MessageBoxForm" || f is IITShared.frmNetworkSettings || f.GetType() == typeof(Form) && All(f).Any(c => c is Button))
+                        {
+                            // Mono's message box draws its text; FFMessageBox is a form with labels and buttons.
+                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                            seen.Add(text != null ? (string)text.GetValue(f) : f.GetType() == typeof(Form) ? string.Join(" ", All(f).OfType<Label>().Select(l => l.Text)) : f.Text);
+                            f.BeginInvoke((MethodInvoker)f.Close);
+                        }
+                    }
+                };
+                user.Start();
+                action();
+            }
+            return seen;
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>
+        /// Online on the stand-in site as a user starts: a new project on this PC's wired adapter (the cable
+        /// check looks for it), the start with the cloud login it asks for and its installer check, then the
+        /// administrator password for the site's keys and configuration. Once per process, again after an
+        /// offline start or when again. Returns what the user was shown.
+        /// </summary>
+        public static List<string> Online(bool again = false)
+        {
+            frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
+            if (sStart != null && !again && !Models.Instance.ModelApplication.isOfflineMode)
+                return sStart;
+            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
+            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
+            Assert.True(main.openProject(NewProjectPath(), false, true));
+            main.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
+            sStart = AsUser(() =>
+            {
+                main.startOnline();
+                Assert.True(PumpUntil(() => Models.Instance.ModelConfiguration.isReady && Global.BelbedexCloudLoggedIn, 90), "the start did not end connected");
+            });
+            return sStart;
+        }
+
+        /// <summary>
+        /// Logs in from the Cloud panel's login form, on a new project that is not on the cloud yet (the
+        /// installer check that follows a login has then no site to refuse).
+        /// </summary>
+        public static void LogIn(string email)
+        {
+            frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
+            Assert.True(main.openProject(NewProjectPath(), false, true));
+            bool loggedIn = false;
+            AsUser(() => loggedIn = Field<usrPanelCloud>(main, "pnlCloud").showUrmetCloudLoginForm(), email: email);
+            Assert.True(loggedIn);
         }
     }
 
@@ -64,22 +176,14 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void OnlineStartDiscoversTheSiteAndEndsConnected()
+        public void OnlineStartLogsInDiscoversTheSiteAndEndsConnected()
         {
-            // Logged in already: the installer check has no cloud share to ask and lets the start go on.
-            Models.Instance.ModelApplication.BelbedexCloudUser = new global::FendaTia.JSONElements.JSONAdministrator { email = "installer@localhost", prof_category = "installer" };
-            Global.BelbedexCloudLoggedIn = true;
-            frmMain main = mFixture.Main;
-            Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
-            main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
+            List<string> shown = MainWindowFixture.Online(true);
 
-            main.startOnline();
-            bool connected = MainWindowFixture.PumpUntil(() => Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED, 60);
-            // The key acquisition that follows asks the administrator password: not in this test.
-            Models.Instance.ModelConfiguration.abortStartup();
-
-            Assert.True(connected);
+            Assert.Equal(ApplicationModel._States.STATE_CONNECTED, Models.Instance.ModelApplication.State);
             Assert.False(Models.Instance.ModelApplication.isOfflineMode);
+            Assert.Contains(USharpShared.T.getText("STR_ADMINISTRATOR_PASSWORD"), shown);
+            Assert.NotNull(Models.Instance.ModelApplication.BelbedexCloudUser);
             Assert.Equal(3, UPTKManager.Instance.DescriptorListCount);
             Assert.True(UPTKManager.Instance.SelectedInterface.IsConnected);
         }

@@ -21,15 +21,15 @@ namespace Tests.FendaTia
         public void LoginGivesTheUsersProfile()
         {
             mCloud.Connect();
-            Assert.Equal(HttpStatusCode.OK, BelbedexCloudAuth.UserLogin("installer@localhost", CloudStandIn.PASSWORD).GetAwaiter().GetResult());
+            Assert.Equal(HttpStatusCode.OK, BelbedexCloudAuth.UserLogin("installer@test.localhost", CloudStandIn.PASSWORD).GetAwaiter().GetResult());
 
             JSONAdministrator user = BelbedexCloudAuth.GetUserProfile().GetAwaiter().GetResult();
-            Assert.Equal("installer@localhost", user.email);
+            Assert.Equal("installer@test.localhost", user.email);
             Assert.Equal(HttpStatusCode.OK, BelbedexCloudAuth.IsInstaller(user).GetAwaiter().GetResult());
         }
 
         [Theory]
-        [InlineData("installer@localhost", "wrong", BelbedexCloudAuth.LOGIN_ERROR_INVALID_USERNAME_PASSWORD)]
+        [InlineData("installer@test.localhost", "wrong", BelbedexCloudAuth.LOGIN_ERROR_INVALID_USERNAME_PASSWORD)]
         [InlineData("inactive@localhost", CloudStandIn.PASSWORD, BelbedexCloudAuth.LOGIN_ERROR_NOT_ACTIVE)]
         public void AFailedLoginGetsItsReasonFromTheServer(string user, string password, int reason)
         {

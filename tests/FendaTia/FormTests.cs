@@ -85,7 +85,7 @@ namespace Tests.FendaTia
         [Fact]
         public void PreActivationAsksForTheEulaThenShowsTheLicenceServersRefusal()
         {
-            mCloud.Connect("installer@localhost");
+            mCloud.Connect("installer@test.localhost");
             JSONAdministrator user = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
             System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
             bool eulaShown = false;

@@ -26,7 +26,7 @@ namespace Tests.SyncWorker
         public void SyncWorkerStampsTheVersionsIntoTheSiteConfigurationAndStartsTheFollowUp()
         {
             // Logged in as the installer, with the share object on the site.
-            mCloud.Connect("installer@localhost");
+            mCloud.Connect("installer@test.localhost");
             JSONAdministrator user = BelbedexCloudAuth.GetUserProfile().GetAwaiter().GetResult();
             BelbedexCloudShare.Create(user, "").GetAwaiter().GetResult();
             BelbedexCloudShare share = BelbedexCloudShare.getInstance();
@@ -39,7 +39,7 @@ namespace Tests.SyncWorker
             string launched = Path.Combine(dir, "launched");
             string packed = SyncWorkerInterchange.Pack(new SyncWorkerParams()
             {
-                Family = "VillaKit", Username = "installer@localhost", Password = CloudStandIn.PASSWORD,
+                Family = "VillaKit", Username = "installer@test.localhost", Password = CloudStandIn.PASSWORD,
                 Environment = "release", CloudRegion = 0, Language = "en-US", LaunchCommand = "/usr/bin/touch " + launched
             });
 
