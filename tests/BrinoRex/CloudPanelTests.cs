@@ -32,9 +32,7 @@ namespace Tests.BrinoRex
             mCloud = cloud;
             global::FendaTia.ResourceStringLoader.LoadTranslations();
             global::BrinoRex.ResourceStringLoader.LoadTranslations();
-            // Online, as after Connect (another test may have left the models offline).
-            MainWindowFixture.Online();
-            mMain = frmMain.instance;
+            mMain = frmMain.instance ?? new MainWindowFixture().Main;
             mPanel = get<usrPanelCloud>(mMain, "pnlCloud");
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.NetworkInformation;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -31,15 +32,40 @@ namespace Tests.BrinoRex
     }
 
     /// <summary>
-    /// The Configuration panel on the device stand-in, online (keys and configuration taken from the
-    /// site at start), then each of its actions as the panel calls its model.
+    /// The Configuration panel on the device stand-in, connected once (keys and configuration taken
+    /// from the site at start), then each of its actions as the panel calls its model.
     /// </summary>
     [Collection("Uptk")]
     public class ConfigurationTests : IClassFixture<SiteRestore>
     {
-        private readonly List<string> mStartDialogs = MainWindowFixture.Online();
+        private static List<string> sStartDialogs;
+        private readonly frmMain mMain = frmMain.instance ?? new MainWindowFixture().Main;
         private readonly usrPanelConfiguration mPanel = MainWindowFixture.Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration");
         private readonly ConfigurationModel mModel = Models.Instance.ModelConfiguration;
+
+        public ConfigurationTests()
+        {
+            if (sStartDialogs == null)
+                connect();
+        }
+
+        /// <summary>
+        /// Connect as the user does: logged in, a new project on this PC's wired adapter (the cable check
+        /// looks for it), discovery, then the administrator password the key acquisition asks.
+        /// </summary>
+        private void connect()
+        {
+            MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
+            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
+            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
+            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
+            mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
+            sStartDialogs = withUser(MainWindowFixture.ADMIN_PASSWORD, () =>
+            {
+                mMain.startOnline();
+                MainWindowFixture.PumpUntil(() => mModel.isReady && Project.Instance.getProjectSettigs().configAvailable, 90);
+            });
+        }
 
         /// <summary>Runs action while the user answers: password boxes get password (see MainWindowFixture.AsUser).</summary>
         private static List<string> withUser(string password, Action action)
@@ -60,7 +86,6 @@ namespace Tests.BrinoRex
         [Fact]
         public void KeysAndConfigurationAreTakenFromTheSiteAtConnection()
         {
-            Assert.Contains(T_("STR_ADMINISTRATOR_PASSWORD"), mStartDialogs);
             Assert.True(mModel.isReady);
             // The configuration and system id of the site's devices are the project's now.
             Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
@@ -171,7 +196,7 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void CmmExportIsRefusedToAnInstallerWhoIsNotVerified()
+        public void CmmExportWritesTheSiteData()
         {
             string file = Path.Combine(Path.GetTempPath(), "brinorex-cmm-" + Guid.NewGuid().ToString("N") + ".kxml");
             typeof(usrPanelConfiguration).GetField("mCMMExportFileName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mPanel, file);

@@ -10,7 +10,7 @@ namespace Tests.BrinoRex
 {
     /// <summary>
     /// The site online with the diagnostics running, as after Connect (the main window starts them
-    /// when the devices are enumerated).
+    /// when the devices are enumerated). Done once per test process.
     /// </summary>
     internal static class DiagnosticSite
     {
@@ -19,9 +19,22 @@ namespace Tests.BrinoRex
 
         public static DiagnosticModel Start()
         {
-            MainWindowFixture.Online();
+            frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
             DiagnosticModel diag = Models.Instance.ModelDiagnostic;
-            Assert.True(MainWindowFixture.PumpUntil(() => diag.IsStarted, 30), "the diagnostics did not start");
+            if (!diag.IsStarted)
+            {
+                if (Models.Instance.ModelApplication.State < ApplicationModel._States.STATE_CONNECTED)
+                {
+                    MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
+                    Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
+                    main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
+                    main.startOnline();
+                    MainWindowFixture.PumpUntil(() => Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED, 60);
+                    // The key acquisition asks the administrator password: not in these tests.
+                    Models.Instance.ModelConfiguration.abortStartup();
+                }
+                Assert.True(MainWindowFixture.PumpUntil(() => diag.IsStarted, 30), "the diagnostics did not start");
+            }
             return diag;
         }
 

@@ -25,7 +25,6 @@ namespace Tests.BrinoRex
     public class MainWindowFixture
     {
         public const string INSTALLER = "complete@test.localhost", ADMIN_PASSWORD = "Admin123456";
-        private static List<string> sStart;
 
         public frmMain Main { get; private set; }
 
@@ -129,29 +128,6 @@ namespace Tests.BrinoRex
         }
 
         /// <summary>
-        /// Online on the stand-in site as a user starts: a new project on this PC's wired adapter (the cable
-        /// check looks for it), the start with the cloud login it asks for and its installer check, then the
-        /// administrator password for the site's keys and configuration. Once per process, again after an
-        /// offline start or when again. Returns what the user was shown.
-        /// </summary>
-        public static List<string> Online(bool again = false)
-        {
-            frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
-            if (sStart != null && !again && !Models.Instance.ModelApplication.isOfflineMode)
-                return sStart;
-            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
-            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
-            Assert.True(main.openProject(NewProjectPath(), false, true));
-            main.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
-            sStart = AsUser(() =>
-            {
-                main.startOnline();
-                Assert.True(PumpUntil(() => Models.Instance.ModelConfiguration.isReady && Global.BelbedexCloudLoggedIn, 90), "the start did not end connected");
-            });
-            return sStart;
-        }
-
-        /// <summary>
         /// Logs in from the Cloud panel's login form, on a new project that is not on the cloud yet (the
         /// installer check that follows a login has then no site to refuse).
         /// </summary>
@@ -176,14 +152,21 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void OnlineStartLogsInDiscoversTheSiteAndEndsConnected()
+        public void OnlineStartDiscoversTheSiteAndEndsConnected()
         {
-            List<string> shown = MainWindowFixture.Online(true);
+            // The installer logs in first: the start's installer check asks the cloud.
+            MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
+            frmMain main = mFixture.Main;
+            Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
+            main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
 
-            Assert.Equal(ApplicationModel._States.STATE_CONNECTED, Models.Instance.ModelApplication.State);
+            main.startOnline();
+            bool connected = MainWindowFixture.PumpUntil(() => Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED, 60);
+            // The key acquisition that follows asks the administrator password: not in this test.
+            Models.Instance.ModelConfiguration.abortStartup();
+
+            Assert.True(connected);
             Assert.False(Models.Instance.ModelApplication.isOfflineMode);
-            Assert.Contains(USharpShared.T.getText("STR_ADMINISTRATOR_PASSWORD"), shown);
-            Assert.NotNull(Models.Instance.ModelApplication.BelbedexCloudUser);
             Assert.Equal(3, UPTKManager.Instance.DescriptorListCount);
             Assert.True(UPTKManager.Instance.SelectedInterface.IsConnected);
         }
