@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net.NetworkInformation;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
@@ -30,82 +30,39 @@ namespace Tests.BrinoRex
     [Collection("Uptk")]
     public class ConfigurationTests : IClassFixture<SiteRestore>
     {
-        private static bool sConnected;
-        private static List<string> sStartDialogs = new List<string>();
-        private readonly frmMain mMain;
-        private readonly usrPanelConfiguration mPanel;
+        private static List<string> sStartDialogs;
+        private readonly frmMain mMain = frmMain.instance ?? new MainWindowFixture().Main;
+        private readonly usrPanelConfiguration mPanel = MainWindowFixture.Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration");
         private readonly ConfigurationModel mModel = Models.Instance.ModelConfiguration;
 
         public ConfigurationTests()
         {
-            mMain = frmMain.instance ?? new MainWindowFixture().Main;
-            mPanel = (usrPanelConfiguration)typeof(frmMain).GetField("pnlConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mMain);
-            if (!sConnected)
-            {
-                sConnected = true;
+            if (sStartDialogs == null)
                 connect();
-            }
         }
 
         /// <summary>
-        /// Connect as the user does: a new project on this PC's wired adapter (the cable check looks
-        /// for it), discovery, then the administrator password the key acquisition asks.
+        /// Connect as the user does: logged in, a new project on this PC's wired adapter (the cable check
+        /// looks for it), discovery, then the administrator password the key acquisition asks.
         /// </summary>
         private void connect()
         {
-            Models.Instance.ModelApplication.BelbedexCloudUser = new global::FendaTia.JSONElements.JSONAdministrator { email = "installer@localhost", prof_category = "installer" };
-            Global.BelbedexCloudLoggedIn = true;
-            typeof(ApplicationModel).GetField("_isOfflineMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Models.Instance.ModelApplication, false);
+            MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
             NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
             string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
             Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
             mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
-            sStartDialogs = withUser("Admin123456", () =>
+            sStartDialogs = withUser(MainWindowFixture.ADMIN_PASSWORD, () =>
             {
                 mMain.startOnline();
-                MainWindowFixture.PumpUntil(() => mModel.isReady, 90);
+                MainWindowFixture.PumpUntil(() => mModel.isReady && Project.Instance.getProjectSettigs().configAvailable, 90);
             }, "wrong");
         }
 
-        /// <summary>
-        /// Runs action while a timer plays the user: password boxes get password (the first first), message boxes are
-        /// read and closed, and any other dialog still open after 30 s is closed (never a hang).
-        /// </summary>
+        /// <summary>Runs action while the user answers: password boxes get password, the first first (see MainWindowFixture.AsUser).</summary>
         private static List<string> withUser(string password, Action action, string first = null)
         {
-            List<string> seen = new List<string>();
-            HashSet<Form> answered = new HashSet<Form>();
-            DateTime end = DateTime.Now.AddSeconds(30);
-            using (Timer user = new Timer { Interval = 200 })
-            {
-                user.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        if (f is frmStyledInputBox && f.Visible && answered.Add(f))
-                        {
-                            seen.Add(f.Text);
-                            f.BeginInvoke((MethodInvoker)(() =>
-                            {
-                                f.Controls.OfType<TextBox>().First().Text = first ?? password;
-                                first = null;
-                                f.DialogResult = DialogResult.OK;
-                            }));
-                        }
-                        else if (f.GetType().Name == "MessageBoxForm" || f is frmNetworkSettings)
-                        {
-                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                            seen.Add(text != null ? (string)text.GetValue(f) : f.Text);
-                            f.BeginInvoke((MethodInvoker)f.Close);
-                        }
-                        else if (DateTime.Now > end && f.Modal)
-                            f.BeginInvoke((MethodInvoker)f.Close);
-                    }
-                };
-                user.Start();
-                action();
-            }
-            return seen;
+            return MainWindowFixture.AsUser(action, password, first: first);
         }
 
         private void click(string handler)
