@@ -26,11 +26,7 @@ namespace Tests.SyncWorker
         public void SyncWorkerStampsTheVersionsIntoTheSiteConfigurationAndStartsTheFollowUp()
         {
             // Logged in as the installer, with the share object on the site.
-<<<<<<< HEAD
-            mCloud.Connect("installer@localhost");
-=======
             mCloud.Connect("installer@test.localhost");
->>>>>>> i22
             JSONAdministrator user = BelbedexCloudAuth.GetUserProfile().GetAwaiter().GetResult();
             BelbedexCloudShare.Create(user, "").GetAwaiter().GetResult();
             BelbedexCloudShare share = BelbedexCloudShare.getInstance();
