@@ -127,42 +127,6 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void TheMandatoryLoginIsAskedOnceBeforeTheAdministratorPassword()
-        {
-            mCloud.Connect();
-            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
-
-            System.Threading.Tasks.Task<string> admin = null;
-            bool afterLogin = false;
-            List<string> messages = withUser<Form>(() =>
-            {
-                // As at a start: two checks need the login; the keys need the password meanwhile.
-                Models.Instance.ModelApplication.checkForAuthorizedInstaller();
-                Models.Instance.ModelApplication.checkForAuthorizedInstaller();
-                Assert.True(MainWindowFixture.PumpUntil(() => admin != null && admin.IsCompleted, 60));
-            }, form =>
-            {
-                if (form is FormLogin)
-                {
-                    admin = System.Threading.Tasks.Task.Run(() => mMain.askAdministratorPassword(false));
-                    MainWindowFixture.PumpUntil(() => false, 2);
-                    get<TextBox>(form, "loginPanel_textBoxLogin").Text = "complete@test.localhost";
-                    get<TextBox>(form, "loginPanel_textBoxPassword").Text = CloudStandIn.PASSWORD;
-                    form.GetType().GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
-                }
-                else if (form is ZalneTro.frmStyledInputBox)
-                {
-                    afterLogin = Global.BelbedexCloudLoggedIn;
-                    form.Controls.OfType<TextBox>().First().Text = "admin";
-                    form.DialogResult = DialogResult.OK;
-                }
-            });
-
-            Assert.Single(messages, m => m.Contains(T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY")));
-            Assert.True(afterLogin);
-        }
-
-        [Fact]
         public void TheSiteIsTransferredToAnotherUserFromThePanelAndTheTransferCancelled()
         {
             logIn("installer@test.localhost");

@@ -39,8 +39,13 @@ namespace Tests.BrinoRex
                 // The region a user picks on the login form (its detection pings the host, which fails for host:port under Mono).
                 USharpShared.SharedGlobal.SettingsManager.SetAppSetting("cloudRegion", 0);
             }
-            Main = frmMain.instance ?? new frmMain();
-            IntPtr handle = Main.Handle;
+            if (frmMain.instance == null)
+            {
+                // Made and loaded as Application.Run does (the panels get their handles at Load), never shown.
+                IntPtr handle = new frmMain().Handle;
+                typeof(Form).GetMethod("OnLoad", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frmMain.instance, new object[] { EventArgs.Empty });
+            }
+            Main = frmMain.instance;
         }
 
         public static string NewProjectPath()
@@ -130,15 +135,39 @@ namespace Tests.BrinoRex
 
         /// <summary>
         /// Logs in from the Cloud panel's login form, on a new project that is not on the cloud yet (the
-        /// installer check that follows a login has then no site to refuse).
+        /// installer check that follows a login has then no site to refuse). The process's first login is
+        /// the one a start forces: two checks ask it once, the administrator password asked meanwhile waits for it.
         /// </summary>
         public static void LogIn(string email)
         {
             frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
             Assert.True(main.openProject(NewProjectPath(), false, true));
-            bool loggedIn = false;
-            AsUser(() => loggedIn = Field<usrPanelCloud>(main, "pnlCloud").showUrmetCloudLoginForm(), email: email);
-            Assert.True(loggedIn);
+            bool forced = !Global.BelbedexCloudLoggedIn, loggedIn = false, afterLogin = !forced;
+            System.Threading.Tasks.Task<string> admin = null;
+            List<string> seen = AsUser(() =>
+            {
+                if (!forced)
+                    loggedIn = Field<usrPanelCloud>(main, "pnlCloud").showUrmetCloudLoginForm();
+                else
+                {
+                    Models.Instance.ModelApplication.checkForAuthorizedInstaller();
+                    Models.Instance.ModelApplication.checkForAuthorizedInstaller();
+                    Assert.True(PumpUntil(() => admin != null && admin.IsCompleted, 60));
+                    loggedIn = Global.BelbedexCloudLoggedIn;
+                }
+            }, email: email, onForm: f =>
+            {
+                if (forced && f is FormLogin && admin == null)
+                {
+                    admin = System.Threading.Tasks.Task.Run(() => main.askAdministratorPassword(false));
+                    PumpUntil(() => false, 2);
+                }
+                else if (forced && f is frmStyledInputBox)
+                    afterLogin = Global.BelbedexCloudLoggedIn;
+                return false;
+            });
+            Assert.Equal(forced ? 1 : 0, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
+            Assert.True(loggedIn && afterLogin);
         }
     }
 
