@@ -210,7 +210,7 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void CmmExportWritesTheSiteData()
+        public void CmmExportIsRefusedWithoutAVerifiedInstaller()
         {
             string file = Path.Combine(Path.GetTempPath(), "brinorex-cmm-" + Guid.NewGuid().ToString("N") + ".kxml");
             typeof(usrPanelConfiguration).GetField("mCMMExportFileName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mPanel, file);

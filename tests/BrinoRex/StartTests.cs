@@ -113,7 +113,7 @@ namespace Tests.BrinoRex
                                 f.DialogResult = DialogResult.OK;
                             }));
                         }
-                        else if (f.GetType().Name == "MessageBoxForm" || f is IITShared.frmNetworkSettings || f.GetType() == typeof(Form) && All(f).Any(c => c is Button))
+                        else if (f.GetType().Name == "MessageBoxForm" || f is frmNetworkSettings || f.GetType() == typeof(Form) && All(f).Any(c => c is Button))
                         {
                             // Mono's message box draws its text; FFMessageBox is a form with labels and buttons.
                             FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -137,10 +137,13 @@ namespace Tests.BrinoRex
         /// Logs in from the Cloud panel's login form, on a new project that is not on the cloud yet (the
         /// installer check that follows a login has then no site to refuse). The process's first login is
         /// the one a start forces: two checks ask it once, the administrator password asked meanwhile waits for it.
+        /// Each start is a process of its own in the program: the UPTK session of an earlier start ends first,
+        /// as Program.Restart ends it.
         /// </summary>
         public static void LogIn(string email)
         {
             frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
+            UPTKManager.Instance.UPTKShutDown();
             Assert.True(main.openProject(NewProjectPath(), false, true));
             bool forced = !Global.BelbedexCloudLoggedIn, loggedIn = false, afterLogin = !forced;
             System.Threading.Tasks.Task<string> admin = null;
