@@ -23,10 +23,9 @@ namespace Tests.BrinoRex
             DiagnosticModel diag = Models.Instance.ModelDiagnostic;
             if (!diag.IsStarted)
             {
-                Models.Instance.ModelApplication.BelbedexCloudUser = new global::FendaTia.JSONElements.JSONAdministrator { email = "installer@localhost", prof_category = "installer" };
-                Global.BelbedexCloudLoggedIn = true;
                 if (Models.Instance.ModelApplication.State < ApplicationModel._States.STATE_CONNECTED)
                 {
+                    MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
                     Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
                     main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
                     main.startOnline();
