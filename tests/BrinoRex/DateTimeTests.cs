@@ -52,6 +52,8 @@ namespace Tests.BrinoRex
             int warnings = 0;
             // The site's clock five minutes behind the PC's.
             StubSetClockOffset(-300);
+            // A read the program asked before (its diagnostics start at each enumeration) comes back first.
+            MainWindowFixture.PumpUntil(() => false, 2);
             MainWindowFixture.AsUser(() =>
             {
                 // The silent read the diagnostics start makes.
