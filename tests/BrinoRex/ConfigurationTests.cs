@@ -102,7 +102,12 @@ namespace Tests.BrinoRex
                 long before = Project.Instance.getProjectSettigs().configTimestamp;
                 // A wrong password typed in the configurator: it saves nothing, nothing is asked.
                 Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PASSWORD", "wrong");
-                Assert.Empty(withUser("admin", () => click("btnCfgDistEdit_Click")));
+                Assert.Empty(withUser("admin", () =>
+                {
+                    click("btnCfgDistEdit_Click");
+                    // The window runs on before the user's next click (the refusal reaches the panel meanwhile).
+                    MainWindowFixture.PumpUntil(() => false, 1);
+                }));
                 Assert.Equal(before, Project.Instance.getProjectSettigs().configTimestamp);
                 // Edit with PC network settings other than the adapter's: the configurator saves the
                 // file; the watcher marks the configuration modified once its installer password is
