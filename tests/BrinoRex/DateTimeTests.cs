@@ -52,10 +52,11 @@ namespace Tests.BrinoRex
             int warnings = 0;
             // The site's clock five minutes behind the PC's.
             StubSetClockOffset(-300);
-            // A read the program asked before (its diagnostics start at each enumeration) comes back first.
-            MainWindowFixture.PumpUntil(() => false, 2);
             MainWindowFixture.AsUser(() =>
             {
+                // A read the program asked before (its diagnostics start at each enumeration) comes back first;
+                // one it asks now may warn already.
+                MainWindowFixture.PumpUntil(() => false, 2);
                 // The silent read the diagnostics start makes.
                 Assert.True(mModel.startRxDateTime(true));
                 Assert.True(MainWindowFixture.PumpUntil(() => warnings > 0 && shown(main) == "STR_DATE_TIME", 15));
