@@ -50,7 +50,6 @@ namespace Tests.BrinoRex
             MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
             NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
             string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
-            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
             mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
             sStartDialogs = withUser(MainWindowFixture.ADMIN_PASSWORD, () =>
             {

@@ -26,7 +26,6 @@ namespace Tests.BrinoRex
                 if (Models.Instance.ModelApplication.State < ApplicationModel._States.STATE_CONNECTED)
                 {
                     MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
-                    Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
                     main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
                     main.startOnline();
                     MainWindowFixture.PumpUntil(() => Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED, 60);

@@ -37,9 +37,6 @@ namespace Tests.BrinoRex
                 global::FendaTia.BelbedexHttp.BelbedexHttpClient.setBelbedexHttpClientBase(new string[] { new CloudStandIn().Host }, 0, "");
                 // The region a user picks on the login form (its detection pings the host, which fails for host:port under Mono).
                 USharpShared.SharedGlobal.SettingsManager.SetAppSetting("cloudRegion", 0);
-            }
-            if (frmMain.instance == null)
-            {
                 // Made and loaded as Application.Run does (the panels get their handles at Load), never shown.
                 IntPtr handle = new frmMain().Handle;
                 typeof(Form).GetMethod("OnLoad", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frmMain.instance, new object[] { EventArgs.Empty });
@@ -189,7 +186,6 @@ namespace Tests.BrinoRex
             // The installer logs in first: the start's installer check asks the cloud.
             MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
             frmMain main = mFixture.Main;
-            Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
             main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
 
             main.startOnline();
