@@ -284,9 +284,8 @@ namespace Tests.DorroVan
     }
 
     /// <summary>
-    /// The cloud list and download of update files from the cloud stand-in (pointed at by the shared
-    /// setting urmetCloud), for the region the callers pass, and the download history that lets the
-    /// next list point at the copy already on disk.
+    /// The cloud list and download of update files from the cloud stand-in, for the region the callers
+    /// pass, and the download history that lets the next list point at the copy already on disk.
     /// </summary>
     public class UpdateFileDownloadTests
     {
@@ -305,32 +304,11 @@ namespace Tests.DorroVan
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             byte[] content = new byte[200000];
             new Random(1).NextBytes(content);
-            string published = Path.Combine(folder, "cloud", "release", "norvidor", "3.3.0", "std", "plant.smup");
+            IITLauncher.IITLauncherTests.StartOnline(new FendaTia.CloudStandIn().Host, Environment.GetEnvironmentVariable("XDG_DATA_HOME"));
+            string published = Path.Combine(Environment.GetEnvironmentVariable("CLOUD_UPDATEFILES_DIR"), "release", "norvidor", "3.3.0", "std", "plant.smup");
             Directory.CreateDirectory(Path.GetDirectoryName(published));
             File.WriteAllBytes(published, content);
-            System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("python3", "\"" + EngineTests.InTree("stubs/cloud/cloud_server.py") + "\" --stop-with-stdin")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardInput = true
-            };
-            start.EnvironmentVariables["CLOUD_UPDATEFILES_DIR"] = Path.Combine(folder, "cloud");
-            System.Diagnostics.Process cloud = System.Diagnostics.Process.Start(start);
-            string previous = global::USharpShared.SharedGlobal.SettingsManager.GetAppSetting<string>("urmetCloud");
-            global::USharpShared.SharedGlobal.SettingsManager.SetAppSetting("urmetCloud", "localhost:" + cloud.StandardOutput.ReadLine().Substring(5));
-            try
-            {
-                DownloadAndRemember(folder, content);
-            }
-            finally
-            {
-                global::USharpShared.SharedGlobal.SettingsManager.SetAppSetting("urmetCloud", previous);
-                cloud.Kill();
-            }
-        }
 
-        private static void DownloadAndRemember(string folder, byte[] content)
-        {
             string historyFile = Path.Combine(folder, "DownloadHistory.xml");
             UFDownloader.LoadDownloadHistory(historyFile);
             UFDownloader.UFInfo entry = Assert.Single(GetList());

@@ -50,6 +50,7 @@ namespace Tests.FendaTia
 
             string seed = Path.Combine(Path.GetTempPath(), "cloud-seed-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(seed, SEED);
+            Environment.SetEnvironmentVariable("CLOUD_UPDATEFILES_DIR", seed + ".updatefiles");
             sServer = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "cloud", "cloud_server.py") + "\" --stop-with-stdin --seed \"" + seed + "\"")
             {
                 UseShellExecute = false,

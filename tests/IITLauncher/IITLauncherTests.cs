@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -81,6 +82,21 @@ namespace Tests.IITLauncher
             };
             close.Start();
             return close;
+        }
+
+        /// <summary>An online start on the cloud stand-in at host for the XDG_DATA_HOME dir (no cloud host stored yet), until it stores it.</summary>
+        public static void StartOnline(string host, string dir)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" updateServerUrl={1}NorviDor/BrinoRex/getIITManifest.php firmwareServerUrl={1}Releases/getManifest.php usageStatsUrl={1}Stats/info.php",
+                typeof(FormIntro).Assembly.Location, "https://" + host + "/tool/")) { UseShellExecute = false };
+            start.EnvironmentVariables["XDG_DATA_HOME"] = dir;
+            using (Process launcher = Process.Start(start))
+            {
+                string file = Path.Combine(dir, "USharpShared", "settings.xml");
+                for (int i = 0; i < 300 && !(File.Exists(file) && File.ReadAllText(file).Contains(">" + host + "<")); i++)
+                    launcher.WaitForExit(200);
+                launcher.Kill();
+            }
         }
 
         [Fact]

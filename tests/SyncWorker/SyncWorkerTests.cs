@@ -35,7 +35,7 @@ namespace Tests.SyncWorker
 
             // The cloud host comes from the settings of the user that runs SyncWorker.
             string dir = Path.Combine(Path.GetTempPath(), "syncworker-" + Guid.NewGuid().ToString("N"));
-            new global::USharpShared.SettingsManager.AppSettingsManager(Path.Combine(dir, "USharpShared", "settings.xml")).SetAppSetting("urmetCloud", mCloud.Host);
+            IITLauncher.IITLauncherTests.StartOnline(mCloud.Host, dir);
             string launched = Path.Combine(dir, "launched");
             string packed = SyncWorkerInterchange.Pack(new SyncWorkerParams()
             {

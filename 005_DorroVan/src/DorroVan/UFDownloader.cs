@@ -250,12 +250,12 @@ namespace SelroVia
         }
 
         /// <summary>
-        /// An unknown region takes region 0. The shared setting "urmetCloud" (host[:port]) replaces
-        /// the hosts, as it does for the other programs of the suite.
+        /// An unknown region takes region 0. The shared setting "belbedexCloud" (host[:port], the cloud
+        /// host IITLauncher stores from its update manifest) replaces the hosts.
         /// </summary>
         private static string BaseUrl(string region, string api)
         {
-            string host = SharedGlobal.SettingsManager.GetAppSetting<string>("urmetCloud");
+            string host = SharedGlobal.SettingsManager.GetAppSetting<string>("belbedexCloud");
             if (host == "")
             {
                 string[] hosts = CloudHosts(Utils.GetCurrentRuntimeDataLevel());

@@ -123,9 +123,9 @@ namespace SyncWorker
             {
 
                 // The base host must be set before any login or share call, because those calls
-                // use it. A "urmetCloud" setting (host[:port]) replaces the hosts of the environment,
-                // as BrinoRex's urmetCloud= argument does.
-                string cloudHost = SharedGlobal.SettingsManager.GetAppSetting<string>("urmetCloud");
+                // use it. The "belbedexCloud" setting (host[:port], stored by IITLauncher from its update
+                // manifest) replaces the hosts of the environment, as BrinoRex's urmetCloud= argument does.
+                string cloudHost = SharedGlobal.SettingsManager.GetAppSetting<string>("belbedexCloud");
                 BelbedexHttpClient.setBelbedexHttpClientBase(cloudHost != "" ? new string[] { cloudHost } : allClouds[mCloudIndex], mCloudRegion, "");
 
                 HttpStatusCode result = BelbedexCloudAuth.UserLogin(mUsername, mPassword).GetAwaiter().GetResult();
