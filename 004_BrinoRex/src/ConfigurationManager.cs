@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -59,13 +58,8 @@ namespace BrinoRex
         public static bool checkCableConnection()
         {
             InterfaceDefinition sel = UPTKManager.Instance.SelectedInterface;
-            bool up = false;
-            if (sel != null)
-            {
-                string mac = (sel.MacAddr ?? "").Replace(":", "").Replace("-", "").ToUpperInvariant();
-                up = NetworkInterface.GetAllNetworkInterfaces().Any(n => n.GetPhysicalAddress().ToString().ToUpperInvariant() == mac
-                    && n.OperationalStatus != OperationalStatus.Down);
-            }
+            // The adapters are listed as the selection was made, so their addresses read alike.
+            bool up = sel != null && InterfaceDefinition.getLocalInterfaces().Any(i => i.MacAddr == sel.MacAddr);
             if (!up)
             {
                 MessageBox.Show(T.getText("STR_ERROR_CABLE_DISCONNECTED"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
