@@ -85,6 +85,7 @@ namespace BrinoRex
             if (cm == null || Project.Instance == null)
                 return;
             cm.SiteName = getSiteName();
+            Project.Instance.getProjectSettigs().siteName = cm.SiteName;
             cm.getNorviDorUidFromSmartConfigLib();
             if (cm.NorviDorUID != "" && NorviDorUIDAvailable != null)
                 NorviDorUIDAvailable(cm, EventArgs.Empty);
