@@ -205,7 +205,14 @@ namespace BrinoRex
                 return "";
             FendaTia.JSONElements.JSONChannel channel = new FendaTia.JSONElements.JSONChannel(1, getSiteName(), "", "1") { channel_id = share.GetSiteID() + "_1" };
             // Off the UI thread: the call's continuations must not wait for the caller's loop.
-            System.Threading.Tasks.Task.Run(() => BelbedexCloudChannel.GetSharingToken(channel)).GetAwaiter().GetResult();
+            try
+            {
+                System.Threading.Tasks.Task.Run(() => BelbedexCloudChannel.GetSharingToken(channel)).GetAwaiter().GetResult();
+            }
+            catch (Exception)
+            {
+                return "";
+            }
             return channel.sharing_token ?? "";
         }
 
