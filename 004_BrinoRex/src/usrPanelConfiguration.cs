@@ -713,6 +713,7 @@ namespace BrinoRex
             _fsWatcher.Path = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath());
             _fsWatcher.Filter = Path.GetFileName(Project.Instance.getUserConfigurationPath());
             _fsWatcher.EnableRaisingEvents = true;
+            _importOk = true;
             int retVal = _model.startConfiguratorProcessForImportFromFile(Project.Instance.getUserConfigurationPath(), false);
             if (retVal == -1)
             {
@@ -722,6 +723,11 @@ namespace BrinoRex
             if (retVal == -2)
             {
                 MessageBox.Show(this, T.getText("STR_NO_CONFIGURATOR"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            // As after an import from file, a successful Edit leaves no backup to restore.
+            else if (retVal == 0 && _importOk)
+            {
+                Project.Instance.deleteConfigurationBackup();
             }
         }
 

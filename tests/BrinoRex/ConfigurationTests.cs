@@ -125,6 +125,7 @@ namespace Tests.BrinoRex
                 long edited = Project.Instance.getProjectSettigs().configTimestamp;
                 Assert.True(edited > before);
                 Assert.False(mModel.IsConfigurationAlignedToSystem());
+                Assert.False(Project.Instance.isConfigurationBackupAvailable());
                 // The PC's network settings are shown against the configuration's.
                 Assert.Contains(USharpShared.T.getText("STR_NETWORK_SETTINGS_MISMATCH", UPTKManager.Instance.SelectedInterface.MacAddr), withUser("", mMain.showNetworkSettingsChangedWarningIfNeeded));
                 // Import from file: once the configurator is done the project holds the file, the
