@@ -1118,6 +1118,8 @@ namespace BrinoRex
                 btnImportFromSystem.Location = pt;
                 label13.Location = pt2;
                 btnImportFromFile.Location = pt3;
+                // The file name ends 14 px left of the Edit button, which it would cover.
+                lblFilePath.Width = btnEdit.Location.X - 14 - lblFilePath.Location.X;
 
                 // Configuration status.
                 pt = lblConfiguration.Location;
