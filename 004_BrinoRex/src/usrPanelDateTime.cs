@@ -26,6 +26,13 @@ namespace BrinoRex
                 _model.DateReceived += _model_DateReceived;
                 _model.ChangedStatus += _model_ChangedStatus;
                 _model.OperationProgress += _model_OperationProgress;
+                // A panel shown before the configuration is ready (the date warning shows it) is
+                // enabled when it gets ready.
+                Models.Instance.ModelConfiguration.ChangedConfigurationData += (s, e) =>
+                {
+                    if (IsHandleCreated)
+                        BeginInvoke((MethodInvoker)delegate () { usrPanelDateTime_VisibleChanged(this, e); });
+                };
             }
         }
 

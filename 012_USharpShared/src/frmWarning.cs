@@ -21,6 +21,7 @@ namespace USharpShared
             label.TextAlign = ContentAlignment.MiddleCenter;
             ok.Text = T.getText("STR_OK");
             ok.DialogResult = DialogResult.OK;
+            ok.Click += (s, e) => Close();
             ok.Dock = DockStyle.Bottom;
             Controls.Add(label);
             Controls.Add(ok);
@@ -39,10 +40,10 @@ namespace USharpShared
             return mOpen > 0;
         }
 
-        protected override void OnShown(EventArgs e)
+        protected override void OnLoad(EventArgs e)
         {
             mOpen++;
-            base.OnShown(e);
+            base.OnLoad(e);
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

@@ -60,19 +60,17 @@ namespace Tests.BrinoRex
                 // The silent read the diagnostics start makes.
                 Assert.True(mModel.startRxDateTime(true));
                 Assert.True(MainWindowFixture.PumpUntil(() => warnings > 0 && shown(main) == "STR_DATE_TIME", 15));
-                // The read the warning asks for comes back aligned: no second warning.
+                // The read the warning asks for comes back aligned; the user closes it: no second warning.
+                MainWindowFixture.PumpUntil(() => false, 2);
+                Application.OpenForms.OfType<frmWarning>().Single().Close();
                 MainWindowFixture.PumpUntil(() => false, 2);
             }, onForm: f =>
             {
-                if (!(f is frmWarning))
+                // The user sets the date on the Date/Time panel, the warning open.
+                if (!(f is frmWarning) || shown(main) != "STR_DATE_TIME")
                     return false;
                 warnings++;
-                // The user sets the site's date from the PC, then closes the warning.
-                f.BeginInvoke((MethodInvoker)(() =>
-                {
-                    mModel.sendSetDateCommand();
-                    f.Close();
-                }));
+                f.BeginInvoke((MethodInvoker)(() => mModel.sendSetDateCommand()));
                 return true;
             });
             Assert.Equal(1, warnings);
