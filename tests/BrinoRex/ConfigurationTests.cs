@@ -181,7 +181,7 @@ namespace Tests.BrinoRex
                 ListView list = wizard.Controls.OfType<ListView>().Single();
                 // One configuration on the site, offered and selected.
                 Assert.Single(list.Items);
-                Button next = (Button)typeof(frmImportConfigurationFromSystemWizard).GetField("btnNext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard);
+                Button next = MainWindowFixture.Field<Button>(wizard, "btnNext");
                 next.PerformClick();
                 // No password given: the project's installer password is kept; Import.
                 next.PerformClick();
@@ -208,8 +208,7 @@ namespace Tests.BrinoRex
             Assert.Equal(4, lists.Count);
             DiagnosticModel d = Models.Instance.ModelDiagnostic;
             int[] expected = { d.ListDevicesInConfiguration.Count, d.ListDevicesNotInConfiguration.Count, d.ListDevicesOlderConfiguration.Count, d.ListDevicesNewerConfiguration.Count };
-            FieldInfo olv = typeof(frmDeviceDescriptorsList).GetField("olvDescriptors", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.Equal(expected.OrderBy(n => n), lists.Select(l => ((ObjectListView)olv.GetValue(l)).Items.Count).OrderBy(n => n));
+            Assert.Equal(expected.OrderBy(n => n), lists.Select(l => MainWindowFixture.Field<ObjectListView>(l, "olvDescriptors").Items.Count).OrderBy(n => n));
             foreach (Form f in lists)
                 f.Close();
         }
