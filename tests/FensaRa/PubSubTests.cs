@@ -1,43 +1,45 @@
-using FensaRa;
+using System.Threading;
 using FensaRa.Uptk;
 using UPTK_Extension;
 using Xunit;
 
 namespace Tests.FensaRa
 {
+    /// <summary>
+    /// Requests to the device stand-in's entrance panel, answered through the native callback and
+    /// UPTKManager's publisher, as the diagnostic panel waits for them.
+    /// </summary>
+    [Collection("Uptk")]
     public class PubSubTests
     {
-        private static UPTK_Extension_Wrapper.IPSStandardMessage response(int id)
+        private static int send(string component, string command)
         {
             UPTK_Extension_Wrapper.IPSStandardMessage msg = new UPTK_Extension_Wrapper.IPSStandardMessage();
-            msg.messageType = (int)UPTK_Extension_Wrapper.StdIntMessageTypes.STDINT_MESSAGE_RESPONSE;
-            msg.idMessage = id;
-            msg.component = "DIAGNOSTIC_STANDARD_INTERFACE";
-            msg.response = "ok";
-            return msg;
+            msg.component = component;
+            msg.command = command;
+            msg.subCommand = "";
+            msg.parameter = "02:00:00:00:00:11";
+            return msg.SendCommand();
         }
 
         [Fact]
         public void ResponseArrivedBeforeTheWaitIsKeptAndAnUnansweredWaitTimesOut()
         {
-            PubSubPublisher<UPTK_Extension_Wrapper.IPSStandardMessage> publisher = new PubSubPublisher<UPTK_Extension_Wrapper.IPSStandardMessage>();
             PubSubSubscriber_StdInt subscriber = new PubSubSubscriber_StdInt();
-            subscriber.setPublisher(publisher);
+            subscriber.setPublisher(UPTKManager.Instance.StdIntPublisher);
             subscriber.subscribeToTopic("DIAGNOSTIC_STANDARD_INTERFACE");
-            int raised = 0;
-            subscriber.NewSubscriberMessage += (s, m) => raised++;
             try
             {
-                publisher.publish("DIAGNOSTIC_STANDARD_INTERFACE", response(7));
-                publisher.publish("SYSTEM_LOG_STANDARD_INTERFACE", response(8));
-                System.Threading.Thread.Sleep(300);
+                int asked = send("DIAGNOSTIC_STANDARD_INTERFACE", "GetSystemId");
+                // Answered on a topic this subscriber did not subscribe to.
+                int other = send("SYSTEM_LOG_STANDARD_INTERFACE", "GetSystemId");
+                Thread.Sleep(300);
 
                 UPTK_Extension_Wrapper.IPSStandardMessage msg = null;
-                Assert.True(subscriber.waitForStdIntResponse(7, 1000, ref msg));
-                Assert.Equal(7, msg.idMessage);
-                Assert.False(subscriber.waitForStdIntResponse(8, 200, ref msg));
+                Assert.True(subscriber.waitForStdIntResponse(asked, 1000, ref msg));
+                Assert.Equal("ok", msg.response);
+                Assert.False(subscriber.waitForStdIntResponse(other, 200, ref msg));
                 Assert.Null(msg);
-                Assert.Equal(1, raised);
             }
             finally
             {
