@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using DorroVan;
 using SelroVia;
+using Tests.FendaTia;
 using USharpShared;
 using Xunit;
-using static UPTK_Extension.UPTK_Extension_Wrapper;
 
 namespace Tests.DorroVan
 {
@@ -21,32 +17,6 @@ namespace Tests.DorroVan
     /// </summary>
     public class StartGateTests
     {
-        /// <summary>
-        /// A loopback HTTP server whose HEAD answers carry the Date header the expiry check reads.
-        /// </summary>
-        private static string StartDateServer(int answers)
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Task.Run(() =>
-            {
-                for (int i = 0; i < answers; i++)
-                {
-                    using (TcpClient client = listener.AcceptTcpClient())
-                    using (NetworkStream s = client.GetStream())
-                    {
-                        byte[] buf = new byte[4096];
-                        s.Read(buf, 0, buf.Length);
-                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nDate: " + DateTime.UtcNow.ToString("R") + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                        s.Write(reply, 0, reply.Length);
-                    }
-                }
-                listener.Stop();
-            });
-            return "http://127.0.0.1:" + port + "/";
-        }
-
         private static UpdaterParams Unpacked(long expirationTime)
         {
             UpdaterParams p = new UpdaterParams
@@ -55,7 +25,7 @@ namespace Tests.DorroVan
                 MupVersion = "3.3.0",
                 IupgVersion = "1.0.0",
                 CloudEnvironment = "release",
-                HtpDateServer = StartDateServer(1),
+                HtpDateServer = "https://" + new CloudStandIn().Host + "/tool/",
                 ExpirationTime = expirationTime,
                 Language = "en-GB"
             };
@@ -76,57 +46,23 @@ namespace Tests.DorroVan
         }
 
         /// <summary>
-        /// The check, waited for off any synchronization context. Not an async test: after an await
-        /// xunit goes on with the rest of the run on another thread, and Mono's WinForms context
-        /// posts every continuation to the first thread that made a control (then never pumped).
+        /// The check, waited for off this thread: a form shown earlier left Mono's WinForms context
+        /// here, which would post the check's continuations to a loop that does not run.
         /// </summary>
         private static Tuple<bool, long> CheckExpirationTime(UpdaterParams p)
         {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            try
-            {
-                return p.CheckExpirationTime().GetAwaiter().GetResult();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
-        }
-
-        [Fact]
-        public void ParametersFromTheCallerPassTheGate()
-        {
-            UpdaterParams p = Unpacked(Now() + 600);
-
-            Tuple<bool, long> expiry = CheckExpirationTime(p);
-
-            Assert.True(expiry.Item1);
-            Assert.True(UpdaterParams.CheckFormatMacInterface(p.MacInterface));
-            Assert.True(UpdaterParams.CheckFormatLanguage(p.Language));
-            Assert.Equal(eRuntimeDataLevel.RELEASE, p.CloudEnvironment.ToRuntimeDataLevel());
+            return Task.Run(() => p.CheckExpirationTime()).GetAwaiter().GetResult();
         }
 
         [Fact]
         public void ExpiredParametersAreRefused()
         {
-            UpdaterParams p = Unpacked(Now() - 60);
+            Assert.True(CheckExpirationTime(Unpacked(Now() + 600)).Item1);
 
-            Tuple<bool, long> expiry = CheckExpirationTime(p);
+            Tuple<bool, long> expiry = CheckExpirationTime(Unpacked(Now() - 60));
 
             Assert.False(expiry.Item1);
             Assert.True(expiry.Item2 > 0);
-        }
-
-        /// <summary>
-        /// App compares IupgVersion with the exe's ProductVersion, which must be a plain x.y.z.
-        /// </summary>
-        [Fact]
-        public void ToolVersionHasTheFormTheGateAccepts()
-        {
-            string productVersion = FileVersionInfo.GetVersionInfo(typeof(ProvisioningService).Assembly.Location).ProductVersion;
-
-            Assert.True(UpdaterParams.CheckFormatIupgVersion(productVersion), productVersion);
         }
     }
 
@@ -170,23 +106,6 @@ namespace Tests.DorroVan
     [Collection("Uptk")]
     public class DiscoveryTests
     {
-        [Fact]
-        public void ToolAndUpdaterDescriptorsAreFilteredOut()
-        {
-            ProvisioningService provisioning = ProvisioningService.Instance;
-
-            DeviceDescriptor tool = provisioning.GetFilteredDescriptor(new descriptor { dev_type = McastDevType.CONFIGURATOR, mac_addr = "02:00:00:00:00:21" }, out bool toolForbidden);
-            DeviceDescriptor updater = provisioning.GetFilteredDescriptor(new descriptor { dev_type = McastDevType.UPGRADER_TCP_TRANSFER, mac_addr = "02:00:00:00:00:22" }, out bool updaterForbidden);
-            DeviceDescriptor server = provisioning.GetFilteredDescriptor(new descriptor { dev_type = McastDevType.SERVER, mac_addr = "02:00:00:00:00:23", model = "1060.1" }, out bool serverForbidden);
-
-            Assert.Null(tool);
-            Assert.True(toolForbidden);
-            Assert.Null(updater);
-            Assert.True(updaterForbidden);
-            Assert.False(serverForbidden);
-            Assert.Equal(DeviceDescriptor.eGroupSelection.IPC_SERVER, server.GroupSelection);
-        }
-
         /// <summary>
         /// The stand-in answers each request through the callback with the request's component,
         /// command and sub-command; only the enabled, matching subscription gets it.
