@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -65,17 +66,21 @@ namespace Tests.IITLauncher
         }
 
         /// <summary>
-        /// Closes every box the test opened besides the dialog under test as soon as it shows, and the
-        /// dialog itself after a minute (it then ends with Cancel instead of hanging the run).
+        /// Closes every box the test opened besides the dialog under test as soon as it shows (its title
+        /// added to boxes), and the dialog itself after a minute (it then ends with Cancel instead of
+        /// hanging the run).
         /// </summary>
-        private Timer closeBoxes(Form dialog)
+        private Timer closeBoxes(Form dialog, List<string> boxes = null)
         {
             DateTime end = DateTime.Now.AddMinutes(1);
             Timer close = new Timer { Interval = 500 };
             close.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != dialog && !mOpenBefore.Contains(f)).ToList())
+                {
+                    boxes?.Add(f.Text);
                     f.Close();
+                }
                 if (DateTime.Now > end)
                     dialog.Close();
             };
@@ -142,6 +147,7 @@ namespace Tests.IITLauncher
             Assert.Equal("3.5.0-12", p.MupVersion);
             Assert.True(UpdaterParams.CheckFormatMupVersion(p.MupVersion));
             Assert.True(UpdaterParams.CheckFormatMacInterface(p.MacInterface));
+            Assert.True(UpdaterParams.CheckFormatLanguage(p.Language));
             Assert.Equal(1000 + UpdaterInterchange.VALIDITY_TIMEOUT_SECS, p.ExpirationTime);
             Assert.Equal(Application.ExecutablePath, p.RelaunchCommand);
         }
@@ -172,13 +178,15 @@ namespace Tests.IITLauncher
             string zip = Path.GetTempFileName();
             File.WriteAllText(zip, "not a zip");
             string dest = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
+            List<string> boxes = new List<string>();
 
             using (FormUpdateComponent form = new FormUpdateComponent("NorviDor Installer Tools", "3.4.0", new Uri(zip).AbsoluteUri, dest))
-            // The error box is closed as soon as it shows.
-            using (closeBoxes(form))
+            using (closeBoxes(form, boxes))
             {
-                Assert.NotEqual(DialogResult.OK, form.ShowDialog());
+                Assert.Equal(DialogResult.Cancel, form.ShowDialog());
             }
+            Assert.Equal(new[] { T.getText("STR_PROBLEM_DETECTED") }, boxes);
+            Assert.False(Directory.Exists(dest) && Directory.EnumerateFileSystemEntries(dest).Any());
         }
     }
 }
