@@ -27,21 +27,6 @@ namespace Tests.DorroVan
     /// </summary>
     public class EngineTests : IDisposable
     {
-        private const string Mac = "02:00:00:00:00:11";
-
-        private readonly DeviceDescriptor m_device;
-
-        public EngineTests()
-        {
-            m_device = new DeviceDescriptor(new descriptor { mac_addr = Mac, ip_addr = "127.0.0.11", model = "1060.1", version = "1.0.0" });
-            m_device.Checked = true;
-            FWUpdateManager.Instance.DeviceList = new List<DeviceDescriptor> { m_device };
-            FWUpdateManager.Instance.SetLocalMupInfo(new List<FtpInformation>
-            {
-                new FtpInformation { DestinationModel = "1060.1", FileVersion = "1.2.0", Tested = true, FileName = "fw.bin" }
-            });
-        }
-
         public void Dispose()
         {
             FWUpdateManager.Instance.Dispose();
