@@ -31,6 +31,9 @@ namespace Tests.BrinoRex
     public class ConfigurationTests : IClassFixture<SiteRestore>
     {
         private static List<string> sStartDialogs;
+        // The PC's key timestamp and configuration receiver once connected (the Apply of a test renews the keys).
+        private static long sKeysTs;
+        private static bool sReceiverOn;
         private readonly frmMain mMain = frmMain.instance ?? new MainWindowFixture().Main;
         private readonly usrPanelConfiguration mPanel = MainWindowFixture.Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration");
         private readonly ConfigurationModel mModel = Models.Instance.ModelConfiguration;
@@ -56,6 +59,8 @@ namespace Tests.BrinoRex
                 mMain.startOnline();
                 MainWindowFixture.PumpUntil(() => mModel.isReady && Project.Instance.getProjectSettigs().configAvailable, 90);
             }, "wrong");
+            sKeysTs = UPTKManager.Instance.GetLocalKeyTimestamp();
+            sReceiverOn = UPTKManager.Instance.IsConfigReceiverCapabilityOn();
         }
 
         /// <summary>Runs action while the user answers: password boxes get password, the first first (see MainWindowFixture.AsUser).</summary>
@@ -79,6 +84,9 @@ namespace Tests.BrinoRex
         {
             Assert.Equal(2, sStartDialogs.Count(d => d == T_("STR_ADMINISTRATOR_PASSWORD")));
             Assert.True(mModel.isReady);
+            // The site's keys are this PC's, and its configuration receiver is off again.
+            Assert.Equal(1695000000L, sKeysTs);
+            Assert.False(sReceiverOn);
             // The configuration and system id of the site's devices are the project's now.
             Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
             Assert.True(Project.Instance.getProjectSettigs().configAvailable);
