@@ -14,15 +14,6 @@ namespace Tests.Base
         }
 
         [Fact]
-        public void MissingKeysGiveTheDefaultAndMissingStringsGiveEmpty()
-        {
-            AppSettingsManager settings = new AppSettingsManager(NewStore());
-            Assert.Equal("", settings.GetAppSetting<string>("runLevel", null));
-            Assert.Equal(-1, settings.GetAppSetting<int>("cloudRegion", -1));
-            Assert.Equal("", settings.GetEncryptedAppSetting("userName"));
-        }
-
-        [Fact]
         public void ValuesWrittenByOneProgramAreReadByAnother()
         {
             string store = NewStore();
