@@ -24,8 +24,6 @@ namespace Tests.FendaTia
   {""email"": ""fresh@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
   {""email"": ""gdpr@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
   {""email"": ""profile@localhost"", ""password"": ""secret-1"", ""language"": ""en"", ""city"": ""Torino""},
-  {""email"": ""eula@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
-  {""email"": ""blob@localhost"", ""password"": ""secret-1"", ""language"": ""en""},
   {""email"": ""inactive@localhost"", ""password"": ""secret-1"", ""active"": false},
   {""email"": ""complete@test.localhost"", ""password"": ""secret-1"", ""name"": ""Co"", ""surname"": ""Mplete"", " + COMPLETE + @"},
   {""email"": ""history@localhost"", ""password"": ""secret-1"", ""prof_category"": ""installer"", ""language"": ""en""},
