@@ -89,11 +89,12 @@ class State:
              "province": "TO", "zip_code": "10100", "address": "", "phone_number": "", "mobile": "", "status": "1"},
         ]
 
-    def add_user(self, data, active):
+    def add_user(self, data, active, seeded=False):
         email = data["email"]
         user = {f: "" for f in PROFILE_FIELDS}
+        # a verified installer comes only from the seed file: registration never sets it
         user.update({k: ("" if v is None else str(v)) for k, v in data.items()
-                     if k in PROFILE_FIELDS and not isinstance(v, (list, dict))})
+                     if k in PROFILE_FIELDS and (seeded or k != "prof_category_validated") and not isinstance(v, (list, dict))})
         user["username"] = email
         user["userid"] = str(self.next_user_id)
         self.next_user_id += 1
@@ -447,7 +448,7 @@ def main():
         with open(args.seed) as f:
             seed = json.load(f)
         for u in seed.get("users", []):
-            state.add_user(u, active=u.get("active", True))
+            state.add_user(u, active=u.get("active", True), seeded=True)
         for email, entries in seed.get("preactivation_history", {}).items():
             state.users[email.lower()]["preactivation_history"] = entries
 
