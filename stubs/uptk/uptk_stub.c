@@ -8,7 +8,11 @@
  * state (capability bits, configuration timestamp and system id, key timestamp, alive flag), the
  * PC's local device (capability bits, keys, loaded configuration), and the standard-interface
  * request/response bus: each request gets a new id and its response comes back through the
- * registered callback on another thread, as the real library does.
+ * registered callback on another thread, as the real library does (one delivery thread for the process).
+ * The PC's key file (SetSecurityDataPath) gets the site's keys once they are handed over (key import,
+ * owner/installer key distribution), in this stand-in's form (keys_write); StartOfflineMode loads them.
+ * The device map (SetUPTKMapsFilePath) gets the descriptors as EnumDevicesOnBuffer gives them, after
+ * discovery and at each change.
  *
  * Configuration files are plain text in this stand-in (the real ones are encrypted):
  *     NORVIDOR_CONFIGURATION
@@ -125,6 +129,7 @@ static int g_local_devtype;                     /* McastDevType the PC provision
 static char g_local_topo[6][16] = { "0", "0", "0", "0", "0", "0" };
 static long g_clock_offset;                     /* site clock minus PC clock, s (env UPTK_STUB_CLOCK_OFFSET) */
 static int g_status_registered;                 /* a client asked for SystemStatusNotify */
+static char g_keys_path[1024], g_maps_path[1024];  /* the PC's key file and device map (SetSecurityDataPath, SetUPTKMapsFilePath) */
 static void notify_status(const char *mac);
 void fup_reset(void);                           /* uptk_update.c */
 const char *fup_command(const char *sub, char **p, int np);
@@ -249,31 +254,79 @@ static int config_write(const char *path, const config_t *c)
 }
 
 /* ---------- asynchronous delivery through the standard-interface callback ---------- */
-typedef struct { int type, id, delay_ms; char *s[6]; } note_t;
-static void *note_thread(void *p)
+/* One thread delivers the notifications in the order of their delivery time (those due at the same time
+ * in the order posted). It ends once nothing has been pending for a while (NOTE_IDLE_MS): a foreign thread
+ * left attached to Mono in native code stops Environment.Exit, which waits for it to reach managed code;
+ * the next notification starts it again. */
+#define NOTE_IDLE_MS 2000
+typedef struct note { int type, id; long long due; char *s[6]; void (*fill)(struct note *); struct note *next; } note_t;
+static pthread_mutex_t g_qlock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t g_qcond;
+static pthread_once_t g_qonce = PTHREAD_ONCE_INIT;
+static note_t *g_queue;                         /* sorted by due */
+static int g_qthread;                           /* the delivery thread runs */
+
+static long long now_ms(void)
 {
-    note_t *n = p;
-    usleep(n->delay_ms * 1000);
-    pthread_mutex_lock(&g_lock);
-    pfnStdIntReceiveData cbs[MAX_CB];
-    memcpy(cbs, g_cbs, sizeof cbs);
-    pthread_mutex_unlock(&g_lock);
-    for (int i = 0; i < MAX_CB; i++)
-        if (cbs[i])
-            cbs[i](n->type, n->id, n->s[0], n->s[1], n->s[2], n->s[3], n->s[4], (int)strlen(n->s[4]), "", n->s[5], "", "");
-    for (int i = 0; i < 6; i++) free(n->s[i]);
-    free(n);
+    struct timespec t;
+    clock_gettime(CLOCK_MONOTONIC, &t);
+    return t.tv_sec * 1000LL + t.tv_nsec / 1000000;
+}
+static void *note_thread(void *unused)
+{
+    for (;;) {
+        long long idle = now_ms() + NOTE_IDLE_MS;
+        pthread_mutex_lock(&g_qlock);
+        while (!g_queue || g_queue->due > now_ms()) {
+            long long until = g_queue ? g_queue->due : idle;
+            struct timespec t = { until / 1000, until % 1000 * 1000000 };
+            if (!g_queue && now_ms() >= idle) { g_qthread = 0; pthread_mutex_unlock(&g_qlock); return NULL; }
+            pthread_cond_timedwait(&g_qcond, &g_qlock, &t);
+        }
+        note_t *n = g_queue;
+        g_queue = n->next;
+        pthread_mutex_unlock(&g_qlock);
+        if (n->fill) n->fill(n);                /* what is computed when the answer is posted */
+        pthread_mutex_lock(&g_lock);
+        pfnStdIntReceiveData cbs[MAX_CB];
+        memcpy(cbs, g_cbs, sizeof cbs);
+        pthread_mutex_unlock(&g_lock);
+        for (int i = 0; i < MAX_CB; i++)
+            if (cbs[i])
+                cbs[i](n->type, n->id, n->s[0], n->s[1], n->s[2], n->s[3], n->s[4], (int)strlen(n->s[4]), "", n->s[5], "", "");
+        for (int i = 0; i < 6; i++) free(n->s[i]);
+        free(n);
+    }
     return NULL;
+}
+static void note_start(void)
+{
+    pthread_condattr_t a;
+    pthread_condattr_init(&a);
+    pthread_condattr_setclock(&a, CLOCK_MONOTONIC);
+    pthread_cond_init(&g_qcond, &a);
+}
+static void post_fill(int type, int id, const char *comp, const char *cmd, const char *sub,
+                      const char *par, const char *data, const char *resp, int delay_ms, void (*fill)(note_t *))
+{
+    note_t *n = calloc(1, sizeof *n), **at;
+    const char *v[6] = { comp, cmd, sub, par, data, resp };
+    n->type = type; n->id = id; n->due = now_ms() + delay_ms; n->fill = fill;
+    for (int i = 0; i < 6; i++) n->s[i] = dup_s(v[i]);
+    pthread_once(&g_qonce, note_start);
+    pthread_mutex_lock(&g_qlock);
+    for (at = &g_queue; *at && (*at)->due <= n->due; at = &(*at)->next) ;
+    n->next = *at;
+    *at = n;
+    pthread_t t;
+    if (!g_qthread && pthread_create(&t, NULL, note_thread, NULL) == 0) { g_qthread = 1; pthread_detach(t); }
+    pthread_cond_signal(&g_qcond);
+    pthread_mutex_unlock(&g_qlock);
 }
 static void post(int type, int id, const char *comp, const char *cmd, const char *sub,
                  const char *par, const char *data, const char *resp, int delay_ms)
 {
-    note_t *n = calloc(1, sizeof *n);
-    const char *v[6] = { comp, cmd, sub, par, data, resp };
-    n->type = type; n->id = id; n->delay_ms = delay_ms;
-    for (int i = 0; i < 6; i++) n->s[i] = dup_s(v[i]);
-    pthread_t t;
-    if (pthread_create(&t, NULL, note_thread, n) == 0) pthread_detach(t);
+    post_fill(type, id, comp, cmd, sub, par, data, resp, delay_ms, NULL);
 }
 
 /* ---------- descriptors ---------- */
@@ -303,23 +356,38 @@ static void append_desc(char **buf, size_t *cap, size_t *len, const char *model,
     *len += (size_t)n;
 }
 
-API int EnumDevicesOnBuffer(const LOCATEDEVICES *loc, char **buffer, const char *localMac)
+static char *site_descriptors(void)             /* called with g_lock held */
 {
     size_t cap = 8192, len = 0;
     char *b = malloc(cap);
-    int count = 0;
     len = (size_t)sprintf(b, "<descriptors>");
-    pthread_mutex_lock(&g_lock);
-    site_init();
-    for (int i = 0; i < NDEV; i++, count++)
+    for (int i = 0; i < NDEV; i++)
         append_desc(&b, &cap, &len, g_devs[i].model, g_devs[i].name, g_devs[i].ip, g_devs[i].mac, g_devs[i].fw,
                     g_devs[i].devType, g_devs[i].caps, g_devs[i].cfg.timestamp, g_devs[i].cfg.systemid,
                     g_devs[i].keysTs, g_devs[i].alive);
-    pthread_mutex_unlock(&g_lock);
     if (len + 16 > cap) b = realloc(b, cap = len + 16);
     strcpy(b + len, "</descriptors>");
-    *buffer = b;
-    return count;
+    return b;
+}
+
+static void maps_write(void)                    /* called with g_lock held: the device map, as EnumDevicesOnBuffer gives it */
+{
+    FILE *f = g_maps_path[0] ? fopen(g_maps_path, "w") : NULL;
+    if (!f) return;
+    char *b = site_descriptors();
+    fputs(b, f);
+    fclose(f);
+    free(b);
+}
+
+API int EnumDevicesOnBuffer(const LOCATEDEVICES *loc, char **buffer, const char *localMac)
+{
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    *buffer = site_descriptors();
+    maps_write();
+    pthread_mutex_unlock(&g_lock);
+    return NDEV;
 }
 
 API int GetLocalDeviceDescriptorOnBuffer(char **buffer, const char *localMac)
@@ -397,6 +465,7 @@ API int StartServerDiscovery(const char *mac)
     site_init();
     server_notice_param(par, sizeof par, 0);
     snprintf(status, sizeof status, "%d", g_server_status);
+    maps_write();
     pthread_mutex_unlock(&g_lock);
     /* the manager subscribes to the topic only after this call returns */
     post(MSG_NOTIFY, 0, "UPTK_HANDLER_STD_INT", "EndOfDiscovery", "", par, status, "", 300);
@@ -418,7 +487,44 @@ API int ConnectToRemoteSystem(const char *localMac, const char *proxyIP, const c
     return 0;
 }
 
-API int StartOfflineMode(const char *keys, const char *uptk, const char *lastMac, const char *online) { return 0; }
+/* The PC's key file, in this stand-in's form:
+ *     UPTK_STUB_KEYS
+ *     owner=<owner key>
+ *     installer=<installer key>
+ *     timestamp=<keys time> */
+static void keys_write(void)                    /* called with g_lock held, once the site's keys are handed over */
+{
+    FILE *f = g_keys_path[0] ? fopen(g_keys_path, "w") : NULL;
+    if (!f) return;
+    fprintf(f, "UPTK_STUB_KEYS\nowner=%s\ninstaller=%s\ntimestamp=%ld\n", g_owner_key, g_installer_key, g_local_keysTs);
+    fclose(f);
+}
+
+API int StartOfflineMode(const char *keys, const char *uptk, const char *lastMac, const char *online)
+{   /* the keys of the key file (-1 when it is missing or holds none): the site answers with them */
+    FILE *f = keys ? fopen(keys, "r") : NULL;
+    char line[512], owner[128] = "", installer[128] = "";
+    long ts = 0;
+    int header = 0;
+    if (!f) return -1;
+    while (fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if (!header) { header = strcmp(line, "UPTK_STUB_KEYS") == 0; if (!header) break; continue; }
+        if (!strncmp(line, "owner=", 6)) snprintf(owner, sizeof owner, "%s", line + 6);
+        else if (!strncmp(line, "installer=", 10)) snprintf(installer, sizeof installer, "%s", line + 10);
+        else if (!strncmp(line, "timestamp=", 10)) ts = atol(line + 10);
+    }
+    fclose(f);
+    if (!header || !owner[0] || ts <= 0) return -1;
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    snprintf(g_owner_key, sizeof g_owner_key, "%s", owner);
+    snprintf(g_installer_key, sizeof g_installer_key, "%s", installer);
+    g_local_keysTs = ts;
+    snprintf(g_keys_path, sizeof g_keys_path, "%s", keys);
+    pthread_mutex_unlock(&g_lock);
+    return 0;
+}
 
 API int StartProvisioning(const char *path, const char *ip, const char *mac, const char *name,
                           const char *descr, const char *ver, int devType)
@@ -430,8 +536,18 @@ API int StartProvisioning(const char *path, const char *ip, const char *mac, con
     pthread_mutex_unlock(&g_lock);
     return 0;
 }
-API void SetUPTKMapsFilePath(const char *path, const char *mac) {}
-API void SetSecurityDataPath(const char *path, const char *mac, const char *prev) {}
+API void SetUPTKMapsFilePath(const char *path, const char *mac)
+{
+    pthread_mutex_lock(&g_lock);
+    snprintf(g_maps_path, sizeof g_maps_path, "%s", path ? path : "");
+    pthread_mutex_unlock(&g_lock);
+}
+API void SetSecurityDataPath(const char *path, const char *mac, const char *prev)
+{
+    pthread_mutex_lock(&g_lock);
+    snprintf(g_keys_path, sizeof g_keys_path, "%s", path ? path : "");
+    pthread_mutex_unlock(&g_lock);
+}
 API int SetConfDataPathAndInterface(const char *path, const char *mac) { return 0; }
 API void EraseDevicesMaps(const char *mac) {}
 API u8 RequestUPTKMapsToServer(const char *mac)
@@ -569,7 +685,7 @@ API int GetRemoteKeys(const char *lm, const char *ip, const char *mac, int tmo, 
     site_init();
     device_t *d = find_dev(mac, ip);
     int r = !d || !d->alive || strcmp(pwd ? pwd : "", g_owner_key) ? -1 : d->keysTs <= 0 ? -3 : 0;
-    if (r == 0) g_local_keysTs = d->keysTs;
+    if (r == 0) { g_local_keysTs = d->keysTs; keys_write(); }
     pthread_mutex_unlock(&g_lock);
     return r;
 }
@@ -579,6 +695,7 @@ static void distribute_keys(void)               /* called with g_lock held */
     long now = (long)time(NULL);
     g_local_keysTs = now;
     for (int i = 0; i < NDEV; i++) if (g_devs[i].alive) g_devs[i].keysTs = now;
+    keys_write();
 }
 static int is_owner(const char *key) { return !strcmp(key ? key : "", g_owner_key); }   /* called with g_lock held */
 static void set_key(char *dst, const char *key) { snprintf(dst, sizeof g_owner_key, "%s", key ? key : ""); }
@@ -679,7 +796,8 @@ static int split_params(char *s, char **p, int max)
 }
 
 static void h_set_topologic_code(const char *sub, char **p, int np, reply_t *r)
-{   /* mac|site|block|stair|floor|apt|device */
+{   /* LOCAL_DESCRIPTOR_TOPOLOGIC_CODE: mac|site|block|stair|floor|apt|device */
+    if (strcmp(sub, "LOCAL_DESCRIPTOR_TOPOLOGIC_CODE")) { r->response = "ko"; return; }
     pthread_mutex_lock(&g_lock);
     for (int i = 1; i < np && i < 7; i++) snprintf(g_local_topo[i - 1], sizeof g_local_topo[0], "%s", p[i]);
     pthread_mutex_unlock(&g_lock);
@@ -748,6 +866,7 @@ static void notify_status(const char *mac)      /* called with g_lock held: the 
 {
     for (int i = 0; i < NDEV; i++)
         if (!mac || strcasecmp(g_devs[i].mac, mac) == 0) notify_descriptor(&g_devs[i]);
+    maps_write();
     if (!g_status_registered) return;
     char *x = status_xml(mac);
     post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "SystemStatusNotify", "", "", x, "ok", 200);
@@ -850,6 +969,21 @@ static void h_get_date_time(const char *sub, char **p, int np, reply_t *r)
     if (d) post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "DateTimeNotify", "", "", x, "ok", 300);
 }
 
+static void date_received(note_t *n)
+{   /* DATERECEIVED "utc|zone|epoch|local": the site's time when the answer is posted */
+    char par[128], u[32], l[32];
+    pthread_mutex_lock(&g_lock);
+    time_t t = (time_t)((long)time(NULL) + g_clock_offset);
+    pthread_mutex_unlock(&g_lock);
+    struct tm gm, lt;
+    gmtime_r(&t, &gm); localtime_r(&t, &lt);
+    strftime(u, sizeof u, "%Y-%m-%d %H:%M:%S", &gm);
+    strftime(l, sizeof l, "%Y-%m-%d %H:%M:%S", &lt);
+    snprintf(par, sizeof par, "%s|%ld|%ld|%s", u, (long)lt.tm_gmtoff, (long)t, l);
+    free(n->s[3]);
+    n->s[3] = strdup(par);
+}
+
 static void h_date_time_set(const char *sub, char **p, int np, reply_t *r)
 {   /* AUTOMATIC_DATE_APPLY: the site sends its time (DATERECEIVED "utc|zone|epoch|local");
      * SUBCMD_SET_DATE: the devices take the PC's time, if the PC is the time source (capability 56) */
@@ -857,18 +991,9 @@ static void h_date_time_set(const char *sub, char **p, int np, reply_t *r)
         pthread_mutex_lock(&g_lock);
         if (cap_get(g_local_caps, CAP_DATETIMESYNC_SOURCE)) g_clock_offset = 0; else r->response = "RESPONSE_ERROR";
         pthread_mutex_unlock(&g_lock);
-    } else if (!strcmp(sub, "AUTOMATIC_DATE_APPLY")) {
-        char par[128], u[32], l[32];
-        pthread_mutex_lock(&g_lock);
-        time_t t = (time_t)((long)time(NULL) + g_clock_offset);
-        pthread_mutex_unlock(&g_lock);
-        struct tm gm, lt;
-        gmtime_r(&t, &gm); localtime_r(&t, &lt);
-        strftime(u, sizeof u, "%Y-%m-%d %H:%M:%S", &gm);
-        strftime(l, sizeof l, "%Y-%m-%d %H:%M:%S", &lt);
-        snprintf(par, sizeof par, "%s|%ld|%ld|%s", u, (long)lt.tm_gmtoff, (long)t, l);
-        post(MSG_NOTIFY, 0, "DATETIME_SYNC_STANDARD_INTERFACE", "DATERECEIVED", "", par, "", "RESPONSE_OK", 500);
-    } else r->response = "RESPONSE_ERROR";
+    } else if (!strcmp(sub, "AUTOMATIC_DATE_APPLY"))
+        post_fill(MSG_NOTIFY, 0, "DATETIME_SYNC_STANDARD_INTERFACE", "DATERECEIVED", "", "", "", "RESPONSE_OK", 500, date_received);
+    else r->response = "RESPONSE_ERROR";
 }
 
 static void h_decrypt_config_file(const char *sub, char **p, int np, reply_t *r)

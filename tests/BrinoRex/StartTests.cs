@@ -171,7 +171,7 @@ namespace Tests.BrinoRex
     }
 
     [Collection("Uptk")]
-    public class StartTests : IClassFixture<MainWindowFixture>
+    public class StartTests : IClassFixture<MainWindowFixture>, IClassFixture<SiteRestore>
     {
         private readonly MainWindowFixture mFixture;
 
@@ -181,42 +181,35 @@ namespace Tests.BrinoRex
         }
 
         [Fact]
-        public void OnlineStartDiscoversTheSiteAndEndsConnected()
+        public void OnlineStartFillsTheProjectAnOfflineStartOpens()
         {
             // The installer logs in first: the start's installer check asks the cloud.
             MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
             frmMain main = mFixture.Main;
             main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
-
-            main.startOnline();
-            bool connected = MainWindowFixture.PumpUntil(() => Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED, 60);
-            // The key acquisition that follows asks the administrator password: not in this test.
-            Models.Instance.ModelConfiguration.abortStartup();
-
-            Assert.True(connected);
-            Assert.False(Models.Instance.ModelApplication.isOfflineMode);
-            Assert.Equal(3, UPTKManager.Instance.DescriptorListCount);
-            Assert.True(UPTKManager.Instance.SelectedInterface.IsConnected);
-        }
-
-        [Fact]
-        public void OfflineStartNeedsTheProjectConfiguration()
-        {
-            frmMain main = mFixture.Main;
-            Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
-            main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", Name = "lo" });
-
             // A new project has no configuration: offline refuses.
             Assert.False(main.startOffline());
 
-            File.WriteAllText(Project.Instance.getOnlineKeysPath(), "keys");
-            Project.Instance.onNewConfigurationCreated("inst", 1700000000, 1690000000);
-            Assert.True(main.startOffline());
-
+            // Online, with the administrator password the key acquisition asks: the site's keys and configuration fill the
+            // project, saved once the program has locked the site.
+            MainWindowFixture.AsUser(() =>
+            {
+                main.startOnline();
+                MainWindowFixture.PumpUntil(() => Project.Instance.getProjectSettigs().configAvailable && !Project.Instance.hasPendingChanges, 90);
+            });
+            Assert.Equal(ApplicationModel._States.STATE_CONNECTED, Models.Instance.ModelApplication.State);
+            Assert.Equal(3, UPTKManager.Instance.DescriptorListCount);
+            string project = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath());
+            // A new start on it, offline, with the keys UPTK wrote online.
+            UPTKManager.Instance.UPTKShutDown();
+            Assert.True(main.openProject(project, false, false) && main.startOffline());
             Assert.True(Models.Instance.ModelApplication.isOfflineMode);
             Assert.Equal(ConfigurationModel._States.STATE_LOADED, Models.Instance.ModelConfiguration.State);
-            // The online keys are copied as the offline key file.
-            Assert.True(File.Exists(Project.Instance.getOfflineKeysPath()));
+            // Without its key files the project is refused.
+            File.Delete(Project.Instance.getOnlineKeysPath());
+            File.Delete(Project.Instance.getOfflineKeysPath());
+            Assert.True(main.openProject(project, false, false));
+            Assert.False(main.startOffline());
         }
     }
 }
