@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using BrinoRex;
@@ -147,7 +148,8 @@ namespace Tests.BrinoRex
                 MainWindowFixture.AsUser(() =>
                 {
                     Assert.True(model.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
-                    MainWindowFixture.PumpUntil(() => dialogs.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE")), 60);
+                    // Until the box that tells it is closed (it is shown from the distribution's thread).
+                    MainWindowFixture.PumpUntil(() => dialogs.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE")) && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), 60);
                 }, "", seen: dialogs);
             }, "PASSWORD", "admin", "AVATAR_NODES", "00:11:22:33:44:01", "AVATAR_TEST_MODE", "1");
             mPanel.refreshUI();
