@@ -91,9 +91,12 @@ namespace Tests.BrinoRex
         [Fact]
         public void TheLoginFormLogsInReadsTheProjectListAndThePanelShowsTheSiteOwnedByTheUser()
         {
+            System.Threading.SynchronizationContext window = System.Threading.SynchronizationContext.Current;
             mCloud.Connect(MainWindowFixture.INSTALLER);
             pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
             mCloud.Connect();
+            // The window's context back for the start (Connect took it off this thread).
+            System.Threading.SynchronizationContext.SetSynchronizationContext(window);
             List<string> messages = new List<string>();
             MainWindowFixture.Connect(messages);
             refresh();

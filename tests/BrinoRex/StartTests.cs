@@ -200,11 +200,11 @@ namespace Tests.BrinoRex
             }, first: "wrong");
         }
 
-        /// <summary>Connected to the site with its project, its configuration the devices' (Connect when not).</summary>
+        /// <summary>Connected to the site with its project, its configuration the devices' and the site locked by this start (Connect when not: other tests reset the site).</summary>
         public static void Site()
         {
             if (frmMain.instance == null || Models.Instance.ModelApplication.State != ApplicationModel._States.STATE_CONNECTED || Project.Instance.getProjectSettigs().systemId != SITE_ID
-                || !Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem())
+                || !Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem() || Models.Instance.ModelDiagnostic.isSystemLocked() != eSystemLockedStatus.LOCKED)
                 Connect();
         }
 

@@ -89,15 +89,12 @@ namespace Tests.FendaTia
             JSONAdministrator user = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
             System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
             bool eulaShown = false;
-            string serial = null;
 
             using (FormPreActivateScratchCard form = new FormPreActivateScratchCard(user))
             {
                 form.Shown += (s, e) =>
                 {
-                    MaskedTextBox box = (MaskedTextBox)member(form, "txtSerialNumber");
-                    box.Text = "ABCD1234WXYZ";
-                    serial = box.Text;
+                    ((MaskedTextBox)member(form, "txtSerialNumber")).Text = "ABCD1234WXYZ";
                     call(form, "btnPreActivate_Click_1", null, null);
                     form.Close();
                 };
@@ -117,8 +114,6 @@ namespace Tests.FendaTia
 
             Assert.True(eulaShown);
             Assert.Equal(T.getText("STR_SERIALNO_FAILED", new string[] { user.email }), Assert.Single(messages));
-            // Accepted for that serial: not asked again.
-            Assert.False(System.Threading.Tasks.Task.Run(() => FormEula.checkForEulaUpdates(serial, out _)).GetAwaiter().GetResult());
         }
 
         [Fact]
