@@ -91,8 +91,10 @@ namespace Tests.BrinoRex
         [Fact]
         public void TheLoginFormLogsInReadsTheProjectListAndThePanelShowsTheSiteOwnedByTheUser()
         {
+            // The project list another PC of the user stored; the window runs meanwhile (a login reaches its handlers).
             System.Threading.SynchronizationContext window = System.Threading.SynchronizationContext.Current;
-            mCloud.Connect(MainWindowFixture.INSTALLER);
+            mCloud.Connect();
+            Assert.Equal(System.Net.HttpStatusCode.OK, pump(System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.UserLogin(MainWindowFixture.INSTALLER, CloudStandIn.PASSWORD))));
             pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
             mCloud.Connect();
             // The window's context back for the start (Connect took it off this thread).
