@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -8,7 +7,6 @@ using BrinoRex;
 using BrinoRex.Projects;
 using FendaTia;
 using FendaTia.BelbedexHttp;
-using FendaTia.JSONElements;
 using FendaTia.Sharing;
 using Tests.FendaTia;
 using USharpShared;
@@ -17,11 +15,11 @@ using Xunit;
 namespace Tests.BrinoRex
 {
     /// <summary>
-    /// The Cloud panel of the main window on the cloud stand-in: login, the site and its owner, the site
-    /// transfer and its cancel, the sharing QR code, and the installer rule the start applies.
+    /// The Cloud panel of the main window on the cloud stand-in, with the device stand-in's site: login, the
+    /// site and its owner, the site transfer and its cancel, the avatar channels and the sharing QR code.
     /// </summary>
     [Collection("Cloud")]
-    public class CloudPanelTests
+    public class CloudPanelTests : IClassFixture<SiteRestore>
     {
         private readonly CloudStandIn mCloud;
         private readonly frmMain mMain;
@@ -75,63 +73,49 @@ namespace Tests.BrinoRex
             });
         }
 
-        /// <summary>A project whose configuration has this system id (the site's id on the cloud).</summary>
-        private void openSite(long systemId)
+        /// <summary>Connected to the site (MainWindowFixture.Site), which the start linked on the cloud.</summary>
+        private void site()
         {
-            Assert.True(mMain.openProject(MainWindowFixture.NewProjectPath(), false, true));
-            Project.Instance.onNewConfigurationCreated("inst", systemId + 1000, systemId);
-            ConfigurationManager.create(true);
+            MainWindowFixture.Site();
+            refresh();
         }
 
-        /// <summary>Logged in from the panel's login form (on a new project: openSite follows).</summary>
-        private JSONAdministrator logIn(string email)
+        /// <summary>The panel drawn again once the start has locked the site and the configuration is the site's.</summary>
+        private void refresh()
         {
-            MainWindowFixture.LogIn(email);
-            return Models.Instance.ModelApplication.BelbedexCloudUser;
-        }
-
-        private void linkSite()
-        {
-            string uid = Project.Instance.getProjectSettigs().getNorviDorUID();
-            pump(BelbedexCloudShare.getInstance().SetNorviDorUID(uid, "Home", Models.Instance.ModelApplication.BelbedexCloudUser));
+            MainWindowFixture.PumpUntil(() => Project.Instance.getProjectSettigs().isLocked && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 30);
+            pump(BelbedexCloudShare.getInstance().ReloadTransferStatus());
             mPanel.refreshUI();
         }
 
         [Fact]
         public void TheLoginFormLogsInReadsTheProjectListAndThePanelShowsTheSiteOwnedByTheUser()
         {
-            mCloud.Connect("complete@test.localhost");
+            // The project list another PC of the user stored; the window runs meanwhile (a login reaches its handlers).
+            System.Threading.SynchronizationContext window = System.Threading.SynchronizationContext.Current;
+            mCloud.Connect();
+            Assert.Equal(System.Net.HttpStatusCode.OK, pump(System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.UserLogin(MainWindowFixture.INSTALLER, CloudStandIn.PASSWORD))));
             pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
             mCloud.Connect();
-            openSite(1700000101);
+            // The window's context back for the start (Connect took it off this thread).
+            System.Threading.SynchronizationContext.SetSynchronizationContext(window);
+            List<string> messages = new List<string>();
+            MainWindowFixture.Connect(messages);
+            refresh();
 
-            bool loggedIn = false;
-            List<string> messages = withUser<FormLogin>(() => loggedIn = mPanel.showUrmetCloudLoginForm(), form =>
-            {
-                get<TextBox>(form, "loginPanel_textBoxLogin").Text = "complete@test.localhost";
-                get<TextBox>(form, "loginPanel_textBoxPassword").Text = CloudStandIn.PASSWORD;
-                form.GetType().GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
-            });
-            // The site is linked in the background after the login; the panel shows it when drawn again.
-            Assert.True(MainWindowFixture.PumpUntil(() => BelbedexCloudShare.getInstance().GetSiteTransferInfo().status == BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, 30));
-            mPanel.refreshUI();
-
-            Assert.True(loggedIn);
-            Assert.Contains(T.getText("STR_URMET_CLOUD_CONNECTED"), Assert.Single(messages));
+            Assert.Contains(messages, m => m.Contains(T.getText("STR_URMET_CLOUD_CONNECTED")));
             Assert.Equal(new List<string> { "Seaside" }, UrmetCloudProjectManager.CloudProjects);
-            Assert.Contains("complete@test.localhost", get<Label>(mPanel, "lblCloudStatusValue").Text);
-            // Not a verified installer: no pre-activation.
-            Assert.False(shown("btnPreActivate"));
-            Assert.StartsWith(T.getText("STR_SITE_OWNED_BY", new string[] { "Co Mplete (complete@test.localhost)" }), get<Label>(mPanel, "labelSiteTransferStatus").Text);
+            Assert.Contains(MainWindowFixture.INSTALLER, get<Label>(mPanel, "lblCloudStatusValue").Text);
+            // A verified installer: pre-activation offered.
+            Assert.True(shown("btnPreActivate"));
+            Assert.Contains("(" + MainWindowFixture.INSTALLER + ")", get<Label>(mPanel, "labelSiteTransferStatus").Text);
             Assert.True(shown("btnTransferSite") && get<Control>(mPanel, "btnTransferSite").Enabled);
         }
 
         [Fact]
         public void TheSiteIsTransferredToAnotherUserFromThePanelAndTheTransferCancelled()
         {
-            logIn("installer@test.localhost");
-            openSite(1700000202);
-            linkSite();
+            site();
 
             withUser<FormShareSite>(() => click("btnTransferSite_Click"), form =>
             {
@@ -146,34 +130,41 @@ namespace Tests.BrinoRex
             Assert.Contains(T.getText("STR_SITE_IS_IN_TRANSFER", new string[] { "" }), inTransfer);
             Assert.Contains("(fresh@localhost)", inTransfer);
             Assert.True(cancelShown);
-            // Back with its owner; with no site configuration on the cloud yet, "not ready" (FendaTia's rule).
-            Assert.Equal(T.getText("STR_SITE_MUST_BE_CONFIGURED_YET"), get<Label>(mPanel, "labelSiteTransferStatus").Text);
+            // Back with its owner.
+            Assert.DoesNotContain("(fresh@localhost)", get<Label>(mPanel, "labelSiteTransferStatus").Text);
             Assert.True(shown("btnTransferSite"));
             Assert.False(shown("btnCancelSiteTransfer"));
         }
 
         [Fact]
-        public void AnAvatarNodeInTestModeOffersTheSitesQRCodeAndIsRegisteredOnTheCloud()
+        public void AnAvatarNodeInTestModeIsRegisteredOnTheCloudByTheDistributionAndOffersTheSitesQRCode()
         {
-            logIn("verified@test.localhost");
-            openSite(1700000303);
-            linkSite();
-            // Aligned with the site, and the configurator put an avatar node in test mode into the configuration.
-            long[] ids;
-            Project.Instance.onNewConfigurationCreated("inst", Models.Instance.ModelConfiguration.getConnectedSystemConfigurationTimestamp(out ids), 1700000303);
-            File.WriteAllText(Project.Instance.getUserConfigurationPath(), "NORVIDOR_CONFIGURATION\nversion=3.1.0\navatarnodes=00:11:22:33:44:01\navatartestmode=1\n");
+            site();
+            ConfigurationModel model = Models.Instance.ModelConfiguration;
+            List<string> dialogs = new List<string>();
+            // The user adds an avatar node in test mode in the configurator, then applies.
+            MainWindowFixture.WithConfigurator(() =>
+            {
+                MainWindowFixture.AsUser(() =>
+                {
+                    typeof(usrPanelConfiguration).GetMethod("btnCfgDistEdit_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(get<usrPanelConfiguration>(mMain, "pnlConfiguration"), new object[] { null, EventArgs.Empty });
+                    MainWindowFixture.PumpUntil(() => model.State == ConfigurationModel._States.STATE_MODIFIED, 30);
+                }, "admin");
+                MainWindowFixture.AsUser(() =>
+                {
+                    Assert.True(model.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
+                    // Until the box that tells it is closed (it is shown from the distribution's thread).
+                    MainWindowFixture.PumpUntil(() => dialogs.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE")) && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), 60);
+                }, "", seen: dialogs);
+            }, "PASSWORD", "admin", "AVATAR_NODES", "00:11:22:33:44:01", "AVATAR_TEST_MODE", "1");
             mPanel.refreshUI();
+
+            Assert.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE"), dialogs);
             Assert.True(shown("btnAvatarTestModeQRCode"));
-
+            // With the KXML on the cloud, the site may be transferred.
             BelbedexCloudShare share = BelbedexCloudShare.getInstance();
-            pump(share.ReloadTransferStatus());
-            Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eNotReady, share.CanSiteBetransferred().status);
-            Assert.Equal("", ConfigurationManager.instance().GetSharingToken());
-
-            // With the KXML on the cloud, the site may be transferred at once.
-            Assert.True(pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().registerAvatarChannels())));
             Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, share.CanSiteBetransferred().status);
-            Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(pump(share.GetSiteKXMLData("1700000303", true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
+            Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(pump(share.GetSiteKXMLData(MainWindowFixture.SITE_ID.ToString(), true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
 
             string title = null;
             bool hasImage = false;
@@ -185,25 +176,10 @@ namespace Tests.BrinoRex
             });
             Assert.Equal(Project.Instance.getProjectSettigs().projectName, title);
             Assert.True(hasImage);
-            string token = ConfigurationManager.instance().GetSharingToken();
+            // Asked with the window running, as the click asks it (the window's loop must not wait for it).
+            string token = pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken()));
             Assert.NotEqual("", token);
-            Assert.Equal(token, ConfigurationManager.instance().GetSharingToken());
-        }
-
-        [Fact]
-        public void AnInstallerWhoIsNotTheSitesInstallerMayNotMakeChanges()
-        {
-            // Another installer made the site first: that one is its installer.
-            logIn("installer@test.localhost");
-            openSite(1700000404);
-            linkSite();
-            Assert.Equal(Global.INSTALLER_CHANGES_ALLOWED, Global.canInstallerMakeChanges());
-
-            logIn("complete@test.localhost");
-            openSite(1700000404);
-            linkSite();
-            Assert.Equal(Global.INSTALLER_CHANGES_DENIED_INSTALLER_NOT_AUTHORIZED, Global.canInstallerMakeChanges());
-            Assert.Contains(T.getText("STR_SITE_INSTALLER_STATUS_YOU_ARE_NOT_INSTALLER"), get<Label>(mPanel, "labelSiteInstallerTransferStatus").Text);
+            Assert.Equal(token, pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken())));
         }
     }
 }

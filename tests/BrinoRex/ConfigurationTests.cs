@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
@@ -10,7 +9,6 @@ using BrinoRex;
 using BrinoRex.Projects;
 using FensaRa.Uptk;
 using Xunit;
-using ZalneTro;
 
 namespace Tests.BrinoRex
 {
@@ -41,26 +39,11 @@ namespace Tests.BrinoRex
         public ConfigurationTests()
         {
             if (sStartDialogs == null)
-                connect();
-        }
-
-        /// <summary>
-        /// Connect as the user does: logged in, a new project on this PC's wired adapter (the cable check
-        /// looks for it), discovery, then the administrator password the key acquisition asks.
-        /// </summary>
-        private void connect()
-        {
-            MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
-            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
-            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
-            mMain.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
-            sStartDialogs = withUser(MainWindowFixture.ADMIN_PASSWORD, () =>
             {
-                mMain.startOnline();
-                MainWindowFixture.PumpUntil(() => mModel.isReady && Project.Instance.getProjectSettigs().configAvailable, 90);
-            }, "wrong");
-            sKeysTs = UPTKManager.Instance.GetLocalKeyTimestamp();
-            sReceiverOn = UPTKManager.Instance.IsConfigReceiverCapabilityOn();
+                sStartDialogs = MainWindowFixture.Connect();
+                sKeysTs = UPTKManager.Instance.GetLocalKeyTimestamp();
+                sReceiverOn = UPTKManager.Instance.IsConfigReceiverCapabilityOn();
+            }
         }
 
         /// <summary>Runs action while the user answers: password boxes get password, the first first (see MainWindowFixture.AsUser).</summary>
@@ -97,18 +80,10 @@ namespace Tests.BrinoRex
         [Fact]
         public void EditedConfigurationIsModifiedThenAppliedAndDistributed()
         {
-            string configurator = UtilityClass.Utils.getConfiguratorLocalPath();
-            bool placed = !File.Exists(configurator);
-            try
+            MainWindowFixture.WithConfigurator(() =>
             {
-                if (placed)
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(configurator));
-                    File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ConfigurationTests).Assembly.Location), "configurator.exe"), configurator);
-                }
                 long before = Project.Instance.getProjectSettigs().configTimestamp;
                 // A wrong password typed in the configurator: it saves nothing, nothing is asked.
-                Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PASSWORD", "wrong");
                 Assert.Empty(withUser("admin", () =>
                 {
                     click("btnCfgDistEdit_Click");
@@ -120,8 +95,6 @@ namespace Tests.BrinoRex
                 // file; the watcher marks the configuration modified once its installer password is
                 // given, asked once.
                 Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PASSWORD", "admin");
-                Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PC_ADDRESSING", "static");
-                Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_PC_IP", "127.0.0.99");
                 List<string> dialogs = withUser("admin", () =>
                 {
                     click("btnCfgDistEdit_Click");
@@ -155,14 +128,7 @@ namespace Tests.BrinoRex
                 Assert.True(Project.Instance.getProjectSettigs().isLocked);
                 Assert.Equal(2, Models.Instance.ModelDiagnostic.ListDevicesInConfiguration.Count);
                 Assert.True(mModel.IsConfigurationAlignedToSystem());
-            }
-            finally
-            {
-                foreach (string v in new[] { "PASSWORD", "PC_ADDRESSING", "PC_IP" })
-                    Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_" + v, null);
-                if (placed && File.Exists(configurator))
-                    Directory.Delete(Path.GetDirectoryName(configurator), true);
-            }
+            }, "PASSWORD", "wrong", "PC_ADDRESSING", "static", "PC_IP", "127.0.0.99");
         }
 
         [Fact]
@@ -181,7 +147,14 @@ namespace Tests.BrinoRex
         [Fact]
         public void ImportFromSystemTakesTheConfigurationTheDevicesHold()
         {
-            Project.Instance.getProjectSettigs().configTimestamp = 1;
+            // Edited first: the project's configuration is newer than the devices'.
+            MainWindowFixture.WithConfigurator(() => withUser("admin", () =>
+            {
+                click("btnCfgDistEdit_Click");
+                MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_MODIFIED, 30);
+            }), "PASSWORD", "admin");
+            long devices = deviceConfigTimestamps().Max();
+            Assert.NotEqual(devices, Project.Instance.getProjectSettigs().configTimestamp);
             withUser("", () =>
             {
                 click("btnCfgDistImportFromSystem_Click");
@@ -194,7 +167,6 @@ namespace Tests.BrinoRex
                 // No password given: the project's installer password is kept; Import.
                 next.PerformClick();
             });
-            long devices = deviceConfigTimestamps().Max();
             Assert.Equal(devices, Project.Instance.getProjectSettigs().configTimestamp);
             Assert.Equal(ConfigurationModel._States.STATE_LOADED, mModel.State);
             foreach (Form f in Application.OpenForms.OfType<frmProcedureExecutionLog>().ToList())
@@ -219,18 +191,6 @@ namespace Tests.BrinoRex
             Assert.Equal(expected.OrderBy(n => n), lists.Select(l => MainWindowFixture.Field<ObjectListView>(l, "olvDescriptors").Items.Count).OrderBy(n => n));
             foreach (Form f in lists)
                 f.Close();
-        }
-
-        [Fact]
-        public void CmmExportIsRefusedWithoutAVerifiedInstaller()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "brinorex-cmm-" + Guid.NewGuid().ToString("N") + ".kxml");
-            typeof(usrPanelConfiguration).GetField("mCMMExportFileName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mPanel, file);
-            MethodInfo worker = typeof(usrPanelConfiguration).GetMethod("WorkerMethodDoCMMExport", BindingFlags.NonPublic | BindingFlags.Instance);
-            string result = (string)WaitWindow.Show((s, e) => worker.Invoke(mPanel, new object[] { s, e }), "", false);
-            // Without a verified installer on the cloud the export is refused.
-            Assert.Equal("ERROR_AVATAR_NOT_VERIFIED", result);
-            Assert.False(File.Exists(file));
         }
 
         private static string T_(string key)

@@ -2,15 +2,14 @@ using System;
 using System.Data;
 using System.Linq;
 using BrinoRex;
-using FensaRa.Uptk;
 using USharpShared;
 using Xunit;
 
 namespace Tests.BrinoRex
 {
     /// <summary>
-    /// The site online with the diagnostics running, as after Connect (the main window starts them
-    /// when the devices are enumerated). Done once per test process.
+    /// The site online with its project and the diagnostics running, as after Connect (the main window
+    /// starts them when the devices are enumerated).
     /// </summary>
     internal static class DiagnosticSite
     {
@@ -19,21 +18,9 @@ namespace Tests.BrinoRex
 
         public static DiagnosticModel Start()
         {
-            frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
+            MainWindowFixture.Site();
             DiagnosticModel diag = Models.Instance.ModelDiagnostic;
-            if (!diag.IsStarted)
-            {
-                if (Models.Instance.ModelApplication.State < ApplicationModel._States.STATE_CONNECTED)
-                {
-                    MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
-                    main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
-                    main.startOnline();
-                    MainWindowFixture.PumpUntil(() => Models.Instance.ModelApplication.State == ApplicationModel._States.STATE_CONNECTED, 60);
-                    // The key acquisition asks the administrator password: not in these tests.
-                    Models.Instance.ModelConfiguration.abortStartup();
-                }
-                Assert.True(MainWindowFixture.PumpUntil(() => diag.IsStarted, 30), "the diagnostics did not start");
-            }
+            Assert.True(MainWindowFixture.PumpUntil(() => diag.IsStarted, 30), "the diagnostics did not start");
             return diag;
         }
 
@@ -87,11 +74,10 @@ namespace Tests.BrinoRex
             Assert.Equal(DiagnosticSite.DECODER, mDiag.getDiagnosticDataSource().Rows.Cast<DataRow>().Single()[DiagnosticModel.COL_DEVICE_MAC]);
             mDiag.filterDataOff();
             // "Working" needs alive, aligned, configured devices of the project's own system; "Broken" shows the rest.
-            int working = global::BrinoRex.Projects.Project.Instance.getProjectSettigs().systemId == 1690000000 ? 3 : 0;
             mDiag.filterData(2);
-            Assert.Equal(working, mDiag.getDiagnosticDataSource().Rows.Count);
+            Assert.Equal(3, mDiag.getDiagnosticDataSource().Rows.Count);
             mDiag.filterData(1);
-            Assert.Equal(3 - working, mDiag.getDiagnosticDataSource().Rows.Count);
+            Assert.Equal(0, mDiag.getDiagnosticDataSource().Rows.Count);
             mDiag.filterData(0);
 
             // The first click on a column sorts ascending, the next descending.

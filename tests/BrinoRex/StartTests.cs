@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
 using BrinoRex;
@@ -23,7 +24,9 @@ namespace Tests.BrinoRex
     /// </summary>
     public class MainWindowFixture
     {
-        public const string INSTALLER = "complete@test.localhost", ADMIN_PASSWORD = "Admin123456";
+        public const string INSTALLER = "verified@test.localhost", ADMIN_PASSWORD = "Admin123456";
+        public const long SITE_ID = 1690000000;
+        private static bool sForcedChecked;
 
         public frmMain Main { get; private set; }
 
@@ -75,11 +78,20 @@ namespace Tests.BrinoRex
         /// Runs action while a timer plays the user, once per dialog: onForm first (true: it took the form);
         /// the login form gets email's credentials, a password box gets password (the first first), message boxes and the
         /// network-settings dialog are read and closed. A modal dialog still open after a minute is closed
-        /// (no hang). Returns what was read.
+        /// (no hang). Returns what was read (into seen when given).
         /// </summary>
-        public static List<string> AsUser(Action action, string password = ADMIN_PASSWORD, string email = INSTALLER, Func<Form, bool> onForm = null, string first = null)
+        public static List<string> AsUser(Action action, string password = ADMIN_PASSWORD, string email = INSTALLER, Func<Form, bool> onForm = null, string first = null, List<string> seen = null)
         {
-            List<string> seen = new List<string>();
+            seen = seen ?? new List<string>();
+            int window = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            // On the dialog's thread. A dialog a worker thread shows leaves Mono's window context there (a native box
+            // leaves none), and awaits on that pool thread later would wait for the window's thread: the user takes it off.
+            Action<Form, MethodInvoker> answer = (f, a) => f.BeginInvoke((MethodInvoker)(() =>
+            {
+                if (System.Threading.Thread.CurrentThread.ManagedThreadId != window)
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                a();
+            }));
             HashSet<Form> done = new HashSet<Form>();
             DateTime end = DateTime.Now.AddMinutes(1);
             using (Timer user = new Timer { Interval = 200 })
@@ -89,32 +101,32 @@ namespace Tests.BrinoRex
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     {
                         if (DateTime.Now > end && f.Modal)
-                            f.BeginInvoke((MethodInvoker)f.Close);
+                            answer(f, f.Close);
                         else if (!f.Visible || !done.Add(f) || onForm != null && onForm(f))
                             continue;
                         else if (f is FormLogin)
-                            f.BeginInvoke((MethodInvoker)(() =>
+                            answer(f, () =>
                             {
                                 Field<TextBox>(f, "loginPanel_textBoxLogin").Text = email;
                                 Field<TextBox>(f, "loginPanel_textBoxPassword").Text = CloudStandIn.PASSWORD;
                                 typeof(FormLogin).GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, null });
-                            }));
+                            });
                         else if (f is frmStyledInputBox)
                         {
                             seen.Add(f.Text);
-                            f.BeginInvoke((MethodInvoker)(() =>
+                            answer(f, () =>
                             {
                                 f.Controls.OfType<TextBox>().First().Text = first ?? password;
                                 first = null;
                                 f.DialogResult = DialogResult.OK;
-                            }));
+                            });
                         }
                         else if (f.GetType().Name == "MessageBoxForm" || f is frmNetworkSettings || f.GetType() == typeof(Form) && All(f).Any(c => c is Button))
                         {
                             // Mono's message box draws its text; FFMessageBox is a form with labels and buttons.
                             FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                             seen.Add(text != null ? (string)text.GetValue(f) : f.GetType() == typeof(Form) ? string.Join(" ", All(f).OfType<Label>().Select(l => l.Text)) : f.Text);
-                            f.BeginInvoke((MethodInvoker)f.Close);
+                            answer(f, f.Close);
                         }
                     }
                 };
@@ -133,15 +145,18 @@ namespace Tests.BrinoRex
         /// Logs in from the Cloud panel's login form, on a new project that is not on the cloud yet (the
         /// installer check that follows a login has then no site to refuse). The process's first login is
         /// the one a start forces: two checks ask it once, the administrator password asked meanwhile waits for it.
+        /// Every login goes through here, so that first one is always checked.
         /// Each start is a process of its own in the program: the UPTK session of an earlier start ends first,
-        /// as Program.Restart ends it.
+        /// as Program.Restart ends it, and the configuration model starts over. Returns the dialogs read.
         /// </summary>
-        public static void LogIn(string email)
+        public static List<string> LogIn(string email)
         {
             frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
             UPTKManager.Instance.UPTKShutDown();
+            Models.Instance.ModelConfiguration.abortStartup();
             Assert.True(main.openProject(NewProjectPath(), false, true));
             bool forced = !Global.BelbedexCloudLoggedIn, loggedIn = false, afterLogin = !forced;
+            Assert.True(forced || sForcedChecked, "the process's first login did not meet the forced login");
             System.Threading.Tasks.Task<string> admin = null;
             List<string> seen = AsUser(() =>
             {
@@ -167,6 +182,67 @@ namespace Tests.BrinoRex
             });
             Assert.Equal(forced ? 1 : 0, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
             Assert.True(loggedIn && afterLogin);
+            sForcedChecked = true;
+            return seen;
+        }
+
+        /// <summary>
+        /// Connects to the device stand-in's site as the user does: logged in (LogIn, its dialogs added to
+        /// login), a new project on this PC's wired adapter (the cable check looks for it), discovery, then
+        /// the administrator password the key acquisition asks (first a wrong one). The site's keys,
+        /// configuration and system id become the project's; the start links the site on the cloud.
+        /// Returns the start's dialogs.
+        /// </summary>
+        public static List<string> Connect(List<string> login = null)
+        {
+            List<string> seen = LogIn(INSTALLER);
+            login?.AddRange(seen);
+            // The site as it starts: an earlier start locked it with an administrator password of its own.
+            FensaRa.UptkSession.StubResetSite();
+            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
+            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
+            frmMain.instance.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
+            return AsUser(() =>
+            {
+                frmMain.instance.startOnline();
+                PumpUntil(() => Models.Instance.ModelConfiguration.isReady && Project.Instance.getProjectSettigs().configAvailable && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 90);
+            }, first: "wrong");
+        }
+
+        /// <summary>Connected to the site with its project, its configuration the devices' and the site locked by this start (Connect when not: other tests reset the site).</summary>
+        public static void Site()
+        {
+            if (frmMain.instance == null || Models.Instance.ModelApplication.State != ApplicationModel._States.STATE_CONNECTED || Project.Instance.getProjectSettigs().systemId != SITE_ID
+                || !Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem() || Models.Instance.ModelDiagnostic.isSystemLocked() != eSystemLockedStatus.LOCKED)
+                Connect();
+        }
+
+        /// <summary>
+        /// Runs action with the configurator stand-in where Create and Edit start it and with its user's
+        /// entries (name, value of its CONFIGURATOR_STUB_ variables).
+        /// </summary>
+        public static void WithConfigurator(Action action, params string[] entries)
+        {
+            string configurator = UtilityClass.Utils.getConfiguratorLocalPath();
+            bool placed = !File.Exists(configurator);
+            try
+            {
+                if (placed)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(configurator));
+                    File.Copy(Path.Combine(Path.GetDirectoryName(typeof(MainWindowFixture).Assembly.Location), "configurator.exe"), configurator);
+                }
+                for (int i = 0; i < entries.Length; i += 2)
+                    Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_" + entries[i], entries[i + 1]);
+                action();
+            }
+            finally
+            {
+                for (int i = 0; i < entries.Length; i += 2)
+                    Environment.SetEnvironmentVariable("CONFIGURATOR_STUB_" + entries[i], null);
+                if (placed && File.Exists(configurator))
+                    Directory.Delete(Path.GetDirectoryName(configurator), true);
+            }
         }
     }
 
