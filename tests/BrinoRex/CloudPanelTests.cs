@@ -34,16 +34,6 @@ namespace Tests.BrinoRex
             mPanel = get<usrPanelCloud>(mMain, "pnlCloud");
         }
 
-        /// <summary>
-        /// Waits for a cloud call as the window does: the UI loop runs meanwhile, so that the call's
-        /// continuations posted to it run (blocking this thread would hold them forever).
-        /// </summary>
-        private static T pump<T>(System.Threading.Tasks.Task<T> call)
-        {
-            Assert.True(MainWindowFixture.PumpUntil(() => call.IsCompleted, 60), "the cloud call did not end");
-            return call.GetAwaiter().GetResult();
-        }
-
         private static T get<T>(object o, string name)
         {
             return MainWindowFixture.Field<T>(o, name);
@@ -84,7 +74,7 @@ namespace Tests.BrinoRex
         private void refresh()
         {
             MainWindowFixture.PumpUntil(() => Project.Instance.getProjectSettigs().isLocked && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 30);
-            pump(BelbedexCloudShare.getInstance().ReloadTransferStatus());
+            MainWindowFixture.Pump(BelbedexCloudShare.getInstance().ReloadTransferStatus());
             mPanel.refreshUI();
         }
 
@@ -94,8 +84,8 @@ namespace Tests.BrinoRex
             // The project list another PC of the user stored; the window runs meanwhile (a login reaches its handlers).
             System.Threading.SynchronizationContext window = System.Threading.SynchronizationContext.Current;
             mCloud.Connect();
-            Assert.Equal(System.Net.HttpStatusCode.OK, pump(System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.UserLogin(MainWindowFixture.INSTALLER, CloudStandIn.PASSWORD))));
-            pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
+            Assert.Equal(System.Net.HttpStatusCode.OK, MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.UserLogin(MainWindowFixture.INSTALLER, CloudStandIn.PASSWORD))));
+            MainWindowFixture.Pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
             mCloud.Connect();
             // The window's context back for the start (Connect took it off this thread).
             System.Threading.SynchronizationContext.SetSynchronizationContext(window);
@@ -164,7 +154,7 @@ namespace Tests.BrinoRex
             // With the KXML on the cloud, the site may be transferred.
             BelbedexCloudShare share = BelbedexCloudShare.getInstance();
             Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, share.CanSiteBetransferred().status);
-            Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(pump(share.GetSiteKXMLData(MainWindowFixture.SITE_ID.ToString(), true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
+            Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(MainWindowFixture.Pump(share.GetSiteKXMLData(MainWindowFixture.SITE_ID.ToString(), true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
 
             string title = null;
             bool hasImage = false;
@@ -177,9 +167,9 @@ namespace Tests.BrinoRex
             Assert.Equal(Project.Instance.getProjectSettigs().projectName, title);
             Assert.True(hasImage);
             // Asked with the window running, as the click asks it (the window's loop must not wait for it).
-            string token = pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken()));
+            string token = MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken()));
             Assert.NotEqual("", token);
-            Assert.Equal(token, pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken())));
+            Assert.Equal(token, MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken())));
         }
     }
 }

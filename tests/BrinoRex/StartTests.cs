@@ -64,6 +64,16 @@ namespace Tests.BrinoRex
             return done();
         }
 
+        /// <summary>
+        /// Waits for a cloud call as the window does: the UI loop runs meanwhile, so that the call's
+        /// continuations posted to it run (blocking this thread would hold them forever).
+        /// </summary>
+        public static T Pump<T>(System.Threading.Tasks.Task<T> call)
+        {
+            Assert.True(PumpUntil(() => call.IsCompleted, 60), "the cloud call did not end");
+            return call.GetAwaiter().GetResult();
+        }
+
         public static IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
@@ -85,13 +95,18 @@ namespace Tests.BrinoRex
             seen = seen ?? new List<string>();
             int window = System.Threading.Thread.CurrentThread.ManagedThreadId;
             // On the dialog's thread. A dialog a worker thread shows leaves Mono's window context there (a native box
-            // leaves none), and awaits on that pool thread later would wait for the window's thread: the user takes it off.
-            Action<Form, MethodInvoker> answer = (f, a) => f.BeginInvoke((MethodInvoker)(() =>
+            // leaves none), and awaits on that pool thread later would wait for the window's thread: the user takes it
+            // off (sent without this thread's execution context, which would put it back once the answer is done).
+            Action<Form, MethodInvoker> answer = (f, a) =>
             {
-                if (System.Threading.Thread.CurrentThread.ManagedThreadId != window)
-                    System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-                a();
-            }));
+                using (System.Threading.ExecutionContext.SuppressFlow())
+                    f.BeginInvoke((MethodInvoker)(() =>
+                    {
+                        if (System.Threading.Thread.CurrentThread.ManagedThreadId != window)
+                            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                        a();
+                    }));
+            };
             HashSet<Form> done = new HashSet<Form>();
             DateTime end = DateTime.Now.AddMinutes(1);
             using (Timer user = new Timer { Interval = 200 })

@@ -22,28 +22,20 @@ namespace Tests.SyncWorker
             mCloud = cloud;
         }
 
-        private static void pump(Func<System.Threading.Tasks.Task> calls)
-        {
-            System.Threading.Tasks.Task done = System.Threading.Tasks.Task.Run(calls);
-            Assert.True(Tests.BrinoRex.MainWindowFixture.PumpUntil(() => done.IsCompleted, 60), "the cloud calls did not end");
-            done.GetAwaiter().GetResult();
-        }
-
         [Fact]
         public void SyncWorkerStampsTheVersionsIntoTheSiteConfigurationAndStartsTheFollowUp()
         {
             // Logged in as the installer, with the share object on the site.
             mCloud.Connect("installer@test.localhost");
-            BelbedexCloudShare share = null;
             // With the window loop running: the main window of this collection's other tests may be on this thread.
-            pump(async () =>
+            BelbedexCloudShare share = Tests.BrinoRex.MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(async () =>
             {
                 JSONAdministrator user = await BelbedexCloudAuth.GetUserProfile();
                 await BelbedexCloudShare.Create(user, "");
-                share = BelbedexCloudShare.getInstance();
-                await share.SetNorviDorUID(SYNCED_UID, "Site", user);
-                Assert.True((await share.SetSiteKXMLData(SharedUtils.StringCipher.ForkEncrypt("<sites><site name=\"Home\" /></sites>", KXML_KEY), SYNCED_UID, true)).IsSuccess());
-            });
+                await BelbedexCloudShare.getInstance().SetNorviDorUID(SYNCED_UID, "Site", user);
+                Assert.True((await BelbedexCloudShare.getInstance().SetSiteKXMLData(SharedUtils.StringCipher.ForkEncrypt("<sites><site name=\"Home\" /></sites>", KXML_KEY), SYNCED_UID, true)).IsSuccess());
+                return BelbedexCloudShare.getInstance();
+            }));
 
             // The cloud host comes from the settings of the user that runs SyncWorker.
             string dir = Path.Combine(Path.GetTempPath(), "syncworker-" + Guid.NewGuid().ToString("N"));
@@ -73,8 +65,7 @@ namespace Tests.SyncWorker
 
             Assert.True(File.Exists(launched));
             Directory.Delete(dir, true);
-            string kxml = null;
-            pump(async () => kxml = SharedUtils.StringCipher.ForkDecrypt(await share.GetSiteKXMLData(SYNCED_UID, true), KXML_KEY));
+            string kxml = SharedUtils.StringCipher.ForkDecrypt(Tests.BrinoRex.MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => share.GetSiteKXMLData(SYNCED_UID, true))), KXML_KEY);
             Assert.Equal("<sites><site name=\"Home\" norvidor_family=\"VillaKit\" uptk_version=\"11.03\" scl_version=\"3.5.2\" /></sites>", kxml);
         }
     }
