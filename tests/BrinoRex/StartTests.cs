@@ -229,7 +229,11 @@ namespace Tests.BrinoRex
         {
             if (frmMain.instance == null || Models.Instance.ModelApplication.State != ApplicationModel._States.STATE_CONNECTED || Project.Instance.getProjectSettigs().systemId != SITE_ID
                 || !Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem() || Models.Instance.ModelDiagnostic.isSystemLocked() != eSystemLockedStatus.LOCKED)
+            {
                 Connect();
+                // The start locks the site last, a few seconds after the keys (a new start meanwhile would find it unlocked).
+                Assert.True(PumpUntil(() => Models.Instance.ModelDiagnostic.isSystemLocked() == eSystemLockedStatus.LOCKED, 30), "the start did not lock the site");
+            }
         }
 
         /// <summary>
