@@ -133,20 +133,13 @@ namespace Tests.BrinoRex
             ConfigurationModel model = Models.Instance.ModelConfiguration;
             List<string> dialogs = new List<string>();
             // The user adds an avatar node in test mode in the configurator, then applies.
-            MainWindowFixture.WithConfigurator(() =>
+            MainWindowFixture.Edit("PASSWORD", "admin", "AVATAR_NODES", "00:11:22:33:44:01", "AVATAR_TEST_MODE", "1");
+            MainWindowFixture.AsUser(() =>
             {
-                MainWindowFixture.AsUser(() =>
-                {
-                    typeof(usrPanelConfiguration).GetMethod("btnCfgDistEdit_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(get<usrPanelConfiguration>(mMain, "pnlConfiguration"), new object[] { null, EventArgs.Empty });
-                    MainWindowFixture.PumpUntil(() => model.State == ConfigurationModel._States.STATE_MODIFIED, 30);
-                }, "admin");
-                MainWindowFixture.AsUser(() =>
-                {
-                    Assert.True(model.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
-                    // Until the box that tells it is closed (it is shown from the distribution's thread).
-                    MainWindowFixture.PumpUntil(() => dialogs.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE")) && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), 60);
-                }, "", seen: dialogs);
-            }, "PASSWORD", "admin", "AVATAR_NODES", "00:11:22:33:44:01", "AVATAR_TEST_MODE", "1");
+                Assert.True(model.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
+                // Until the box that tells it is closed (it is shown from the distribution's thread).
+                MainWindowFixture.PumpUntil(() => dialogs.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE")) && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), 60);
+            }, "", seen: dialogs);
             mPanel.refreshUI();
 
             Assert.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE"), dialogs);

@@ -148,11 +148,7 @@ namespace Tests.BrinoRex
         public void ImportFromSystemTakesTheConfigurationTheDevicesHold()
         {
             // Edited first: the project's configuration is newer than the devices'.
-            MainWindowFixture.WithConfigurator(() => withUser("admin", () =>
-            {
-                click("btnCfgDistEdit_Click");
-                MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_MODIFIED, 30);
-            }), "PASSWORD", "admin");
+            MainWindowFixture.Edit("PASSWORD", "admin");
             long devices = deviceConfigTimestamps().Max();
             Assert.NotEqual(devices, Project.Instance.getProjectSettigs().configTimestamp);
             withUser("", () =>

@@ -236,6 +236,16 @@ namespace Tests.BrinoRex
             }
         }
 
+        /// <summary>Edit on the Configuration panel: the configurator stand-in saves with its user's entries (see WithConfigurator), the installer password asked is given.</summary>
+        public static void Edit(params string[] entries)
+        {
+            WithConfigurator(() => AsUser(() =>
+            {
+                typeof(usrPanelConfiguration).GetMethod("btnCfgDistEdit_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration"), new object[] { null, EventArgs.Empty });
+                PumpUntil(() => Models.Instance.ModelConfiguration.State == ConfigurationModel._States.STATE_MODIFIED, 30);
+            }, "admin"), entries);
+        }
+
         /// <summary>
         /// Runs action with the configurator stand-in where Create and Edit start it and with its user's
         /// entries (name, value of its CONFIGURATOR_STUB_ variables).

@@ -32,9 +32,10 @@ namespace Tests.SyncWorker
             {
                 JSONAdministrator user = await BelbedexCloudAuth.GetUserProfile();
                 await BelbedexCloudShare.Create(user, "");
-                await BelbedexCloudShare.getInstance().SetNorviDorUID(SYNCED_UID, "Site", user);
-                Assert.True((await BelbedexCloudShare.getInstance().SetSiteKXMLData(SharedUtils.StringCipher.ForkEncrypt("<sites><site name=\"Home\" /></sites>", KXML_KEY), SYNCED_UID, true)).IsSuccess());
-                return BelbedexCloudShare.getInstance();
+                BelbedexCloudShare created = BelbedexCloudShare.getInstance();
+                await created.SetNorviDorUID(SYNCED_UID, "Site", user);
+                Assert.True((await created.SetSiteKXMLData(SharedUtils.StringCipher.ForkEncrypt("<sites><site name=\"Home\" /></sites>", KXML_KEY), SYNCED_UID, true)).IsSuccess());
+                return created;
             }));
 
             // The cloud host comes from the settings of the user that runs SyncWorker.
