@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using FensaRa.Uptk;
 using IITLauncher;
@@ -15,49 +14,31 @@ using Xunit;
 
 namespace Tests.IITLauncher
 {
-    /// <summary>
-    /// The firmware manifest the launcher reads (a local manifest.xml: the server URL points at a
-    /// closed loopback port, as when the launcher is offline).
-    /// </summary>
-    public static class Manifest
-    {
-        public static readonly string XML =
-            "<Releases>" +
-            Release("2.2.0", "release", "2.2.0-30", "") +
-            Release("3.4.0", "release", "3.4.0-21",
-                "<Device model=\"1717.21\" regex=\"^2\\.4\\.\">2.4.1</Device><Device model=\"1760.10\" regex=\"^2\\.4\\.\">2.4.1</Device><Device model=\"1060.84\" regex=\"^1\\.8\\.\">1.8.0</Device>") +
-            Release("3.5.0", "release", "3.5.0-12", "<Device model=\"1717.21\" regex=\"^2\\.5\\.\">2.5.0</Device>") +
-            Release("3.6.0", "qac", "3.6.0-3", "") +
-            "</Releases>";
-
-        private static string Release(string family, string status, string version, string devices)
-        {
-            return "<Release><Realm>NorviDor</Realm><Family>" + family + "</Family><Latest_version><Status>" + status +
-                   "</Status><Version>" + version + "</Version><Uptk_version>4.1.0</Uptk_version><Scl_version>2.0.3</Scl_version>" +
-                   "<Url_mup>https://localhost/fw/" + version + ".mup</Url_mup><Devices>" + devices + "</Devices></Latest_version>" +
-                   "<IIT_Info url=\"https://localhost/iit/BrinoRex" + version + ".zip\">" + version + "</IIT_Info></Release>";
-        }
-
-        /// <summary>A fresh manager over a folder holding this manifest.</summary>
-        public static void Load()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "manifest.xml"), XML);
-            IPerFWInfoManager.Instance = (IPerFWInfoManager)Activator.CreateInstance(typeof(IPerFWInfoManager),
-                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dir }, null);
-            IPerFWInfoManager.Instance.setServerUrl("http://127.0.0.1:1/Releases/getManifest.php");
-            Assert.True(IPerFWInfoManager.Instance.readInfoFromServer());
-            NorviDorFirmwareUtils.create("3.5.0");
-        }
-    }
-
     [Collection("Uptk")]
     public class IITLauncherTests : IDisposable
     {
         private readonly IPerFWInfoManager mManager = IPerFWInfoManager.Instance;
         private readonly string mFamily = NorviDorFirmwareUtils.CURRENT_IIT_FAMILY;
         private readonly Form[] mOpenBefore = Application.OpenForms.Cast<Form>().ToArray();
+
+        /// <summary>
+        /// A fresh manager over a new folder that downloads the manifest from the server the setting
+        /// firmwareServerUrl names (the launcher's argument), as the launcher's start does.
+        /// </summary>
+        private static bool ReadManifest(string server)
+        {
+            SharedGlobal.SettingsManager.SetAppSetting("firmwareServerUrl", server + "Releases/getManifest.php");
+            IPerFWInfoManager.Instance = null;
+            IPerFWInfoManager.create(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"))).FullName);
+            NorviDorFirmwareUtils.create("3.5.0");
+            return IPerFWInfoManager.Instance.readInfoFromServer();
+        }
+
+        /// <summary>The manifest the cloud stand-in serves.</summary>
+        private static void LoadManifest()
+        {
+            Assert.True(ReadManifest("https://" + new FendaTia.CloudStandIn().Host + "/tool/"));
+        }
 
         /// <summary>The manifest manager is process-wide (BrinoRex's firmware check reads it too): put it back.</summary>
         public void Dispose()
@@ -68,8 +49,8 @@ namespace Tests.IITLauncher
 
         /// <summary>
         /// Closes every box the test opened besides the dialog under test as soon as it shows (its title
-        /// added to boxes), and the dialog itself after a minute (it then ends with Cancel instead of
-        /// hanging the run).
+        /// added to boxes), and the dialog itself after a minute with Abort, which no test expects (it
+        /// then fails instead of hanging the run).
         /// </summary>
         private Timer closeBoxes(Form dialog, List<string> boxes = null)
         {
@@ -83,7 +64,7 @@ namespace Tests.IITLauncher
                     f.Close();
                 }
                 if (DateTime.Now > end)
-                    dialog.Close();
+                    dialog.DialogResult = DialogResult.Abort;
             };
             close.Start();
             return close;
@@ -107,33 +88,27 @@ namespace Tests.IITLauncher
         [Fact]
         public void TheSupportedVersionsAreTheManifestFamiliesOfTheRunLevel()
         {
-            Manifest.Load();
+            LoadManifest();
             SubComponentManager.HandleComponents();
 
             // 2.2.0 is offered as its two builds; the qac-only 3.6.0 is not offered at release level.
             Assert.Equal(new[] { "2.2.0-23", "2.2.0-32", "3.4.0", "3.5.0" }, SubComponentManager.Instance.getSupportedVersions());
             Assert.False(SubComponentManager.Instance.isCurrentVersionAddedManually());
-            Assert.Equal("3.6.0-3", IPerFWInfoManager.Instance.getOfficialIITReleaseForFamily("3.6.0", "qac").Text);
+            Assert.Equal("3.6.0-12", IPerFWInfoManager.Instance.getOfficialIITReleaseForFamily("3.6.0", "qac").Text);
             Assert.Null(IPerFWInfoManager.Instance.getOfficialIITReleaseForFamily("3.6.0", "release"));
         }
 
         [Fact]
         public void WithNoManifestAtAllTheReadFailsInsteadOfThrowing()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            IPerFWInfoManager manager = (IPerFWInfoManager)Activator.CreateInstance(typeof(IPerFWInfoManager),
-                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dir }, null);
-            manager.setServerUrl("http://127.0.0.1:1/Releases/getManifest.php");
-
-            Assert.False(manager.readInfoFromServer());
-            Assert.Empty(manager.getAllNorviDorReleaseFamilies("release"));
+            Assert.False(ReadManifest("http://127.0.0.1:1/"));
+            Assert.Empty(IPerFWInfoManager.Instance.getAllNorviDorReleaseFamilies("release"));
         }
 
         [Fact]
         public void CheckSystemVersionDetectsTheSiteVersionFromItsDevices()
         {
-            Manifest.Load();
+            LoadManifest();
             InterfaceDefinition nic = InterfaceDefinition.getLocalInterfaces()[0];
             Assert.True(FormConnectUPTK.connect(nic));
             UPTKManager.Instance.enumerateDevices();
@@ -151,10 +126,10 @@ namespace Tests.IITLauncher
         [Fact]
         public void TheFirmwareUpgradeHandsTheReleaseToTheUpdater()
         {
-            Manifest.Load();
+            LoadManifest();
             FWUModel.Create(false);
             IPerFWInfoManager.IPerRelease release = IPerFWInfoManager.Instance.getWellKnownReleaseInfo("3.5.0");
-            InterfaceDefinition nic = new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1" };
+            InterfaceDefinition nic = InterfaceDefinition.getLocalInterfaces()[0];
 
             string file = UpdaterInterchange.PackToFile(FWUModel.getInstance().buildUpdaterParams(release, nic, 1000));
             UpdaterParams p = UpdaterInterchange.UnPackFromFile(file);
