@@ -1,3 +1,5 @@
+using System.Data;
+using System.Linq;
 using BrinoRex;
 using FensaRa.Uptk;
 using Xunit;
@@ -24,9 +26,12 @@ namespace Tests.BrinoRex
         public void AMulticastRebootRestartsEveryDevice()
         {
             System.Threading.Thread.Sleep(2000);
-            long before = DiagnosticSite.Uptime(mDiag, DiagnosticSite.DECODER);
+            string[] devices = DiagnosticSite.AllRows(mDiag).Cast<DataRow>().Select(r => (string)r[DiagnosticModel.COL_DEVICE_MAC]).ToArray();
+            Assert.Equal(3, devices.Length);
+            long[] before = devices.Select(mac => DiagnosticSite.Uptime(mDiag, mac)).ToArray();
             Assert.True(mDiag.StdIntRebootAllDevices(UPTKManager.Instance.SelectedInterface.MacAddr));
-            Assert.True(DiagnosticSite.Uptime(mDiag, DiagnosticSite.DECODER) < before);
+            for (int i = 0; i < devices.Length; i++)
+                Assert.True(DiagnosticSite.Uptime(mDiag, devices[i]) < before[i], devices[i]);
         }
     }
 }
