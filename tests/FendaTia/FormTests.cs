@@ -117,19 +117,23 @@ namespace Tests.FendaTia
         }
 
         [Fact]
-        public void ANewUserGivesTheGdprConsentsAtTheFirstLogin()
+        public void AfterAWrongPasswordANewUserGivesTheGdprConsentsAtTheFirstLogin()
         {
             mCloud.Connect();
             SharedGlobal.SettingsManager.SetAppSetting("cloudRegion", BelbedexHttpClient.BELBEDEX_CLOUD_REGION_EU);
             int gdprForms = 0;
+            System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
 
             using (FormLogin form = new FormLogin(false))
             {
                 form.Shown += (s, e) =>
                 {
                     ((TextBox)member(form, "loginPanel_textBoxLogin")).Text = "gdpr@localhost";
-                    ((TextBox)member(form, "loginPanel_textBoxPassword")).Text = CloudStandIn.PASSWORD;
-                    call(form, "btnLogin_Click", null, null);
+                    foreach (string password in new[] { "wrong", CloudStandIn.PASSWORD })
+                    {
+                        ((TextBox)member(form, "loginPanel_textBoxPassword")).Text = password;
+                        call(form, "btnLogin_Click", null, null);
+                    }
                 };
                 Assert.Equal(DialogResult.OK, show(form, open =>
                 {
@@ -141,10 +145,12 @@ namespace Tests.FendaTia
                         ((Button)open.AcceptButton).PerformClick();
                     }
                     else
-                        message(open);   // "the statements have changed: please review them"
+                        messages.Add(message(open));
                 }));
             }
 
+            // The server's reason for the refusal, then "the statements have changed: please review them".
+            Assert.Equal(new[] { T.getText("STR_INVALID_USERNAME_PWD"), T.getText("STR_UPDATE_GPDR") }, messages);
             Assert.Equal(1, gdprForms);
             System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> stms;
             Assert.False(FormGpdr.checkForGpdrUpdates(out stms, null));
@@ -169,6 +175,7 @@ namespace Tests.FendaTia
             }
 
             Assert.Equal(T.getText("STR_REGISTRATION_DONE", new string[] { email }), Assert.Single(messages));
+            Assert.NotEqual(email, SharedGlobal.SettingsManager.GetAppSetting<string>("userName"));
             Assert.Equal(email, SharedGlobal.SettingsManager.GetEncryptedAppSetting("userName"));
             // Off the UI thread: the form left its synchronization context on this one.
             Assert.Equal(BelbedexCloudAuth.LOGIN_ERROR_NOT_ACTIVE, System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.CheckReasonOfLoginFailure(email, "pw-2")).GetAwaiter().GetResult());
