@@ -958,15 +958,24 @@ static void h_ups_status(const char *sub, char **p, int np, reply_t *r)
     if (d) post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "GetUPSStatusNotify", "", "", ups ? text : "", ups ? "ok" : "ko", 300);
 }
 
-static void h_get_date_time(const char *sub, char **p, int np, reply_t *r)
-{   /* DateTimeNotify: the device's clock (UTC epoch, zone offset 0) and its uptime */
+static void date_time_notified(note_t *n)
+{   /* DateTimeNotify's sData (n->s[4], the device's mac until then): its clock and uptime when the answer is posted */
     char x[256];
     pthread_mutex_lock(&g_lock);
-    device_t *d = diag_device(p, np, r);
+    device_t *d = find_dev(n->s[4], NULL);
     long now = (long)time(NULL);
-    if (d) snprintf(x, sizeof x, "<DateTime device=\"%s\" localTime=\"%ld\" tzOffset=\"0\" uptime=\"%ld\"/>", d->mac, now + g_clock_offset, now - d->bootTime);
+    snprintf(x, sizeof x, "<DateTime device=\"%s\" localTime=\"%ld\" tzOffset=\"0\" uptime=\"%ld\"/>", n->s[4], now + g_clock_offset, d ? now - d->bootTime : 0);
     pthread_mutex_unlock(&g_lock);
-    if (d) post(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "DateTimeNotify", "", "", x, "ok", 300);
+    free(n->s[4]);
+    n->s[4] = strdup(x);
+}
+
+static void h_get_date_time(const char *sub, char **p, int np, reply_t *r)
+{   /* DateTimeNotify: the device's clock (UTC epoch, zone offset 0) and its uptime */
+    pthread_mutex_lock(&g_lock);
+    device_t *d = diag_device(p, np, r);
+    pthread_mutex_unlock(&g_lock);
+    if (d) post_fill(MSG_NOTIFY, 0, "DIAGNOSTIC_STANDARD_INTERFACE", "DateTimeNotify", "", "", d->mac, "ok", 300, date_time_notified);
 }
 
 static void date_received(note_t *n)
