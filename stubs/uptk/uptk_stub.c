@@ -12,7 +12,8 @@
  * The PC's key file (SetSecurityDataPath) gets the site's keys once they are handed over (key import,
  * owner/installer key distribution), in this stand-in's form (keys_write); StartOfflineMode loads them.
  * The device map (SetUPTKMapsFilePath) gets the descriptors as EnumDevicesOnBuffer gives them, after
- * discovery and at each change.
+ * discovery and at each change: the site, or a loaded map's devices, and the added ones (empty after an erase
+ * until the next discovery).
  *
  * Configuration files are plain text in this stand-in (the real ones are encrypted):
  *     NORVIDOR_CONFIGURATION
@@ -103,6 +104,8 @@ typedef struct {
     long bootTime;                              /* uptime counts from here; a reboot resets it */
     const char *failure;                        /* autotest failure description, NULL = passed */
     long upsOnBattery;                          /* 1060.1: since when on battery, 0 = on mains */
+    char topo[6][16];                           /* its topologic code: site, block, stair, floor, apt, device */
+    int inMap;                                  /* named by the loaded map */
 } device_t;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -115,6 +118,11 @@ static device_t g_devs[MAX_DEV];
 static int g_ndev;
 #define NDEV g_ndev
 static char g_names[MAX_DEV][3][24];            /* name, ip, mac of the added devices */
+/* The map: the site as the discovery finds it, or the devices of a loaded map (the site's ones answer,
+ * the others are kept as the map describes them); plus the devices AddRemoteDeviceDescriptor gave it. */
+static device_t g_kept[MAX_DEV];                /* the map's devices the site lacks, and the added ones */
+static char g_kept_s[MAX_DEV][4][64];           /* their model, name, ip, mac */
+static int g_nkept, g_map_loaded, g_map_erased; /* erased: the map file stays empty until the next discovery */
 static int g_site_ready;
 static char g_owner_key[128], g_installer_key[128];
 #define DEFAULT_OWNER_KEY "Admin123456"
@@ -131,6 +139,7 @@ static long g_clock_offset;                     /* site clock minus PC clock, s 
 static int g_status_registered;                 /* a client asked for SystemStatusNotify */
 static char g_keys_path[1024], g_maps_path[1024];  /* the PC's key file and device map (SetSecurityDataPath, SetUPTKMapsFilePath) */
 static void notify_status(const char *mac);
+static void notify_descriptor(const device_t *d);
 void fup_reset(void);                           /* uptk_update.c */
 const char *fup_command(const char *sub, char **p, int np);
 static int env_on(const char *name) { const char *v = getenv(name); return v && *v && strcmp(v, "0"); }
@@ -172,6 +181,7 @@ static void site_init(void)                     /* called with g_lock held */
     for (int i = 0; i < NDEV; i++) {
         g_devs[i].alive = 1;
         g_devs[i].bootTime = (long)time(NULL);
+        for (int t = 0; t < 6; t++) strcpy(g_devs[i].topo[t], "0");
         if (!virgin) {
             g_devs[i].cfg = site_cfg;
             g_devs[i].keysTs = 1695000000;
@@ -199,6 +209,7 @@ API void StubResetSite(void)
     pthread_mutex_lock(&g_lock);
     g_site_ready = 0;
     g_server_status = 0;
+    g_nkept = g_map_loaded = g_map_erased = 0;
     site_init();
     notify_status(NULL);
     pthread_mutex_unlock(&g_lock);
@@ -334,7 +345,7 @@ static void caps_hex(const u8 *bits, char *out) { for (int i = 0; i < 32; i++) s
 
 static void append_desc(char **buf, size_t *cap, size_t *len, const char *model, const char *name,
                         const char *ip, const char *mac, const char *fw, int devType, const u8 *bits,
-                        long cfgTs, long systemid, long keysTs, int alive)
+                        long cfgTs, long systemid, long keysTs, int alive, const char (*topo)[16])
 {
     char hex[65], item[2048];
     caps_hex(bits, hex);
@@ -349,45 +360,68 @@ static void append_desc(char **buf, size_t *cap, size_t *len, const char *model,
         "<keysTs>%ld</keysTs><count>%d</count><interval>60</interval><multiple>1</multiple>"
         "</descriptor>",
         model, g_local_mac, name, name, ip, mac, LISTENING_PORT, devType, fw, STUB_UPTK_VERSION, hex,
-        g_local_topo[0], g_local_topo[1], g_local_topo[2], g_local_topo[3], g_local_topo[4], g_local_topo[5],
+        topo[0], topo[1], topo[2], topo[3], topo[4], topo[5],
         systemid, cfgTs, (long)time(NULL), keysTs, alive ? 1 : -2);
     if (*len + (size_t)n + 1 > *cap) { *cap = (*len + (size_t)n + 1) * 2; *buf = realloc(*buf, *cap); }
     memcpy(*buf + *len, item, (size_t)n + 1);
     *len += (size_t)n;
 }
 
-static char *site_descriptors(void)             /* called with g_lock held */
+static device_t *kept_device(const char *mac, int add)     /* called with g_lock held: the kept device with that mac (add: a new one when none) */
+{
+    int i = 0;
+    while (i < g_nkept && strcasecmp(g_kept[i].mac, mac)) i++;
+    if (i == g_nkept && (!add || i == MAX_DEV)) return NULL;
+    if (i == g_nkept) {
+        char (*s)[64] = g_kept_s[g_nkept++];
+        memset(&g_kept[i], 0, sizeof g_kept[i]);
+        snprintf(s[3], sizeof s[3], "%s", mac);
+        g_kept[i].model = s[0]; g_kept[i].name = s[1]; g_kept[i].ip = s[2]; g_kept[i].mac = s[3];
+        for (int t = 0; t < 6; t++) strcpy(g_kept[i].topo[t], "0");
+    }
+    return &g_kept[i];
+}
+
+static char *site_descriptors(int *count)       /* called with g_lock held: the map's devices */
 {
     size_t cap = 8192, len = 0;
     char *b = malloc(cap);
     len = (size_t)sprintf(b, "<descriptors>");
-    for (int i = 0; i < NDEV; i++)
-        append_desc(&b, &cap, &len, g_devs[i].model, g_devs[i].name, g_devs[i].ip, g_devs[i].mac, g_devs[i].fw,
-                    g_devs[i].devType, g_devs[i].caps, g_devs[i].cfg.timestamp, g_devs[i].cfg.systemid,
-                    g_devs[i].keysTs, g_devs[i].alive);
+    *count = 0;
+    for (int i = 0; i < NDEV + g_nkept; i++) {
+        device_t *d = i < NDEV ? &g_devs[i] : &g_kept[i - NDEV], *s = find_dev(d->mac, d->ip);
+        if (i < NDEV && (g_map_erased || (g_map_loaded && !d->inMap) || kept_device(d->mac, 0))) continue;
+        if (i >= NDEV) d->alive = s && s->alive;  /* a kept device is alive if the site has a device at its address */
+        append_desc(&b, &cap, &len, d->model, d->name, d->ip, d->mac, d->fw, d->devType, d->caps, d->cfg.timestamp,
+                    d->cfg.systemid, d->keysTs, d->alive, d->topo);
+        ++*count;
+    }
     if (len + 16 > cap) b = realloc(b, cap = len + 16);
     strcpy(b + len, "</descriptors>");
     return b;
 }
 
-static void maps_write(void)                    /* called with g_lock held: the device map, as EnumDevicesOnBuffer gives it */
+static void maps_write(void)                    /* called with g_lock held: the device map, as EnumDevicesOnBuffer gives it (empty: no device) */
 {
     FILE *f = g_maps_path[0] ? fopen(g_maps_path, "w") : NULL;
+    int n;
     if (!f) return;
-    char *b = site_descriptors();
-    fputs(b, f);
+    char *b = site_descriptors(&n);
+    if (n) fputs(b, f);
     fclose(f);
     free(b);
 }
 
 API int EnumDevicesOnBuffer(const LOCATEDEVICES *loc, char **buffer, const char *localMac)
 {
+    int n;
     pthread_mutex_lock(&g_lock);
     site_init();
-    *buffer = site_descriptors();
+    g_map_erased = 0;
+    *buffer = site_descriptors(&n);
     maps_write();
     pthread_mutex_unlock(&g_lock);
-    return NDEV;
+    return n;
 }
 
 API int GetLocalDeviceDescriptorOnBuffer(char **buffer, const char *localMac)
@@ -398,7 +432,7 @@ API int GetLocalDeviceDescriptorOnBuffer(char **buffer, const char *localMac)
     pthread_mutex_lock(&g_lock);
     site_init();
     append_desc(&b, &cap, &len, "PC", "Installer tool", g_local_ip, g_local_mac, STUB_UPTK_VERSION, 28,
-                g_local_caps, g_local_cfg.timestamp, g_local_cfg.systemid, g_local_keysTs, 1);
+                g_local_caps, g_local_cfg.timestamp, g_local_cfg.systemid, g_local_keysTs, 1, g_local_topo);
     pthread_mutex_unlock(&g_lock);
     if (len + 16 > cap) b = realloc(b, cap = len + 16);
     strcpy(b + len, "</descriptors>");
@@ -419,8 +453,23 @@ API int IsDeviceInConfiguration(const char *mac)
 }
 
 API int AddRemoteDeviceDescriptor(const char *localMac, const REMOTE_DEVINFO *d)
-{
-    return (d && d->mac && d->mac[0]) ? 0 : -1;
+{   /* the map keeps the descriptor given (in the place of a device with its mac) */
+    if (!d || !d->mac || !d->mac[0]) return -1;
+    pthread_mutex_lock(&g_lock);
+    site_init();
+    device_t *k = kept_device(d->mac, 1);
+    if (k) {
+        char (*s)[64] = g_kept_s[k - g_kept];
+        snprintf(s[0], sizeof s[0], "%s", d->model ? d->model : "");
+        snprintf(s[1], sizeof s[1], "%s", d->name ? d->name : "");
+        snprintf(s[2], sizeof s[2], "%s", d->ip ? d->ip : "");
+        snprintf(k->fw, sizeof k->fw, "%s", d->version ? d->version : "");
+        k->devType = d->devType;
+        maps_write();                           /* (it finds whether the device is alive) */
+        notify_descriptor(k);
+    }
+    pthread_mutex_unlock(&g_lock);
+    return k ? 0 : -1;
 }
 
 /* ---------- start-up, discovery, provisioning ---------- */
@@ -465,6 +514,7 @@ API int StartServerDiscovery(const char *mac)
     site_init();
     server_notice_param(par, sizeof par, 0);
     snprintf(status, sizeof status, "%d", g_server_status);
+    g_map_erased = 0;
     maps_write();
     pthread_mutex_unlock(&g_lock);
     /* the manager subscribes to the topic only after this call returns */
@@ -549,25 +599,62 @@ API void SetSecurityDataPath(const char *path, const char *mac, const char *prev
     pthread_mutex_unlock(&g_lock);
 }
 API int SetConfDataPathAndInterface(const char *path, const char *mac) { return 0; }
-API void EraseDevicesMaps(const char *mac) {}
+static void map_forget(void)                    /* called with g_lock held: the map forgets the devices a loaded map or an add gave it */
+{
+    g_nkept = g_map_loaded = 0;
+    for (int i = 0; i < NDEV; i++) g_devs[i].inMap = 0;
+}
+static void xml_text(const char *from, const char *end, const char *tag, char *out, size_t size)
+{   /* the text of <tag> between from and end ("" when none) */
+    char open[32];
+    snprintf(open, sizeof open, "<%s>", tag);
+    const char *t = strstr(from, open);
+    out[0] = 0;
+    if (t && t < end) snprintf(out, size, "%.*s", (int)strcspn(t + strlen(open), "<"), t + strlen(open));
+}
+API void EraseDevicesMaps(const char *mac)
+{   /* the map is empty (and so its file) until the next discovery */
+    pthread_mutex_lock(&g_lock);
+    map_forget();
+    g_map_erased = 1;
+    maps_write();
+    pthread_mutex_unlock(&g_lock);
+}
 API u8 RequestUPTKMapsToServer(const char *mac)
 {   /* only a server has the maps: the site's devices are serverless (none is of type SERVER) */
     return 0;
 }
 API int LoadMapsFromBuffer(const u8 *data, int size, const char *mac)
-{   /* maps in this stand-in's form (the <descriptors> of EnumDevicesOnBuffer): the number of the site's
-     * devices they name; -1 for anything else */
+{   /* maps in this stand-in's form (the <descriptors> of EnumDevicesOnBuffer): the map becomes their devices
+     * (the site's answer, the others are kept as described); the number of devices, -1 for anything else */
+    static const char *topo_tags[6] = { "site", "block", "stair", "floor", "apt", "dev" };
     char *b = data && size > 0 ? strndup((const char *)data, (size_t)size) : NULL;
     int n = -1;
     if (b && strstr(b, "<descriptors>")) {
         n = 0;
         pthread_mutex_lock(&g_lock);
         site_init();
-        for (char *m = strstr(b, "<macAddr>"); m; m = strstr(m + 1, "<macAddr>")) {
-            char mac_s[32] = "";
-            sscanf(m + 9, "%31[^<]", mac_s);
-            if (find_dev(mac_s, NULL)) n++;
+        map_forget();
+        g_map_loaded = 1;
+        g_map_erased = 0;
+        for (char *m = strstr(b, "<descriptor>"), *end; m && (end = strstr(m, "</descriptor>")); m = strstr(end, "<descriptor>")) {
+            char mac_s[32], type[16];
+            device_t *d, *k = NULL;
+            xml_text(m, end, "macAddr", mac_s, sizeof mac_s);
+            if ((d = find_dev(mac_s, NULL))) d->inMap = 1;
+            else if (mac_s[0] && (k = kept_device(mac_s, 1))) {
+                char (*s)[64] = g_kept_s[k - g_kept];
+                xml_text(m, end, "model", s[0], sizeof s[0]);
+                xml_text(m, end, "name", s[1], sizeof s[1]);
+                xml_text(m, end, "ipAddr", s[2], sizeof s[2]);
+                xml_text(m, end, "version", k->fw, sizeof k->fw);
+                xml_text(m, end, "devType", type, sizeof type);
+                k->devType = atoi(type);
+                for (int t = 0; t < 6; t++) xml_text(m, end, topo_tags[t], k->topo[t], sizeof k->topo[t]);
+            }
+            n += d || k;
         }
+        maps_write();
         pthread_mutex_unlock(&g_lock);
     }
     free(b);
@@ -856,7 +943,7 @@ static void notify_descriptor(const device_t *d)   /* called with g_lock held */
     text_field(name, sizeof name, d->name);
     snprintf(par, sizeof par, "upd|%s|%s %s %d %s %d %s %s Linux %s %s %s %s %s %s %s %ld {\"systemid\":\"%ld\"} %s %s   0 %ld %ld %d 60 %s 1",
              d->mac, bits, name, d->devType, d->ip, LISTENING_PORT, d->mac, name, d->fw,
-             g_local_topo[0], g_local_topo[1], g_local_topo[2], g_local_topo[3], g_local_topo[4], g_local_topo[5],
+             d->topo[0], d->topo[1], d->topo[2], d->topo[3], d->topo[4], d->topo[5],
              d->cfg.timestamp, d->cfg.systemid, d->model, g_local_mac, (long)time(NULL), d->keysTs, d->alive ? 1 : -2,
              STUB_UPTK_VERSION);
     post(MSG_NOTIFY, 0, "MCAST_DESCRIPTOR_STANDARD_INT", "COMMAND_NOTIFY", "DESCRIPTORS_MAP_CHANGED", par, "", "", 200);

@@ -47,13 +47,13 @@ namespace Tests.DorroVan
 
         private static readonly string[][] Fups = { new[] { "1717.21", "2.5.0", "ftp" }, new[] { "1760.10", "2.5.0", "tftp" }, new[] { "1060.84", "2.0.0", "ftp" } };
 
-        private static List<descriptor> Discover()
+        private static List<descriptor> Discover(string mapContentFile = null)
         {
             List<descriptor> found = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
             ProvisioningService.GetDevicesHandler handler = list => { found = list; done.Set(); };
             ProvisioningService.Instance.OnFindDevicesCompleted += handler;
-            ProvisioningService.Instance.FindDevices(ProvisioningService.eFindDeviceMode.REFRESH_ONLY);
+            ProvisioningService.Instance.FindDevices(ProvisioningService.eFindDeviceMode.REFRESH_ONLY, null, mapContentFile);
             Assert.True(done.Wait(20000));
             ProvisioningService.Instance.OnFindDevicesCompleted -= handler;
             return found;
@@ -147,6 +147,37 @@ namespace Tests.DorroVan
                 Assert.Equal("UPDATE_COMPLETED DOWNLOAD_ERROR UPDATE_COMPLETED", string.Join(" ", site.GetAllDevices().Select(d => d.Substate)));
                 Assert.Contains("File not found", site.GetAllDevices()[1].StateInfo);
                 Assert.Equal("2.4.1", site.GetAllDevices()[1].Version);
+            });
+        }
+
+        /// <summary>
+        /// The device list DorroVan works on: the maps of its parameter file (written before the
+        /// apartment station was replaced, without the decoder) refreshed without a scan; the update
+        /// server the window adds, in the list and the map it writes; an erase, after which the next
+        /// search finds the site again.
+        /// </summary>
+        [Fact]
+        public void TheListComesFromTheParameterMapsTheAddedServerAndTheErase()
+        {
+            OnSite(site =>
+            {
+                string mac = FWUpdateManager.Instance.LocalNetworkMac, log = Path.GetTempFileName();
+                Discover(log);
+                string maps = File.ReadAllText(log);
+                maps = maps.Substring(0, maps.LastIndexOf("<descriptor>")).Replace("00:12", "00:22").Replace(".12<", ".22<") + "</descriptors>";
+                byte[] data = new USharpShared.UpdaterParams { DescriptorList = Convert.ToBase64String(Encoding.ASCII.GetBytes(maps)) }.DecodeDescriptorList();
+                LoadMapsFromBuffer(data, data.Length, mac);
+                Assert.Equal(new[] { "127.0.0.11 True", "127.0.0.22 False" }, Discover().Select(d => d.ip_addr + " " + d.isAlive));
+
+                REMOTE_DEVINFO server = new REMOTE_DEVINFO { mac = "02:00:00:00:00:30", ip = "127.0.0.30", devType = McastDevType.UPGRADER_SERVER, model = "1060.1", name = "Norvidor server", description = "Auto detected server", version = "Unknown" };
+                Assert.Equal(0, AddRemoteDeviceDescriptor(mac, server));
+                ProvisioningService.Instance.SetShortWait();
+                Assert.Equal("1060.1 Norvidor server", Discover(log).Select(d => d.model + " " + d.name).Last());
+                Assert.Contains("<macAddr>02:00:00:00:00:30</macAddr>", File.ReadAllText(log));
+
+                ProvisioningService.Instance.EraseMCastMap();
+                Assert.Equal(new[] { "127.0.0.11", "127.0.0.12", "127.0.0.13" }, Discover().Select(d => d.ip_addr));
+                File.Delete(log);
             });
         }
 
