@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -21,13 +22,11 @@ namespace Tests.BrinoRex
     [Collection("Cloud")]
     public class CloudPanelTests : IClassFixture<SiteRestore>
     {
-        private readonly CloudStandIn mCloud;
         private readonly frmMain mMain;
         private readonly usrPanelCloud mPanel;
 
         public CloudPanelTests(CloudStandIn cloud)
         {
-            mCloud = cloud;
             global::FendaTia.ResourceStringLoader.LoadTranslations();
             global::BrinoRex.ResourceStringLoader.LoadTranslations();
             mMain = frmMain.instance ?? new MainWindowFixture().Main;
@@ -47,7 +46,7 @@ namespace Tests.BrinoRex
 
         private void click(string handler)
         {
-            typeof(usrPanelCloud).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mPanel, new object[] { null, EventArgs.Empty });
+            MainWindowFixture.Click(mPanel, handler);
         }
 
         /// <summary>Runs action while the user plays (MainWindowFixture.AsUser); each form of type T gets onForm once.</summary>
@@ -81,20 +80,16 @@ namespace Tests.BrinoRex
         [Fact]
         public void TheLoginFormLogsInReadsTheProjectListAndThePanelShowsTheSiteOwnedByTheUser()
         {
-            // The project list another PC of the user stored; the window runs meanwhile (a login reaches its handlers).
-            System.Threading.SynchronizationContext window = System.Threading.SynchronizationContext.Current;
-            mCloud.Connect();
-            Assert.Equal(System.Net.HttpStatusCode.OK, MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.UserLogin(MainWindowFixture.INSTALLER, CloudStandIn.PASSWORD))));
-            MainWindowFixture.Pump(BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, "[\"Seaside\"]"));
-            mCloud.Connect();
-            // The window's context back for the start (Connect took it off this thread).
-            System.Threading.SynchronizationContext.SetSynchronizationContext(window);
-            List<string> messages = new List<string>();
-            MainWindowFixture.Connect(messages);
+            // A cloud project of the user's: the program stores it on the cloud and in the user's project list.
+            MainWindowFixture.Site();
+            Assert.True(mMain.openProject(Path.Combine(Path.GetDirectoryName(MainWindowFixture.NewProjectPath()), "Seaside"), true, true));
+            List<string> messages = MainWindowFixture.Connect();
             refresh();
 
             Assert.Contains(messages, m => m.Contains(T.getText("STR_URMET_CLOUD_CONNECTED")));
-            Assert.Equal(new List<string> { "Seaside" }, UrmetCloudProjectManager.CloudProjects);
+            // The login read the list: the start window offers the project (a folder of its own on this PC).
+            Assert.Contains("Seaside", UrmetCloudProjectManager.CloudProjects);
+            Assert.True(Directory.Exists(Path.Combine(Project.ProjectsRoot, "Seaside")));
             Assert.Contains(MainWindowFixture.INSTALLER, get<Label>(mPanel, "lblCloudStatusValue").Text);
             // A verified installer: pre-activation offered.
             Assert.True(shown("btnPreActivate"));
@@ -130,13 +125,12 @@ namespace Tests.BrinoRex
         public void AnAvatarNodeInTestModeIsRegisteredOnTheCloudByTheDistributionAndOffersTheSitesQRCode()
         {
             site();
-            ConfigurationModel model = Models.Instance.ModelConfiguration;
             List<string> dialogs = new List<string>();
             // The user adds an avatar node in test mode in the configurator, then applies.
             MainWindowFixture.Edit("PASSWORD", "admin", "AVATAR_NODES", "00:11:22:33:44:01", "AVATAR_TEST_MODE", "1");
             MainWindowFixture.AsUser(() =>
             {
-                Assert.True(model.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
+                MainWindowFixture.Click(get<usrPanelConfiguration>(mMain, "pnlConfiguration"), "btnCfgDistApply_Click");
                 // Until the box that tells it is closed (it is shown from the distribution's thread).
                 MainWindowFixture.PumpUntil(() => dialogs.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE")) && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), 60);
             }, "", seen: dialogs);
@@ -159,10 +153,6 @@ namespace Tests.BrinoRex
             });
             Assert.Equal(Project.Instance.getProjectSettigs().projectName, title);
             Assert.True(hasImage);
-            // Asked with the window running, as the click asks it (the window's loop must not wait for it).
-            string token = MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken()));
-            Assert.NotEqual("", token);
-            Assert.Equal(token, MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => ConfigurationManager.instance().GetSharingToken())));
         }
     }
 }

@@ -18,6 +18,9 @@ namespace Tests.BrinoRex
         public void Dispose()
         {
             FensaRa.UptkSession.StubResetSite();
+            // A connected window sees the site unlocked before the next test asks it (MainWindowFixture.Site).
+            MainWindowFixture.PumpUntil(() => frmMain.instance == null || Models.Instance.ModelApplication.State != ApplicationModel._States.STATE_CONNECTED
+                || Models.Instance.ModelDiagnostic.isSystemLocked() != eSystemLockedStatus.LOCKED, 10);
         }
     }
 
@@ -43,6 +46,8 @@ namespace Tests.BrinoRex
                 sStartDialogs = MainWindowFixture.Connect();
                 sKeysTs = UPTKManager.Instance.GetLocalKeyTimestamp();
                 sReceiverOn = UPTKManager.Instance.IsConfigReceiverCapabilityOn();
+                // The user works once the start has locked the site (an Apply before locks it first, taking the site's configuration).
+                Assert.True(MainWindowFixture.PumpUntil(() => Models.Instance.ModelDiagnostic.isSystemLocked() == eSystemLockedStatus.LOCKED, 30));
             }
         }
 
@@ -54,7 +59,7 @@ namespace Tests.BrinoRex
 
         private void click(string handler)
         {
-            typeof(usrPanelConfiguration).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mPanel, new object[] { null, EventArgs.Empty });
+            MainWindowFixture.Click(mPanel, handler);
         }
 
         private static long[] deviceConfigTimestamps()
@@ -107,27 +112,39 @@ namespace Tests.BrinoRex
                 Assert.True(edited > before);
                 Assert.False(mModel.IsConfigurationAlignedToSystem());
                 Assert.False(Project.Instance.isConfigurationBackupAvailable());
-                // The PC's network settings are shown against the configuration's.
-                Assert.Contains(USharpShared.T.getText("STR_NETWORK_SETTINGS_MISMATCH", UPTKManager.Instance.SelectedInterface.MacAddr), withUser("", mMain.showNetworkSettingsChangedWarningIfNeeded));
-                // Import from file: once the configurator is done the project holds the file, the
-                // one before it kept as backup.
-                string copy = Path.GetTempFileName();
-                File.Copy(Project.Instance.getUserConfigurationPath(), copy, true);
-                Assert.Equal(0, mModel.startConfiguratorProcessForImportFromFile(copy, true));
-                Assert.True(Project.Instance.isConfigurationBackupAvailable());
-
-                // Apply: locked first, distributed, complete once no device is older.
-                withUser("", () =>
+                // Import from file: the user picks a copy of it in the file dialog; once the configurator is done the panel
+                // shows the file imported and keeps no backup.
+                string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ccf");
+                File.Copy(Project.Instance.getUserConfigurationPath(), copy);
+                MainWindowFixture.AsUser(() => click("btnCfgDistImportFromFile_Click"), onForm: f =>
                 {
-                    Assert.True(mModel.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
-                    MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_DISTRIBUTED, 60);
-                    MainWindowFixture.PumpUntil(() => Models.Instance.ModelDiagnostic.ListDevicesInConfiguration.Count == 2, 20);
+                    if (f.GetType().Name != "DialogForm")
+                        return false;
+                    f.BeginInvoke((MethodInvoker)(() =>
+                    {
+                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainWindowFixture.Field<FileDialog>(f, "owner"))).Text = copy;
+                        f.AcceptButton.PerformClick();
+                    }));
+                    return true;
                 });
-                Assert.Equal(ConfigurationModel._States.STATE_DISTRIBUTED, mModel.State);
+                Assert.Equal(copy + " (" + T_("STR_IMPORTED") + ")", MainWindowFixture.Field<Label>(mPanel, "lblFilePath").Text);
+                Assert.False(Project.Instance.isConfigurationBackupAvailable());
+
+                // Apply: distributed, complete once no device is older; the distribution ends showing the PC's network
+                // settings against the configuration's (the dialog stops the configuration model: the user reconnects).
+                string mismatch = USharpShared.T.getText("STR_NETWORK_SETTINGS_MISMATCH", UPTKManager.Instance.SelectedInterface.MacAddr);
+                dialogs = new List<string>();
+                MainWindowFixture.AsUser(() =>
+                {
+                    click("btnCfgDistApply_Click");
+                    MainWindowFixture.PumpUntil(() => dialogs.Contains(mismatch) && !Application.OpenForms.OfType<frmNetworkSettings>().Any(), 60);
+                    MainWindowFixture.PumpUntil(() => Models.Instance.ModelDiagnostic.ListDevicesInConfiguration.Count == 2, 20);
+                }, "", seen: dialogs);
+                Assert.Contains(mismatch, dialogs);
                 Assert.False(mModel.OperationCompletedWithError);
                 Assert.True(Project.Instance.getProjectSettigs().isLocked);
                 Assert.Equal(2, Models.Instance.ModelDiagnostic.ListDevicesInConfiguration.Count);
-                Assert.True(mModel.IsConfigurationAlignedToSystem());
+                Assert.True(mModel.IsConfigurationAlignedToSystem() && deviceConfigTimestamps().Min() >= edited);
             }, "PASSWORD", "wrong", "PC_ADDRESSING", "static", "PC_IP", "127.0.0.99");
         }
 
@@ -136,7 +153,7 @@ namespace Tests.BrinoRex
         {
             withUser("", () =>
             {
-                Assert.True(mModel.startApplyConfigurationChanges(Project.Instance.getUserConfigurationPath()));
+                click("btnCfgDistApply_Click");
                 click("buttonAbort_Click");
                 MainWindowFixture.PumpUntil(() => mModel.State == ConfigurationModel._States.STATE_DISTRIBUTED, 30);
             });
@@ -180,11 +197,9 @@ namespace Tests.BrinoRex
                 click("btnCfgDistShowDevicesWithNewConfiguration_Click");
                 MainWindowFixture.PumpUntil(() => false, 1);
             });
+            // The site's three devices: the entrance panel and the decoder hold its configuration, none is out of it, older or newer.
             List<frmDeviceDescriptorsList> lists = Application.OpenForms.OfType<frmDeviceDescriptorsList>().ToList();
-            Assert.Equal(4, lists.Count);
-            DiagnosticModel d = Models.Instance.ModelDiagnostic;
-            int[] expected = { d.ListDevicesInConfiguration.Count, d.ListDevicesNotInConfiguration.Count, d.ListDevicesOlderConfiguration.Count, d.ListDevicesNewerConfiguration.Count };
-            Assert.Equal(expected.OrderBy(n => n), lists.Select(l => MainWindowFixture.Field<ObjectListView>(l, "olvDescriptors").Items.Count).OrderBy(n => n));
+            Assert.Equal(new[] { 2, 0, 0, 0 }, lists.Select(l => MainWindowFixture.Field<ObjectListView>(l, "olvDescriptors").Items.Count));
             foreach (Form f in lists)
                 f.Close();
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
 using BrinoRex;
@@ -26,7 +25,6 @@ namespace Tests.BrinoRex
     {
         public const string INSTALLER = "verified@test.localhost", ADMIN_PASSWORD = "Admin123456";
         public const long SITE_ID = 1690000000;
-        private static bool sForcedChecked;
 
         public frmMain Main { get; private set; }
 
@@ -151,77 +149,49 @@ namespace Tests.BrinoRex
             return seen;
         }
 
+        /// <summary>Clicks the button of o whose Click handler is handler, as the user does.</summary>
+        public static void Click(object o, string handler)
+        {
+            o.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, EventArgs.Empty });
+        }
+
         public static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
         /// <summary>
-        /// Logs in from the Cloud panel's login form, on a new project that is not on the cloud yet (the
-        /// installer check that follows a login has then no site to refuse). The process's first login is
-        /// the one a start forces: two checks ask it once, the administrator password asked meanwhile waits for it.
-        /// Every login goes through here, so that first one is always checked.
-        /// Each start is a process of its own in the program: the UPTK session of an earlier start ends first,
-        /// as Program.Restart ends it, and the configuration model starts over. Returns the dialogs read.
+        /// Connects to the device stand-in's site as the user does from the start window: a new project (each start is a
+        /// process of its own in the program: the UPTK session of an earlier start ends first, as Program.Restart ends it,
+        /// and the configuration model starts over), the adapter the window offers first, discovery, then the administrator
+        /// password the key acquisition asks (first a wrong one). Logged in by an earlier start, the user logs in again from
+        /// the Cloud panel's login form; the process's first start is not logged in and forces the login: the user answers
+        /// its notice and form, the password box waits for it. The site's keys, configuration and system id become the
+        /// project's; the start links the site on the cloud. Returns the login's and the start's dialogs.
         /// </summary>
-        public static List<string> LogIn(string email)
+        public static List<string> Connect()
         {
             frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
             UPTKManager.Instance.UPTKShutDown();
             Models.Instance.ModelConfiguration.abortStartup();
             Assert.True(main.openProject(NewProjectPath(), false, true));
-            bool forced = !Global.BelbedexCloudLoggedIn, loggedIn = false, afterLogin = !forced;
-            Assert.True(forced || sForcedChecked, "the process's first login did not meet the forced login");
-            System.Threading.Tasks.Task<string> admin = null;
-            List<string> seen = AsUser(() =>
+            bool forced = !Global.BelbedexCloudLoggedIn, loggedIn = forced, afterLogin = true;
+            List<string> seen = forced ? new List<string>() : AsUser(() => loggedIn = Field<usrPanelCloud>(main, "pnlCloud").showUrmetCloudLoginForm());
+            // The site as it starts: an earlier start locked it with an administrator password of its own.
+            FensaRa.UptkSession.StubResetSite();
+            main.selectInterface(InterfaceDefinition.getLocalInterfaces()[0]);
+            AsUser(() =>
             {
-                if (!forced)
-                    loggedIn = Field<usrPanelCloud>(main, "pnlCloud").showUrmetCloudLoginForm();
-                else
-                {
-                    Models.Instance.ModelApplication.checkForAuthorizedInstaller();
-                    Models.Instance.ModelApplication.checkForAuthorizedInstaller();
-                    Assert.True(PumpUntil(() => admin != null && admin.IsCompleted, 60));
-                    loggedIn = Global.BelbedexCloudLoggedIn;
-                }
-            }, email: email, onForm: f =>
+                main.startOnline();
+                PumpUntil(() => Models.Instance.ModelConfiguration.isReady && Project.Instance.getProjectSettigs().configAvailable && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 90);
+            }, first: "wrong", seen: seen, onForm: f =>
             {
-                if (forced && f is FormLogin && admin == null)
-                {
-                    admin = System.Threading.Tasks.Task.Run(() => main.askAdministratorPassword(false));
-                    PumpUntil(() => false, 2);
-                }
-                else if (forced && f is frmStyledInputBox)
-                    afterLogin = Global.BelbedexCloudLoggedIn;
+                afterLogin &= !(f is frmStyledInputBox) || Global.BelbedexCloudLoggedIn;
                 return false;
             });
             Assert.Equal(forced ? 1 : 0, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
-            Assert.True(loggedIn && afterLogin);
-            sForcedChecked = true;
+            Assert.True(loggedIn && afterLogin && Global.BelbedexCloudLoggedIn);
             return seen;
-        }
-
-        /// <summary>
-        /// Connects to the device stand-in's site as the user does: logged in (LogIn, its dialogs added to
-        /// login), a new project on this PC's wired adapter (the cable check looks for it), discovery, then
-        /// the administrator password the key acquisition asks (first a wrong one). The site's keys,
-        /// configuration and system id become the project's; the start links the site on the cloud.
-        /// Returns the start's dialogs.
-        /// </summary>
-        public static List<string> Connect(List<string> login = null)
-        {
-            List<string> seen = LogIn(INSTALLER);
-            login?.AddRange(seen);
-            // The site as it starts: an earlier start locked it with an administrator password of its own.
-            FensaRa.UptkSession.StubResetSite();
-            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.GetPhysicalAddress().GetAddressBytes().Length == 6 && n.GetPhysicalAddress().GetAddressBytes().Any(b => b != 0));
-            string mac = string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
-            frmMain.instance.selectInterface(new InterfaceDefinition { MacAddr = mac, IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = nic.Name });
-            return AsUser(() =>
-            {
-                frmMain.instance.startOnline();
-                PumpUntil(() => Models.Instance.ModelConfiguration.isReady && Project.Instance.getProjectSettigs().configAvailable && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 90);
-            }, first: "wrong");
         }
 
         /// <summary>Connected to the site with its project, its configuration the devices' and the site locked by this start (Connect when not: other tests reset the site).</summary>
@@ -241,7 +211,7 @@ namespace Tests.BrinoRex
         {
             WithConfigurator(() => AsUser(() =>
             {
-                typeof(usrPanelConfiguration).GetMethod("btnCfgDistEdit_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration"), new object[] { null, EventArgs.Empty });
+                Click(Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration"), "btnCfgDistEdit_Click");
                 PumpUntil(() => Models.Instance.ModelConfiguration.State == ConfigurationModel._States.STATE_MODIFIED, 30);
             }, "admin"), entries);
         }
@@ -288,21 +258,12 @@ namespace Tests.BrinoRex
         [Fact]
         public void OnlineStartFillsTheProjectAnOfflineStartOpens()
         {
-            // The installer logs in first: the start's installer check asks the cloud.
-            MainWindowFixture.LogIn(MainWindowFixture.INSTALLER);
             frmMain main = mFixture.Main;
-            main.selectInterface(new InterfaceDefinition { MacAddr = "02:00:00:00:00:01", IpAddr = "127.0.0.1", SubNet = "255.0.0.0", Name = "lo" });
-            // A new project has no configuration: offline refuses.
-            Assert.False(main.startOffline());
-
-            // Online, with the administrator password the key acquisition asks: the site's keys and configuration fill the
-            // project, saved once the program has locked the site.
-            MainWindowFixture.AsUser(() =>
-            {
-                main.startOnline();
-                MainWindowFixture.PumpUntil(() => Project.Instance.getProjectSettigs().configAvailable && !Project.Instance.hasPendingChanges, 90);
-            });
-            Assert.Equal(ApplicationModel._States.STATE_CONNECTED, Models.Instance.ModelApplication.State);
+            // Online: the loading ends (before its countdown) and the site's keys and configuration fill the project, saved
+            // once the program has locked the site. (The model's state is not read: in this process the DorroVan tests'
+            // discoveries reach the window's UPTK session too, and the last one handled leaves discovery done.)
+            MainWindowFixture.Connect();
+            Assert.True(MainWindowFixture.PumpUntil(() => frmLoading.getInstance() == null && !Project.Instance.hasPendingChanges, 30));
             Assert.Equal(3, UPTKManager.Instance.DescriptorListCount);
             string project = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath());
             // A new start on it, offline, with the keys UPTK wrote online.
@@ -310,10 +271,14 @@ namespace Tests.BrinoRex
             Assert.True(main.openProject(project, false, false) && main.startOffline());
             Assert.True(Models.Instance.ModelApplication.isOfflineMode);
             Assert.Equal(ConfigurationModel._States.STATE_LOADED, Models.Instance.ModelConfiguration.State);
-            // Without its key files the project is refused.
+            // Without its key files the project is refused, as is a new project (no configuration); a folder without
+            // project is not opened, nor is a new one made over a project.
             File.Delete(Project.Instance.getOnlineKeysPath());
             File.Delete(Project.Instance.getOfflineKeysPath());
             Assert.True(main.openProject(project, false, false));
+            Assert.False(main.startOffline());
+            Assert.False(main.openProject(project, false, true) || main.openProject(Path.Combine(project, "uptk"), false, false));
+            Assert.True(main.openProject(MainWindowFixture.NewProjectPath(), false, true));
             Assert.False(main.startOffline());
         }
     }
