@@ -26,7 +26,7 @@ namespace Tests.BrinoRex
 
     /// <summary>
     /// The Configuration panel on the device stand-in, connected once (keys and configuration taken
-    /// from the site at start), then each of its actions as the panel calls its model.
+    /// from the site at start), then each of its actions as the user clicks it.
     /// </summary>
     [Collection("Uptk")]
     public class ConfigurationTests : IClassFixture<SiteRestore>
