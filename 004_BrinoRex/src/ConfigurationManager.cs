@@ -204,10 +204,11 @@ namespace BrinoRex
             if (share == null || share.GetSiteID() < 0 || !hasAvatarNodes())
                 return "";
             FendaTia.JSONElements.JSONChannel channel = new FendaTia.JSONElements.JSONChannel(1, getSiteName(), "", "1") { channel_id = share.GetSiteID() + "_1" };
-            // Off the UI thread: the call's continuations must not wait for the caller's loop.
+            // Under the wait window, as the other cloud calls: the call waits on a thread of its own while the
+            // caller's loop runs, so continuations the call posts to the caller's thread still run.
             try
             {
-                System.Threading.Tasks.Task.Run(() => BelbedexCloudChannel.GetSharingToken(channel)).GetAwaiter().GetResult();
+                ZalneTro.WaitWindow.Show((s, e) => BelbedexCloudChannel.GetSharingToken(channel).GetAwaiter().GetResult(), T.getText("STR_CONNECTING"), true);
             }
             catch (Exception)
             {

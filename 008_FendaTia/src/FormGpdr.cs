@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Net;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using FendaTia.BelbedexHttp;
 using FendaTia.JSONElements;
@@ -68,7 +67,7 @@ namespace FendaTia
         public static bool checkForGpdrUpdates(out List<Dictionary<string, string>> stms, IWin32Window owner)
         {
             stms = null;
-            JSONHttpResponse response = Task.Run(() => BelbedexCloudGpdr.getuserGpdrStatus()).GetAwaiter().GetResult();
+            JSONHttpResponse response = (JSONHttpResponse)WaitWindow.Show((s, e) => e.Result = BelbedexCloudGpdr.getuserGpdrStatus().GetAwaiter().GetResult(), T.getText("STR_CONNECTING"), true);
             if (response == null || HttpStatusCode.OK != response.StatusCode)
             {
                 FFMessageBox.Show(owner, T.getText("STR_ERROR_API_CLOUD"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);

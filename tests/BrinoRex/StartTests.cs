@@ -93,20 +93,8 @@ namespace Tests.BrinoRex
         public static List<string> AsUser(Action action, string password = ADMIN_PASSWORD, string email = INSTALLER, Func<Form, bool> onForm = null, string first = null, List<string> seen = null)
         {
             seen = seen ?? new List<string>();
-            int window = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            // On the dialog's thread. A dialog a worker thread shows leaves Mono's window context there (a native box
-            // leaves none), and awaits on that pool thread later would wait for the window's thread: the user takes it
-            // off (sent without this thread's execution context, which would put it back once the answer is done).
-            Action<Form, MethodInvoker> answer = (f, a) =>
-            {
-                using (System.Threading.ExecutionContext.SuppressFlow())
-                    f.BeginInvoke((MethodInvoker)(() =>
-                    {
-                        if (System.Threading.Thread.CurrentThread.ManagedThreadId != window)
-                            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-                        a();
-                    }));
-            };
+            // On the dialog's thread.
+            Action<Form, MethodInvoker> answer = (f, a) => f.BeginInvoke(a);
             HashSet<Form> done = new HashSet<Form>();
             DateTime end = DateTime.Now.AddMinutes(1);
             using (Timer user = new Timer { Interval = 200 })
