@@ -263,8 +263,8 @@ namespace BrinoRex
             string project = ps != null ? ps.projectName : T.getText("STR_NO_SITE_OPEN");
             string cloud = Global.BelbedexCloudLoggedIn && Models.Instance.ModelApplication.BelbedexCloudUser != null
                 ? Models.Instance.ModelApplication.BelbedexCloudUser.email : T.getText("STR_NOT_LOGGED_IN");
-            string state = Models.Instance.ModelApplication.isOfflineMode ? T.getText("STR_OFFLINE_MODE") : Models.Instance.ModelApplication.State.ToString();
-            lblStatus.Text = project + "   |   " + state + "   |   " + cloud;
+            string state = Models.Instance.ModelApplication.isOfflineMode ? "   |   " + T.getText("STR_OFFLINE_MODE") : "";
+            lblStatus.Text = project + state + "   |   " + cloud;
             btnLogin.Visible = !Global.BelbedexCloudLoggedIn;
         }
 
