@@ -94,6 +94,9 @@ namespace BrinoRex
             dataGridViewDevices.Columns[dataGridViewDevices.Columns.Count - 1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 
             dataGridViewDevices.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+            // Under Mono the font scaling moves the table up but not the top panel's minimum height: the panel
+            // reaches over the table's column headers, so the table goes in front of it.
+            dataGridViewDevices.BringToFront();
 
             styleOk.ForeColor = Color.Green;
             styleErr.ForeColor = Color.Red;
