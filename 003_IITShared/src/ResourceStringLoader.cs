@@ -13,7 +13,7 @@ namespace IITShared
             T.addTranslation("en", "STR_CONTINUE", "Continue");
             T.addTranslation("en", "STR_DEFAULT_GATEWAY", "Default gateway");
             T.addTranslation("en", "STR_DNS", "DNS");
-            T.addTranslation("en", "STR_DNS_NOT_INCLUDED", "DNS %s1 not among the adapter's DNS servers");
+            T.addTranslation("en", "STR_DNS_NOT_INCLUDED", "Not on the adapter");
             T.addTranslation("en", "STR_IPADDRESSING_DYNAMIC", "Dynamic (DHCP)");
             T.addTranslation("en", "STR_IPADDRESSING_STATIC", "Static");
             T.addTranslation("en", "STR_IP_ADDRESS", "IP address");
