@@ -5,8 +5,9 @@ using USharpShared;
 namespace ZalneTro
 {
     /// <summary>
-    /// A warning that stays open while the program goes on, until the user presses OK or a later
-    /// call closes it (CloseWarning, for example when the condition warned about has gone).
+    /// A warning that a later call can close: ShowWarning returns when the user presses OK or
+    /// CloseWarning is called (for example when the condition warned about has gone). Meanwhile the
+    /// windows stay usable: the warning is not modal, the window's loop runs under it.
     /// </summary>
     public class CloseableErrorMessageBox
     {
@@ -22,6 +23,11 @@ namespace ZalneTro
             Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
             if (dialog != null)
                 dialog.BringToFront();
+            while (!warning.IsDisposed && warning.Visible)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
         }
 
         public static void CloseWarning()

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.BrinoRex
 {
     [Collection("Uptk")]
-    public class DateTimeTests
+    public class DateTimeTests : IDisposable
     {
         private readonly DateTimeModel mModel;
 
@@ -20,12 +20,36 @@ namespace Tests.BrinoRex
             mModel = Models.Instance.ModelDateTime;
         }
 
+        /// <summary>The site's clock back on the PC's when a Set failed (a later silent read would warn).</summary>
+        public void Dispose()
+        {
+            StubSetClockOffset(0);
+        }
+
+        /// <summary>A button of the Date/Time panel, as the user clicks it.</summary>
+        private static void click(string handler)
+        {
+            typeof(usrPanelDateTime).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(MainWindowFixture.Field<usrPanelDateTime>(frmMain.instance, "pnlDateTime"), new object[] { null, EventArgs.Empty });
+        }
+
+        /// <summary>The user answers Yes to a question box (true: it was one).</summary>
+        private static bool yes(Form f)
+        {
+            Button b = MainWindowFixture.All(f).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == "Yes");
+            if (b != null)
+                f.BeginInvoke((MethodInvoker)b.PerformClick);
+            return b != null;
+        }
+
         [Fact]
         public void TheSystemTimeIsReadAndTheDevicesTakeThePcTime()
         {
-            Assert.True(mModel.sendSetDateCommand());
+            // The site's clock five minutes behind the PC's: the Set gives it the PC's time.
+            StubSetClockOffset(-300);
+            MainWindowFixture.AsUser(() => click("btnDateTimeSet_Click"), onForm: yes);
 
-            Assert.True(mModel.startRxDateTime(false));
+            click("btnDateTimeReceive_Click");
             Assert.True(mModel.RxDateTime);
             // The read ends when the system's date comes back.
             Assert.True(MainWindowFixture.PumpUntil(() => !mModel.RxDateTime, 10));
@@ -57,22 +81,28 @@ namespace Tests.BrinoRex
                 // A read the program asked before (its diagnostics start at each enumeration) comes back first;
                 // one it asks now may warn already.
                 MainWindowFixture.PumpUntil(() => false, 2);
-                // The silent read the diagnostics start makes.
-                Assert.True(mModel.startRxDateTime(true));
-                Assert.True(MainWindowFixture.PumpUntil(() => warnings > 0 && shown(main) == "STR_DATE_TIME", 15));
-                // The read the warning asks for comes back aligned; the user closes it: no second warning.
-                MainWindowFixture.PumpUntil(() => false, 2);
-                Application.OpenForms.OfType<frmWarning>().Single().Close();
+                // The diagnostics start, whose read is silent.
+                Models.Instance.ModelDiagnostic.start();
+                // The aligned read closes the warning; the panel is shown then, and the read the warning asks for
+                // after it comes back aligned: no second warning.
+                Assert.True(MainWindowFixture.PumpUntil(() => warnings > 0 && !Application.OpenForms.OfType<frmWarning>().Any(), 30));
                 MainWindowFixture.PumpUntil(() => false, 2);
             }, onForm: f =>
             {
-                // The user sets the date on the Date/Time panel, the warning open.
-                if (!(f is frmWarning) || shown(main) != "STR_DATE_TIME")
+                if (yes(f))
+                    return true;
+                if (!(f is frmWarning))
                     return false;
                 warnings++;
-                f.BeginInvoke((MethodInvoker)(() => mModel.sendSetDateCommand()));
+                // The user sets the date on the Date/Time panel, then reads it there, the warning open.
+                f.BeginInvoke((MethodInvoker)(() =>
+                {
+                    click("btnDateTimeSet_Click");
+                    click("btnDateTimeReceive_Click");
+                }));
                 return true;
             });
+            Assert.Equal("STR_DATE_TIME", shown(main));
             Assert.Equal(1, warnings);
         }
     }
