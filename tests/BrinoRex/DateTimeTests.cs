@@ -93,7 +93,9 @@ namespace Tests.BrinoRex
                     return true;
                 if (!(f is frmWarning))
                     return false;
-                warnings++;
+                // A second warning: the Set did not take. The clock put back, the read closes it and the test ends.
+                if (warnings++ > 0)
+                    StubSetClockOffset(0);
                 // The user sets the date on the Date/Time panel, then reads it there, the warning open.
                 f.BeginInvoke((MethodInvoker)(() =>
                 {
