@@ -68,7 +68,7 @@ namespace Tests.FendaTia
             // client's awaits would wait for a message loop that does not run: the calls of this test go without it.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             if (user != null)
-                Assert.Equal(HttpStatusCode.OK, System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.UserLogin(user, PASSWORD)).GetAwaiter().GetResult());
+                Assert.Equal(HttpStatusCode.OK, Tests.BrinoRex.MainWindowFixture.Pump(BelbedexCloudAuth.UserLogin(user, PASSWORD)));
         }
     }
 

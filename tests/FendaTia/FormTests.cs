@@ -86,7 +86,7 @@ namespace Tests.FendaTia
         public void PreActivationAsksForTheEulaThenShowsTheLicenceServersRefusal()
         {
             mCloud.Connect("installer@test.localhost");
-            JSONAdministrator user = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
+            JSONAdministrator user = Tests.BrinoRex.MainWindowFixture.Pump(BelbedexCloudAuth.GetUserProfile());
             System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
             bool eulaShown = false;
 
@@ -171,14 +171,14 @@ namespace Tests.FendaTia
             Assert.Equal(T.getText("STR_REGISTRATION_DONE", new string[] { email }), Assert.Single(messages));
             Assert.Equal(email, SharedGlobal.SettingsManager.GetEncryptedAppSetting("userName"));
             // Off the UI thread: the form left its synchronization context on this one.
-            Assert.Equal(BelbedexCloudAuth.LOGIN_ERROR_NOT_ACTIVE, System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.CheckReasonOfLoginFailure(email, "pw-2")).GetAwaiter().GetResult());
+            Assert.Equal(BelbedexCloudAuth.LOGIN_ERROR_NOT_ACTIVE, Tests.BrinoRex.MainWindowFixture.Pump(BelbedexCloudAuth.CheckReasonOfLoginFailure(email, "pw-2")));
         }
 
         [Fact]
         public void TheProfileEditorSavesTheEditedProfileAsAnInstallers()
         {
             mCloud.Connect("profile@localhost");
-            JSONAdministrator user = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
+            JSONAdministrator user = Tests.BrinoRex.MainWindowFixture.Pump(BelbedexCloudAuth.GetUserProfile());
 
             using (FormUserProfile form = new FormUserProfile(user, true, null, true))
             {
@@ -191,7 +191,7 @@ namespace Tests.FendaTia
                 Assert.Equal("Milano", form.getUserData().city);
             }
 
-            JSONAdministrator saved = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
+            JSONAdministrator saved = Tests.BrinoRex.MainWindowFixture.Pump(BelbedexCloudAuth.GetUserProfile());
             Assert.Equal("Milano", saved.city);
             Assert.Equal("installer", saved.prof_category);
         }
@@ -205,7 +205,7 @@ namespace Tests.FendaTia
         public void TheHistoryIsShownAPageAtATimeInLocalTime()
         {
             mCloud.Connect("history@localhost");
-            JSONAdministrator user = System.Threading.Tasks.Task.Run(() => BelbedexCloudAuth.GetUserProfile()).GetAwaiter().GetResult();
+            JSONAdministrator user = Tests.BrinoRex.MainWindowFixture.Pump(BelbedexCloudAuth.GetUserProfile());
 
             using (FormLicenseHistory form = new FormLicenseHistory(user, "", 2))
             {
