@@ -46,12 +46,12 @@ namespace Tests.DorroVan
         }
 
         /// <summary>
-        /// The check, waited for off this thread: a form shown earlier left Mono's WinForms context
-        /// here, which would post the check's continuations to a loop that does not run.
+        /// The check, waited for with this thread's loop running: a form shown earlier left Mono's WinForms
+        /// context here or on a pool thread, which posts the check's continuations to this thread.
         /// </summary>
         private static Tuple<bool, long> CheckExpirationTime(UpdaterParams p)
         {
-            return Task.Run(() => p.CheckExpirationTime()).GetAwaiter().GetResult();
+            return Tests.BrinoRex.MainWindowFixture.Pump(Task.Run(() => p.CheckExpirationTime()));
         }
 
         [Fact]
