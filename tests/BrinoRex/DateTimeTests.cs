@@ -29,8 +29,7 @@ namespace Tests.BrinoRex
         /// <summary>A button of the Date/Time panel, as the user clicks it.</summary>
         private static void click(string handler)
         {
-            typeof(usrPanelDateTime).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(MainWindowFixture.Field<usrPanelDateTime>(frmMain.instance, "pnlDateTime"), new object[] { null, EventArgs.Empty });
+            MainWindowFixture.Click(MainWindowFixture.Field<usrPanelDateTime>(frmMain.instance, "pnlDateTime"), handler);
         }
 
         /// <summary>The user answers Yes to a question box (true: it was one).</summary>
