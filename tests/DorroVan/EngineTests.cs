@@ -32,14 +32,14 @@ namespace Tests.DorroVan
             FWUpdateManager.Instance.Dispose();
         }
 
+        /// <summary>
+        /// Waits as DorroVan's window waits, its loop running. In this process a box BrinoRex shows from a worker thread
+        /// leaves Mono's window context on a pool thread, and the FTP server's work that lands there waits for this
+        /// thread's loop (a sleeping wait left the devices' fetch unanswered until it timed out).
+        /// </summary>
         private static void WaitFor(Func<bool> condition, int seconds = 10)
         {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(50);
-            }
+            Assert.True(Tests.BrinoRex.MainWindowFixture.PumpUntil(condition, seconds), "timed out");
         }
 
         [DllImport(libRSPlay)]
