@@ -31,7 +31,8 @@ namespace Tests.IITLauncher
             IPerFWInfoManager.Instance = null;
             IPerFWInfoManager.create(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"))).FullName);
             NorviDorFirmwareUtils.create("3.5.0");
-            return IPerFWInfoManager.Instance.readInfoFromServer();
+            // On a worker thread, the window's loop running, as the launcher's start reads it (FormIntro).
+            return Tests.BrinoRex.MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => IPerFWInfoManager.Instance.readInfoFromServer()));
         }
 
         /// <summary>The manifest the cloud stand-in serves.</summary>
