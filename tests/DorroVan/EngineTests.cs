@@ -310,7 +310,8 @@ namespace Tests.DorroVan
             List<UFDownloader.UFInfo> list = null;
             ManualResetEventSlim done = new ManualResetEventSlim(false);
             new UFDownloader().GetCloudList("v3", "0", (r, l) => { Assert.Equal(eUFResult.UF_SUCCESS, r); list = l; done.Set(); });
-            Assert.True(done.Wait(10000));
+            // Waited for as the window waits, its loop running (see EngineTests.WaitFor).
+            Assert.True(Tests.BrinoRex.MainWindowFixture.PumpUntil(() => done.IsSet, 10));
             return list;
         }
 
@@ -337,7 +338,7 @@ namespace Tests.DorroVan
             eUFResult result = eUFResult.UF_EXCEPTION;
             ManualResetEventSlim done = new ManualResetEventSlim(false);
             new UFDownloader().DownloadFile(entry, local, notifier, (r, info) => { result = r; done.Set(); });
-            Assert.True(done.Wait(10000));
+            Assert.True(Tests.BrinoRex.MainWindowFixture.PumpUntil(() => done.IsSet, 10));
 
             Assert.Equal(eUFResult.UF_SUCCESS, result);
             Assert.Equal(content, File.ReadAllBytes(local));
