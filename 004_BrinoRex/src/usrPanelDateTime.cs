@@ -89,9 +89,12 @@ namespace BrinoRex
                 if(!_showingWarning && !frmWarning.isVisible())
                 {
                     _showingWarning = true;
-                    ZalneTro.CloseableErrorMessageBox.ShowWarning(frmMain.instance, T.getText("STR_ERROR"), T.getText("STR_DATETIME_NOT_ALIGNED"));
-                    frmMain.instance.showDateAndTimePanel();
-                    _showingWarning = false;
+                    // The warning waits for no one (the login, the password, the Set go on): this runs when it closes.
+                    ZalneTro.CloseableErrorMessageBox.ShowWarning(frmMain.instance, T.getText("STR_ERROR"), T.getText("STR_DATETIME_NOT_ALIGNED"), () =>
+                    {
+                        frmMain.instance.showDateAndTimePanel();
+                        _showingWarning = false;
+                    });
                 }
                 _model.requestInitialDateTime();
             }

@@ -5,29 +5,25 @@ using USharpShared;
 namespace ZalneTro
 {
     /// <summary>
-    /// A warning that a later call can close: ShowWarning returns when the user presses OK or
-    /// CloseWarning is called (for example when the condition warned about has gone). Meanwhile the
-    /// windows stay usable: the warning is not modal, the window's loop runs under it.
+    /// A warning that a later call can close: ShowWarning returns at once and runs closed when the user
+    /// presses OK or CloseWarning is called (for example when the condition warned about has gone).
+    /// Meanwhile the windows stay usable: the warning is not modal and no dialog waits for it.
     /// </summary>
     public class CloseableErrorMessageBox
     {
         private static frmWarning mWarning;
 
-        public static void ShowWarning(IWin32Window owner, string caption, string text)
+        public static void ShowWarning(IWin32Window owner, string caption, string text, MethodInvoker closed)
         {
             frmWarning warning = new frmWarning(caption, text);
             mWarning = warning;
-            warning.FormClosed += (s, e) => { if (mWarning == warning) mWarning = null; };
+            // OK (Close) and CloseWarning both dispose it.
+            warning.Disposed += (s, e) => { if (mWarning == warning) { mWarning = null; closed(); } };
             warning.Show(owner);
             // A dialog open already (a login, a password) stays in front: the user answers it meanwhile.
             Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
             if (dialog != null)
                 dialog.BringToFront();
-            while (!warning.IsDisposed && warning.Visible)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
         }
 
         public static void CloseWarning()
@@ -35,10 +31,11 @@ namespace ZalneTro
             frmWarning warning = mWarning;
             if (warning == null)
                 return;
+            // Disposed, not closed: Mono ignores Close() while another modal form (a message box) is up.
             if (warning.InvokeRequired)
-                warning.BeginInvoke((MethodInvoker)warning.Close);
+                warning.BeginInvoke((MethodInvoker)warning.Dispose);
             else
-                warning.Close();
+                warning.Dispose();
         }
     }
 }

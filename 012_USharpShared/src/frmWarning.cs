@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace USharpShared
@@ -10,8 +11,6 @@ namespace USharpShared
     /// </summary>
     public class frmWarning : Form
     {
-        private static int mOpen;
-
         public frmWarning(string caption, string text)
         {
             Label label = new Label();
@@ -37,19 +36,7 @@ namespace USharpShared
 
         public static bool isVisible()
         {
-            return mOpen > 0;
-        }
-
-        protected override void OnLoad(EventArgs e)
-        {
-            mOpen++;
-            base.OnLoad(e);
-        }
-
-        protected override void OnFormClosed(FormClosedEventArgs e)
-        {
-            mOpen--;
-            base.OnFormClosed(e);
+            return Application.OpenForms.OfType<frmWarning>().Any();
         }
     }
 }

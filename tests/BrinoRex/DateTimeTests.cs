@@ -12,17 +12,10 @@ namespace Tests.BrinoRex
     [Collection("Uptk")]
     public class DateTimeTests : IDisposable
     {
-        private readonly DateTimeModel mModel;
-
-        public DateTimeTests()
-        {
-            DiagnosticSite.Start();
-            mModel = Models.Instance.ModelDateTime;
-        }
-
         /// <summary>The site's clock back on the PC's when a Set failed (a later silent read would warn).</summary>
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("UPTK_STUB_CLOCK_OFFSET", null);
             StubSetClockOffset(0);
         }
 
@@ -41,22 +34,6 @@ namespace Tests.BrinoRex
             return b != null;
         }
 
-        [Fact]
-        public void TheSystemTimeIsReadAndTheDevicesTakeThePcTime()
-        {
-            // The site's clock five minutes behind the PC's: the Set gives it the PC's time.
-            StubSetClockOffset(-300);
-            MainWindowFixture.AsUser(() => click("btnDateTimeSet_Click"), onForm: yes);
-
-            click("btnDateTimeReceive_Click");
-            Assert.True(mModel.RxDateTime);
-            // The read ends when the system's date comes back.
-            Assert.True(MainWindowFixture.PumpUntil(() => !mModel.RxDateTime, 10));
-            Assert.False(mModel.OperationCompletedWithError);
-            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-            Assert.InRange(mModel.SystemTime.Epoch - now, -5, 5);
-        }
-
         /// <summary>The panel the main window shows: its button on the left is the highlighted one.</summary>
         private static string shown(frmMain main)
         {
@@ -71,40 +48,42 @@ namespace Tests.BrinoRex
         [Fact]
         public void AStartReadMoreThanAMinuteOffWarnsAndShowsTheDateTimePanel()
         {
-            frmMain main = frmMain.instance;
-            int warnings = 0;
-            // The site's clock five minutes behind the PC's.
-            StubSetClockOffset(-300);
-            MainWindowFixture.AsUser(() =>
+            DateTimeModel model = Models.Instance.ModelDateTime;
+            // A start of the program (not logged in: the login is forced) on a site whose clock is five minutes behind
+            // the PC's: the diagnostics the start runs read it silently and warn; the login and the password go on.
+            Environment.SetEnvironmentVariable("UPTK_STUB_CLOCK_OFFSET", "-300");
+            Global.BelbedexCloudLoggedIn = false;
+            bool warned = false;
+            MainWindowFixture.Connect(f =>
             {
-                // A read the program asked before (its diagnostics start at each enumeration) comes back first;
-                // one it asks now may warn already.
-                MainWindowFixture.PumpUntil(() => false, 2);
-                // The diagnostics start, whose read is silent.
-                Models.Instance.ModelDiagnostic.start();
-                // The aligned read closes the warning; the panel is shown then, and the read the warning asks for
-                // after it comes back aligned: no second warning.
-                Assert.True(MainWindowFixture.PumpUntil(() => warnings > 0 && !Application.OpenForms.OfType<frmWarning>().Any(), 30));
-                MainWindowFixture.PumpUntil(() => false, 2);
-            }, onForm: f =>
+                // The user logs in once the warning is open.
+                if (f is global::FendaTia.FormLogin)
+                    f.BeginInvoke((MethodInvoker)(() => warned = MainWindowFixture.PumpUntil(frmWarning.isVisible, 30)));
+                return false;
+            });
+            Assert.True(warned, "no warning while the login was asked");
+            Assert.True(MainWindowFixture.PumpUntil(() => Application.OpenForms.OfType<frmWarning>().Count() == 1, 5));
+            // The user sets the date, the warning open: the read after it, aligned, closes it under the "date set" box.
+            bool closed = false;
+            MainWindowFixture.AsUser(() => click("btnDateTimeSet_Click"), onForm: f =>
             {
-                if (yes(f))
-                    return true;
-                if (!(f is frmWarning))
-                    return false;
-                // A second warning: the Set did not take. The clock put back, the read closes it and the test ends.
-                if (warnings++ > 0)
-                    StubSetClockOffset(0);
-                // The user sets the date on the Date/Time panel, then reads it there, the warning open.
-                f.BeginInvoke((MethodInvoker)(() =>
-                {
-                    click("btnDateTimeSet_Click");
-                    click("btnDateTimeReceive_Click");
-                }));
+                if (!yes(f) && f.GetType().Name == "MessageBoxForm")
+                    f.BeginInvoke((MethodInvoker)(() =>
+                    {
+                        closed = MainWindowFixture.PumpUntil(() => !frmWarning.isVisible(), 10);
+                        f.Close();
+                    }));
                 return true;
             });
-            Assert.Equal("STR_DATE_TIME", shown(main));
-            Assert.Equal(1, warnings);
+            Assert.True(closed, "the read after the Set did not close the warning");
+            // The user reads the date: the PC's. No second warning, the Date/Time panel shown.
+            click("btnDateTimeReceive_Click");
+            Assert.True(MainWindowFixture.PumpUntil(() => !model.RxDateTime, 10));
+            Assert.False(model.OperationCompletedWithError);
+            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            Assert.InRange(model.SystemTime.Epoch - now, -5, 5);
+            Assert.False(frmWarning.isVisible());
+            Assert.Equal("STR_DATE_TIME", shown(frmMain.instance));
         }
     }
 }

@@ -155,9 +155,9 @@ namespace Tests.BrinoRex
         /// password the key acquisition asks (first a wrong one). Logged in by an earlier start, the user logs in again from
         /// the Cloud panel's login form; the process's first start is not logged in and forces the login: the user answers
         /// its notice and form, the password box waits for it. The site's keys, configuration and system id become the
-        /// project's; the start links the site on the cloud. Returns the login's and the start's dialogs.
+        /// project's; the start links the site on the cloud. Returns the login's and the start's dialogs (onForm: as AsUser's).
         /// </summary>
-        public static List<string> Connect()
+        public static List<string> Connect(Func<Form, bool> onForm = null)
         {
             frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
             UPTKManager.Instance.UPTKShutDown();
@@ -175,7 +175,7 @@ namespace Tests.BrinoRex
             }, first: "wrong", seen: seen, onForm: f =>
             {
                 afterLogin &= !(f is frmStyledInputBox) || Global.BelbedexCloudLoggedIn;
-                return false;
+                return onForm != null && onForm(f);
             });
             Assert.Equal(forced ? 1 : 0, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
             Assert.True(loggedIn && afterLogin && Global.BelbedexCloudLoggedIn);
