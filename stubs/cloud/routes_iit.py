@@ -13,7 +13,8 @@ firmwareServerUrl, usageStatsUrl) pointed at this server:
        this server's URL in its links)
   GET  Releases/NorviDor-<family>/<level>/BrinoRex<build>.zip  installer-tools zip: the files of the
        built BrinoRex (env IIT_COMPONENT_DIR, default ../../004_BrinoRex/bin/Debug) with the build
-       stamped in; 404 when that folder does not exist
+       stamped in (also 2.2.0-23's, whose address the launcher names: family 2.2.0-23, build 2.2.0-30);
+       404 when that folder does not exist
   POST Stats/info.php                                       usage sample (JSON), kept and logged
 """
 import io

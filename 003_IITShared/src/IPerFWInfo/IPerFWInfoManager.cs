@@ -191,7 +191,7 @@ namespace IITShared.IPerFWInfo
             {
                 //2.2.0-30
                 res = new IITZip();
-                res.Url = "https://firmware.example/Releases/NorviDor-2.2.0-23/release/BrinoRex2.2.0-30.zip";
+                res.Url = new Uri(new Uri(mServerUrl), "NorviDor-2.2.0-23/release/BrinoRex2.2.0-30.zip").AbsoluteUri;
                 res.Text = "2.2.0-30";
                 return res;
             }

@@ -1,8 +1,9 @@
 namespace BrinoRex.Properties
 {
     /// <summary>
-    /// BrinoRex's own settings, handed to SharedGlobal.SettingsManager at start: the cloud region
-    /// (0 international, 1 China), the run level and the language.
+    /// BrinoRex's own settings, handed to SharedGlobal.SettingsManager at start: the run level and
+    /// the language (no cloud region: until the login form detects and stores one, the callers'
+    /// defaults apply, -1 for the login form's detection).
     /// </summary>
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
     {
@@ -11,14 +12,6 @@ namespace BrinoRex.Properties
         public static Settings Default
         {
             get { return defaultInstance; }
-        }
-
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
-        public int cloudRegion
-        {
-            get { return ((int)(this["cloudRegion"])); }
-            set { this["cloudRegion"] = value; }
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]

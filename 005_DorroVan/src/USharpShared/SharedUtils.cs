@@ -197,9 +197,9 @@ namespace USharpShared
                 pingable = reply.Status == IPStatus.Success;
                 roundtripTime = reply.RoundtripTime;
             }
-            catch (PingException)
+            catch (Exception ex) when (ex is PingException || ex is System.Net.Sockets.SocketException)
             {
-                // Discard PingExceptions and return false;
+                // Discard PingExceptions (Mono throws a SocketException for them) and return false;
             }
             finally
             {
