@@ -36,8 +36,6 @@ namespace Tests.BrinoRex
             if (frmMain.instance == null)
             {
                 global::FendaTia.BelbedexHttp.BelbedexHttpClient.setBelbedexHttpClientBase(new string[] { new CloudStandIn().Host }, 0, "");
-                // The region a user picks on the login form (its detection pings the host, which fails for host:port under Mono).
-                USharpShared.SharedGlobal.SettingsManager.SetAppSetting("cloudRegion", 0);
                 // Made and loaded as Application.Run does (the panels get their handles at Load), never shown.
                 IntPtr handle = new frmMain().Handle;
                 typeof(Form).GetMethod("OnLoad", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frmMain.instance, new object[] { EventArgs.Empty });
@@ -152,8 +150,8 @@ namespace Tests.BrinoRex
         /// Connects to the device stand-in's site as the user does from the start window: a new project (each start is a
         /// process of its own in the program: the UPTK session of an earlier start ends first, as Program.Restart ends it,
         /// and the configuration model starts over), the adapter the window offers first, discovery, then the administrator
-        /// password the key acquisition asks (first a wrong one). Logged in by an earlier start, the user logs in again from
-        /// the Cloud panel's login form; the process's first start is not logged in and forces the login: the user answers
+        /// password the key acquisition asks (first a wrong one). Logged in by an earlier start, the user logs in again with
+        /// the window's Installer login button; the process's first start is not logged in and forces the login: the user answers
         /// its notice and form, the password box waits for it. The site's keys, configuration and system id become the
         /// project's; the start links the site on the cloud. Returns the login's and the start's dialogs.
         /// </summary>
@@ -163,8 +161,8 @@ namespace Tests.BrinoRex
             UPTKManager.Instance.UPTKShutDown();
             Models.Instance.ModelConfiguration.abortStartup();
             Assert.True(main.openProject(NewProjectPath(), false, true));
-            bool forced = !Global.BelbedexCloudLoggedIn, loggedIn = forced, afterLogin = true;
-            List<string> seen = forced ? new List<string>() : AsUser(() => loggedIn = Field<usrPanelCloud>(main, "pnlCloud").showUrmetCloudLoginForm());
+            bool forced = !Global.BelbedexCloudLoggedIn, afterLogin = true;
+            List<string> seen = forced ? new List<string>() : AsUser(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field<Button>(main, "btnLogin"), new object[] { EventArgs.Empty }));
             // The site as it starts: an earlier start locked it with an administrator password of its own.
             FensaRa.UptkSession.StubResetSite();
             main.selectInterface(InterfaceDefinition.getLocalInterfaces()[0]);
@@ -178,7 +176,7 @@ namespace Tests.BrinoRex
                 return false;
             });
             Assert.Equal(forced ? 1 : 0, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
-            Assert.True(loggedIn && afterLogin && Global.BelbedexCloudLoggedIn);
+            Assert.True(seen.Contains(USharpShared.T.getText("STR_URMET_CLOUD_CONNECTED")) && afterLogin && Global.BelbedexCloudLoggedIn);
             return seen;
         }
 

@@ -120,7 +120,6 @@ namespace Tests.FendaTia
         public void AfterAWrongPasswordANewUserGivesTheGdprConsentsAtTheFirstLogin()
         {
             mCloud.Connect();
-            SharedGlobal.SettingsManager.SetAppSetting("cloudRegion", BelbedexHttpClient.BELBEDEX_CLOUD_REGION_EU);
             int gdprForms = 0;
             System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
 
@@ -144,6 +143,9 @@ namespace Tests.FendaTia
                             cb.Checked = true;
                         ((Button)open.AcceptButton).PerformClick();
                     }
+                    // A new PC's region detection.
+                    else if (open.GetType().Name == "MessageBoxForm")
+                        open.Close();
                     else
                         messages.Add(message(open));
                 }));
@@ -152,6 +154,7 @@ namespace Tests.FendaTia
             // The server's reason for the refusal, then "the statements have changed: please review them".
             Assert.Equal(new[] { T.getText("STR_INVALID_USERNAME_PWD"), T.getText("STR_UPDATE_GPDR") }, messages);
             Assert.Equal(1, gdprForms);
+            Assert.Equal(BelbedexHttpClient.WORLD_EUROPE_CLOUD, SharedGlobal.SettingsManager.GetAppSetting<int>("cloudRegion", -1));
             System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> stms;
             Assert.False(FormGpdr.checkForGpdrUpdates(out stms, null));
         }

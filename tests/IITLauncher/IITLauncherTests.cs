@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
 using FensaRa.Uptk;
 using IITLauncher;
 using IITShared;
 using IITShared.IPerFWInfo;
+using Tests.BrinoRex;
 using USharpShared;
 using Xunit;
 
@@ -32,7 +32,7 @@ namespace Tests.IITLauncher
             IPerFWInfoManager.create(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"))).FullName);
             NorviDorFirmwareUtils.create("3.5.0");
             // On a worker thread, the window's loop running, as the launcher's start reads it (FormIntro).
-            return Tests.BrinoRex.MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => IPerFWInfoManager.Instance.readInfoFromServer()));
+            return MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => IPerFWInfoManager.Instance.readInfoFromServer()));
         }
 
         /// <summary>The manifest the cloud stand-in serves.</summary>
@@ -49,23 +49,25 @@ namespace Tests.IITLauncher
         }
 
         /// <summary>
-        /// Closes every box the test opened besides the dialog under test as soon as it shows (its title
-        /// added to boxes), and the dialog itself after a minute with Abort, which no test expects (it
-        /// then fails instead of hanging the run).
+        /// Closes every box the test opened but the update dialog as it shows (its title added to boxes),
+        /// and the dialog after a minute with Abort, which no test expects (it fails instead of hanging).
         /// </summary>
-        private Timer closeBoxes(Form dialog, List<string> boxes = null)
+        private Timer closeBoxes(List<string> boxes = null)
         {
             DateTime end = DateTime.Now.AddMinutes(1);
             Timer close = new Timer { Interval = 500 };
             close.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != dialog && !mOpenBefore.Contains(f)).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !mOpenBefore.Contains(f)).ToList())
                 {
-                    boxes?.Add(f.Text);
-                    f.Close();
+                    if (f is FormUpdateComponent && DateTime.Now > end)
+                        f.DialogResult = DialogResult.Abort;
+                    else if (!(f is FormUpdateComponent))
+                    {
+                        boxes?.Add(f.Text);
+                        f.Close();
+                    }
                 }
-                if (DateTime.Now > end)
-                    dialog.DialogResult = DialogResult.Abort;
             };
             close.Start();
             return close;
@@ -110,16 +112,18 @@ namespace Tests.IITLauncher
         public void CheckSystemVersionDetectsTheSiteVersionFromItsDevices()
         {
             LoadManifest();
-            InterfaceDefinition nic = InterfaceDefinition.getLocalInterfaces()[0];
-            Assert.True(FormConnectUPTK.connect(nic));
-            UPTKManager.Instance.enumerateDevices();
-
-            bool toolsNotFound = true;
-            NorviDorFirmwareUtils.Instance.detectNorviDorVersion(ref toolsNotFound);
+            string title = null;
+            // The adapter offered first; the user reads the report.
+            using (FormConnectUPTK form = new FormConnectUPTK(null))
+                MainWindowFixture.AsUser(() =>
+                {
+                    form.Show();
+                    MainWindowFixture.Click(form, "buttonStart_Click");
+                    MainWindowFixture.PumpUntil(() => title != null, 90);
+                }, onForm: f => f is FormReport && f.BeginInvoke((MethodInvoker)(() => { title = MainWindowFixture.Field<Label>(f, "labelVersion").Text; f.Close(); })) != null);
 
             // The three devices of the stand-in site run the firmware of 3.4.0.
-            Assert.False(toolsNotFound);
-            Assert.Equal("3.4.0", NorviDorFirmwareUtils.Instance.getNorviDorVersion());
+            Assert.Equal(T.getText("STR_OUTCOME_OK_TITLE", new string[] { "3.4.0" }), title);
             Assert.Equal("3.4.0-21", NorviDorFirmwareUtils.Instance.getDetectedNorviDorVersionName());
             Assert.Equal(3, NorviDorFirmwareUtils.Instance.DeviceVersions.Count);
         }
@@ -144,39 +148,32 @@ namespace Tests.IITLauncher
             Assert.Equal(Application.ExecutablePath, p.RelaunchCommand);
         }
 
-        [Fact]
-        public void ManageSiteInstallsTheComponentFromItsZip()
+        /// <summary>Manage site 2.2.0-23's update (boxes closed); its folder.</summary>
+        private string updateComponent(bool expected, List<string> boxes = null)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
-            string zip = dir + ".zip";
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "BrinoRex.exe"), "new");
-            ZipFile.CreateFromDirectory(dir, zip);
-            string dest = Path.Combine(dir, "3.4.0");
-            Directory.CreateDirectory(dest);
-            File.WriteAllText(Path.Combine(dest, "BrinoRex.exe"), "old");
-
-            using (FormUpdateComponent form = new FormUpdateComponent("NorviDor Installer Tools", "3.4.0", new Uri(zip).AbsoluteUri, dest))
-            using (closeBoxes(form))
-            {
-                Assert.Equal(DialogResult.OK, form.ShowDialog());
-            }
-            Assert.Equal("new", File.ReadAllText(Path.Combine(dest, "BrinoRex.exe")));
+            SubComponentManager.HandleComponents();
+            using (closeBoxes(boxes))
+                Assert.Equal(expected, SubComponentManager.Instance.updateComponent("2.2.0-23"));
+            return Path.GetDirectoryName(NorviDorUtils.getIITExePath("2.2.0-23"));
         }
 
         [Fact]
-        public void ABrokenComponentZipIsNotInstalled()
+        public void ManageSiteInstallsTheZipOfTheFirmwareServer()
         {
-            string zip = Path.GetTempFileName();
-            File.WriteAllText(zip, "not a zip");
-            string dest = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
-            List<string> boxes = new List<string>();
+            LoadManifest();
+            string dest = updateComponent(true);
+            // The stand-in's BrinoRex zip, stamped with the family and build.
+            Assert.Equal("2.2.0-23 release 2.2.0-30\n", File.ReadAllText(Path.Combine(dest, "build.txt")));
+            Assert.True(File.Exists(Path.Combine(dest, "BrinoRex.exe")));
+            Directory.Delete(dest, true);
+        }
 
-            using (FormUpdateComponent form = new FormUpdateComponent("NorviDor Installer Tools", "3.4.0", new Uri(zip).AbsoluteUri, dest))
-            using (closeBoxes(form, boxes))
-            {
-                Assert.Equal(DialogResult.Cancel, form.ShowDialog());
-            }
+        [Fact]
+        public void AFailedDownloadInstallsNothing()
+        {
+            ReadManifest("http://127.0.0.1:1/");
+            List<string> boxes = new List<string>();
+            string dest = updateComponent(false, boxes);
             Assert.Equal(new[] { T.getText("STR_PROBLEM_DETECTED") }, boxes);
             Assert.False(Directory.Exists(dest) && Directory.EnumerateFileSystemEntries(dest).Any());
         }
