@@ -139,7 +139,7 @@ static long g_clock_offset;                     /* site clock minus PC clock, s 
 static int g_status_registered;                 /* a client asked for SystemStatusNotify */
 static char g_keys_path[1024], g_maps_path[1024];  /* the PC's key file and device map (SetSecurityDataPath, SetUPTKMapsFilePath) */
 static void notify_status(const char *mac);
-static void notify_descriptor(const device_t *d);
+static void notify_descriptor(const device_t *d, int isnew);
 void fup_reset(void);                           /* uptk_update.c */
 const char *fup_command(const char *sub, char **p, int np);
 static int env_on(const char *name) { const char *v = getenv(name); return v && *v && strcmp(v, "0"); }
@@ -457,6 +457,8 @@ API int AddRemoteDeviceDescriptor(const char *localMac, const REMOTE_DEVINFO *d)
     if (!d || !d->mac || !d->mac[0]) return -1;
     pthread_mutex_lock(&g_lock);
     site_init();
+    device_t *m = find_dev(d->mac, NULL);      /* new: the map names no device with its mac */
+    int isnew = !kept_device(d->mac, 0) && !(m && !g_map_erased && (!g_map_loaded || m->inMap));
     device_t *k = kept_device(d->mac, 1);
     if (k) {
         char (*s)[64] = g_kept_s[k - g_kept];
@@ -465,8 +467,10 @@ API int AddRemoteDeviceDescriptor(const char *localMac, const REMOTE_DEVINFO *d)
         snprintf(s[2], sizeof s[2], "%s", d->ip ? d->ip : "");
         snprintf(k->fw, sizeof k->fw, "%s", d->version ? d->version : "");
         k->devType = d->devType;
-        maps_write();                           /* (it finds whether the device is alive) */
-        notify_descriptor(k);
+        m = find_dev(k->mac, k->ip);            /* alive if the site has a device at its address */
+        k->alive = m && m->alive;
+        maps_write();
+        notify_descriptor(k, isnew);
     }
     pthread_mutex_unlock(&g_lock);
     return k ? 0 : -1;
@@ -934,15 +938,15 @@ static void text_field(char *out, size_t size, const char *s)    /* a text of th
         n += (size_t)snprintf(out + n, size - n, *s == ' ' ? "#$%%" : "%c", *s);
 }
 
-static void notify_descriptor(const device_t *d)   /* called with g_lock held */
-{   /* DESCRIPTORS_MAP_CHANGED, parameter "upd|mac|" + the descriptor's fields separated by spaces
+static void notify_descriptor(const device_t *d, int isnew)   /* called with g_lock held */
+{   /* DESCRIPTORS_MAP_CHANGED, parameter "upd|mac|" ("new|mac|" for a device new to the map) + the descriptor's fields separated by spaces
      * (capabilities as 256 '0'/'1' characters, the highest bit first; spaces in texts as "#$%") */
     char bits[257], name[96], par[1024];
     for (int i = 0; i < 256; i++) bits[255 - i] = cap_get(d->caps, i) ? '1' : '0';
     bits[256] = 0;
     text_field(name, sizeof name, d->name);
-    snprintf(par, sizeof par, "upd|%s|%s %s %d %s %d %s %s Linux %s %s %s %s %s %s %s %ld {\"systemid\":\"%ld\"} %s %s   0 %ld %ld %d 60 %s 1",
-             d->mac, bits, name, d->devType, d->ip, LISTENING_PORT, d->mac, name, d->fw,
+    snprintf(par, sizeof par, "%s|%s|%s %s %d %s %d %s %s Linux %s %s %s %s %s %s %s %ld {\"systemid\":\"%ld\"} %s %s   0 %ld %ld %d 60 %s 1",
+             isnew ? "new" : "upd", d->mac, bits, name, d->devType, d->ip, LISTENING_PORT, d->mac, name, d->fw,
              d->topo[0], d->topo[1], d->topo[2], d->topo[3], d->topo[4], d->topo[5],
              d->cfg.timestamp, d->cfg.systemid, d->model, g_local_mac, (long)time(NULL), d->keysTs, d->alive ? 1 : -2,
              STUB_UPTK_VERSION);
@@ -952,7 +956,7 @@ static void notify_descriptor(const device_t *d)   /* called with g_lock held */
 static void notify_status(const char *mac)      /* called with g_lock held: the changed devices, to every client */
 {
     for (int i = 0; i < NDEV; i++)
-        if (!mac || strcasecmp(g_devs[i].mac, mac) == 0) notify_descriptor(&g_devs[i]);
+        if (!mac || strcasecmp(g_devs[i].mac, mac) == 0) notify_descriptor(&g_devs[i], 0);
     maps_write();
     if (!g_status_registered) return;
     char *x = status_xml(mac);

@@ -153,8 +153,8 @@ namespace Tests.DorroVan
         /// <summary>
         /// The device list DorroVan works on: the maps of its parameter file (written before the
         /// apartment station was replaced, without the decoder) refreshed without a scan; the update
-        /// server the window adds, in the list and the map it writes; an erase, after which the next
-        /// search finds the site again.
+        /// server the window adds at the decoder's address, notified new and alive, in the list and the
+        /// map it writes; an erase, after which the next search finds the site again.
         /// </summary>
         [Fact]
         public void TheListComesFromTheParameterMapsTheAddedServerAndTheErase()
@@ -169,8 +169,12 @@ namespace Tests.DorroVan
                 LoadMapsFromBuffer(data, data.Length, mac);
                 Assert.Equal(new[] { "127.0.0.11 True", "127.0.0.22 False" }, Discover().Select(d => d.ip_addr + " " + d.isAlive));
 
-                REMOTE_DEVINFO server = new REMOTE_DEVINFO { mac = "02:00:00:00:00:30", ip = "127.0.0.30", devType = McastDevType.UPGRADER_SERVER, model = "1060.1", name = "Norvidor server", description = "Auto detected server", version = "Unknown" };
+                REMOTE_DEVINFO server = new REMOTE_DEVINFO { mac = "02:00:00:00:00:30", ip = "127.0.0.13", devType = McastDevType.UPGRADER_SERVER, model = "1060.1", name = "Norvidor server", description = "Auto detected server", version = "Unknown" };
+                bool added = false;
+                string key = StandardInterface.getInstance().Subscribe(m => added |= parseDescriptorFromStandardInterface(m.parameter, out bool isNew).isAlive && isNew, true, "MCAST_DESCRIPTOR_STANDARD_INT", "COMMAND_NOTIFY", "DESCRIPTORS_MAP_CHANGED");
                 Assert.Equal(0, AddRemoteDeviceDescriptor(mac, server));
+                WaitFor(() => added);
+                StandardInterface.getInstance().SetEnableNotification(key, false);
                 ProvisioningService.Instance.SetShortWait();
                 Assert.Equal("1060.1 Norvidor server", Discover(log).Select(d => d.model + " " + d.name).Last());
                 Assert.Contains("<macAddr>02:00:00:00:00:30</macAddr>", File.ReadAllText(log));
