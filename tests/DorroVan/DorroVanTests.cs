@@ -17,7 +17,7 @@ namespace Tests.DorroVan
     /// </summary>
     public class StartGateTests
     {
-        private static UpdaterParams Unpacked(long expirationTime)
+        private static UpdaterParams Unpacked(long expiresIn)
         {
             UpdaterParams p = new UpdaterParams
             {
@@ -26,7 +26,7 @@ namespace Tests.DorroVan
                 IupgVersion = "1.0.0",
                 CloudEnvironment = "release",
                 HtpDateServer = "https://" + new CloudStandIn().Host + "/tool/",
-                ExpirationTime = expirationTime,
+                ExpirationTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + expiresIn,
                 Language = "en-GB"
             };
             string file = UpdaterInterchange.PackToFile(p);
@@ -40,26 +40,20 @@ namespace Tests.DorroVan
             }
         }
 
-        private static long Now()
-        {
-            return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-        }
-
         /// <summary>
-        /// The check, waited for with this thread's loop running: a form shown earlier left Mono's WinForms
-        /// context here or on a pool thread, which posts the check's continuations to this thread.
+        /// The check, started on a new thread, which holds no WinForms context (as DorroVan's; see EngineTests.WaitFor).
         /// </summary>
         private static Tuple<bool, long> CheckExpirationTime(UpdaterParams p)
         {
-            return Tests.BrinoRex.MainWindowFixture.Pump(Task.Run(() => p.CheckExpirationTime()));
+            return Tests.BrinoRex.MainWindowFixture.Pump(Task.Factory.StartNew(p.CheckExpirationTime, TaskCreationOptions.LongRunning).Unwrap());
         }
 
         [Fact]
         public void ExpiredParametersAreRefused()
         {
-            Assert.True(CheckExpirationTime(Unpacked(Now() + 600)).Item1);
+            Assert.True(CheckExpirationTime(Unpacked(600)).Item1);
 
-            Tuple<bool, long> expiry = CheckExpirationTime(Unpacked(Now() - 60));
+            Tuple<bool, long> expiry = CheckExpirationTime(Unpacked(-60));
 
             Assert.False(expiry.Item1);
             Assert.True(expiry.Item2 > 0);

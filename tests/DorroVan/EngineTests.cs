@@ -33,9 +33,8 @@ namespace Tests.DorroVan
         }
 
         /// <summary>
-        /// Waits as DorroVan's window waits, its loop running. In this process a box BrinoRex shows from a worker thread
-        /// leaves Mono's window context on a pool thread, and the FTP server's work that lands there waits for this
-        /// thread's loop (a sleeping wait left the devices' fetch unanswered until it timed out).
+        /// Waits as DorroVan's window waits, its loop running: a box from a timer thread leaves Mono's WinForms context on
+        /// pool threads, which posts the FTP server's work landing there to the thread of the first control, maybe this one.
         /// </summary>
         private static void WaitFor(Func<bool> condition, int seconds = 10)
         {
