@@ -57,7 +57,7 @@ namespace BrinoRex
             if (CloudProjects.Contains(name))
                 return;
             CloudProjects.Add(name);
-            BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, new JArray(CloudProjects).ToString()).GetAwaiter().GetResult();
+            WaitWindow.Show((s, e) => BelbedexCloudBlob.sendBlobAsync(BelbedexCloudBlob.IIT_PROJECT_LIST_KEY, new JArray(CloudProjects).ToString()).GetAwaiter().GetResult(), T.getText("STR_CONNECTING"), true);
         }
     }
 }

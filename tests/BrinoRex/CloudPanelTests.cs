@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Windows.Forms;
 using BrinoRex;
@@ -9,6 +10,7 @@ using BrinoRex.Projects;
 using FendaTia;
 using FendaTia.BelbedexHttp;
 using FendaTia.Sharing;
+using FensaRa.Uptk;
 using Tests.FendaTia;
 using USharpShared;
 using Xunit;
@@ -73,25 +75,59 @@ namespace Tests.BrinoRex
         private void refresh()
         {
             MainWindowFixture.PumpUntil(() => Project.Instance.getProjectSettigs().isLocked && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 30);
-            MainWindowFixture.Pump(BelbedexCloudShare.getInstance().ReloadTransferStatus());
-            mPanel.refreshUI();
+            click("buttonCloudRefresh_Click");
+        }
+
+        /// <summary>The installer on another PC: a session of its own on the cloud stand-in.</summary>
+        private static HttpClient otherPC()
+        {
+            HttpClient pc = new HttpClient { BaseAddress = new Uri("https://" + new CloudStandIn().Host + "/tool/") };
+            MainWindowFixture.Pump(pc.PostAsync("index.php", new FormUrlEncodedContent(new Dictionary<string, string> { { "httpd_username", MainWindowFixture.INSTALLER }, { "httpd_password", CloudStandIn.PASSWORD } })));
+            return pc;
         }
 
         [Fact]
-        public void TheLoginFormLogsInReadsTheProjectListAndThePanelShowsTheSiteOwnedByTheUser()
+        public void ACloudProjectLeftByAnotherPCIsListedAtTheLoginOpensFromTheStartAndIsUploadedAtApply()
         {
-            // A cloud project of the user's: the program stores it on the cloud and in the user's project list.
+            // Another PC left the site's project on the cloud: its folder zipped as the program zips it, and the list.
             MainWindowFixture.Site();
-            Assert.True(mMain.openProject(Path.Combine(Path.GetDirectoryName(MainWindowFixture.NewProjectPath()), "Seaside"), true, true));
-            List<string> messages = MainWindowFixture.Connect();
-            refresh();
+            string folder = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath()), zip = folder + ".zip";
+            System.IO.Compression.ZipFile.CreateFromDirectory(folder, zip);
+            HttpClient pc = otherPC();
+            foreach (string key in new[] { "BrinoRex-Sites", "BrinoRex-Site-Seaside" })
+                MainWindowFixture.Pump(pc.PostAsync("multiapi/private/userdata/" + key, new MultipartFormDataContent { { key == "BrinoRex-Sites" ? new StringContent("[\"Seaside\"]") : new ByteArrayContent(File.ReadAllBytes(zip)), key, key } }));
 
+            // A new start (a process of its own: not started, not logged in): the start dialog's login, then the project listed.
+            UPTKManager.Instance.UPTKShutDown();
+            Models.Instance.ModelConfiguration.abortStartup();
+            FensaRa.UptkSession.StubResetSite();
+            typeof(frmMain).GetField("mStarted", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mMain, false);
+            Global.BelbedexCloudLoggedIn = false;
+            List<string> messages = withUser<frmStart>(() =>
+            {
+                typeof(frmMain).GetMethod("frmMain_Shown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mMain, new object[] { null, null });
+                MainWindowFixture.PumpUntil(() => Models.Instance.ModelDiagnostic.isSystemLocked() == eSystemLockedStatus.LOCKED && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 90);
+            }, start =>
+            {
+                Button login = start.Controls.OfType<Button>().First(b => b.Text == T.getText("STR_INSTALLER_LOGIN"));
+                get<ComboBox>(start, "cbProject").Text = "Seaside";
+                (login.Visible ? login : (Button)start.AcceptButton).PerformClick();
+            });
             Assert.Contains(messages, m => m.Contains(T.getText("STR_URMET_CLOUD_CONNECTED")));
-            // The login read the list: the start window offers the project (a folder of its own on this PC).
-            Assert.Contains("Seaside", UrmetCloudProjectManager.CloudProjects);
-            Assert.True(Directory.Exists(Path.Combine(Project.ProjectsRoot, "Seaside")));
+            Assert.True(Project.Instance.getProjectSettigs().projectName == "Seaside" && Project.Instance.getProjectSettigs().isCloud);
+
+            // Changed, then applied: the project goes up to the cloud.
+            MainWindowFixture.Edit("PASSWORD", "admin");
+            MainWindowFixture.AsUser(() =>
+            {
+                MainWindowFixture.Click(get<usrPanelConfiguration>(mMain, "pnlConfiguration"), "btnCfgDistApply_Click");
+                MainWindowFixture.PumpUntil(() => Models.Instance.ModelConfiguration.State == ConfigurationModel._States.STATE_DISTRIBUTED, 60);
+            }, "");
+            Assert.NotEqual(File.ReadAllBytes(zip), MainWindowFixture.Pump(pc.GetByteArrayAsync("multiapi/private/userdata/BrinoRex-Site-Seaside")));
+
+            // The panel shows the installer and the site owned by the installer.
+            refresh();
             Assert.Contains(MainWindowFixture.INSTALLER, get<Label>(mPanel, "lblCloudStatusValue").Text);
-            // A verified installer: pre-activation offered.
             Assert.True(shown("btnPreActivate"));
             Assert.Contains("(" + MainWindowFixture.INSTALLER + ")", get<Label>(mPanel, "labelSiteTransferStatus").Text);
             Assert.True(shown("btnTransferSite") && get<Control>(mPanel, "btnTransferSite").Enabled);
@@ -143,16 +179,17 @@ namespace Tests.BrinoRex
             Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, share.CanSiteBetransferred().status);
             Assert.Contains("00:11:22:33:44:01", SharedUtils.StringCipher.ForkDecrypt(MainWindowFixture.Pump(share.GetSiteKXMLData(MainWindowFixture.SITE_ID.ToString(), true)), "KXML_CIPHER_KEY_PLACEHOLDER"));
 
-            string title = null;
-            bool hasImage = false;
+            string title = null, code = null;
             withUser<ZalneTro.QRCodeViewer>(() => click("btnAvatarTestModeQRCode_Click"), form =>
             {
                 title = form.Text;
-                hasImage = get<PictureBox>(form, "pictureBoxQRCode").Image != null;
+                code = new ZXing.BarcodeReader().Decode((System.Drawing.Bitmap)get<PictureBox>(form, "pictureBoxQRCode").Image)?.Text;
                 form.Close();
             });
             Assert.Equal(Project.Instance.getProjectSettigs().projectName, title);
-            Assert.True(hasImage);
+            // The code holds the sharing token the cloud keeps for the site's avatar channel.
+            string channel = MainWindowFixture.Pump(otherPC().GetStringAsync("callmeapi/private/get_sharing_token/" + share.GetSiteID() + "_1"));
+            Assert.Equal((string)Newtonsoft.Json.Linq.JObject.Parse(channel)["data"]["sharing_token"], code);
         }
     }
 }

@@ -338,7 +338,8 @@ namespace BrinoRex.Projects
                         }
                     }
                     ms.Position = 0;
-                    BelbedexCloudBlob.sendBlobAsync(cloudKey(mSettings.projectName), ms).GetAwaiter().GetResult();
+                    // Under the wait window, as the other cloud calls: the post's continuation may be posted to this thread.
+                    ZalneTro.WaitWindow.Show((s, e) => BelbedexCloudBlob.sendBlobAsync(cloudKey(mSettings.projectName), ms).GetAwaiter().GetResult(), T.getText("STR_CONNECTING"), true);
                 }
                 UrmetCloudProjectManager.addProjectToCloudList(mSettings.projectName);
             }
