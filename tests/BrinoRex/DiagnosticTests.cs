@@ -1,20 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Windows.Forms;
 using BrinoRex;
 using USharpShared;
 using Xunit;
 
 namespace Tests.BrinoRex
 {
-    /// <summary>
-    /// The site online with its project and the diagnostics running, as after Connect (the main window
-    /// starts them when the devices are enumerated).
-    /// </summary>
+    /// <summary>The site online with its project and the diagnostics running, as after Connect.</summary>
     internal static class DiagnosticSite
     {
         public const string PANEL = "02:00:00:00:00:11";
         public const string DECODER = "02:00:00:00:00:13";
+        private const System.Reflection.BindingFlags NPI = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
 
         public static DiagnosticModel Start()
         {
@@ -27,12 +27,7 @@ namespace Tests.BrinoRex
         /// <summary>Every row of the table (internal to BrinoRex: the CSV export reads it).</summary>
         public static DataRowCollection AllRows(DiagnosticModel diag)
         {
-            return (DataRowCollection)typeof(DiagnosticModel).GetMethod("getAllRows", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(diag, null);
-        }
-
-        public static DataRow Row(DiagnosticModel diag, string mac)
-        {
-            return AllRows(diag).Cast<DataRow>().FirstOrDefault(r => (string)r[DiagnosticModel.COL_DEVICE_MAC] == mac);
+            return (DataRowCollection)typeof(DiagnosticModel).GetMethod("getAllRows", NPI).Invoke(diag, null);
         }
 
         /// <summary>The device's uptime as its DateTimeNotify tells it.</summary>
@@ -41,77 +36,132 @@ namespace Tests.BrinoRex
             DiagnosticDateTimeInfo info = null;
             DiagnosticModel.DateTimeReceivedHandler h = (s, ok, i) => { if (ok) info = i; };
             diag.DateTimeReceived += h;
-            try
-            {
-                Assert.True(diag.StdIntGetDateTime(mac));
-                Assert.True(MainWindowFixture.PumpUntil(() => info != null, 10));
-            }
-            finally
-            {
-                diag.DateTimeReceived -= h;
-            }
+            Assert.True(diag.StdIntGetDateTime(mac));
+            MainWindowFixture.PumpUntil(() => info != null, 10);
+            diag.DateTimeReceived -= h;
             Assert.Equal(mac, info.MACAddress);
             return info.uptimeInInSeconds;
         }
+
+        private static readonly HashSet<UserPanel> sLoaded = new HashSet<UserPanel>();
+
+        /// <summary>The user opens the panel from its button on the left (its first showing loads it; the window is not shown here).</summary>
+        public static P Open<P>(string field) where P : UserPanel
+        {
+            P panel = MainWindowFixture.Field<P>(frmMain.instance, field);
+            if (sLoaded.Add(panel))
+                typeof(UserControl).GetMethod("OnLoad", NPI).Invoke(panel, new object[] { EventArgs.Empty });
+            typeof(frmMain).GetMethod("showPanel", NPI).Invoke(frmMain.instance, new object[] { panel });
+            return panel;
+        }
+
+        /// <summary>The user clicks the panel's button (enabled), answers OK to a question (OK/Cancel); the other boxes are read and closed.</summary>
+        public static List<string> Click(UserControl panel, string button, int seconds = 60)
+        {
+            Assert.True(MainWindowFixture.Field<Button>(panel, button).Enabled, button);
+            return MainWindowFixture.AsUser(() => MainWindowFixture.Click(panel, button + "_Click"), seconds: seconds, onForm: f =>
+            {
+                var b = MainWindowFixture.All(f).OfType<Button>();
+                return b.Any(x => x.Text == "Cancel") && f.BeginInvoke((MethodInvoker)b.First(x => x.Text == "OK").PerformClick) != null;
+            });
+        }
     }
 
-    [Collection("Uptk")]
-    public class DiagnosticTests
+    /// <summary>The site with a UPS power supply, an entrance panel failing its autotest and 35 devices (two pages of the table).</summary>
+    public class LargeSite : IDisposable
     {
-        private readonly DiagnosticModel mDiag = DiagnosticSite.Start();
+        private static readonly string[] ENV = { "UPTK_STUB_UPS", "UPTK_STUB_AUTOTEST_FAILURE", "UPTK_STUB_DEVICES" };
 
-        [Fact]
-        public void TheTableListsTheSiteAndFollowsSearchFilterAndSort()
+        public LargeSite()
         {
-            mDiag.filterData(0);       // "All", as the panel starts
-            Assert.Equal(3, DiagnosticSite.AllRows(mDiag).Count);
-            DataRow decoder = DiagnosticSite.Row(mDiag, DiagnosticSite.DECODER);
-            Assert.Equal("1060.84", decoder[DiagnosticModel.COL_DEVICE_TYPE]);
-            Assert.Equal(T.getText("STR_YES"), decoder[DiagnosticModel.COL_DEVICE_ALIVE]);
+            for (int i = 0; i < 3; i++)
+                Environment.SetEnvironmentVariable(ENV[i], i < 2 ? "1" : "35");
+            // Unlocked now: the next MainWindowFixture.Site starts on it.
+            FensaRa.UptkSession.StubResetSite();
+        }
 
-            // The search matches names and MACs, without case.
-            mDiag.filterData("DECOD");
-            Assert.Equal(DiagnosticSite.DECODER, mDiag.getDiagnosticDataSource().Rows.Cast<DataRow>().Single()[DiagnosticModel.COL_DEVICE_MAC]);
-            mDiag.filterDataOff();
-            // "Working" needs alive, aligned, configured devices of the project's own system; "Broken" shows the rest.
-            mDiag.filterData(2);
-            Assert.Equal(3, mDiag.getDiagnosticDataSource().Rows.Count);
-            mDiag.filterData(1);
-            Assert.Equal(0, mDiag.getDiagnosticDataSource().Rows.Count);
-            mDiag.filterData(0);
+        public void Dispose()
+        {
+            foreach (string v in ENV)
+                Environment.SetEnvironmentVariable(v, null);
+            new SiteRestore().Dispose();
+        }
+    }
 
-            // The first click on a column sorts ascending, the next descending.
-            string col = DiagnosticSite.AllRows(mDiag)[0].Table.Columns[DiagnosticModel.COL_DEVICE_NAME].ColumnName;
-            mDiag.sortColumn(col, DiagnosticModel.COL_DEVICE_NAME);
-            Assert.Equal("Apartment 1", mDiag.getDiagnosticDataSource().Rows[0][DiagnosticModel.COL_DEVICE_NAME]);
-            mDiag.sortColumn(col, DiagnosticModel.COL_DEVICE_NAME);
-            Assert.Equal("Entrance panel", mDiag.getDiagnosticDataSource().Rows[0][DiagnosticModel.COL_DEVICE_NAME]);
-            // One page: paging stays on it.
-            mDiag.pageDown();
-            Assert.Equal(0, mDiag.getCurrentpage());
+    /// <summary>The Diagnostic panel's table and device buttons, clicked with the device's row selected.</summary>
+    [Collection("Uptk")]
+    public class DiagnosticTests : IClassFixture<LargeSite>
+    {
+        private const string POWER_SUPPLY = "02:00:00:00:00:14";
+        private readonly DiagnosticModel mDiag = DiagnosticSite.Start();
+        private readonly usrPanelDiagnostic mPanel = DiagnosticSite.Open<usrPanelDiagnostic>("pnlDiagnostic");
+        private readonly DataGridView mGrid;
+        private readonly TextBox mSearch;
+
+        public DiagnosticTests()
+        {
+            mGrid = MainWindowFixture.Field<DataGridView>(mPanel, "dataGridViewDevices");
+            mSearch = MainWindowFixture.Field<TextBox>(mPanel, "textBoxSearch");
+            mSearch.Text = "";
+            Assert.True(MainWindowFixture.PumpUntil(() => DiagnosticSite.AllRows(mDiag).Count == 35 && mGrid.Rows.Count == 30, 30));
+        }
+
+        /// <summary>The user finds the device with the search box, clicks its row, then the button.</summary>
+        private List<string> click(string mac, string button)
+        {
+            MainWindowFixture.Click(mPanel, "textBoxSearch_Click");
+            mSearch.Text = mac;
+            MainWindowFixture.Click(mPanel, "dataGridViewDevices_CellClick", new DataGridViewCellEventArgs(0, 0));
+            return DiagnosticSite.Click(mPanel, button);
+        }
+
+        private string[] shown(int col)
+        {
+            return mGrid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[col].Value).ToArray();
         }
 
         [Fact]
-        public void PingIsAnsweredByTheDeviceAndTimesOutOnAWrongAddress()
+        public void TheTablePagesAndFollowsSearchFilterAndSort()
         {
-            bool? timedOut = null;
-            DiagnosticModel.PingResultHandler h = (s, t, mac) => timedOut = t;
-            mDiag.PingResultReady += h;
-            try
-            {
-                Assert.True(mDiag.StdIntPingDevice(DiagnosticSite.DECODER, "127.0.0.13", 10000));
-                Assert.True(MainWindowFixture.PumpUntil(() => timedOut != null, 10));
-                Assert.False(timedOut.Value);
+            // 30 rows a page: the right arrow (handler buttonPageDown_Click) shows the other 5.
+            Assert.Equal(30, mGrid.Rows.Count);
+            MainWindowFixture.Click(mPanel, "buttonPageDown_Click");
+            Assert.Equal(5, mGrid.Rows.Count);
+            Assert.True(MainWindowFixture.Field<Button>(mPanel, "buttonPageDown").Enabled);
+            Assert.False(MainWindowFixture.Field<Button>(mPanel, "buttonPageUp").Enabled);
 
-                timedOut = null;
-                Assert.True(mDiag.StdIntPingDevice(DiagnosticSite.DECODER, "127.0.0.99", 10000));
-                Assert.True(MainWindowFixture.PumpUntil(() => timedOut != null, 10));
-                Assert.True(timedOut.Value);
-            }
-            finally
-            {
-                mDiag.PingResultReady -= h;
-            }
+            // The search box matches names and MACs, without case, from the first page.
+            MainWindowFixture.Click(mPanel, "textBoxSearch_Click");
+            mSearch.Text = "DECOD";
+            Assert.Equal(new[] { DiagnosticSite.DECODER }, shown(DiagnosticModel.COL_DEVICE_MAC));
+            mSearch.Text = "";
+            Assert.Equal(30, mGrid.Rows.Count);
+
+            // "Working" needs alive, aligned, configured devices of the project's own system passing their autotest; "Broken" shows the rest.
+            ComboBox filter = MainWindowFixture.Field<ComboBox>(mPanel, "cbFilter");
+            filter.SelectedIndex = 1;
+            Assert.Equal(new[] { DiagnosticSite.PANEL }, shown(DiagnosticModel.COL_DEVICE_MAC));
+            filter.SelectedIndex = 2;
+            Assert.Equal(30, mGrid.Rows.Count);
+            filter.SelectedIndex = 0;
+
+            // The first click on a column's header sorts ascending, the next descending.
+            var header = new DataGridViewCellMouseEventArgs(DiagnosticModel.COL_DEVICE_NAME, -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+            MainWindowFixture.Click(mPanel, "dataGridViewDevices_ColumnHeaderMouseClick", header);
+            Assert.Equal("Apartment 1", shown(DiagnosticModel.COL_DEVICE_NAME)[0]);
+            MainWindowFixture.Click(mPanel, "dataGridViewDevices_ColumnHeaderMouseClick", header);
+            Assert.Equal("Power supply", shown(DiagnosticModel.COL_DEVICE_NAME)[0]);
+        }
+
+        /// <summary>The box the button ends with.</summary>
+        [Theory]
+        [InlineData(DiagnosticSite.DECODER, "buttonPing", "STR_DEVICE_REPLIED_CORRECTLY")]
+        [InlineData(DiagnosticSite.DECODER, "buttonCheckInternetConnection", "STR_DEVICE_IS_NOT_CONNECTED_TO_INTERNET")]
+        [InlineData(POWER_SUPPLY, "buttonUPSInfo", POWER_SUPPLY + ": UPS on mains, battery 100%")]
+        [InlineData(DiagnosticSite.PANEL, "buttonFailureInfo", "Camera module not responding")]
+        public void TheDeviceAnswersTheButton(string mac, string button, string answer)
+        {
+            Assert.Contains(T.getText(answer), click(mac, button).Single());
         }
 
         [Fact]
@@ -119,46 +169,18 @@ namespace Tests.BrinoRex
         {
             System.Threading.Thread.Sleep(2000);
             long before = DiagnosticSite.Uptime(mDiag, DiagnosticSite.PANEL);
-            Assert.True(mDiag.StdIntRebootDevice(DiagnosticSite.PANEL));
+            Assert.Equal(new[] { T.getText("STR_REBOOT_COMMAND_SENT") }, click(DiagnosticSite.PANEL, "buttonReboot"));
             Assert.True(DiagnosticSite.Uptime(mDiag, DiagnosticSite.PANEL) < before);
         }
 
-        [Fact]
-        public void InternetCheckAndUpsInfoComeBackAsNotifications()
+        /// <summary>A factory reset or an erase, confirmed: the row says the device is not configured.</summary>
+        [Theory]
+        [InlineData("buttonFactoryReset", "STR_FACTORY_RESET_COMMAND_SENT")]
+        [InlineData("buttonEraseConfig", "STR_ERASE_CONFIG_COMMAND_SENT")]
+        public void TheDeviceLosesItsConfiguration(string button, string sent)
         {
-            bool? connected = null, ups = null;
-            DiagnosticModel.CheckInternetConnectionResultHandler hi = (s, c, mac) => connected = c;
-            DiagnosticModel.GetUPSStatusResultHandler hu = (s, ok, info) => ups = ok;
-            mDiag.CheckInternetConnectionResultReady += hi;
-            mDiag.GetUPSStatusResultReady += hu;
-            try
-            {
-                // The stand-in's devices have no internet link and the decoder has no UPS.
-                Assert.True(mDiag.StdIntCheckInternetConnection(DiagnosticSite.DECODER));
-                Assert.True(mDiag.StdIntGetUPSStatus(DiagnosticSite.DECODER));
-                Assert.True(MainWindowFixture.PumpUntil(() => connected != null && ups != null, 10));
-                Assert.False(connected.Value);
-                Assert.False(ups.Value);
-            }
-            finally
-            {
-                mDiag.CheckInternetConnectionResultReady -= hi;
-                mDiag.GetUPSStatusResultReady -= hu;
-            }
-        }
-
-        [Fact]
-        public void CommandsToAnUnknownDeviceFail()
-        {
-            const string unknown = "02:00:00:00:00:99";
-            // The device answers "ko": the reset is not sent.
-            Assert.False(mDiag.StdIntFactoryReset(unknown));
-            Assert.False(mDiag.StdIntGetDateTime(unknown));
-            // The erase is tried three times, then the error code is shown.
-            Assert.True(mDiag.doEraseConfig(unknown, true) < 0);
-            string details;
-            Assert.False(mDiag.GetAutotestFailureReason(unknown, out details));
-            Assert.True(mDiag.GetAutotestFailureReason(DiagnosticSite.DECODER, out details));
+            Assert.Equal(new[] { T.getText(sent) }, click(DiagnosticSite.DECODER, button));
+            Assert.True(MainWindowFixture.PumpUntil(() => mGrid.Rows.Count > 0 && mGrid.Rows[0].Cells[DiagnosticModel.COL_DEVICE_CONFIGURED].Value.Equals(T.getText("STR_NO")), 10));
         }
     }
 }

@@ -85,16 +85,16 @@ namespace Tests.BrinoRex
         /// <summary>
         /// Runs action while a timer plays the user, once per dialog: onForm first (true: it took the form);
         /// the login form gets email's credentials, a password box gets password (the first first), message boxes and the
-        /// network-settings dialog are read and closed. A modal dialog still open after a minute is closed
+        /// network-settings dialog are read and closed. A modal dialog still open after a minute (or seconds) is closed
         /// (no hang). Returns what was read (into seen when given).
         /// </summary>
-        public static List<string> AsUser(Action action, string password = ADMIN_PASSWORD, string email = INSTALLER, Func<Form, bool> onForm = null, string first = null, List<string> seen = null)
+        public static List<string> AsUser(Action action, string password = ADMIN_PASSWORD, string email = INSTALLER, Func<Form, bool> onForm = null, string first = null, List<string> seen = null, int seconds = 60)
         {
             seen = seen ?? new List<string>();
             // On the dialog's thread.
             Action<Form, MethodInvoker> answer = (f, a) => f.BeginInvoke(a);
             HashSet<Form> done = new HashSet<Form>();
-            DateTime end = DateTime.Now.AddMinutes(1);
+            DateTime end = DateTime.Now.AddSeconds(seconds);
             using (Timer user = new Timer { Interval = 200 })
             {
                 user.Tick += (s, e) =>
@@ -137,10 +137,10 @@ namespace Tests.BrinoRex
             return seen;
         }
 
-        /// <summary>Clicks the button of o whose Click handler is handler, as the user does.</summary>
-        public static void Click(object o, string handler)
+        /// <summary>Clicks the button (or cell, header: e) of o whose Click handler is handler, as the user does.</summary>
+        public static void Click(object o, string handler, EventArgs e = null)
         {
-            o.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, EventArgs.Empty });
+            o.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, e ?? EventArgs.Empty });
         }
 
         public static T Field<T>(object o, string name)
