@@ -90,7 +90,7 @@ namespace Tests.BrinoRex
 
     /// <summary>The Diagnostic panel's table and device buttons, clicked with the device's row selected.</summary>
     [Collection("Uptk")]
-    public class DiagnosticTests : IClassFixture<LargeSite>
+    public class DiagnosticTests : IClassFixture<LargeSite>, IDisposable
     {
         private const string POWER_SUPPLY = "02:00:00:00:00:14";
         private readonly DiagnosticModel mDiag = DiagnosticSite.Start();
@@ -102,8 +102,14 @@ namespace Tests.BrinoRex
         {
             mGrid = MainWindowFixture.Field<DataGridView>(mPanel, "dataGridViewDevices");
             mSearch = MainWindowFixture.Field<TextBox>(mPanel, "textBoxSearch");
-            mSearch.Text = "";
             Assert.True(MainWindowFixture.PumpUntil(() => DiagnosticSite.AllRows(mDiag).Count == 35 && mGrid.Rows.Count == 30, 30));
+        }
+
+        /// <summary>The user empties the search box and shows all (the table's rows are the model's: other tests read them).</summary>
+        public void Dispose()
+        {
+            mSearch.Text = "";
+            MainWindowFixture.Field<ComboBox>(mPanel, "cbFilter").SelectedIndex = 0;
         }
 
         /// <summary>The user finds the device with the search box, clicks its row, then the button.</summary>
