@@ -181,11 +181,11 @@ namespace Tests.BrinoRex
 
         /// <summary>A factory reset or an erase, confirmed: the row says the device is not configured.</summary>
         [Theory]
-        [InlineData("buttonFactoryReset", "STR_FACTORY_RESET_COMMAND_SENT")]
-        [InlineData("buttonEraseConfig", "STR_ERASE_CONFIG_COMMAND_SENT")]
-        public void TheDeviceLosesItsConfiguration(string button, string sent)
+        [InlineData(DiagnosticSite.DECODER, "buttonFactoryReset", "STR_FACTORY_RESET_COMMAND_SENT")]
+        [InlineData(POWER_SUPPLY, "buttonEraseConfig", "STR_ERASE_CONFIG_COMMAND_SENT")]
+        public void TheDeviceLosesItsConfiguration(string mac, string button, string sent)
         {
-            Assert.Equal(new[] { T.getText(sent) }, click(DiagnosticSite.DECODER, button));
+            Assert.Equal(new[] { T.getText(sent) }, click(mac, button));
             Assert.True(MainWindowFixture.PumpUntil(() => mGrid.Rows.Count > 0 && mGrid.Rows[0].Cells[DiagnosticModel.COL_DEVICE_CONFIGURED].Value.Equals(T.getText("STR_NO")), 10));
         }
     }
