@@ -85,6 +85,8 @@ namespace Tests.BrinoRex
             foreach (string v in ENV)
                 Environment.SetEnvironmentVariable(v, null);
             new SiteRestore().Dispose();
+            // The window's list drops the large site's devices (an enumeration adds and never removes): maps erased, enumerated again.
+            global::FensaRa.Uptk.UPTKManager.Instance.eraseDevices();
         }
     }
 
