@@ -52,7 +52,6 @@ namespace Tests.BrinoRex
             // A start of the program (not logged in: the login is forced) on a site whose clock is five minutes behind
             // the PC's: the diagnostics the start runs read it silently and warn; the login and the password go on.
             Environment.SetEnvironmentVariable("UPTK_STUB_CLOCK_OFFSET", "-300");
-            Global.BelbedexCloudLoggedIn = false;
             bool warned = false;
             MainWindowFixture.Connect(f =>
             {

@@ -150,9 +150,8 @@ namespace Tests.BrinoRex
         /// Connects to the device stand-in's site as the user does from the start window: a new project (each start is a
         /// process of its own in the program: the UPTK session of an earlier start ends first, as Program.Restart ends it,
         /// and the configuration model starts over), the adapter the window offers first, discovery, then the administrator
-        /// password the key acquisition asks (first a wrong one). Logged in by an earlier start, the user logs in again with
-        /// the window's Installer login button; the process's first start is not logged in and forces the login: the user answers
-        /// its notice and form, the password box waits for it. The site's keys, configuration and system id become the
+        /// password the key acquisition asks (first a wrong one). The start is not logged in (the login is the process's) and
+        /// forces the login: the user answers its notice and form, the password box waits for it. The site's keys, configuration and system id become the
         /// project's; the start links the site on the cloud. Returns the login's and the start's dialogs (onForm: as AsUser's).
         /// </summary>
         public static List<string> Connect(Func<Form, bool> onForm = null)
@@ -161,8 +160,9 @@ namespace Tests.BrinoRex
             UPTKManager.Instance.UPTKShutDown();
             Models.Instance.ModelConfiguration.abortStartup();
             Assert.True(main.openProject(NewProjectPath(), false, true));
-            bool forced = !Global.BelbedexCloudLoggedIn, afterLogin = true;
-            List<string> seen = forced ? new List<string>() : AsUser(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field<Button>(main, "btnLogin"), new object[] { EventArgs.Empty }));
+            Global.BelbedexCloudLoggedIn = false;
+            bool afterLogin = true;
+            List<string> seen = new List<string>();
             // The site as it starts: an earlier start locked it with an administrator password of its own.
             FensaRa.UptkSession.StubResetSite();
             main.selectInterface(InterfaceDefinition.getLocalInterfaces()[0]);
@@ -175,7 +175,7 @@ namespace Tests.BrinoRex
                 afterLogin &= !(f is frmStyledInputBox) || Global.BelbedexCloudLoggedIn;
                 return onForm != null && onForm(f);
             });
-            Assert.Equal(forced ? 1 : 0, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
+            Assert.Equal(1, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
             Assert.True(seen.Contains(USharpShared.T.getText("STR_URMET_CLOUD_CONNECTED")) && afterLogin && Global.BelbedexCloudLoggedIn);
             return seen;
         }
