@@ -382,6 +382,17 @@ static device_t *kept_device(const char *mac, int add)     /* called with g_lock
     return &g_kept[i];
 }
 
+static int site_listed(const device_t *d)       /* called with g_lock held: a site device the map lists (no kept device in its place) */
+{
+    return !g_map_erased && (!g_map_loaded || d->inMap) && !kept_device(d->mac, 0);
+}
+
+static void kept_alive(device_t *d)             /* a kept device is alive if the site has a device at its address */
+{
+    device_t *s = find_dev(d->mac, d->ip);
+    d->alive = s && s->alive;
+}
+
 static char *site_descriptors(int *count)       /* called with g_lock held: the map's devices */
 {
     size_t cap = 8192, len = 0;
@@ -389,9 +400,9 @@ static char *site_descriptors(int *count)       /* called with g_lock held: the 
     len = (size_t)sprintf(b, "<descriptors>");
     *count = 0;
     for (int i = 0; i < NDEV + g_nkept; i++) {
-        device_t *d = i < NDEV ? &g_devs[i] : &g_kept[i - NDEV], *s = find_dev(d->mac, d->ip);
-        if (i < NDEV && (g_map_erased || (g_map_loaded && !d->inMap) || kept_device(d->mac, 0))) continue;
-        if (i >= NDEV) d->alive = s && s->alive;  /* a kept device is alive if the site has a device at its address */
+        device_t *d = i < NDEV ? &g_devs[i] : &g_kept[i - NDEV];
+        if (i < NDEV && !site_listed(d)) continue;
+        if (i >= NDEV) kept_alive(d);
         append_desc(&b, &cap, &len, d->model, d->name, d->ip, d->mac, d->fw, d->devType, d->caps, d->cfg.timestamp,
                     d->cfg.systemid, d->keysTs, d->alive, d->topo);
         ++*count;
@@ -457,8 +468,8 @@ API int AddRemoteDeviceDescriptor(const char *localMac, const REMOTE_DEVINFO *d)
     if (!d || !d->mac || !d->mac[0]) return -1;
     pthread_mutex_lock(&g_lock);
     site_init();
-    device_t *m = find_dev(d->mac, NULL);      /* new: the map names no device with its mac */
-    int isnew = !kept_device(d->mac, 0) && !(m && !g_map_erased && (!g_map_loaded || m->inMap));
+    device_t *m = find_dev(d->mac, NULL);      /* new: the map lists no device with its mac */
+    int isnew = !kept_device(d->mac, 0) && !(m && site_listed(m));
     device_t *k = kept_device(d->mac, 1);
     if (k) {
         char (*s)[64] = g_kept_s[k - g_kept];
@@ -467,8 +478,7 @@ API int AddRemoteDeviceDescriptor(const char *localMac, const REMOTE_DEVINFO *d)
         snprintf(s[2], sizeof s[2], "%s", d->ip ? d->ip : "");
         snprintf(k->fw, sizeof k->fw, "%s", d->version ? d->version : "");
         k->devType = d->devType;
-        m = find_dev(k->mac, k->ip);            /* alive if the site has a device at its address */
-        k->alive = m && m->alive;
+        kept_alive(k);
         maps_write();
         notify_descriptor(k, isnew);
     }

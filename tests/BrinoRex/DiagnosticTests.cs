@@ -36,9 +36,15 @@ namespace Tests.BrinoRex
             DiagnosticDateTimeInfo info = null;
             DiagnosticModel.DateTimeReceivedHandler h = (s, ok, i) => { if (ok) info = i; };
             diag.DateTimeReceived += h;
-            Assert.True(diag.StdIntGetDateTime(mac));
-            MainWindowFixture.PumpUntil(() => info != null, 10);
-            diag.DateTimeReceived -= h;
+            try
+            {
+                Assert.True(diag.StdIntGetDateTime(mac));
+                Assert.True(MainWindowFixture.PumpUntil(() => info != null, 10));
+            }
+            finally
+            {
+                diag.DateTimeReceived -= h;
+            }
             Assert.Equal(mac, info.MACAddress);
             return info.uptimeInInSeconds;
         }
