@@ -250,7 +250,9 @@ namespace Tests.BrinoRex
             // discoveries reach the window's UPTK session too, and the last one handled leaves discovery done.)
             MainWindowFixture.Connect();
             Assert.True(MainWindowFixture.PumpUntil(() => frmLoading.getInstance() == null && !Project.Instance.hasPendingChanges, 30));
-            Assert.Equal(3, UPTKManager.Instance.DescriptorListCount);
+            // The site's three devices (an upgrader server the DorroVan engine test adds to the test process's UPTK session
+            // reaches this window's list whenever its window loop next runs, perhaps after this start's enumeration).
+            Assert.Equal(3, UPTKManager.Instance.GetDescriptorListCopy().Count(d => d.dev_type != UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.UPGRADER_SERVER));
             string project = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath());
             // A new start on it, offline, with the keys UPTK wrote online.
             UPTKManager.Instance.UPTKShutDown();
