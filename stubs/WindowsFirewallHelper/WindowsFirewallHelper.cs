@@ -1,7 +1,8 @@
 // Stand-in for the NuGet package WindowsFirewallHelper, which is not served here. Only the members
 // DorroVan's App.SetFirewallRules calls, written over the Windows Firewall COM API (HNetCfg.FwPolicy2,
-// HNetCfg.FWRule) as the package does on Windows. Where that API does not exist (Linux/Mono),
-// FirewallManager.Instance throws PlatformNotSupportedException.
+// HNetCfg.FWRule) as the package does on Windows. Where Windows has no such API,
+// FirewallManager.Instance throws PlatformNotSupportedException; under Mono GetTypeFromProgID itself
+// throws NotImplementedException.
 using System;
 using System.Collections;
 using System.Collections.Generic;
