@@ -73,15 +73,15 @@ namespace Tests.BrinoRex
         }
     }
 
-    /// <summary>The site with a UPS power supply, an entrance panel failing its autotest and 35 devices (two pages of the table).</summary>
+    /// <summary>The site with a UPS power supply, an entrance panel failing its autotest, an internet link and 35 devices (two pages of the table).</summary>
     public class LargeSite : IDisposable
     {
-        private static readonly string[] ENV = { "UPTK_STUB_UPS", "UPTK_STUB_AUTOTEST_FAILURE", "UPTK_STUB_DEVICES" };
+        private static readonly string[] ENV = { "UPTK_STUB_UPS", "UPTK_STUB_AUTOTEST_FAILURE", "UPTK_STUB_INTERNET", "UPTK_STUB_DEVICES" };
 
         public LargeSite()
         {
-            for (int i = 0; i < 3; i++)
-                Environment.SetEnvironmentVariable(ENV[i], i < 2 ? "1" : "35");
+            for (int i = 0; i < 4; i++)
+                Environment.SetEnvironmentVariable(ENV[i], i < 3 ? "1" : "35");
             // Unlocked now: the next MainWindowFixture.Site starts on it.
             FensaRa.UptkSession.StubResetSite();
         }
@@ -170,7 +170,7 @@ namespace Tests.BrinoRex
         /// <summary>The box the button ends with.</summary>
         [Theory]
         [InlineData(DiagnosticSite.DECODER, "buttonPing", "STR_DEVICE_REPLIED_CORRECTLY")]
-        [InlineData(DiagnosticSite.DECODER, "buttonCheckInternetConnection", "STR_DEVICE_IS_NOT_CONNECTED_TO_INTERNET")]
+        [InlineData(DiagnosticSite.DECODER, "buttonCheckInternetConnection", "STR_DEVICE_IS_CONNECTED_TO_INTERNET")]
         [InlineData(POWER_SUPPLY, "buttonUPSInfo", POWER_SUPPLY + ": UPS on mains, battery 100%")]
         [InlineData(DiagnosticSite.PANEL, "buttonFailureInfo", "Camera module not responding")]
         public void TheDeviceAnswersTheButton(string mac, string button, string answer)
