@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
 using BrinoRex;
@@ -116,17 +115,7 @@ namespace Tests.BrinoRex
                 // shows the file imported and keeps no backup.
                 string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ccf");
                 File.Copy(Project.Instance.getUserConfigurationPath(), copy);
-                MainWindowFixture.AsUser(() => click("btnCfgDistImportFromFile_Click"), onForm: f =>
-                {
-                    if (f.GetType().Name != "DialogForm")
-                        return false;
-                    f.BeginInvoke((MethodInvoker)(() =>
-                    {
-                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainWindowFixture.Field<FileDialog>(f, "owner"))).Text = copy;
-                        f.AcceptButton.PerformClick();
-                    }));
-                    return true;
-                });
+                MainWindowFixture.AsUser(() => click("btnCfgDistImportFromFile_Click"), onForm: f => MainWindowFixture.PickFile(f, copy));
                 Assert.Equal(copy + " (" + T_("STR_IMPORTED") + ")", MainWindowFixture.Field<Label>(mPanel, "lblFilePath").Text);
                 Assert.False(Project.Instance.isConfigurationBackupAvailable());
 

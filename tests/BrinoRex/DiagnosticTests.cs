@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using BrinoRex;
@@ -165,6 +166,15 @@ namespace Tests.BrinoRex
             Assert.Equal("Apartment 1", shown(DiagnosticModel.COL_DEVICE_NAME)[0]);
             MainWindowFixture.Click(mPanel, "dataGridViewDevices_ColumnHeaderMouseClick", header);
             Assert.Equal("Power supply", shown(DiagnosticModel.COL_DEVICE_NAME)[0]);
+        }
+
+        [Fact]
+        public void TheCsvExportHoldsTheTableRows()
+        {
+            // The user saves it under a new name in the file dialog: a header, then each row of the table (both pages).
+            string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            MainWindowFixture.AsUser(() => MainWindowFixture.Click(mPanel, "buttonCSV_Click"), onForm: f => MainWindowFixture.PickFile(f, csv));
+            Assert.Equal(DiagnosticSite.AllRows(mDiag).Cast<DataRow>().Select(r => string.Join(";", r.ItemArray.Select(c => "\"" + c + "\""))), File.ReadAllLines(csv).Skip(1));
         }
 
         /// <summary>The box the button ends with.</summary>

@@ -146,6 +146,19 @@ namespace Tests.BrinoRex
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
+        /// <summary>As the user in a file dialog (Mono's DialogForm; an onForm of AsUser): types path as the file's name and accepts.</summary>
+        public static bool PickFile(Form f, string path)
+        {
+            if (f.GetType().Name != "DialogForm")
+                return false;
+            f.BeginInvoke((MethodInvoker)(() =>
+            {
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Field<FileDialog>(f, "owner"))).Text = path;
+                f.AcceptButton.PerformClick();
+            }));
+            return true;
+        }
+
         /// <summary>
         /// Connects to the device stand-in's site as the user does from the start window: a new project (each start is a
         /// process of its own in the program: the UPTK session of an earlier start ends first, as Program.Restart ends it,
