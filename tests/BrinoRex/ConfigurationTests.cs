@@ -31,9 +31,6 @@ namespace Tests.BrinoRex
     public class ConfigurationTests : IClassFixture<SiteRestore>
     {
         private static List<string> sStartDialogs;
-        // The PC's key timestamp and configuration receiver once connected (the Apply of a test renews the keys).
-        private static long sKeysTs;
-        private static bool sReceiverOn;
         private readonly frmMain mMain = frmMain.instance ?? new MainWindowFixture().Main;
         private readonly usrPanelConfiguration mPanel = MainWindowFixture.Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration");
         private readonly ConfigurationModel mModel = Models.Instance.ModelConfiguration;
@@ -43,8 +40,6 @@ namespace Tests.BrinoRex
             if (sStartDialogs == null)
             {
                 sStartDialogs = MainWindowFixture.Connect();
-                sKeysTs = UPTKManager.Instance.GetLocalKeyTimestamp();
-                sReceiverOn = UPTKManager.Instance.IsConfigReceiverCapabilityOn();
                 // The user works once the start has locked the site (an Apply before locks it first, taking the site's configuration).
                 Assert.True(MainWindowFixture.PumpUntil(() => Models.Instance.ModelDiagnostic.isSystemLocked() == eSystemLockedStatus.LOCKED, 30));
             }
@@ -64,21 +59,6 @@ namespace Tests.BrinoRex
         private static long[] deviceConfigTimestamps()
         {
             return UPTKManager.Instance.GetDescriptorListCopy().Where(d => d.configTimestamp > 0).Select(d => d.configTimestamp).ToArray();
-        }
-
-        [Fact]
-        public void KeysAndConfigurationAreTakenFromTheSiteAtConnection()
-        {
-            Assert.Equal(2, sStartDialogs.Count(d => d == T_("STR_ADMINISTRATOR_PASSWORD")));
-            Assert.True(mModel.isReady);
-            // The site's keys are this PC's, and its configuration receiver is off again.
-            Assert.Equal(1695000000L, sKeysTs);
-            Assert.False(sReceiverOn);
-            // The configuration and system id of the site's devices are the project's now.
-            Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
-            Assert.True(Project.Instance.getProjectSettigs().configAvailable);
-            Assert.True(File.Exists(Project.Instance.getUserConfigurationPath()));
-            Assert.Equal(Project.Instance.getProjectSettigs().projectName, ConfigurationManager.getSiteName());
         }
 
         [Fact]

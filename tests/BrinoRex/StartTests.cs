@@ -261,8 +261,17 @@ namespace Tests.BrinoRex
             // Online: the loading ends (before its countdown) and the site's keys and configuration fill the project, saved
             // once the program has locked the site. (The model's state is not read: in this process the DorroVan tests'
             // discoveries reach the window's UPTK session too, and the last one handled leaves discovery done.)
-            MainWindowFixture.Connect();
+            List<string> dialogs = MainWindowFixture.Connect();
+            // The administrator password asked twice (a wrong one first); the site's keys are this PC's, its configuration receiver off again.
+            Assert.Equal(2, dialogs.Count(d => d == USharpShared.T.getText("STR_ADMINISTRATOR_PASSWORD")));
+            Assert.True(Models.Instance.ModelConfiguration.isReady);
+            Assert.Equal(1695000000L, UPTKManager.Instance.GetLocalKeyTimestamp());
+            Assert.False(UPTKManager.Instance.IsConfigReceiverCapabilityOn());
             Assert.True(MainWindowFixture.PumpUntil(() => frmLoading.getInstance() == null && !Project.Instance.hasPendingChanges, 30));
+            // The configuration and system id of the site's devices are the project's now.
+            ProjectSettings settings = Project.Instance.getProjectSettigs();
+            Assert.True(settings.systemId == MainWindowFixture.SITE_ID && settings.configAvailable && File.Exists(Project.Instance.getUserConfigurationPath()));
+            Assert.Equal(settings.projectName, ConfigurationManager.getSiteName());
             // The site's three devices (an upgrader server the DorroVan engine test adds to the test process's UPTK session
             // reaches this window's list whenever its window loop next runs, perhaps after this start's enumeration).
             Assert.Equal(3, UPTKManager.Instance.GetDescriptorListCopy().Count(d => d.dev_type != UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.UPGRADER_SERVER));
