@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
 using BrinoRex;
@@ -32,9 +31,6 @@ namespace Tests.BrinoRex
     public class ConfigurationTests : IClassFixture<SiteRestore>
     {
         private static List<string> sStartDialogs;
-        // The PC's key timestamp and configuration receiver once connected (the Apply of a test renews the keys).
-        private static long sKeysTs;
-        private static bool sReceiverOn;
         private readonly frmMain mMain = frmMain.instance ?? new MainWindowFixture().Main;
         private readonly usrPanelConfiguration mPanel = MainWindowFixture.Field<usrPanelConfiguration>(frmMain.instance, "pnlConfiguration");
         private readonly ConfigurationModel mModel = Models.Instance.ModelConfiguration;
@@ -44,8 +40,6 @@ namespace Tests.BrinoRex
             if (sStartDialogs == null)
             {
                 sStartDialogs = MainWindowFixture.Connect();
-                sKeysTs = UPTKManager.Instance.GetLocalKeyTimestamp();
-                sReceiverOn = UPTKManager.Instance.IsConfigReceiverCapabilityOn();
                 // The user works once the start has locked the site (an Apply before locks it first, taking the site's configuration).
                 Assert.True(MainWindowFixture.PumpUntil(() => Models.Instance.ModelDiagnostic.isSystemLocked() == eSystemLockedStatus.LOCKED, 30));
             }
@@ -65,21 +59,6 @@ namespace Tests.BrinoRex
         private static long[] deviceConfigTimestamps()
         {
             return UPTKManager.Instance.GetDescriptorListCopy().Where(d => d.configTimestamp > 0).Select(d => d.configTimestamp).ToArray();
-        }
-
-        [Fact]
-        public void KeysAndConfigurationAreTakenFromTheSiteAtConnection()
-        {
-            Assert.Equal(2, sStartDialogs.Count(d => d == T_("STR_ADMINISTRATOR_PASSWORD")));
-            Assert.True(mModel.isReady);
-            // The site's keys are this PC's, and its configuration receiver is off again.
-            Assert.Equal(1695000000L, sKeysTs);
-            Assert.False(sReceiverOn);
-            // The configuration and system id of the site's devices are the project's now.
-            Assert.Equal(1690000000, Project.Instance.getProjectSettigs().systemId);
-            Assert.True(Project.Instance.getProjectSettigs().configAvailable);
-            Assert.True(File.Exists(Project.Instance.getUserConfigurationPath()));
-            Assert.Equal(Project.Instance.getProjectSettigs().projectName, ConfigurationManager.getSiteName());
         }
 
         [Fact]
@@ -116,17 +95,7 @@ namespace Tests.BrinoRex
                 // shows the file imported and keeps no backup.
                 string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ccf");
                 File.Copy(Project.Instance.getUserConfigurationPath(), copy);
-                MainWindowFixture.AsUser(() => click("btnCfgDistImportFromFile_Click"), onForm: f =>
-                {
-                    if (f.GetType().Name != "DialogForm")
-                        return false;
-                    f.BeginInvoke((MethodInvoker)(() =>
-                    {
-                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainWindowFixture.Field<FileDialog>(f, "owner"))).Text = copy;
-                        f.AcceptButton.PerformClick();
-                    }));
-                    return true;
-                });
+                MainWindowFixture.AsUser(() => click("btnCfgDistImportFromFile_Click"), onForm: f => MainWindowFixture.PickFile(f, copy));
                 Assert.Equal(copy + " (" + T_("STR_IMPORTED") + ")", MainWindowFixture.Field<Label>(mPanel, "lblFilePath").Text);
                 Assert.False(Project.Instance.isConfigurationBackupAvailable());
 

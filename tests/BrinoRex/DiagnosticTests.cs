@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using BrinoRex;
@@ -73,15 +74,15 @@ namespace Tests.BrinoRex
         }
     }
 
-    /// <summary>The site with a UPS power supply, an entrance panel failing its autotest and 35 devices (two pages of the table).</summary>
+    /// <summary>The site with a UPS power supply, an entrance panel failing its autotest, an internet link and 35 devices (two pages of the table).</summary>
     public class LargeSite : IDisposable
     {
-        private static readonly string[] ENV = { "UPTK_STUB_UPS", "UPTK_STUB_AUTOTEST_FAILURE", "UPTK_STUB_DEVICES" };
+        private static readonly string[] ENV = { "UPTK_STUB_UPS", "UPTK_STUB_AUTOTEST_FAILURE", "UPTK_STUB_INTERNET", "UPTK_STUB_DEVICES" };
 
         public LargeSite()
         {
-            for (int i = 0; i < 3; i++)
-                Environment.SetEnvironmentVariable(ENV[i], i < 2 ? "1" : "35");
+            for (int i = 0; i < 4; i++)
+                Environment.SetEnvironmentVariable(ENV[i], i < 3 ? "1" : "35");
             // Unlocked now: the next MainWindowFixture.Site starts on it.
             FensaRa.UptkSession.StubResetSite();
         }
@@ -167,10 +168,19 @@ namespace Tests.BrinoRex
             Assert.Equal("Power supply", shown(DiagnosticModel.COL_DEVICE_NAME)[0]);
         }
 
+        [Fact]
+        public void TheCsvExportHoldsTheTableRows()
+        {
+            // The user saves it under a new name in the file dialog: a header, then each row of the table (both pages).
+            string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            MainWindowFixture.AsUser(() => MainWindowFixture.Click(mPanel, "buttonCSV_Click"), onForm: f => MainWindowFixture.PickFile(f, csv));
+            Assert.Equal(DiagnosticSite.AllRows(mDiag).Cast<DataRow>().Select(r => string.Join(";", r.ItemArray.Select(c => "\"" + c + "\""))), File.ReadAllLines(csv).Skip(1));
+        }
+
         /// <summary>The box the button ends with.</summary>
         [Theory]
         [InlineData(DiagnosticSite.DECODER, "buttonPing", "STR_DEVICE_REPLIED_CORRECTLY")]
-        [InlineData(DiagnosticSite.DECODER, "buttonCheckInternetConnection", "STR_DEVICE_IS_NOT_CONNECTED_TO_INTERNET")]
+        [InlineData(DiagnosticSite.DECODER, "buttonCheckInternetConnection", "STR_DEVICE_IS_CONNECTED_TO_INTERNET")]
         [InlineData(POWER_SUPPLY, "buttonUPSInfo", POWER_SUPPLY + ": UPS on mains, battery 100%")]
         [InlineData(DiagnosticSite.PANEL, "buttonFailureInfo", "Camera module not responding")]
         public void TheDeviceAnswersTheButton(string mac, string button, string answer)
