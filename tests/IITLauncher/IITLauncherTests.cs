@@ -88,6 +88,41 @@ namespace Tests.IITLauncher
             }
         }
 
+        /// <summary>The launcher's start as a process of its own (LauncherDriver in exe, else here), the servers a closed port; what it showed.</summary>
+        private static string startOffline(string data, string exe = null)
+        {
+            string bin = Path.GetDirectoryName(typeof(FormIntro).Assembly.Location), driver = Path.Combine(exe ?? bin, "LauncherDriver.exe");
+            if (exe != null)
+                File.Copy(Path.Combine(bin, "LauncherDriver.exe"), driver);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + driver + "\" updateServerUrl=http://127.0.0.1:1/ firmwareServerUrl=http://127.0.0.1:1/ technician") { UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["XDG_DATA_HOME"] = data;
+            start.EnvironmentVariables["MONO_PATH"] = bin;
+            using (Process p = Process.Start(start))
+            {
+                System.Threading.Tasks.Task<string> shown = p.StandardOutput.ReadToEndAsync();
+                bool ended = p.WaitForExit(60000);
+                if (!ended)
+                    p.Kill();
+                Assert.True(ended);
+                return shown.Result;
+            }
+        }
+
+        [Fact]
+        public void OfflineTheLauncherGoesOnFor180DaysAfterAnOnlineStartAndRefusesTheTechnicianPassword()
+        {
+            const string NO = "MESSAGE No internet connection: ", ASK = NO + "The update server cannot be reached. Continue offline?\n";
+            string data = Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"));
+            // A new PC, no manifest kept: asked, yes, it says so and ends.
+            Assert.Equal(ASK + NO + "The list of NorviDor releases could not be read.\n", startOffline(data, Directory.CreateDirectory(data + "-exe").FullName));
+            // An online start stores its date, keeps manifest.xml: offline the window opens, the technician password is refused.
+            StartOnline(new FendaTia.CloudStandIn().Host, data);
+            Assert.Equal(ASK + "REFUSED Password: Wrong password.\n", startOffline(data));
+            // 181 days on: only the date the online start stored is aged (no test waits half a year).
+            new USharpShared.SettingsManager.AppSettingsManager(Path.Combine(data, "USharpShared", "settings.xml")).SetAppSetting("lastCheckForUpdates", DateTime.Now.AddDays(-181));
+            Assert.Equal(NO + "The launcher has not been online for too long. Connect this PC to the internet and start it again.\n", startOffline(data));
+        }
+
         [Fact]
         public void TheSupportedVersionsAreTheManifestFamiliesOfTheRunLevel()
         {
