@@ -441,6 +441,8 @@ namespace FendaTia
                     
 
                     SharedGlobal.SettingsManager.SetAppSetting<int>("cloudRegion", mCloudRegion);
+                    // A window opened meanwhile (a warning) stays above this form: it comes to the front once shown (not yet mapped here).
+                    Shown += (s, e) => BringToFront();
                 }
 
                 if (BelbedexHttpClient.WORLD_EUROPE_CLOUD == mCloudRegion)

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using BrinoRex;
 using UPTK_Extension;
 using USharpShared;
@@ -49,16 +51,34 @@ namespace Tests.BrinoRex
         public void AStartReadMoreThanAMinuteOffWarnsAndShowsTheDateTimePanel()
         {
             DateTimeModel model = Models.Instance.ModelDateTime;
-            // A start of the program (not logged in: the login is forced) on a site whose clock is five minutes behind
-            // the PC's: the diagnostics the start runs read it silently and warn; the login and the password go on.
+            // A start of the program (not logged in: the login is forced) on a new PC (no cloud region stored: the login form
+            // detects it before it shows) and a site whose clock is five minutes behind the PC's: the diagnostics the start
+            // runs read it silently and warn meanwhile; the login and the password go on.
             Environment.SetEnvironmentVariable("UPTK_STUB_CLOCK_OFFSET", "-300");
+            string settings = MainWindowFixture.Field<string>(SharedGlobal.SettingsManager, "mFile");
+            if (File.Exists(settings))
+            {
+                XElement stored = XElement.Load(settings);
+                stored.Elements().Where(e => (string)e.Attribute("key") == "cloudRegion").Remove();
+                stored.Save(settings);
+            }
             bool warned = false;
             MainWindowFixture.Connect(f =>
             {
-                // The user logs in once the warning is open.
-                if (f is global::FendaTia.FormLogin)
-                    f.BeginInvoke((MethodInvoker)(() => warned = MainWindowFixture.PumpUntil(frmWarning.isVisible, 30)));
-                return false;
+                if (!(f is global::FendaTia.FormLogin))
+                    return false;
+                // Its detection (the user reads its box) lasts until the warning is open.
+                f.BeginInvoke((MethodInvoker)(() => warned = MainWindowFixture.PumpUntil(frmWarning.isVisible, 30)));
+                // Once the form shows, the user logs in with the mouse: LOGIN is under the warning unless the form is in front.
+                f.Shown += (s, e) => f.BeginInvoke((MethodInvoker)(() =>
+                {
+                    MainWindowFixture.Field<TextBox>(f, "loginPanel_textBoxLogin").Text = MainWindowFixture.INSTALLER;
+                    MainWindowFixture.Field<TextBox>(f, "loginPanel_textBoxPassword").Text = global::Tests.FendaTia.CloudStandIn.PASSWORD;
+                    Control login = MainWindowFixture.Field<Control>(f, "btnLogin");
+                    System.Drawing.Point at = login.PointToScreen(new System.Drawing.Point(login.Width / 2, login.Height / 2));
+                    System.Diagnostics.Process.Start("xdotool", "mousemove " + at.X + " " + at.Y + " click 1").WaitForExit();
+                }));
+                return true;
             });
             Assert.True(warned, "no warning while the login was asked");
             Assert.True(MainWindowFixture.PumpUntil(() => Application.OpenForms.OfType<frmWarning>().Count() == 1, 5));
