@@ -854,6 +854,7 @@ namespace BrinoRex
                     str += T.getText("STR_PLESE_CONTACT_BUILDING_MANAGER") + ". ";
                     Global.isExiting = true;
                     MessageBox.Show(str, T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Global.Exit(-1);
                     return;
                 }
                 if(Global.IsCallMeManagerSupportEnabled() && !Global.BelbedexCloudLoggedIn)
