@@ -75,6 +75,7 @@ namespace Tests.BrinoRex
                     MainWindowFixture.Field<TextBox>(f, "loginPanel_textBoxLogin").Text = MainWindowFixture.INSTALLER;
                     MainWindowFixture.Field<TextBox>(f, "loginPanel_textBoxPassword").Text = global::Tests.FendaTia.CloudStandIn.PASSWORD;
                     Control login = MainWindowFixture.Field<Control>(f, "btnLogin");
+                    MainWindowFixture.PumpUntil(() => login.Enabled, 5);
                     System.Drawing.Point at = login.PointToScreen(new System.Drawing.Point(login.Width / 2, login.Height / 2));
                     System.Diagnostics.Process.Start("xdotool", "mousemove " + at.X + " " + at.Y + " click 1").WaitForExit();
                 }));
