@@ -85,6 +85,8 @@ namespace BrinoRex
             ProjectPath = Path.Combine(Project.ProjectsRoot, name);
             IsCloudProject = UrmetCloudProjectManager.isCloudProject(name);
             IsNewProject = !File.Exists(Path.Combine(ProjectPath, "project.json")) && !IsCloudProject;
+            // A new project made while the installer is logged in is a cloud project: its commits upload it and list it.
+            IsCloudProject |= IsNewProject && Global.BelbedexCloudLoggedIn;
             Interface = mInterfaces[cbInterface.SelectedIndex];
             WorkOffline = offline;
             DialogResult = DialogResult.OK;
