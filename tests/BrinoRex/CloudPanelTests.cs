@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -64,18 +65,11 @@ namespace Tests.BrinoRex
             });
         }
 
-        /// <summary>Connected to the site (MainWindowFixture.Site), which the start linked on the cloud.</summary>
+        /// <summary>Connected to the site (MainWindowFixture.Site), which the start linked on the cloud, locked by the start.</summary>
         private void site()
         {
             MainWindowFixture.Site();
-            refresh();
-        }
-
-        /// <summary>The panel drawn again once the start has locked the site and the configuration is the site's.</summary>
-        private void refresh()
-        {
             MainWindowFixture.PumpUntil(() => Project.Instance.getProjectSettigs().isLocked && Models.Instance.ModelConfiguration.IsConfigurationAlignedToSystem(), 30);
-            click("buttonCloudRefresh_Click");
         }
 
         /// <summary>The installer on another PC: a session of its own on the cloud stand-in.</summary>
@@ -86,18 +80,12 @@ namespace Tests.BrinoRex
             return pc;
         }
 
-        [Fact]
-        public void ACloudProjectLeftByAnotherPCIsListedAtTheLoginOpensFromTheStartAndIsUploadedAtApply()
+        /// <summary>
+        /// A new start (a process of its own: not started, not logged in) until it has locked the site: the start dialog's
+        /// login, then the project Seaside and Connect. Seaside is a cloud project.
+        /// </summary>
+        private void start()
         {
-            // Another PC left the site's project on the cloud: its folder zipped as the program zips it, and the list.
-            MainWindowFixture.Site();
-            string folder = Path.GetDirectoryName(Project.Instance.getUserConfigurationPath()), zip = folder + ".zip";
-            System.IO.Compression.ZipFile.CreateFromDirectory(folder, zip);
-            HttpClient pc = otherPC();
-            foreach (string key in new[] { "BrinoRex-Sites", "BrinoRex-Site-Seaside" })
-                MainWindowFixture.Pump(pc.PostAsync("multiapi/private/userdata/" + key, new MultipartFormDataContent { { key == "BrinoRex-Sites" ? new StringContent("[\"Seaside\"]") : new ByteArrayContent(File.ReadAllBytes(zip)), key, key } }));
-
-            // A new start (a process of its own: not started, not logged in): the start dialog's login, then the project listed.
             UPTKManager.Instance.UPTKShutDown();
             Models.Instance.ModelConfiguration.abortStartup();
             FensaRa.UptkSession.StubResetSite();
@@ -115,18 +103,34 @@ namespace Tests.BrinoRex
             });
             Assert.Contains(messages, m => m.Contains(T.getText("STR_URMET_CLOUD_CONNECTED")));
             Assert.True(Project.Instance.getProjectSettigs().projectName == "Seaside" && Project.Instance.getProjectSettigs().isCloud);
+        }
 
-            // Changed, then applied: the project goes up to the cloud.
+        [Fact]
+        public void ANewProjectMadeAfterTheStartDialogsLoginIsListedOnTheCloudUploadedAtApplyAndOpensOnAnotherPC()
+        {
+            // Made new on this PC: its first commits upload it and put it on the list another PC's start dialog reads.
+            start();
+            HttpClient pc = otherPC();
+            Func<string, string> cloud = file => new StreamReader(new ZipArchive(new MemoryStream(MainWindowFixture.Pump(pc.GetByteArrayAsync("multiapi/private/userdata/BrinoRex-Site-Seaside")))).GetEntry(file).Open()).ReadToEnd();
+            Assert.Contains("\"Seaside\"", MainWindowFixture.Pump(pc.GetStringAsync("multiapi/private/userdata/BrinoRex-Sites")));
+            Assert.Equal(File.ReadAllText(Project.Instance.getUserConfigurationPath()), cloud("smartconfig.ccf"));
+
+            // Changed, then applied: once the Apply has saved the project, the cloud copy holds the applied configuration.
             MainWindowFixture.Edit("PASSWORD", "admin");
+            string before = cloud("smartconfig.ccf");
             MainWindowFixture.AsUser(() =>
             {
                 MainWindowFixture.Click(get<usrPanelConfiguration>(mMain, "pnlConfiguration"), "btnCfgDistApply_Click");
-                MainWindowFixture.PumpUntil(() => Models.Instance.ModelConfiguration.State == ConfigurationModel._States.STATE_DISTRIBUTED, 60);
+                Assert.True(MainWindowFixture.PumpUntil(() => Models.Instance.ModelConfiguration.State == ConfigurationModel._States.STATE_DISTRIBUTED && !Project.Instance.hasPendingChanges, 60));
             }, "");
-            Assert.NotEqual(File.ReadAllBytes(zip), MainWindowFixture.Pump(pc.GetByteArrayAsync("multiapi/private/userdata/BrinoRex-Site-Seaside")));
+            Assert.NotEqual(before, cloud("smartconfig.ccf"));
+            Assert.Equal(File.ReadAllText(Project.Instance.getUserConfigurationPath()), cloud("smartconfig.ccf"));
 
-            // The panel shows the installer and the site owned by the installer.
-            refresh();
+            // On another PC (no folder of it there) it is listed at the login and opens from the cloud; the start draws the
+            // panel: the installer, and the site owned by the installer (its configuration is on the cloud since the Apply).
+            Directory.Delete(Path.GetDirectoryName(Project.Instance.getUserConfigurationPath()), true);
+            start();
+            MainWindowFixture.PumpUntil(() => get<Label>(mPanel, "labelSiteTransferStatus").Text.Contains("(" + MainWindowFixture.INSTALLER + ")"), 30);
             Assert.Contains(MainWindowFixture.INSTALLER, get<Label>(mPanel, "lblCloudStatusValue").Text);
             Assert.True(shown("btnPreActivate"));
             Assert.Contains("(" + MainWindowFixture.INSTALLER + ")", get<Label>(mPanel, "labelSiteTransferStatus").Text);
@@ -170,10 +174,9 @@ namespace Tests.BrinoRex
                 // Until the box that tells it is closed (it is shown from the distribution's thread).
                 MainWindowFixture.PumpUntil(() => dialogs.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE")) && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), 60);
             }, "", seen: dialogs);
-            mPanel.refreshUI();
 
             Assert.Contains(T.getText("STR_REGISTERING_IPERCLOUD_CHANNELS_DONE"), dialogs);
-            Assert.True(shown("btnAvatarTestModeQRCode"));
+            Assert.True(MainWindowFixture.PumpUntil(() => shown("btnAvatarTestModeQRCode"), 10));
             // With the KXML on the cloud, the site may be transferred.
             BelbedexCloudShare share = BelbedexCloudShare.getInstance();
             Assert.Equal(BelbedexCloudShare.TransferStatus.eTransferStatus.eCanBeTransferred, share.CanSiteBetransferred().status);
