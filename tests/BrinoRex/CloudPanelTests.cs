@@ -86,11 +86,8 @@ namespace Tests.BrinoRex
         /// </summary>
         private void start()
         {
-            UPTKManager.Instance.UPTKShutDown();
-            Models.Instance.ModelConfiguration.abortStartup();
-            FensaRa.UptkSession.StubResetSite();
+            MainWindowFixture.NewStart();
             typeof(frmMain).GetField("mStarted", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mMain, false);
-            Global.BelbedexCloudLoggedIn = false;
             List<string> messages = withUser<frmStart>(() =>
             {
                 typeof(frmMain).GetMethod("frmMain_Shown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mMain, new object[] { null, null });

@@ -160,9 +160,8 @@ namespace Tests.BrinoRex
         }
 
         /// <summary>
-        /// Connects to the device stand-in's site as the user does from the start window: a new project (each start is a
-        /// process of its own in the program: the UPTK session of an earlier start ends first, as Program.Restart ends it,
-        /// and the configuration model starts over), the adapter the window offers first, discovery, then the administrator
+        /// Connects to the device stand-in's site as the user does from the start window: a new start (NewStart) on a new
+        /// project, the adapter the window offers first, discovery, then the administrator
         /// password the key acquisition asks (first a wrong one). The start is not logged in (the login is the process's) and
         /// forces the login: the user answers its notice and form, the password box waits for it. The site's keys, configuration and system id become the
         /// project's; the start links the site on the cloud. Returns the login's and the start's dialogs (onForm: as AsUser's).
@@ -170,14 +169,10 @@ namespace Tests.BrinoRex
         public static List<string> Connect(Func<Form, bool> onForm = null)
         {
             frmMain main = frmMain.instance ?? new MainWindowFixture().Main;
-            UPTKManager.Instance.UPTKShutDown();
-            Models.Instance.ModelConfiguration.abortStartup();
+            NewStart();
             Assert.True(main.openProject(NewProjectPath(), false, true));
-            Global.BelbedexCloudLoggedIn = false;
             bool afterLogin = true;
             List<string> seen = new List<string>();
-            // The site as it starts: an earlier start locked it with an administrator password of its own.
-            FensaRa.UptkSession.StubResetSite();
             main.selectInterface(InterfaceDefinition.getLocalInterfaces()[0]);
             AsUser(() =>
             {
@@ -191,6 +186,29 @@ namespace Tests.BrinoRex
             Assert.Equal(1, seen.Count(m => m.Contains(USharpShared.T.getText("STR_INFO_URMET_CLOUD_CONNECTION_MANDATORY"))));
             Assert.True(seen.Contains(USharpShared.T.getText("STR_URMET_CLOUD_CONNECTED")) && afterLogin && Global.BelbedexCloudLoggedIn);
             return seen;
+        }
+
+        /// <summary>
+        /// A new start, a process of its own in the program: the UPTK session of an earlier start ends first (as Program.Restart
+        /// ends it), the configuration model starts over, the site is as it starts (an earlier start locked it with an
+        /// administrator password of its own), not logged in. A notice of another program of this process (the DorroVan tests'
+        /// discoveries) may still be replaying the earlier start's state on the UPTK subscriber's thread, under the model's
+        /// lock, with a box open (the distributed state's): the user closes it before the start, which would wait for that lock.
+        /// </summary>
+        public static void NewStart()
+        {
+            UPTKManager.Instance.UPTKShutDown();
+            ConfigurationModel model = Models.Instance.ModelConfiguration;
+            model.abortStartup();
+            AsUser(() => PumpUntil(() =>
+            {
+                bool free = System.Threading.Monitor.TryEnter(model);
+                if (free)
+                    System.Threading.Monitor.Exit(model);
+                return free;
+            }, 60));
+            FensaRa.UptkSession.StubResetSite();
+            Global.BelbedexCloudLoggedIn = false;
         }
 
         /// <summary>Connected to the site with its project, its configuration the devices' and the site locked by this start (Connect when not: other tests reset the site).</summary>
