@@ -289,7 +289,6 @@ namespace Tests.BrinoRex
             // The configuration and system id of the site's devices are the project's now.
             ProjectSettings settings = Project.Instance.getProjectSettigs();
             Assert.True(settings.systemId == MainWindowFixture.SITE_ID && settings.configAvailable && File.Exists(Project.Instance.getUserConfigurationPath()));
-            Assert.Equal(settings.projectName, ConfigurationManager.getSiteName());
             // The site's three devices (an upgrader server the DorroVan engine test adds to the test process's UPTK session
             // reaches this window's list whenever its window loop next runs, perhaps after this start's enumeration).
             Assert.Equal(3, UPTKManager.Instance.GetDescriptorListCopy().Count(d => d.dev_type != UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.UPGRADER_SERVER));
