@@ -171,6 +171,10 @@ namespace IITLauncher
                         // only once the manifest and sub-components are handled.
                         mReady = true;
                     }
+                    else
+                    {
+                        onCheckForUpdatesFailed();
+                    }
                 }
                 else
                 {
