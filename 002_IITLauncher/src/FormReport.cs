@@ -199,8 +199,10 @@ namespace IITLauncher
         {
             dataGridViewReport.SelectAll();
             dataGridViewReport.ClipboardCopyMode = DataGridViewClipboardCopyMode.EnableAlwaysIncludeHeaderText;
+            DataObject content = dataGridViewReport.GetClipboardContent();
+            if (content == null) return;
             // true keeps the copied text on the clipboard after the application exits.
-            Clipboard.SetDataObject(dataGridViewReport.GetClipboardContent(), true);
+            Clipboard.SetDataObject(content, true);
 
 
             MessageBox.Show(T.getText("STR_CONTENT_COPIED_TO_CLIPBOARD"), T.getText("STR_SUCCESS"));
