@@ -316,10 +316,10 @@ namespace IITLauncher.IPerFWInfo
         {
             DateTime ret = DateTime.MinValue;
             CultureInfo provider = CultureInfo.InvariantCulture;
-            // Builds the date as M/D/YYYY text for the invariant short-date pattern. If parsing
+            // Builds the date as M/D/YYYY text and parses it with a matching pattern. If parsing
             // fails, DateTime.MinValue is returned.
             string str = rel.Latest_version.Release_date.Month + "/" + rel.Latest_version.Release_date.Day + "/" + rel.Latest_version.Release_date.Year;
-            string format = "d";
+            string format = "M/d/yyyy";
             try
             {
                 ret = DateTime.ParseExact(str, format, provider);
@@ -413,11 +413,14 @@ namespace IITLauncher.IPerFWInfo
                 using (WebResponse response = WebRequest.Create(url).GetResponse())
                 using (Stream stream = response.GetResponseStream())
                 using (StreamReader reader = new StreamReader(stream))
-                using (StreamWriter writer = new StreamWriter(destination))
                 {
-                    writer.Write(reader.ReadToEnd());
+                    string content = reader.ReadToEnd();
+                    using (StreamWriter writer = new StreamWriter(destination))
+                    {
+                        writer.Write(content);
 
-                    writer.Close();
+                        writer.Close();
+                    }
                     reader.Close();
                     ret = true;
                 }

@@ -482,10 +482,10 @@ namespace IITShared.IPerFWInfo
         {
             DateTime res = DateTime.MinValue;
             CultureInfo invariant = CultureInfo.InvariantCulture;
-            // Builds an M/D/Y string for the invariant short-date pattern; a malformed date
+            // Builds an M/D/Y string and parses it with a matching pattern; a malformed date
             // returns DateTime.MinValue.
             string rDate = rel.Latest_version.Release_date.Month + "/" + rel.Latest_version.Release_date.Day + "/" + rel.Latest_version.Release_date.Year;
-            string formatString = "d";
+            string formatString = "M/d/yyyy";
             try
             {
                 res = DateTime.ParseExact(rDate, formatString, invariant);
@@ -547,9 +547,10 @@ namespace IITShared.IPerFWInfo
                         {
                             // An exception before this point keeps the previous manifest.xml,
                             // which then serves as the offline copy.
+                            string content = stReader.ReadToEnd();
                             using (StreamWriter stWriter = new StreamWriter(destination))
                             {
-                                stWriter.Write(stReader.ReadToEnd());
+                                stWriter.Write(content);
                                 stWriter.Close();
                                 stReader.Close();
                                 d = true;
