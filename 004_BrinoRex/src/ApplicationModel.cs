@@ -327,8 +327,9 @@ namespace BrinoRex
 		void Instance_DeviceEnumerateComplete(object sender, EventArgs e)
 		{
 			bool uptkDisalignment = UPTKManager.Instance.isUptkVersionAligned();
-			Logger.log("Checking Uptk alignment: " + UptkAligned.ToString());
+			Logger.log("Checking Uptk alignment: " + uptkDisalignment.ToString());
 			if (uptkDisalignment != _UptkAligned) {
+				_UptkAligned = uptkDisalignment;
 				OnUptkVersionDisaligned();
 			}
 		}

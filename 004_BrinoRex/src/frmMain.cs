@@ -287,6 +287,9 @@ namespace BrinoRex
 
         private void ModelApplication_ChangedUptkVersionAlignmentStatus(object sender, EventArgs e)
         {
+            // The status also changes back to aligned, which needs no warning.
+            if (Models.Instance.ModelApplication.UptkAligned)
+                return;
             BeginInvoke((MethodInvoker)(() =>
             {
                 MessageBox.Show(this, T.getText("STR_WARNING_UPTK_VERSION_MISMATCH"), T.getText("STR_WARNING"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
