@@ -327,7 +327,7 @@ namespace BrinoRex
 
             // Times out after 5 s. On timeout or an error reply the state stays unchanged and
             // false is returned.
-            if (_StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
+            if (_StdIntSubscriber != null && _StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
             {
                 if (response.response == UPTK_Extension_Wrapper.RESPONSE_OK)
                 {
@@ -351,7 +351,7 @@ namespace BrinoRex
 
             IPSStandardMessage response = new IPSStandardMessage();
 
-            if (_StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
+            if (_StdIntSubscriber != null && _StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
             {
                 if (response.response == UPTK_Extension_Wrapper.RESPONSE_OK)
                 {
@@ -389,7 +389,7 @@ namespace BrinoRex
 
             IPSStandardMessage response = new IPSStandardMessage();
 
-            if (_StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
+            if (_StdIntSubscriber != null && _StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
             {
                 ret = response.response == UPTK_Extension_Wrapper.RESPONSE_OK;
             }
@@ -417,7 +417,7 @@ namespace BrinoRex
                 minute = 0; // 0..60
             bool backupLogs = false;
 
-            if (_StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
+            if (_StdIntSubscriber != null && _StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
             {
                 ret = response.response == UPTK_Extension_Wrapper.RESPONSE_OK;
                 if (ret)
@@ -465,7 +465,7 @@ namespace BrinoRex
 
             IPSStandardMessage response = new IPSStandardMessage();
             var lstDevices = new System.Collections.Generic.List<USBStorageInfo>();
-            if (_StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
+            if (_StdIntSubscriber != null && _StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
             {
                 ret = response.response == UPTK_Extension_Wrapper.RESPONSE_OK;
                 if (ret)
@@ -507,7 +507,7 @@ namespace BrinoRex
 
             IPSStandardMessage response = new IPSStandardMessage();
             var lstDevices = new System.Collections.Generic.List<USBStorageInfo>();
-            if (_StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
+            if (_StdIntSubscriber != null && _StdIntSubscriber.waitForStdIntResponse(currentCorrelationId, (5 * 1000), ref response))
             {
                 ret = response.response == UPTK_Extension_Wrapper.RESPONSE_OK;
                 if (ret)
