@@ -1016,6 +1016,7 @@ namespace BrinoRex
 			bool result = false;
 			string kXmlfileName = configurationfilepath;
 			InterfaceDefinition selectedInterface = UPTKManager.Instance.SelectedInterface;
+			_States previousState = _State;
 			changeState(_States.STATE_DISTRIBUTION);
 			Logger.log("Lock status before distribution: " + Models.Instance.ModelDiagnostic.isSystemLocked());
 			if (Models.Instance.ModelDiagnostic.isSystemLocked() != eSystemLockedStatus.LOCKED)
@@ -1025,6 +1026,7 @@ namespace BrinoRex
 				{
 					MessageBox.Show(T.getText("STR_SYSTEM_LOCK_FAILED"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					abortDistribution();
+					changeState(previousState);
 					return false;
 				}
 				else
@@ -1718,6 +1720,8 @@ namespace BrinoRex
 				else
 				{
 					_ConfiguratorProcessData.FsWatcher.Deleted -= FsWatcher_Deleted;
+					_ConfiguratorProcessData.FsWatcher.Path = Path.GetDirectoryName(_ConfiguratorProcessData.XmlDevices);
+					_ConfiguratorProcessData.FsWatcher.Filter = Path.GetFileName(_ConfiguratorProcessData.XmlDevices);
 				}
 				_ConfiguratorProcessData.FsWatcher.Deleted += FsWatcher_Deleted;
 				_ConfiguratorProcessData.FsWatcher.EnableRaisingEvents = true;
