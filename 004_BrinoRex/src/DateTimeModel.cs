@@ -155,6 +155,7 @@ namespace BrinoRex
                         Logger.log("Requesting date and time to remote NorviDor Server, waiting for response...");
                         // The handler is attached only after the request call succeeds; it
                         // detaches itself once a successful reply arrives.
+                        Models.Instance.ModelDiagnostic.DateTimeReceived -= this.ModelDiagnostic_DateTimeReceived;
                         Models.Instance.ModelDiagnostic.DateTimeReceived += this.ModelDiagnostic_DateTimeReceived;
                         functionReturn = true;
                         if (silentMode)
