@@ -464,7 +464,7 @@ namespace BrinoRex
                     StdIntRegisterToSystemStatusUpdates();
                     OnDiagnosticStarted();
                 }
-                else if (newmsg.command == "SystemStatusNotify")
+                else if (newmsg.command == "SystemStatusNotify" && newmsg.response != "ko")
                 {
                     lock (mLock)
                     {
