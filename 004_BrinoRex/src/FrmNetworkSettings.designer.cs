@@ -27,8 +27,6 @@ namespace BrinoRex
             mInfo = info;
             //This call is required by the designer.
             InitializeComponent();
-
-            Models.Instance.ModelConfiguration.abortStartup();
         }
 
         //NOTE: The following procedure is required by the Windows Form Designer
@@ -505,6 +503,8 @@ namespace BrinoRex
         private void frmNetworkSettings_FormClosing(object sender, FormClosingEventArgs e)
         {
             this.setResultValue();
+            if (DialogResult != DialogResult.OK)
+                Models.Instance.ModelConfiguration.abortStartup();
         }
 
         #endregion
