@@ -16,6 +16,7 @@ using System.ComponentModel;
 using FensaRa.Uptk;
 using System.Drawing.Text;
 using System.Drawing;
+using System.Collections.Generic;
 
 namespace BrinoRex
 {
@@ -53,6 +54,9 @@ namespace BrinoRex
         /// this collection is requested.
         /// </summary>
         public static PrivateFontCollection PrivateFonts = new PrivateFontCollection();
+
+        // Unmanaged font buffers passed to PrivateFonts; they must stay allocated while the collection is in use.
+        private static readonly List<IntPtr> fontMemory = new List<IntPtr>();
 
         // DllImport for removing icon in title bar
         const uint WM_SETICON = 0x0080;
@@ -226,7 +230,7 @@ namespace BrinoRex
             PrivateFonts.AddMemoryFont(data, (int)fontStream.Length);
 
             fontStream.Close();
-            Marshal.FreeCoTaskMem(data);
+            fontMemory.Add(data);
         }
 
         public static void loadFontCollection()
