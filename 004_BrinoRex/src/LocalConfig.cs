@@ -97,8 +97,8 @@ namespace BrinoRex
             _BlackListTypesSecurity.Add((int)Models.ModelApplication.DeviceType.DEVICE_TYPE_ALERTS_BUTTON); // installer innestato ripetutamente
             _BlackListTypesSecurity.Add((int)Models.ModelApplication.DeviceType.DEVICE_TYPE_CONTROLLER);
             _BlackListTypesSecurity.Add((int)Models.ModelApplication.DeviceType.DEVICE_TYPE_TO_DEFINE);
-            _BlackListTypesConfiguration.Add((int)Models.ModelApplication.DeviceType.DEVICE_TYPE_LIGHT_SENSOR); // installer innestato ripetutamente
-            _BlackListTypesConfiguration.Add((int)Models.ModelApplication.DeviceType.DEVICE_TYPE_NORVIDOR_SERVER);
+            _BlackListTypesSecurity.Add((int)Models.ModelApplication.DeviceType.DEVICE_TYPE_LIGHT_SENSOR); // installer innestato ripetutamente
+            _BlackListTypesSecurity.Add((int)Models.ModelApplication.DeviceType.DEVICE_TYPE_NORVIDOR_SERVER);
 
             return true;
         }
@@ -193,6 +193,7 @@ namespace BrinoRex
 
                     xmlDoc.Save(writer);
                 }
+                ret = true;
             }
             catch
             {
