@@ -900,8 +900,9 @@ namespace BrinoRex
                 {
                     Logger.log("LockSystemBeforeDistributionAsync G1");
 
-                    // lockOK is not cleared on entry, so a true value left by an earlier run skips
-                    // the loop entirely.
+                    // lockOK is cleared on entry, so a value left by an earlier run does not skip
+                    // the loop.
+                    lockOK = false;
                     while (lockRetries > 0 && !lockOK)
                     {
                         Logger.log("LockSystemBeforeDistributionAsync G2");
