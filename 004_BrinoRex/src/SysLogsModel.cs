@@ -1056,6 +1056,7 @@ namespace BrinoRex
             this.UPTKDevices.Add(27, "NorviDor Installer Tools");
             this.UPTKDevices.Add(28, "Unknown");
 
+            SysLogsModel.LogEventTypes.Clear();
             SysLogsModel.LogEventTypes.Add((int)eEventTypes.LOG_CALL_REQUEST, new logInfo((int)eEventTypes.LOG_CALL_REQUEST, "CALL_REQUEST"));
             SysLogsModel.LogEventTypes.Add((int)eEventTypes.LOG_CALL_ANSWER, new logInfo((int)eEventTypes.LOG_CALL_ANSWER, "CALL_ANSWER"));
             SysLogsModel.LogEventTypes.Add((int)eEventTypes.LOG_CALL_END, new logInfo((int)eEventTypes.LOG_CALL_END, "CALL_END"));
@@ -1309,7 +1310,7 @@ namespace BrinoRex
             };
             bw.RunWorkerCompleted += (o, args) =>
             {
-                if (this.mSysLogLoadOk)
+                if (args.Error == null && this.mSysLogLoadOk)
                 {
                     changeState(_States.STATE_LOAD_OK);
                 }
@@ -1323,7 +1324,7 @@ namespace BrinoRex
 
         /// <summary>
         /// Loads the log from the given source with the given filters on a worker thread. The final
-        /// state depends on mSysLogLoadOk, which this method does not change.
+        /// state depends on mSysLogLoadOk, which this method sets from the query result.
         /// </summary>
         public void openLogStream(eLogSource source, string localFileName, string startDateTime, string endDateTime, string sourceFilter, string destinationFilter, string eventTypeFilter, string param1Filter, string param2Filter)
         {
@@ -1341,7 +1342,7 @@ namespace BrinoRex
                 worker.ReportProgress(75);
 
                 System.Threading.Thread.Sleep(3000);
-                doGenericQuery(startDateTime, endDateTime, sourceFilter, destinationFilter, eventTypeFilter, param1Filter, param2Filter);
+                this.mSysLogLoadOk = doGenericQuery(startDateTime, endDateTime, sourceFilter, destinationFilter, eventTypeFilter, param1Filter, param2Filter);
 
                 System.Threading.Thread.Sleep(1000);
                 worker.ReportProgress(100);
@@ -1374,7 +1375,7 @@ namespace BrinoRex
             };
             bw.RunWorkerCompleted += (o, args) =>
             {
-                if ( this.mSysLogLoadOk )
+                if ( args.Error == null && this.mSysLogLoadOk )
                 {
                     changeState(_States.STATE_LOAD_OK);
                 }
@@ -1712,6 +1713,8 @@ namespace BrinoRex
                             if (!results.Contains(log))
                             {
                                 results.Add(log);
+                                if (log.eventType == (int)eEventTypes.LOG_DOOR_GATE_OPENING)
+                                    this.mDoorActivityCounter++;
                             }
                         }
                     }
