@@ -338,6 +338,8 @@ namespace BrinoRex
                 catch (Exception ex)
                 {
                     Logger.log(ex.StackTrace);
+                    MessageBox.Show(this, T.getText("STR_IO_ERROR"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
                 }
                 int retVal = _model.startConfiguratorProcessForImportFromFile(Project.Instance.getTmpConfigurationPath(), true);
                 if (retVal == -1)
@@ -1188,9 +1190,13 @@ namespace BrinoRex
                         {
                             MessageBox.Show(T.getText("STR_ERROR_CMM_EXPORT_IPERCLOUD_NO_CLOUD"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
-                        else
+                        else if (response.Equals("OK"))
                         {
                             MessageBox.Show(T.getText("STR_OPERATION_COMPLETED"), T.getText("STR_SUCCESS"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
+                        else
+                        {
+                            MessageBox.Show(T.getText("STR_ERROR"), T.getText("STR_ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
                 }
