@@ -41,11 +41,11 @@ namespace Tests.SyncWorker
             // The cloud host comes from the settings of the user that runs SyncWorker.
             string dir = Path.Combine(Path.GetTempPath(), "syncworker-" + Guid.NewGuid().ToString("N"));
             IITLauncher.IITLauncherTests.StartOnline(mCloud.Host, dir);
-            string launched = Path.Combine(dir, "launched");
+            string launched = Path.Combine(dir, "launched"), second = Path.Combine(dir, "second");
             string packed = SyncWorkerInterchange.Pack(new SyncWorkerParams()
             {
                 Family = "VillaKit", Username = "installer@test.localhost", Password = CloudStandIn.PASSWORD,
-                Environment = "release", CloudRegion = 0, Language = "en-US", LaunchCommand = "/usr/bin/touch " + launched
+                Environment = "release", CloudRegion = 0, Language = "en-US", LaunchCommand = "/usr/bin/touch " + launched + " " + second
             });
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(SyncWorkerInterchange).Assembly.Location + "\" " + packed) { UseShellExecute = false };
@@ -64,7 +64,8 @@ namespace Tests.SyncWorker
                 }
             }
 
-            Assert.True(File.Exists(launched));
+            // Every argument of the follow-up command reaches it.
+            Assert.True(File.Exists(launched) && File.Exists(second));
             Directory.Delete(dir, true);
             string kxml = SharedUtils.StringCipher.ForkDecrypt(Tests.BrinoRex.MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => share.GetSiteKXMLData(SYNCED_UID, true))), KXML_KEY);
             Assert.Equal("<sites><site name=\"Home\" norvidor_family=\"VillaKit\" uptk_version=\"11.03\" scl_version=\"3.5.2\" /></sites>", kxml);

@@ -109,11 +109,11 @@ namespace SyncWorker
                         else
                         {
                             // Parsing semplice fino al primo spazio
-                            string[] parts = parameters.LaunchCommand.Split(' ');
-                            // Only the first token after the program name becomes the arguments.
-                            // For "tool.exe a b", the arguments are "a".
+                            string[] parts = parameters.LaunchCommand.Split(new[] { ' ' }, 2);
+                            // Everything after the program name becomes the arguments.
+                            // For "tool.exe a b", the arguments are "a b".
                             filename = parts[0];
-                            if (parts.Length > 1) arguments = parts[1];
+                            if (parts.Length > 1) arguments = parts[1].Trim();
                         }
 
                         // With shell execute, the working directory is the folder of the launched
