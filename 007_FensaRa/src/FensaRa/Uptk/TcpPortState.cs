@@ -131,6 +131,12 @@ namespace FensaRa.Uptk
             Port = port;
             uint32State = state;
             AssociatedPID = pid;
+            var s = State;
+            TryLater = s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_FIN_WAIT1
+                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_FIN_WAIT2
+                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_CLOSING
+                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_LAST_ACK
+                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_TIME_WAIT;
         }
 
         /// <summary>
@@ -143,6 +149,7 @@ namespace FensaRa.Uptk
             Port = src.Port;
             uint32State = src.uint32State;
             AssociatedPID = src.AssociatedPID;
+            TryLater = src.TryLater;
         }
 
         public override string ToString()
