@@ -214,9 +214,8 @@ namespace FendaTia.BelbedexHttp
                 var postContent = new StringContent("", Encoding.UTF8, "application/json");
                 postContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-                // The URL uses newDevice.parentSite, not the site argument that is logged above,
-                // so parentSite must be set and should be the same site.
-                jsonServerResponse = await JSONServerResponse.readResponse(await BelbedexHttpClient.Client.PutAsync("callmeapi/private/add_new_device/" + newDevice.parentSite.site_id + "/" + newDevice.device_uid, null));
+                // The URL uses the site argument that is logged above.
+                jsonServerResponse = await JSONServerResponse.readResponse(await BelbedexHttpClient.Client.PutAsync("callmeapi/private/add_new_device/" + site.site_id + "/" + newDevice.device_uid, null));
                 // Populates without checking the HTTP status, so any data in an error response is
                 // also written into newDevice.
                 if (jsonServerResponse.hasData())
