@@ -410,7 +410,7 @@ namespace FendaTia.BelbedexHttp
 
         public async Task<JSONHttpResponse> GetSiteByNorviDorUID(string norvidorUID, string name = "", string description = "")
         {
-            semaphore.WaitOne();
+            await Task.Run(() => semaphore.WaitOne());
 
             if (norvidorUID == "0")
             {
@@ -435,6 +435,7 @@ namespace FendaTia.BelbedexHttp
                 InstallerTransferStatus installerTransferStatus = new InstallerTransferStatus();
                 if (json == null || (string)json["result_code"] == "UnknownDeviceId" || (string)json["result_code"] == "UnknownSiteId")
                 {
+                    mSiteID = -1;
                     JSONHttpResponse createResp = await CreateNewSite(name, description, norvidorUID);
 
                     if (createResp.isSuccess() == true)
@@ -586,6 +587,8 @@ namespace FendaTia.BelbedexHttp
                         }
                     }
 
+                    mKXMLInstallerPwd = "";
+                    mKXMLAdminPwd = "";
                     string result = await GetSiteKXMLData(norvidorUID, true);
                     mHasKXML = result.Length > 0;
                     if (mHasKXML)
