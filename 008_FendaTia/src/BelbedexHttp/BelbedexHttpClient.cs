@@ -95,6 +95,7 @@ namespace FendaTia.BelbedexHttp
 
         Client!.BaseAddress = new Uri("https://" + mBelbedexCloudBase + "/tool/");
         Client.setAPIKey(apiKey);
+        mAPIKey = apiKey;
       }
 
     }
@@ -136,9 +137,11 @@ namespace FendaTia.BelbedexHttp
       {
         result = true;
 
+        mBelbedexCloudBase = cloudRegionalDomains[cloudRegion];
         Client!.Dispose();
         Client = new HttpClientEx(null);
         Client!.BaseAddress = new Uri("https://" + cloudRegionalDomains[cloudRegion] + "/tool/");
+        Client.setAPIKey(mAPIKey);
       }
 
       return result;
