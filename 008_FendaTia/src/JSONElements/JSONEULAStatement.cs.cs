@@ -8,9 +8,9 @@ namespace FendaTia.JSONElements
     public class JSONEULAStatement : JSONElement
     {
         public const string MANDATORY = "1";
-        public const string NOT_MANDATORY = "1";
+        public const string NOT_MANDATORY = "0";
         public const string VALID = "1";
-        public const string NOT_VALID = "1";
+        public const string NOT_VALID = "0";
 
         public string Description { get; set; }
         public string product_code { get; set; }
