@@ -36,7 +36,7 @@ namespace FendaTia.JSONElements
             {"UnknownDeviceStatus",EResultCodes.UnknownDeviceStatus },
             {"AccountsAlreadyCreated",EResultCodes.AccountsAlreadyCreated },
             {"PermissionDenied",EResultCodes.PermissionDenied },
-            {"DuplicatedSiteName",EResultCodes.DuplicatedDeviceName },
+            {"DuplicatedSiteName",EResultCodes.DuplicatedSiteName },
             {"BadSize",EResultCodes.BadSize                },
             {"BadCharset",EResultCodes.BadCharset             },
             {"UnknownSiteId",EResultCodes.UnknownSiteId            },
@@ -171,8 +171,7 @@ namespace FendaTia.JSONElements
         {
             bool setOk = false;
             // This is a reverse lookup by value, so the first key that matches wins.
-            // DuplicatedDeviceName therefore writes "DuplicatedSiteName", and DuplicatedSiteName
-            // is not found, which returns false.
+            // A value with no key in the table is not found, which returns false.
             string strCode = ResultCodes.FirstOrDefault(resCode => resCode.Value == resultCode).Key;
             if (strCode != null) {
                 if (Response == null) {
