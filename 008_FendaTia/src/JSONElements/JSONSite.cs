@@ -88,9 +88,9 @@ namespace FendaTia.JSONElements
                         d.parentStair = s;
                     }
                 }
-                // Throws if devices is null. Any device that is in no stored stair gets its own
+                // Skipped if devices is null. Any device that is in no stored stair gets its own
                 // stair, named after its installation_name.
-                foreach (JSONDevice d in devices) {
+                foreach (JSONDevice d in devices ?? new List<JSONDevice>()) {
                     if(d.parentStair == null) {
                         JSONStair n = new JSONStair("");
                         n.name = d.installation_name;
