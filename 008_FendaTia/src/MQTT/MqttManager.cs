@@ -154,7 +154,9 @@ namespace FendaTia.MQTT
            }
            // A missing certificate or missing CA leaves nothing to compare against, so anything
            // other than a clean policy result is rejected.
-           if (args.Certificate == null || mCaCert == null || (args.SslPolicyErrors & SslPolicyErrors.RemoteCertificateNotAvailable) != 0)
+           // A certificate issued for another host name is rejected as well.
+           if (args.Certificate == null || mCaCert == null || (args.SslPolicyErrors & SslPolicyErrors.RemoteCertificateNotAvailable) != 0
+               || (args.SslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0)
            {
                return false;
            }
