@@ -240,9 +240,9 @@ namespace FensaRa.Uptk
 			SelleNixShared.T.addTranslation("pt", "STR_TRYING", "Tentando importar chaves de %s1 [%s2]...");
 			SelleNixShared.T.addTranslation("sl", "STR_TRYING", "Poskus uvoza ključev iz %s1 [%s2]...");
 			SelleNixShared.T.addTranslation("tr", "STR_TRYING", "Anahtarları %s1 [%s2] içinden almaya çalışıyorum...");
-			SelleNixShared.T.addTranslation("zh-CN", "STR_TRYING", "尝试从％s1 [％s2]导入密钥...");
-			SelleNixShared.T.addTranslation("zh-HK", "STR_TRYING", "嘗試從％s1 [％s2]導入密鑰...");
-			SelleNixShared.T.addTranslation("zh-TW", "STR_TRYING", "嘗試從％s1 [％s2]導入密鑰...");
+			SelleNixShared.T.addTranslation("zh-CN", "STR_TRYING", "尝试从%s1 [%s2]导入密钥...");
+			SelleNixShared.T.addTranslation("zh-HK", "STR_TRYING", "嘗試從%s1 [%s2]導入密鑰...");
+			SelleNixShared.T.addTranslation("zh-TW", "STR_TRYING", "嘗試從%s1 [%s2]導入密鑰...");
 			// Follows the same placeholder rule as STR_TRYING. Both %s1 and %s2 must appear in
 			// each language, and only their position within the sentence may differ.
 			SelleNixShared.T.addTranslation("en", "STR_TRYING_CONFIG", "Trying to import configuration from %s1 [%s2]...");
@@ -262,9 +262,9 @@ namespace FensaRa.Uptk
 			SelleNixShared.T.addTranslation("pt", "STR_TRYING_CONFIG", "Tentando importar a configuração de %s1 [%s2]...");
 			SelleNixShared.T.addTranslation("sl", "STR_TRYING_CONFIG", "Poskus uvoza konfiguracije iz %s1 [%s2] ...");
 			SelleNixShared.T.addTranslation("tr", "STR_TRYING_CONFIG", "%s1 [%s2] öğesinden yapılandırmayı içe aktarmaya çalışıyor…");
-			SelleNixShared.T.addTranslation("zh-CN", "STR_TRYING_CONFIG", "尝试从％s1 [％s2]导入配置...");
-			SelleNixShared.T.addTranslation("zh-HK", "STR_TRYING_CONFIG", "嘗試從％s1 [％s2]導入配置...");
-			SelleNixShared.T.addTranslation("zh-TW", "STR_TRYING_CONFIG", "嘗試從％s1 [％s2]導入配置...");
+			SelleNixShared.T.addTranslation("zh-CN", "STR_TRYING_CONFIG", "尝试从%s1 [%s2]导入配置...");
+			SelleNixShared.T.addTranslation("zh-HK", "STR_TRYING_CONFIG", "嘗試從%s1 [%s2]導入配置...");
+			SelleNixShared.T.addTranslation("zh-TW", "STR_TRYING_CONFIG", "嘗試從%s1 [%s2]導入配置...");
 			// %s1 takes a list of port numbers, which the caller builds, inside literal square
 			// brackets. This is the only key here with a single placeholder. Translations must
 			// keep %s1 and may reorder the rest of the sentence, as the zh-HK and zh-TW rows do.
