@@ -87,6 +87,9 @@ namespace Tests.BrinoRex
                 });
                 Assert.Equal(new[] { T_("STR_IMPORT_CONFIGURATION") }, dialogs);
                 Assert.Equal(ConfigurationModel._States.STATE_MODIFIED, mModel.State);
+                // The configurator was given the site's devices in an XML file it can read.
+                string[] started = File.ReadAllLines(Path.Combine(Path.GetDirectoryName(UtilityClass.Utils.getConfiguratorLocalPath()), "configurator.log")).Last().Split('\t');
+                Assert.NotEmpty(System.Xml.Linq.XDocument.Load(started[Array.IndexOf(started, "--devices_file") + 1]).Root.Elements("device"));
                 long edited = Project.Instance.getProjectSettigs().configTimestamp;
                 Assert.True(edited > before);
                 Assert.False(mModel.IsConfigurationAlignedToSystem());

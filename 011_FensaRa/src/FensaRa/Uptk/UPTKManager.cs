@@ -2006,7 +2006,7 @@ namespace FensaRa.Uptk
         public string serializeDescriptorsToXmlForConfigurator()
         {
             StringBuilder sbXmlDoc = new StringBuilder();
-            sbXmlDoc.Append("<xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
+            sbXmlDoc.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
             sbXmlDoc.Append("<descriptors>\r\n");
             List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> lstDvcInConfig = GetDescriptorListCopy();
             foreach (UPTK_Extension.UPTK_Extension_Wrapper.descriptor dsc in lstDvcInConfig) {
