@@ -2105,7 +2105,7 @@ namespace UPTK_Extension
                 d.SetAll(false);
                 for (int i = 0; i < stdintSerialized.Length; i++)
                 {
-                    d.Set(i, stdintSerialized[MAX_CAPABILITIES - 1 - i] == '0' ? false : true);
+                    d.Set(i, stdintSerialized[stdintSerialized.Length - 1 - i] == '0' ? false : true);
                 }
                 // Stored through the hex property, so the value goes through the same 64-character
                 // conversion as the XML path.
@@ -2357,7 +2357,7 @@ namespace UPTK_Extension
 
             private long getSystemId()
             {
-                return jsonData.SystemId;
+                return (jsonData ?? new DeviceDescriptorJsonData()).SystemId;
             }
         }
 
