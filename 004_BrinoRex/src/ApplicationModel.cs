@@ -326,10 +326,10 @@ namespace BrinoRex
 
 		void Instance_DeviceEnumerateComplete(object sender, EventArgs e)
 		{
-			bool uptkDisalignment = UPTKManager.Instance.isUptkVersionAligned();
-			Logger.log("Checking Uptk alignment: " + uptkDisalignment.ToString());
-			if (uptkDisalignment != _UptkAligned) {
-				_UptkAligned = uptkDisalignment;
+			bool uptkAligned = UPTKManager.Instance.isUptkVersionAligned();
+			Logger.log("Checking Uptk alignment: " + uptkAligned.ToString());
+			if (uptkAligned != _UptkAligned) {
+				_UptkAligned = uptkAligned;
 				OnUptkVersionDisaligned();
 			}
 		}
