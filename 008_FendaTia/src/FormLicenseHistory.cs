@@ -319,9 +319,7 @@ namespace FendaTia
 						// Each cell is wrapped in double quotes and cells are separated by
 						// semicolons, matching the header.
 						string s = string.Join(";", row.ItemArray.Select((object cell) => "\"" + cell?.ToString() + "\"").ToArray());
-						byte[] bytes = Encoding.UTF8.GetBytes(s);
-						string value = Encoding.UTF8.GetString(bytes);
-						streamWriter.WriteLine(value);
+						streamWriter.WriteLine(s);
 					}
 					streamWriter.Flush();
 				}
