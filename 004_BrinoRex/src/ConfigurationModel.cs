@@ -393,7 +393,7 @@ namespace BrinoRex
 		{
 			bool result = false;
 			targetDevice = "";
-			string text = "";
+			string serverMac = "";
 			string ip_addr = "";
 			wrongSystemID = false;
 			USharpShared.Logger.log("*** requestInitialKeysAndConf (to Server) ***");
@@ -404,7 +404,7 @@ namespace BrinoRex
 				if (serverInfo != null)
 				{
 					targetDevice = serverInfo.mac;
-					text = serverInfo.mac;
+					serverMac = serverInfo.mac;
 					ip_addr = serverInfo.ip;
 					string adminpwd = frmMain.instance.askAdministratorPassword(firstAttemptFailed);
 					if (Project.Instance != null)
@@ -414,50 +414,50 @@ namespace BrinoRex
 					InterfaceDefinition selectedInterface = UPTKManager.Instance.SelectedInterface;
 					if (selectedInterface != null && adminpwd.Length > 0)
 					{
-						bool flag = false;
+						bool keysAndConfigImported = false;
 						bool b = UPTKManager.Instance.enableDisableConfigurationReceiverCapability(true, selectedInterface.MacAddr);
 						Logger.log($"Capability CONFIG_RECEIVER changed to true with result = {b}");
 						Logger.log("CONFIG_RECEIVER capability is " + UPTKManager.Instance.IsConfigReceiverCapabilityOn().ToString());
-						int num = UPTK_Extension.UPTK_Extension_Wrapper.GetRemoteKeys(selectedInterface.MacAddr, ip_addr, text, 20000, adminpwd);
-						Logger.log("Trying to import keys from device " + text + "/" + ip_addr + ": " + num);
-						if (num >= 0)
+						int ret = UPTK_Extension.UPTK_Extension_Wrapper.GetRemoteKeys(selectedInterface.MacAddr, ip_addr, serverMac, 20000, adminpwd);
+						Logger.log("Trying to import keys from device " + serverMac + "/" + ip_addr + ": " + ret);
+						if (ret >= 0)
 						{
-							Logger.log("Successfully imported keys from server " + text);
-							num = UPTK_Extension.UPTK_Extension_Wrapper.GetAndSetRemoteConfiguration(selectedInterface.MacAddr, ip_addr, text, 20000, Project.Instance.getUPTKConfigurationPath());
-							Logger.log("Trying to import configuration from device " + text + "/" + ip_addr + ": " + num);
-							if (num >= 0)
+							Logger.log("Successfully imported keys from server " + serverMac);
+							ret = UPTK_Extension.UPTK_Extension_Wrapper.GetAndSetRemoteConfiguration(selectedInterface.MacAddr, ip_addr, serverMac, 20000, Project.Instance.getUPTKConfigurationPath());
+							Logger.log("Trying to import configuration from device " + serverMac + "/" + ip_addr + ": " + ret);
+							if (ret >= 0)
 							{
-								Logger.log("Successfully imported configuration from server " + text);
-								flag = true;
+								Logger.log("Successfully imported configuration from server " + serverMac);
+								keysAndConfigImported = true;
 							}
-							else if (num == -1)
+							else if (ret == -1)
 							{
-								Logger.log("Server " + text + " seems not configured. Ok, we'll live with that.");
-								flag = true;
+								Logger.log("Server " + serverMac + " seems not configured. Ok, we'll live with that.");
+								keysAndConfigImported = true;
 							}
-							else if (num == -2)
+							else if (ret == -2)
 							{
 								if (NorviDorFirmwareUtils.Instance.getSystemID() == 0L)
 								{
 									Logger.log("Error importing configuration from server, but system is unconfigured. We'll try to live with that...");
-									flag = true;
+									keysAndConfigImported = true;
 								}
 							}
-							else if (num == -16)
+							else if (ret == -16)
 							{
 								Logger.log("Seems the system id of the connected system doesn't match our one");
 								wrongSystemID = true;
-								flag = false;
+								keysAndConfigImported = false;
 							}
 						}
 						b = UPTKManager.Instance.enableDisableConfigurationReceiverCapability(false, selectedInterface.MacAddr);
 						Logger.log($"Capability CONFIG_RECEIVER changed to false with result = {b}");
 						Logger.log("CONFIG_RECEIVER capability is " + UPTKManager.Instance.IsConfigReceiverCapabilityOn().ToString());
-						if (flag)
+						if (keysAndConfigImported)
 						{
-							Logger.log("We are all set. Keys and configuration imported from server: " + text);
+							Logger.log("We are all set. Keys and configuration imported from server: " + serverMac);
 							long latestKeyTimeStamp;
-							for (latestKeyTimeStamp = UPTKManager.Instance.getLatestKeyTimeStamp(); latestKeyTimeStamp == 0L && num != -1; latestKeyTimeStamp = UPTKManager.Instance.getLatestKeyTimeStamp())
+							for (latestKeyTimeStamp = UPTKManager.Instance.getLatestKeyTimeStamp(); latestKeyTimeStamp == 0L && ret != -1; latestKeyTimeStamp = UPTKManager.Instance.getLatestKeyTimeStamp())
 							{
 								Thread.Sleep(500);
 							}
@@ -486,27 +486,27 @@ namespace BrinoRex
 		private bool requestInitialKeysAndConf(out string targetDevice, bool firstAttemptFailed)
 		{
 			bool result = false;
-			bool flag = false;
+			bool noConfiguredDevices = false;
 			targetDevice = "";
-			long num = 0L;
+			long newestKeysTimestamp = 0L;
 			USharpShared.Logger.log("*** requestInitialKeysAndConf ***");
-			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list = UPTKManager.Instance.GetDescriptorListCopy();
-			list = sortDevicesBySmartness(list);
-			long num2 = Project.Instance.getProjectSettigs().systemId;
-			if (list.Count > 0)
+			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> devices = UPTKManager.Instance.GetDescriptorListCopy();
+			devices = sortDevicesBySmartness(devices);
+			long projectSystemId = Project.Instance.getProjectSettigs().systemId;
+			if (devices.Count > 0)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < devices.Count; i++)
 				{
-					UPTK_Extension.UPTK_Extension_Wrapper.descriptor descriptor = list.ElementAt(i);
-					if (ConfigurationManager.isConsideredForImportingKeysAndConfiguration(descriptor) && descriptor.isAlive && descriptor.configTimestamp > 0 && UPTKManager.Instance.canProvideConfiguration(descriptor) && ((descriptor.systemId == num2) || (num2 == 0)))
+					UPTK_Extension.UPTK_Extension_Wrapper.descriptor descriptor = devices.ElementAt(i);
+					if (ConfigurationManager.isConsideredForImportingKeysAndConfiguration(descriptor) && descriptor.isAlive && descriptor.configTimestamp > 0 && UPTKManager.Instance.canProvideConfiguration(descriptor) && ((descriptor.systemId == projectSystemId) || (projectSystemId == 0)))
 					{
-						if (descriptor.keysTimestamp > 0 && descriptor.keysTimestamp > num)
+						if (descriptor.keysTimestamp > 0 && descriptor.keysTimestamp > newestKeysTimestamp)
 						{
-							num = descriptor.keysTimestamp;
+							newestKeysTimestamp = descriptor.keysTimestamp;
 						}
 					}
 				}
-				if (num > 0L)
+				if (newestKeysTimestamp > 0L)
 				{
 					Models.Instance.ModelApplication.checkForAuthorizedInstaller();
 					string adminpwd = frmMain.instance.askAdministratorPassword(firstAttemptFailed);
@@ -514,11 +514,11 @@ namespace BrinoRex
 					{
 						Project.Instance.PwdAdministrator = adminpwd;
 					}
-					if (num > 0)
+					if (newestKeysTimestamp > 0)
 					{
 						string remotemac = "";
 						string remoteip = "";
-						int num3 = 0;
+						int retries = 0;
 						string installerpwd = "";
 						installerpwd = adminpwd;
 						InterfaceDefinition selectedInterface = UPTKManager.Instance.SelectedInterface;
@@ -530,22 +530,22 @@ namespace BrinoRex
 
 							Logger.log("Importing keys from device " + selectedInterface.MacAddr);
 
-							bool flag2 = cfgDistImportRemoteKeysAlgo(selectedInterface.MacAddr, installerpwd, ref remotemac, ref remoteip, ref num3, 0L, num, null, false);
-							Logger.log("Trying to import configuration from device " + remotemac + "/" + remoteip + ":" + flag2.ToString());
+							bool importSucceeded = cfgDistImportRemoteKeysAlgo(selectedInterface.MacAddr, installerpwd, ref remotemac, ref remoteip, ref retries, 0L, newestKeysTimestamp, null, false);
+							Logger.log("Trying to import configuration from device " + remotemac + "/" + remoteip + ":" + importSucceeded.ToString());
 							Logger.log("CONFIG_RECEIVER capability is " + UPTKManager.Instance.IsConfigReceiverCapabilityOn().ToString());
 							targetDevice = remotemac;
-							result = flag2;
-							if (flag2)
+							result = importSucceeded;
+							if (importSucceeded)
 							{
 								Logger.log("CONFIG_RECEIVER capability is " + UPTKManager.Instance.IsConfigReceiverCapabilityOn().ToString());
-								flag2 = cfgDistImportRemoteConfigurationAlgo(num, selectedInterface.MacAddr, remotemac, remoteip, Project.Instance.getUPTKConfigurationPath(), null, false);
+								importSucceeded = cfgDistImportRemoteConfigurationAlgo(newestKeysTimestamp, selectedInterface.MacAddr, remotemac, remoteip, Project.Instance.getUPTKConfigurationPath(), null, false);
 								Logger.log("CONFIG_RECEIVER capability is " + UPTKManager.Instance.IsConfigReceiverCapabilityOn().ToString());
-								result = flag2;
+								result = importSucceeded;
 							}
 							b = UPTKManager.Instance.enableDisableConfigurationReceiverCapability(false, selectedInterface.MacAddr);
 							Logger.log($"Capability CONFIG_RECEIVER changed to false with result = {b}");
 							Logger.log("CONFIG_RECEIVER capability is " + UPTKManager.Instance.IsConfigReceiverCapabilityOn().ToString());
-							if (flag2)
+							if (importSucceeded)
 							{
 								Logger.log("Configured devices found. Keys imported from device: " + targetDevice);
 								Project.Instance.onInitialConfigurationImported();
@@ -564,14 +564,14 @@ namespace BrinoRex
 				}
 				else
 				{
-					flag = true;
+					noConfiguredDevices = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				noConfiguredDevices = true;
 			}
-			if (flag)
+			if (noConfiguredDevices)
 			{
 				string adminpwd = frmMain.instance.askAdministratorPassword(firstAttemptFailed: false);
 				if (adminpwd.Length == 0)
@@ -630,24 +630,24 @@ namespace BrinoRex
 		public long getConnectedSystemConfigurationTimestamp(out long[] systemIds)
 		{
 			long result = 0L;
-			List<long> list = new List<long>();
+			List<long> distinctSystemIds = new List<long>();
 			Dictionary<string, ConfigurationListItem> configurationsList = Models.Instance.ModelDiagnostic.getConfigurationsList();
 			if (configurationsList != null)
 			{
-				ConfigurationListItem[] array = configurationsList.Values.ToArray();
-				foreach (ConfigurationListItem configurationListItem in array)
+				ConfigurationListItem[] configurations = configurationsList.Values.ToArray();
+				foreach (ConfigurationListItem configurationListItem in configurations)
 				{
 					if (configurationListItem.TimeStamp > 0L && configurationListItem.TimeStamp >= result)
 					{
 						result = configurationListItem.TimeStamp;
 					}
-					if (!list.Contains(configurationListItem.SystemId))
+					if (!distinctSystemIds.Contains(configurationListItem.SystemId))
 					{
-						list.Add(configurationListItem.SystemId);
+						distinctSystemIds.Add(configurationListItem.SystemId);
 					}
 				}
 			}
-			systemIds = list.ToArray();
+			systemIds = distinctSystemIds.ToArray();
 			return result;
 		}
 
@@ -731,10 +731,10 @@ namespace BrinoRex
 			bool result = false;
 
 			Models.Instance.ModelSysLogs.resetLogsUI();
-			int num = 0;
-			num = UPTK_Extension.UPTK_Extension_Wrapper.SetConfDataFromFile(cfgpath, installerpwd, true);
-			Logger.log("2. SetConfDataFromFile(" + cfgpath + "): " + num.ToString());
-			if (num >= 0)
+			int ret = 0;
+			ret = UPTK_Extension.UPTK_Extension_Wrapper.SetConfDataFromFile(cfgpath, installerpwd, true);
+			Logger.log("2. SetConfDataFromFile(" + cfgpath + "): " + ret.ToString());
+			if (ret >= 0)
 			{
 				Project.Instance.onConfigurationImported(installerpwd, UPTK_Extension.UPTK_Extension_Wrapper.GetConfigTimeStamp(), UPTK_Extension.UPTK_Extension_Wrapper.GetConfigCreationTimeStamp(), true);
 				OnChangedConfigurationData();
@@ -742,9 +742,9 @@ namespace BrinoRex
 			}
 			else
 			{
-				string configurationMessageError = getConfigurationMessageError(num);
+				string configurationMessageError = getConfigurationMessageError(ret);
 				MessageBox.Show(T.getText("STR_ERR_SETTING_CONFIG") + configurationMessageError, T.getText("STR_NEW_CONFIG"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
-				Logger.log("Set new configuration. Error setting conf data from file:" + num.ToString());
+				Logger.log("Set new configuration. Error setting conf data from file:" + ret.ToString());
 			}
 			return result;
 		}
@@ -752,29 +752,29 @@ namespace BrinoRex
 		private bool importConfigurationFromFile(string cfgpath)
 		{
 			bool result = false;
-			string text = "";
+			string installerpwd = "";
 			frmStyledInputBox frmStyledInputBox = new frmStyledInputBox(T.getText("STR_IMPORT_CONFIGURATION"), T.getText("STR_PLEASE_INSERT_INSTALLER_PASSWORD"), "", isPwd: true);
 			if (frmStyledInputBox.ShowDialog() == DialogResult.OK)
 			{
-				text = frmStyledInputBox.getText();
+				installerpwd = frmStyledInputBox.getText();
 			}
-			if (text.Length > 0)
+			if (installerpwd.Length > 0)
 			{
 				Models.Instance.ModelSysLogs.resetLogsUI();
-				int num = 0;
-				num = UPTK_Extension.UPTK_Extension_Wrapper.SetConfDataFromFile(cfgpath, text, true);
-				Logger.log("3. SetConfDataFromFile(" + cfgpath + "): " + num.ToString());
-				if (num >= 0)
+				int ret = 0;
+				ret = UPTK_Extension.UPTK_Extension_Wrapper.SetConfDataFromFile(cfgpath, installerpwd, true);
+				Logger.log("3. SetConfDataFromFile(" + cfgpath + "): " + ret.ToString());
+				if (ret >= 0)
 				{
-					Project.Instance.onConfigurationImported(text, UPTK_Extension.UPTK_Extension_Wrapper.GetConfigTimeStamp(), UPTK_Extension.UPTK_Extension_Wrapper.GetConfigCreationTimeStamp(), true);
+					Project.Instance.onConfigurationImported(installerpwd, UPTK_Extension.UPTK_Extension_Wrapper.GetConfigTimeStamp(), UPTK_Extension.UPTK_Extension_Wrapper.GetConfigCreationTimeStamp(), true);
 					OnChangedConfigurationData();
 					result = true;
 				}
 				else
 				{
-					string configurationMessageError = getConfigurationMessageError(num);
+					string configurationMessageError = getConfigurationMessageError(ret);
 					MessageBox.Show(T.getText("STR_ERR_SETTING_CONFIG") + configurationMessageError, T.getText("STR_NEW_CONFIG"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
-					Logger.log("Set new configuration. Error setting conf data from file:" + num.ToString());
+					Logger.log("Set new configuration. Error setting conf data from file:" + ret.ToString());
 				}
 			}
 			return result;
@@ -784,9 +784,9 @@ namespace BrinoRex
 
 		private bool cfgDistImportRemoteKeysAlgo(string localmac, string adminpwd, ref string remotemac, ref string remoteip, ref int retries, long cfgtimestamp, long keyts, frmProcedureExecutionLog frmExe = null, bool manageCapabilities = true)
 		{
-			int num = 10;
-			int num2 = 0;
-			bool flag = false;
+			int maxAttempts = 10;
+			int failedAttempts = 0;
+			bool keysImported = false;
 			remotemac = "";
 			remoteip = "";
 			if (manageCapabilities)
@@ -798,14 +798,14 @@ namespace BrinoRex
 			{
 				frmExe.addRow(T.getText("STR_IMPORTING_KEYS"));
 			}
-			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list = UPTKManager.Instance.GetDescriptorListCopy();
-			list = sortDevicesBySmartness(list);
-			if (list.Count > 0)
+			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> devices = UPTKManager.Instance.GetDescriptorListCopy();
+			devices = sortDevicesBySmartness(devices);
+			if (devices.Count > 0)
 			{
-				Logger.log("Importing keys, checking the best among " + list.Count.ToString() + " devices.");
-				for (int i = 0; i < list.Count; i++)
+				Logger.log("Importing keys, checking the best among " + devices.Count.ToString() + " devices.");
+				for (int i = 0; i < devices.Count; i++)
 				{
-					UPTK_Extension.UPTK_Extension_Wrapper.descriptor descriptor = list.ElementAt(i);
+					UPTK_Extension.UPTK_Extension_Wrapper.descriptor descriptor = devices.ElementAt(i);
 					if (!ConfigurationManager.isConsideredForImportingKeysAndConfiguration(descriptor) || !UPTKManager.Instance.canProvideConfiguration(descriptor))
 					{
 						Logger.log("Ignoring " + descriptor.mac_addr + " because is a stupid device or unreachable");
@@ -817,14 +817,14 @@ namespace BrinoRex
 						remotemac = descriptor.mac_addr;
 						if (UPTKManager.Instance.importRemoteKeys(localmac, adminpwd, descriptor.mac_addr, descriptor.ip_addr, frmExe, manageCapability: false))
 						{
-							flag = true;
+							keysImported = true;
 							Logger.log("Successflly imported keys from " + descriptor.mac_addr);
 							Project.Instance.onKeysAcquired(descriptor.keysTimestamp);
 							break;
 						}
 						Logger.log("Tried to import keys (" + descriptor.keysTimestamp.ToString() + ") from " + descriptor.model + "/" + descriptor.mac_addr + ", but I failed :(");
-						num2++;
-						if (num2 < num)
+						failedAttempts++;
+						if (failedAttempts < maxAttempts)
 						{
 							continue;
 						}
@@ -832,7 +832,7 @@ namespace BrinoRex
 						{
 							frmExe.addRow(string.Format(T.getText("STR_ABORT_IMPORT_CONFIG")));
 						}
-						flag = false;
+						keysImported = false;
 						break;
 					}
 					Logger.log("Ignoring " + descriptor.mac_addr + " because he doesn't have the same config or keys timestamp as me");
@@ -845,7 +845,7 @@ namespace BrinoRex
 					frmExe.addRow(string.Format(T.getText("STR_NO_DEVICES_TO_ASK")));
 				}
 			}
-			bool result = flag;
+			bool result = keysImported;
 			if (manageCapabilities)
 			{
 				UPTKManager.Instance.enableDisableConfigurationReceiverCapability(false, localmac);
@@ -855,12 +855,12 @@ namespace BrinoRex
 
 		private bool isServerOnline()
 		{
-			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list = UPTKManager.Instance.GetDescriptorListCopy();
-			if (list.Count > 0)
+			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> devices = UPTKManager.Instance.GetDescriptorListCopy();
+			if (devices.Count > 0)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < devices.Count; i++)
 				{
-					if (list.ElementAt(i).dev_type == UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.SERVER)
+					if (devices.ElementAt(i).dev_type == UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.SERVER)
 					{
 						return true;
 					}
@@ -871,10 +871,10 @@ namespace BrinoRex
 
 		private bool cfgDistImportRemoteConfigurationAlgo(long cfgtimestamp, string localmac, string remotemac, string remoteip, string filepath2saveconfiguration, frmProcedureExecutionLog frmExe = null, bool manageCapabilities = true)
 		{
-			int num = 10;
-			int num2 = 0;
-			bool flag = false;
-			bool flag2 = true;
+			int maxAttempts = 10;
+			int failedAttempts = 0;
+			bool configImported = false;
+			bool askOtherDevices = true;
 
 			if (frmExe != null)
 			{
@@ -886,12 +886,12 @@ namespace BrinoRex
 			}
 			if (remotemac.Length > 0 && remoteip.Length > 0)
 			{
-				int num3 = UPTK_Extension.UPTK_Extension_Wrapper.GetAndSetRemoteConfiguration(localmac, remoteip, remotemac, 20000, filepath2saveconfiguration);
-				Logger.log("cfgDistImportRemoteConfigurationAlgo, first GetAndSetRemoteConfiguration on " + remoteip + "/" + remotemac + " returns " + num3.ToString());
-				if (num3 >= 0)
+				int ret = UPTK_Extension.UPTK_Extension_Wrapper.GetAndSetRemoteConfiguration(localmac, remoteip, remotemac, 20000, filepath2saveconfiguration);
+				Logger.log("cfgDistImportRemoteConfigurationAlgo, first GetAndSetRemoteConfiguration on " + remoteip + "/" + remotemac + " returns " + ret.ToString());
+				if (ret >= 0)
 				{
-					flag2 = false;
-					flag = true;
+					askOtherDevices = false;
+					configImported = true;
 					if (frmExe != null)
 					{
 						frmExe.addRow(USharpShared.T.getText("STR_SUCCESS"));
@@ -902,16 +902,16 @@ namespace BrinoRex
 					frmExe.addRow(T.getText("STR_ERROR"));
 				}
 			}
-			if (flag2)
+			if (askOtherDevices)
 			{
 				Logger.log("cfgDistImportRemoteConfigurationAlgo proceeding");
-				List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list = UPTKManager.Instance.GetDescriptorListCopy();
-				list = sortDevicesBySmartness(list);
-				if (list.Count > 0)
+				List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> devices = UPTKManager.Instance.GetDescriptorListCopy();
+				devices = sortDevicesBySmartness(devices);
+				if (devices.Count > 0)
 				{
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < devices.Count; i++)
 					{
-						UPTK_Extension.UPTK_Extension_Wrapper.descriptor descriptor = list.ElementAt(i);
+						UPTK_Extension.UPTK_Extension_Wrapper.descriptor descriptor = devices.ElementAt(i);
 						if (ConfigurationManager.isConsideredForImportingKeysAndConfiguration(descriptor) && UPTKManager.Instance.canProvideConfiguration(descriptor) && descriptor.configTimestamp == cfgtimestamp)
 						{
 							remotemac = descriptor.mac_addr;
@@ -920,9 +920,9 @@ namespace BrinoRex
 							{
 								frmExe.addRow(USharpShared.T.getText("STR_TRYING_CONFIG", remoteip, remotemac));
 							}
-							int num4 = UPTK_Extension.UPTK_Extension_Wrapper.GetAndSetRemoteConfiguration(localmac, remoteip, remotemac, 20000, filepath2saveconfiguration);
-							Logger.log("cfgDistImportRemoteConfigurationAlgo, second GetAndSetRemoteConfiguration on " + remoteip + "/" + remotemac + " returns " + num4.ToString());
-							if (num4 >= 0)
+							int ret = UPTK_Extension.UPTK_Extension_Wrapper.GetAndSetRemoteConfiguration(localmac, remoteip, remotemac, 20000, filepath2saveconfiguration);
+							Logger.log("cfgDistImportRemoteConfigurationAlgo, second GetAndSetRemoteConfiguration on " + remoteip + "/" + remotemac + " returns " + ret.ToString());
+							if (ret >= 0)
 							{
 								Logger.log("cfgDistImportRemoteConfigurationAlgo OK");
 								if (frmExe != null)
@@ -930,25 +930,25 @@ namespace BrinoRex
 									frmExe.addRow(USharpShared.T.getText("STR_SUCCESS"));
 								}
 
-								flag = Project.Instance.convertConfigurationToLatestNorviDorVersion();
+								configImported = Project.Instance.convertConfigurationToLatestNorviDorVersion();
 								break;
 							}
 							if (frmExe != null)
 							{
 								frmExe.addRow(T.getText("STR_ERROR"));
 							}
-							num2++;
-							if (num2 >= num)
+							failedAttempts++;
+							if (failedAttempts >= maxAttempts)
 							{
 								Logger.log("cfgDistImportRemoteConfigurationAlgo giving up");
 								if (frmExe != null)
 								{
 									frmExe.addRow(string.Format(T.getText("STR_ABORT_IMPORT_CONFIG")));
 								}
-								flag = false;
+								configImported = false;
 								break;
 							}
-							Logger.log("cfgDistImportRemoteConfigurationAlgo trying again " + num2.ToString());
+							Logger.log("cfgDistImportRemoteConfigurationAlgo trying again " + failedAttempts.ToString());
 						}
 					}
 				}
@@ -965,7 +965,7 @@ namespace BrinoRex
 			{
 				UPTKManager.Instance.enableDisableConfigurationReceiverCapability(false, localmac);
 			}
-			return flag;
+			return configImported;
 		}
 
 		private bool cfgDistImportFromSystem(long configurationts, string configurationfilepath)
@@ -974,19 +974,19 @@ namespace BrinoRex
 			string remotemac = "";
 			string remoteip = "";
 			int retries = 0;
-			string text = "";
-			string text2 = Project.Instance.PwdAdministrator;
-			text = configurationfilepath;
-			long num = configurationts;
+			string cfgfilepath = "";
+			string adminpwd = Project.Instance.PwdAdministrator;
+			cfgfilepath = configurationfilepath;
+			long cfgtimestamp = configurationts;
 			InterfaceDefinition selectedInterface = UPTKManager.Instance.SelectedInterface;
-			if (selectedInterface != null && text2.Length > 0)
+			if (selectedInterface != null && adminpwd.Length > 0)
 			{
 				UPTKManager.Instance.enableDisableConfigurationReceiverCapability(true, UPTKManager.Instance.SelectedInterface.MacAddr);
 				frmProcedureExecutionLog frmExe = new frmProcedureExecutionLog(USharpShared.T.getText("STR_IMPORT_KEY_AND_CONFIG"));
 				frmExe.Show();
-				if (cfgDistImportRemoteKeysAlgo(selectedInterface.MacAddr, text2, ref remotemac, ref remoteip, ref retries, num, Project.Instance.getProjectSettigs().keysTimestamp, frmExe, manageCapabilities: true))
+				if (cfgDistImportRemoteKeysAlgo(selectedInterface.MacAddr, adminpwd, ref remotemac, ref remoteip, ref retries, cfgtimestamp, Project.Instance.getProjectSettigs().keysTimestamp, frmExe, manageCapabilities: true))
 				{
-					result = cfgDistImportRemoteConfigurationAlgo(num, selectedInterface.MacAddr, remotemac, remoteip, text, frmExe, manageCapabilities: true);
+					result = cfgDistImportRemoteConfigurationAlgo(cfgtimestamp, selectedInterface.MacAddr, remotemac, remoteip, cfgfilepath, frmExe, manageCapabilities: true);
 				}
 				UPTKManager.Instance.enableDisableConfigurationReceiverCapability(false, UPTKManager.Instance.SelectedInterface.MacAddr);
 				frmExe.operationCompleted();
@@ -1048,17 +1048,17 @@ namespace BrinoRex
 				if (UPTKManager.Instance.IsConfigDistributionCapabilityOn() && selectedInterface != null)
 				{
 					string macAddr = selectedInterface.MacAddr;
-					int num = 0;
+					int ret = 0;
 					Models.Instance.ModelDiagnostic.clearConfigurationsList();
 					Logger.log("Distributing configuration AND keys");
 					Models.Instance.ModelSysLogs.resetLogsUI();
 					int tries = 3;
 					do
 					{
-						num = UPTK_Extension.UPTK_Extension_Wrapper.SetAndDistributeNewInstallerKeyAndConf(macAddr, Project.Instance.PwdAdministrator, Project.Instance.getProjectSettigs().installerPassword, true, kXmlfileName);
+						ret = UPTK_Extension.UPTK_Extension_Wrapper.SetAndDistributeNewInstallerKeyAndConf(macAddr, Project.Instance.PwdAdministrator, Project.Instance.getProjectSettigs().installerPassword, true, kXmlfileName);
 						--tries;
-					} while (num < 0 && tries > 0);
-					if (num >= 0)
+					} while (ret < 0 && tries > 0);
+					if (ret >= 0)
 					{
 						Models.Instance.ModelSysLogs.resetLogsUI();
 						Project.Instance.onConfigurationImported(Project.Instance.getProjectSettigs().installerPassword, UPTK_Extension.UPTK_Extension_Wrapper.GetConfigTimeStamp(), UPTK_Extension.UPTK_Extension_Wrapper.GetConfigCreationTimeStamp(), false);
@@ -1075,9 +1075,9 @@ namespace BrinoRex
 					}
 					else
 					{
-						string configurationMessageError = getConfigurationMessageError(num);
+						string configurationMessageError = getConfigurationMessageError(ret);
 						MessageBox.Show(T.getText("STR_ERR_SETTING_CONFIG") + configurationMessageError, T.getText("STR_NEW_CONFIG"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
-						Logger.log("Set new configuration. Error setting conf data from file:" + num.ToString());
+						Logger.log("Set new configuration. Error setting conf data from file:" + ret.ToString());
 						changeState(_States.STATE_LOADED);
 					}
 				}
@@ -1187,8 +1187,8 @@ namespace BrinoRex
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		private void _tmrRequestKeyAndConf_Tick(object sender, EventArgs e)
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool keysAndConfigReceived = false;
+			bool closeApplication = false;
 			if (frmMain.ServerDetectedInServerlessMode)
 			{
                 return;
@@ -1210,22 +1210,22 @@ namespace BrinoRex
 			_tmrRequestKeyAndConf.Enabled = false;
 			_tmrRequestKeyAndConf.Stop();
             bool isFirstAttemptFailed = false;
-            while (!flag && !_aborted)
+            while (!keysAndConfigReceived && !_aborted)
             {
                 string targetDevice;
                 bool wrongSystemID = false;
                 if (Models.Instance.ModelApplication.getSystemMode() == ApplicationModel.SystemMode.SERVER_BASED_SYSTEM || Project.Instance.getProjectSettigs().isRemote)
                 {
-                    flag = requestInitialKeysAndConfToServer(out targetDevice, out wrongSystemID, isFirstAttemptFailed);
+                    keysAndConfigReceived = requestInitialKeysAndConfToServer(out targetDevice, out wrongSystemID, isFirstAttemptFailed);
                 }
                 else
                 {
-                    flag = requestInitialKeysAndConf(out targetDevice, isFirstAttemptFailed);
+                    keysAndConfigReceived = requestInitialKeysAndConf(out targetDevice, isFirstAttemptFailed);
                 }
-                isFirstAttemptFailed = !flag;
+                isFirstAttemptFailed = !keysAndConfigReceived;
                 Thread.Sleep(1000);
-                USharpShared.Logger.log("ret = " + flag.ToString() + "firstAttemptFailed = " + isFirstAttemptFailed.ToString());
-                if (!flag)
+                USharpShared.Logger.log("ret = " + keysAndConfigReceived.ToString() + "firstAttemptFailed = " + isFirstAttemptFailed.ToString());
+                if (!keysAndConfigReceived)
                 {
                     if (wrongSystemID)
                     {
@@ -1262,8 +1262,8 @@ namespace BrinoRex
                             if (_passwordRetries >= MAX_PASSWORD_RETRIES)
                             {
                                 MessageBox.Show(T.getText("STR_ERR_MAX_PASSWORD_RETRIES_EXHAUSTED"), "", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                flag2 = true;
-                                flag = true; //Just to abort
+                                closeApplication = true;
+                                keysAndConfigReceived = true; //Just to abort
                             }
 							Project.Instance.PwdAdministrator = "";
                         }
@@ -1293,7 +1293,7 @@ namespace BrinoRex
 					Models.Instance.ModelSecurity.LockSystemIfNeeded();
 				}
             }
-            if (flag2)
+            if (closeApplication)
             {
                 Models.Instance.ModelApplication.requestCloseApplication();
             }
@@ -1497,17 +1497,17 @@ namespace BrinoRex
 			timestamp = 0;
 			try
 			{
-				string text = File.ReadAllText(filepath).Replace("\r\n", "");
-				string[] array = text.Split("\r".ToCharArray());
-				if (text.Length > 0 && array.Length >= 4)
+				string content = File.ReadAllText(filepath).Replace("\r\n", "");
+				string[] lines = content.Split("\r".ToCharArray());
+				if (content.Length > 0 && lines.Length >= 4)
 				{
-					pwd = array[0];
-					path = array[1];
-					if (!int.TryParse(array[2], out timestamp))
+					pwd = lines[0];
+					path = lines[1];
+					if (!int.TryParse(lines[2], out timestamp))
 					{
 						timestamp = 0;
 					}
-					if (!int.TryParse(array[3], out creationTimestamp))
+					if (!int.TryParse(lines[3], out creationTimestamp))
 					{
 						creationTimestamp = 0;
 					}
@@ -1549,13 +1549,13 @@ namespace BrinoRex
 
 		public bool IsSystemVirgin()
 		{
-			bool flag = true;
+			bool isVirgin = true;
 			eSystemLockedStatus eSystemLockedStatus = Models.Instance.ModelDiagnostic.isSystemLocked();
 			if (eSystemLockedStatus == eSystemLockedStatus.UNLOCKED || eSystemLockedStatus == eSystemLockedStatus.PARTIALLY_UNLOCKED)
 			{
 				long[] systemIds = null;
-				flag = Models.Instance.ModelConfiguration.getConnectedSystemConfigurationTimestamp(out systemIds) == 0;
-				return flag;
+				isVirgin = Models.Instance.ModelConfiguration.getConnectedSystemConfigurationTimestamp(out systemIds) == 0;
+				return isVirgin;
 			}
 			return false;
 		}
@@ -1865,33 +1865,33 @@ namespace BrinoRex
 
 		private List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> sortDevicesBySmartness(List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> devices)
 		{
-			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
-			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list2 = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
-			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list3 = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
-			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> list4 = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
+			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> sorted = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
+			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> installerTools = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
+			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> diagnosticTools = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
+			List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor> otherDevices = new List<UPTK_Extension.UPTK_Extension_Wrapper.descriptor>();
 			foreach (UPTK_Extension.UPTK_Extension_Wrapper.descriptor device in devices)
 			{
 				if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.SERVER))
 				{
-					list.Add(device);
+					sorted.Add(device);
 				}
 				else if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.NORVIDOR_INSTALLER_TOOL))
 				{
-					list2.Add(device);
+					installerTools.Add(device);
 				}
 				else if (device.dev_type.Equals(UPTK_Extension.UPTK_Extension_Wrapper.McastDevType.DIAGNOSTIC_TOOL))
 				{
-					list3.Add(device);
+					diagnosticTools.Add(device);
 				}
 				else
 				{
-					list4.Add(device);
+					otherDevices.Add(device);
 				}
 			}
-			list.AddRange(list2);
-			list.AddRange(list3);
-			list.AddRange(list4);
-			return list;
+			sorted.AddRange(installerTools);
+			sorted.AddRange(diagnosticTools);
+			sorted.AddRange(otherDevices);
+			return sorted;
 		}
 
 		public bool startCheckingForServerIfNeeded()
