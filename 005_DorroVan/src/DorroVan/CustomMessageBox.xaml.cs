@@ -246,9 +246,9 @@ namespace DorroVan
         /// Every error goes through here, so it shows OK only, uses the error icon, and closes the
         /// application afterwards.
         /// </summary>
-        internal MessageBoxResult ShowError(string text)
+        internal MessageBoxResult ShowError(string message)
         {
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Hand, true);
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Hand, true);
         }
 
         /// <summary>
@@ -271,25 +271,25 @@ namespace DorroVan
         {
             // The resource must exist and be a string, or the cast and Replace fail. The "{0}"
             // placeholder is swapped by plain text replacement, not by string.Format.
-            string text = (string)Application.Current.Resources["ProcessConflict"];
-            text=text.Replace("{0}", processName);
-            return Show(text, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["ProcessConflict"];
+            message=message.Replace("{0}", processName);
+            return Show(message, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowFirewallAlert()
         {
-            string text = (string)Application.Current.Resources["FirewallAlert"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["FirewallAlert"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowVersionInfo(string toolVersion, string uptkVersion)
         {
-            string text = (string)Application.Current.Resources["VersionInfo"];
-            text = text.Replace("{0}", toolVersion);
+            string message = (string)Application.Current.Resources["VersionInfo"];
+            message = message.Replace("{0}", toolVersion);
             // Placeholders are replaced one after the other, so a version string that contains
             // "{1}" would itself be replaced by the second call.
-            text = text.Replace("{1}", uptkVersion);
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            message = message.Replace("{1}", uptkVersion);
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         internal MessageBoxResult ShowNetworkUnavailable()
@@ -309,8 +309,8 @@ namespace DorroVan
 
         internal MessageBoxResult ShowSubnetCheckWarning()
         {
-            string text = (string)Application.Current.Resources["VK_Error104"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["VK_Error104"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowSubnetCheckError()
@@ -338,20 +338,20 @@ namespace DorroVan
 
                 case MainWindow.eGuiMode.PASSIVE_MODE:
                 {
-                    string text = (string)Application.Current.Resources["PassiveModeMessage"];
-                    return Show(text, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    string message = (string)Application.Current.Resources["PassiveModeMessage"];
+                    return Show(message, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
 
                 case MainWindow.eGuiMode.ACTIVE_MODE:
                 {
-                    string text = (string)Application.Current.Resources["ActiveModeMessage"];
-                    return Show(text, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    string message = (string)Application.Current.Resources["ActiveModeMessage"];
+                    return Show(message, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
 
                 case MainWindow.eGuiMode.FULL_MODE:
                 {
-                    string text = (string)Application.Current.Resources["FullModeMessage"];
-                    return Show(text, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    string message = (string)Application.Current.Resources["FullModeMessage"];
+                    return Show(message, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
             }
             // An enum value not listed above shows nothing and returns the current Result.
@@ -361,52 +361,52 @@ namespace DorroVan
 
         internal MessageBoxResult ShowGuiModeSwitchFailed(MainWindow.eGuiMode targetGuiMode, MainWindow.eGuiMode newMode)
         {
-            string text = "";
+            string message = "";
             // The passive-mode text has no placeholder. Every other target mode has its name,
             // converted to text, put into "{0}".
             if (targetGuiMode == MainWindow.eGuiMode.PASSIVE_MODE)
             {
-                text = (string)Application.Current.Resources["SwitchToPassiveModeFailed"];
+                message = (string)Application.Current.Resources["SwitchToPassiveModeFailed"];
             }
             else
             {
-                text = (string)Application.Current.Resources["GuiModeSwitchFailed"];
+                message = (string)Application.Current.Resources["GuiModeSwitchFailed"];
                 GuiModeStringConverter converter = new GuiModeStringConverter();
                 // The culture argument is null, so the converter must handle the case where no
                 // culture is given.
                 string targetModeStr= (string)converter.Convert(targetGuiMode, typeof(string), null, null);
-                text = text.Replace("{0}", targetModeStr);
+                message = message.Replace("{0}", targetModeStr);
             }
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowInvalidMupFile()
         {
-            string text = (string)Application.Current.Resources["InvalidMupFile"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["InvalidMupFile"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowImportNotAllowed()
         {
-            string text = (string)Application.Current.Resources["ImportNotAllowed"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["ImportNotAllowed"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowConfirmMupDownload()
         {
-            string text = (string)Application.Current.Resources["ConfirmMupDownload"];
-            return Show(text, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            string message = (string)Application.Current.Resources["ConfirmMupDownload"];
+            return Show(message, MessageBoxButton.YesNo, MessageBoxImage.Question);
         }
         internal MessageBoxResult ShowMupDownloadFailed()
         {
-            string text = (string)Application.Current.Resources["MupDownloadFailed"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["MupDownloadFailed"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
         internal MessageBoxResult ShowMupProcessingFailed(string error)
         {
-            string text = (string)Application.Current.Resources["MupProcessingFailed"];
-            text=text.Replace("{0}", error);
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["MupProcessingFailed"];
+            message=message.Replace("{0}", error);
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         /// <summary>
@@ -415,17 +415,17 @@ namespace DorroVan
         /// </summary>
         internal MessageBoxResult ShowConfirmUpdate(Dictionary<String, int> selectionMap=null)
         {
-            string text;
+            string message;
             if (selectionMap == null)
             {
-                text = (string)Application.Current.Resources["ConfirmPlantUpdate"];
+                message = (string)Application.Current.Resources["ConfirmPlantUpdate"];
             }
             else
             {
-                text = (string)Application.Current.Resources["ConfirmDeviceUpdate"];
-                text = text.Replace("{0}", ToString(selectionMap));
+                message = (string)Application.Current.Resources["ConfirmDeviceUpdate"];
+                message = message.Replace("{0}", ToString(selectionMap));
             }
-            return Show(text, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            return Show(message, MessageBoxButton.YesNo, MessageBoxImage.Question);
         }
 
         /// <summary>
@@ -436,73 +436,73 @@ namespace DorroVan
         {
             if (anyUpdatableDevice == true)
             {
-                string text = (string)Application.Current.Resources["MissingFupAlert_CanUpdate"];
-                return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                string message = (string)Application.Current.Resources["MissingFupAlert_CanUpdate"];
+                return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
             else
             {
-                string text = (string)Application.Current.Resources["MissingFupAlert_NoUpdate"];
-                return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                string message = (string)Application.Current.Resources["MissingFupAlert_NoUpdate"];
+                return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
         internal MessageBoxResult ShowPlantAlreadyUpdated()
         {
-            string text = (string)Application.Current.Resources["PlantAlreadyUpdated"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            string message = (string)Application.Current.Resources["PlantAlreadyUpdated"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         internal MessageBoxResult ShowClearWarningAlert()
         {
-            string text = (string)Application.Current.Resources["ClearWarningAlert"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["ClearWarningAlert"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowConfirmFlexOptions(Dictionary<String, int> selectionMap)
         {
-            string text = (string)Application.Current.Resources["ConfirmFlexOptions"];
-            text = text.Replace("{0}", ToString(selectionMap));
-            return Show(text, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            string message = (string)Application.Current.Resources["ConfirmFlexOptions"];
+            message = message.Replace("{0}", ToString(selectionMap));
+            return Show(message, MessageBoxButton.YesNo, MessageBoxImage.Question);
         }
 
         internal MessageBoxResult ShowConfirmStopAutomation()
         {
-            string text =  (string)Application.Current.Resources["ConfirmStopAutomation"];
-            return Show(text, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            string message =  (string)Application.Current.Resources["ConfirmStopAutomation"];
+            return Show(message, MessageBoxButton.YesNo, MessageBoxImage.Question);
         }
 
         internal MessageBoxResult ShowAlertFromIdle()
         {
-            string text = (string)Application.Current.Resources["AlertFromIdle"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["AlertFromIdle"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowAlertFromUpdate()
         {
-            string text = (string)Application.Current.Resources["AlertFromUpdate"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["AlertFromUpdate"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowAlertFromSetFlex()
         {
-            string text = (string)Application.Current.Resources["AlertFromSetFlex"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["AlertFromSetFlex"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowAlertFromClearWarning()
         {
-            string text = (string)Application.Current.Resources["AlertFromClearWarning"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["AlertFromClearWarning"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
         internal MessageBoxResult ShowFtpDownloadWarning()
         {
-            string text = (string)Application.Current.Resources["FtpDownloadWarning"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["FtpDownloadWarning"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         internal MessageBoxResult ShowRemoteMacNotFound()
         {
-            string text = (string)Application.Current.Resources["RemoteMacNotFound"];
-            return Show(text, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            string message = (string)Application.Current.Resources["RemoteMacNotFound"];
+            return Show(message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
     }
 }
