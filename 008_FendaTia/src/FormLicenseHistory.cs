@@ -98,8 +98,8 @@ namespace FendaTia
 
 		private DataTable getDataSource()
 		{
-			List<JSONPreActivationLogEntry> list = null;
-			string[] array = new string[2]
+			List<JSONPreActivationLogEntry> entries = null;
+			string[] columnNames = new string[2]
 			{
 				T.getText("STR_DATE"),
 				T.getText("STR_EVENT")
@@ -108,17 +108,17 @@ namespace FendaTia
 			// Both tables get the same names and order so ItemArray copies line up.
 			DataColumn[] array2 = new DataColumn[1];
 			DataColumn[] array3 = new DataColumn[1];
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < columnNames.Length; i++)
 			{
 				DataColumn dataColumn = new DataColumn();
 				dataColumn.DataType = Type.GetType("System.String");
-				dataColumn.ColumnName = array[i];
+				dataColumn.ColumnName = columnNames[i];
 				dataColumn.ReadOnly = false;
 				dataColumn.Unique = false;
 				mDataTable.Columns.Add(dataColumn);
 				DataColumn dataColumn2 = new DataColumn();
 				dataColumn2.DataType = Type.GetType("System.String");
-				dataColumn2.ColumnName = array[i];
+				dataColumn2.ColumnName = columnNames[i];
 				dataColumn2.ReadOnly = false;
 				dataColumn2.Unique = false;
 				mPaginatedDataTable.Columns.Add(dataColumn2);
@@ -129,37 +129,37 @@ namespace FendaTia
 				object arguments = new object[0];
 				using (new CenterWinDialog(this))
 				{
-					list = (List<JSONPreActivationLogEntry>)(object)WaitWindow.Show(PreActivationHistoryWorker, T.getText("STR_CONNECTING"), true, new object[1] { arguments });
+					entries = (List<JSONPreActivationLogEntry>)(object)WaitWindow.Show(PreActivationHistoryWorker, T.getText("STR_CONNECTING"), true, new object[1] { arguments });
 				}
-				int num = 0;
-				if (list != null)
+				int rowIndex = 0;
+				if (entries != null)
 				{
-					foreach (JSONPreActivationLogEntry item in list)
+					foreach (JSONPreActivationLogEntry entry in entries)
 					{
-						string[] array4 = new string[1]
+						string[] textArgs = new string[1]
 						{
-							item.SKU_SERIAL_NUMBER
+							entry.SKU_SERIAL_NUMBER
 						};
-						object[] array5 = new object[2]
+						object[] rowValues = new object[2]
 						{
-							FendaTia.Licenses.LicenseManager.convertToLocalTime(item.PREACTIVATION_TS),
-							T.getText("STR_CARD_PRE_ACTIVATED", array4)
+							FendaTia.Licenses.LicenseManager.convertToLocalTime(entry.PREACTIVATION_TS),
+							T.getText("STR_CARD_PRE_ACTIVATED", textArgs)
 						};
-						mDataTable.Rows.Add(array5);
+						mDataTable.Rows.Add(rowValues);
 						// Only rows with index in [page*size, (page+1)*size) go to the visible
 						// table. With page 1 and size 12 that is rows 12 to 23. mDataTable keeps
 						// every row for paging and export.
-						if (num < (mCurrentPage + 1) * mPageSize && num >= mCurrentPage * mPageSize)
+						if (rowIndex < (mCurrentPage + 1) * mPageSize && rowIndex >= mCurrentPage * mPageSize)
 						{
-							mPaginatedDataTable.Rows.Add(array5);
+							mPaginatedDataTable.Rows.Add(rowValues);
 						}
-						licenseSNs.Add(item.SKU_SERIAL_NUMBER);
-						num++;
+						licenseSNs.Add(entry.SKU_SERIAL_NUMBER);
+						rowIndex++;
 					}
 				}
 				// Ceiling division, and fewer rows than a page, including none, still counts as
 				// one page. For example, 25 rows at size 12 give 3 pages.
-				mTotPages = ((num < mPageSize) ? 1 : ((num + mPageSize - 1) / mPageSize));
+				mTotPages = ((rowIndex < mPageSize) ? 1 : ((rowIndex + mPageSize - 1) / mPageSize));
 			}
 			catch (Exception ex)
 			{
@@ -172,13 +172,13 @@ namespace FendaTia
 		private void PreActivationHistoryWorker(object sender, WaitWindowEventArgs e)
 		{
 			JSONHttpResponse jSONHttpResponse = new JSONHttpResponse();
-			List<JSONPreActivationLogEntry> list = new List<JSONPreActivationLogEntry>();
+			List<JSONPreActivationLogEntry> entries = new List<JSONPreActivationLogEntry>();
 			jSONHttpResponse = BelbedexCloudLicense.GetPreActivationHistory().GetAwaiter().GetResult();
 			if (jSONHttpResponse.isSuccess())
 			{
-				list = jSONHttpResponse.getDataAsObject<List<JSONPreActivationLogEntry>>();
+				entries = jSONHttpResponse.getDataAsObject<List<JSONPreActivationLogEntry>>();
 			}
-			e.Result = list;
+			e.Result = entries;
 		}
 
 		private void applyLocalization()
@@ -204,12 +204,12 @@ namespace FendaTia
 
 		private void updatePaginationStatus()
 		{
-			string[] array = new string[2]
+			string[] pageArgs = new string[2]
 			{
 				(mCurrentPage + 1).ToString(),
 				mTotPages.ToString()
 			};
-			labelPageInfo.Text = T.getText("STR_PAGE", array);
+			labelPageInfo.Text = T.getText("STR_PAGE", pageArgs);
 			// Buttons are enabled by the page bounds, and disabled ones get a separate back
 			// colour.
 			buttonPageDown.Enabled = mCurrentPage > 0;
@@ -275,24 +275,24 @@ namespace FendaTia
 		{
 			// The visible page is rebuilt from the full table on every page change.
 			mPaginatedDataTable.Rows.Clear();
-			int num = 0;
+			int rowIndex = 0;
 			foreach (DataRow row in mDataTable.Rows)
 			{
-				if (num < (mCurrentPage + 1) * mPageSize && num >= mCurrentPage * mPageSize)
+				if (rowIndex < (mCurrentPage + 1) * mPageSize && rowIndex >= mCurrentPage * mPageSize)
 				{
 					mPaginatedDataTable.Rows.Add(row.ItemArray);
 				}
-				num++;
+				rowIndex++;
 			}
 			dgvHistory.DataSource = mPaginatedDataTable;
 		}
 
 		private void buttonCSV_Click(object sender, EventArgs e)
 		{
-			string text = DateTime.Now.Year + DateTime.Now.Month.ToString() + DateTime.Now.Day;
+			string dateStamp = DateTime.Now.Year + DateTime.Now.Month.ToString() + DateTime.Now.Day;
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			saveFileDialog.OverwritePrompt = true;
-			saveFileDialog.FileName = T.getText("STR_PREACTIVATION") + text + ".csv";
+			saveFileDialog.FileName = T.getText("STR_PREACTIVATION") + dateStamp + ".csv";
 			saveFileDialog.DefaultExt = "csv";
 			saveFileDialog.Filter = T.getText("STR_CSV_FILES") + " (*.csv)|*.csv|" + T.getText("STR_ALL_FILES") + " (*.*)|*.*";
 			if (saveFileDialog.ShowDialog() != DialogResult.OK)
@@ -354,7 +354,7 @@ namespace FendaTia
 
 		private void EulaLoadWorker(object sender, WaitWindowEventArgs e)
 		{
-			bool flag = false;
+			bool eulaOpened = false;
 			// The worker receives its arguments as a list, and the serial number is the first
 			// item.
 			string sku_serial_number = (string)((List<object>)e.Arguments)[0];
@@ -362,13 +362,13 @@ namespace FendaTia
 			JSONHttpResponse jSONHttpResponse = BelbedexCloudLicense.CheckEULAStatus(sku_serial_number).GetAwaiter().GetResult();
 			if (jSONHttpResponse.isSuccess())
 			{
-				List<JSONEULAApprovalStatus> list = jSONHttpResponse.getDataAsObject<List<JSONEULAApprovalStatus>>();
-				if (list.Count > 0)
+				List<JSONEULAApprovalStatus> approvals = jSONHttpResponse.getDataAsObject<List<JSONEULAApprovalStatus>>();
+				if (approvals.Count > 0)
 				{
-					foreach (JSONEULAApprovalStatus item2 in list)
+					foreach (JSONEULAApprovalStatus approval in approvals)
 					{
 						// Only approvals marked "1" lead to fetching and opening the agreement.
-						if (!(item2.is_applyed == "1"))
+						if (!(approval.is_applyed == "1"))
 						{
 							continue;
 						}
@@ -377,9 +377,9 @@ namespace FendaTia
 						{
 							continue;
 						}
-						foreach (JSONEULAStatement item3 in jSONHttpResponse2.getDataAsObject<List<JSONEULAStatement>>())
+						foreach (JSONEULAStatement statement in jSONHttpResponse2.getDataAsObject<List<JSONEULAStatement>>())
 						{
-							Dictionary<string, string> dictionary = item3.toDictionary();
+							Dictionary<string, string> dictionary = statement.toDictionary();
 							string value = "";
 							string arg = mUser.language.Substring(0, 2).ToUpper();
 							// The key suffix is the first two letters of the user's language,
@@ -388,17 +388,17 @@ namespace FendaTia
 							if (dictionary.TryGetValue("STM_URL_" + arg, out value) && !string.IsNullOrEmpty(value))
 							{
 								SharedGlobal.GoToSite(dictionary["STM_URL_" + arg]);
-								flag = true;
+								eulaOpened = true;
 							}
 							else if (!string.IsNullOrEmpty(dictionary["STM_URL_EN"]))
 							{
 								SharedGlobal.GoToSite(dictionary["STM_URL_EN"]);
-								flag = true;
+								eulaOpened = true;
 							}
 						}
 					}
 				}
-				e.Result = flag;
+				e.Result = eulaOpened;
 			}
 		}
 
