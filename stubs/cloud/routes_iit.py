@@ -12,7 +12,7 @@ firmwareServerUrl, usageStatsUrl) pointed at this server:
   GET  Releases/getManifest.php?version=v3&level=&region=   firmware manifest (iit/manifest.xml, with
        this server's URL in its links)
   GET  Releases/NorviDor-<family>/<level>/BrinoRex<build>.zip  installer-tools zip: the files of the
-       built BrinoRex (env IIT_COMPONENT_DIR, default ../../004_BrinoRex/bin/Debug) with the build
+       built BrinoRex (env IIT_COMPONENT_DIR, default ../../BrinoRex/bin/Debug) with the build
        stamped in (also 2.2.0-23's, whose address the launcher names: family 2.2.0-23, build 2.2.0-30);
        404 when that folder does not exist
   POST Stats/info.php                                       usage sample (JSON), kept and logged
@@ -66,7 +66,7 @@ def register(api):
 
     @api.route("GET", r"Releases/NorviDor-(?P<family>[^/]+)/(?P<level>\w+)/BrinoRex(?P<build>[^/]+)\.zip")
     def component_zip(req, family, level, build):
-        folder = os.environ.get("IIT_COMPONENT_DIR", os.path.join(HERE, "..", "..", "004_BrinoRex", "bin", "Debug"))
+        folder = os.environ.get("IIT_COMPONENT_DIR", os.path.join(HERE, "..", "..", "BrinoRex", "bin", "Debug"))
         if not os.path.isdir(folder):
             return 404, {"result": "KO", "error": "no_component"}
         data = io.BytesIO()

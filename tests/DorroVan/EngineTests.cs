@@ -284,7 +284,7 @@ namespace Tests.DorroVan
             byte[] fw = Encoding.ASCII.GetBytes("firmware 1060.1 v3.3.0");
             string mup = MakeMup("<MUP><FUP model=\"1060.1\" version=\"3.3.0\" file=\"fw.bin\" md5=\"" + Md5(fw) + "\"/></MUP>",
                 new Dictionary<string, byte[]> { { "fw.bin", fw } });
-            string signer = InTree("005_DorroVan/obj/upem/signer.pem");
+            string signer = InTree("DorroVan/obj/upem/signer.pem");
             System.Diagnostics.Process openssl = System.Diagnostics.Process.Start("openssl", "cms -sign -binary -nodetach -outform DER -in \"" + mup +
                 "\" -signer \"" + signer + "\" -inkey \"" + Path.ChangeExtension(signer, ".key") + "\" -out \"" + mup + ".smup\"");
             openssl.WaitForExit();
