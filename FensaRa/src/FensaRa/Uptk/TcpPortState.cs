@@ -124,19 +124,24 @@ namespace FensaRa.Uptk
         /// <summary>
         /// Returns true if, and only if, the new process can do bind operation on this port, but not now.
         /// </summary>
-        public bool TryLater { get; }
+        public bool TryLater
+        {
+            get
+            {
+                var s = State;
+                return s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_FIN_WAIT1
+                    || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_FIN_WAIT2
+                    || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_CLOSING
+                    || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_LAST_ACK
+                    || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_TIME_WAIT;
+            }
+        }
 
         public TcpPortState(uint port, uint state, uint pid)
         {
             Port = port;
             uint32State = state;
             AssociatedPID = pid;
-            var s = State;
-            TryLater = s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_FIN_WAIT1
-                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_FIN_WAIT2
-                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_CLOSING
-                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_LAST_ACK
-                || s == MIB_TCP_STATE_Wrapper.MIB_TCP_STATE_TIME_WAIT;
         }
 
         /// <summary>
@@ -149,7 +154,6 @@ namespace FensaRa.Uptk
             Port = src.Port;
             uint32State = src.uint32State;
             AssociatedPID = src.AssociatedPID;
-            TryLater = src.TryLater;
         }
 
         public override string ToString()
