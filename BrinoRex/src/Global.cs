@@ -16,7 +16,6 @@ using System.ComponentModel;
 using FensaRa.Uptk;
 using System.Drawing.Text;
 using System.Drawing;
-using System.Collections.Generic;
 
 namespace BrinoRex
 {
@@ -54,9 +53,6 @@ namespace BrinoRex
         /// this collection is requested.
         /// </summary>
         public static PrivateFontCollection PrivateFonts = new PrivateFontCollection();
-
-        // Unmanaged font buffers passed to PrivateFonts; they must stay allocated while the collection is in use.
-        private static readonly List<IntPtr> fontMemory = new List<IntPtr>();
 
         // DllImport for removing icon in title bar
         const uint WM_SETICON = 0x0080;
@@ -230,7 +226,7 @@ namespace BrinoRex
             PrivateFonts.AddMemoryFont(data, (int)fontStream.Length);
 
             fontStream.Close();
-            fontMemory.Add(data);
+            // data is not freed: PrivateFonts reads the font from it for as long as it is in use.
         }
 
         public static void loadFontCollection()
