@@ -585,8 +585,8 @@ namespace BrinoRex
                     return;
                 string macAddress = (string)(dataGridViewDevices.SelectedRows[0].Cells[4].Value);
 
-                bool isMine = mModel.StdIntCheckInternetConnection(macAddress);
                 mCheckInternetConnectionAnswerReceived = eCheckInternetConnectionStatus.WAITING_FOR_RESPONSE;
+                bool isMine = mModel.StdIntCheckInternetConnection(macAddress);
                 // False from the model means the command was not sent, and no wait is started.
                 if (isMine)
                 {
@@ -692,8 +692,8 @@ namespace BrinoRex
                     return;
                 string macAddress = (string)(dataGridViewDevices.SelectedRows[0].Cells[4].Value);
 
-                bool isMine = mModel.StdIntGetUPSStatus(macAddress);
                 mUPSInfoMessageAnswerReceived = eUPSInfoStatus.WAITING_FOR_RESPONSE;
+                bool isMine = mModel.StdIntGetUPSStatus(macAddress);
                 if (isMine)
                 {
                     String ret = (String)WaitWindow.Show(WorkerMethodUPSInfo, T.getText("STR_WAITING_FOR_RESPONSE"), false);
@@ -741,8 +741,8 @@ namespace BrinoRex
                     return;
                 string macAddress = (string)(dataGridViewDevices.SelectedRows[0].Cells[4].Value);
 
-                bool isMine = mModel.StdIntGetDateTime(macAddress);
                 mDateTimeMessageAnswerReceived = eDateTimeStatus.WAITING_FOR_RESPONSE;
+                bool isMine = mModel.StdIntGetDateTime(macAddress);
                 if (isMine)
                 {
                     String ret = (String)WaitWindow.Show(WorkerMethodDateTime, T.getText("STR_WAITING_FOR_RESPONSE"), false);
