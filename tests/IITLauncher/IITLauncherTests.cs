@@ -23,13 +23,17 @@ namespace Tests.IITLauncher
 
         /// <summary>
         /// A fresh manager over a new folder that downloads the manifest from the server the setting
-        /// firmwareServerUrl names (the launcher's argument), as the launcher's start does.
+        /// firmwareServerUrl names (the launcher's argument), as the launcher's start does; the folder may
+        /// hold the manifest of an earlier start.
         /// </summary>
-        private static bool ReadManifest(string server)
+        private static bool ReadManifest(string server, string manifestOnDisk = null)
         {
             SharedGlobal.SettingsManager.SetAppSetting("firmwareServerUrl", server + "Releases/getManifest.php");
             IPerFWInfoManager.Instance = null;
-            IPerFWInfoManager.create(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"))).FullName);
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iit-" + Guid.NewGuid().ToString("N"))).FullName;
+            if (manifestOnDisk != null)
+                File.WriteAllText(Path.Combine(folder, "manifest.xml"), manifestOnDisk);
+            IPerFWInfoManager.create(folder);
             NorviDorFirmwareUtils.create("3.5.0");
             // On a worker thread, the window's loop running, as the launcher's start reads it (FormIntro).
             return MainWindowFixture.Pump(System.Threading.Tasks.Task.Run(() => IPerFWInfoManager.Instance.readInfoFromServer()));
@@ -141,6 +145,18 @@ namespace Tests.IITLauncher
         {
             Assert.False(ReadManifest("http://127.0.0.1:1/"));
             Assert.Empty(IPerFWInfoManager.Instance.getAllNorviDorReleaseFamilies("release"));
+        }
+
+        [Fact]
+        public void TheUpgradeIsOfferedToTheHighestFamily()
+        {
+            // Offline at release level (the launcher's argument runLevel=release), the manifest on disk:
+            // families compare part by part, a build after the dash.
+            SharedGlobal.SettingsManager.SetAppSetting("runLevel", "release");
+            string releases = string.Concat(new[] { "2.1.10", "2.3.0-5", "2.2.0" }.Select(f =>
+                "<Release><Realm>NorviDor</Realm><Family>" + f + "</Family><Latest_version><Status>release</Status></Latest_version></Release>"));
+            Assert.True(ReadManifest("http://127.0.0.1:1/", "<Releases>" + releases + "</Releases>"));
+            Assert.Equal("2.3.0-5", NorviDorFirmwareUtils.Instance.getLatestNorviDorVersionName());
         }
 
         [Fact]

@@ -254,7 +254,7 @@ namespace IITLauncher.IPerFWInfo
         public IPerRelease getLatestWellKnownReleaseInfo()
         {
             IPerRelease ret = null;
-            int latest = 0;
+            Version latest = new Version();
             if (mReady)
             {
                 string currentRunlevel= SharedGlobal.SettingsManager.GetAppSetting<string>("runLevel", null);
@@ -286,8 +286,8 @@ namespace IITLauncher.IPerFWInfo
 
                     if (ok)
                     {
-                        int val = 0;
-                        Int32.TryParse(r.Family.Replace(".",""),out val);
+                        Version val;
+                        Version.TryParse(r.Family.Replace("-","."),out val);
 
                         if(val>latest)
                         {

@@ -353,7 +353,7 @@ namespace IITShared.IPerFWInfo
         public IPerRelease getLatestWellKnownReleaseInfo()
         {
             IPerRelease r = null;
-            int minVer = 0;
+            Version minVer = new Version();
             if (mReady)
             {
                 string runlevel = SharedGlobal.SettingsManager.GetAppSetting<string>("runLevel", null);
@@ -384,11 +384,11 @@ namespace IITShared.IPerFWInfo
                     if (add == true)
                     {
                         // Keep track of the most recent IIT
-                        int testVer;
-                        // The family's digits are read as an integer, e.g. "2.2.0" becomes 220; a
-                        // family with non-digits such as "2.2.0-23" fails to parse, stays 0 and is
-                        // never chosen.
-                        int.TryParse(l.Family.Replace(".", ""), out testVer);
+                        Version testVer;
+                        // The family is compared as a version, part by part: "2.2.0" is later than
+                        // "2.1.10", and "2.2.0-23" reads as 2.2.0.23. A family that does not read as
+                        // a version is never chosen.
+                        Version.TryParse(l.Family.Replace("-", "."), out testVer);
                         if (testVer > minVer)
                         {
                             string IITUrl = "";
