@@ -833,8 +833,7 @@ namespace BrinoRex
                                         //change owner key here
                                         string newpwd = SharedUtils.GenerateAdminPassword(connectedSystemID);
                                         // Uses the fixed default administrator password as the
-                                        // current one. The new password is derived from
-                                        // connectedSystemID.
+                                        // current one. The new password is a random one.
                                         lockOK = LockSystem("Admin123456", newpwd, true, true);
                                         Logger.log("Locking system : " + lockOK.ToString());
                                         if (lockOK)

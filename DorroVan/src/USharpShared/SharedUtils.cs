@@ -157,12 +157,14 @@ namespace USharpShared
             if (systemID.Equals(0))
                 throw new Exception("System ID is ZERO!");
 
-            string preHash = "k1" + systemID.ToString(); ;
+            string preHash;
 
-            using (SHA256 sha256 = SHA256.Create())
+            // Random, not derived from the system ID, which every device announces.
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(preHash);
-                preHash = Convert.ToBase64String(sha256.ComputeHash(bytes));
+                byte[] bytes = new byte[32];
+                rng.GetBytes(bytes);
+                preHash = Convert.ToBase64String(bytes);
                 preHash = preHash.Substring(0, 20);
 
                 Logger.log("Auto generating pwd (" + systemID.ToString() + ")");
